@@ -1,0 +1,178 @@
+using System;
+using Microsoft.Xna.Framework;
+
+namespace Geometry
+{
+    public sealed class Rope
+    {
+        private Pose pose;
+        private Vector3 centerOfMass;
+        private float momentOfInertia;
+        private float mass;
+        private ParticleData[] particles;
+        private float friction = 0.9f;
+        private float damping = 0.99f;
+
+        public Rope(ParticleData[] cargo)
+        {
+            pose.Transform = Matrix.Identity;
+            particles = cargo;
+            UpdateMassProperties();
+        }
+        public Rope(Vector3[] points, float r)
+        {
+            pose.Transform = Matrix.Identity;
+            particles = ParticleData.FromPositions(points, r);
+            UpdateMassProperties();
+        }
+
+        public Pose Pose
+        {
+            get { return pose; }
+            set { pose = value; }
+        }
+        public Matrix Transform
+        {
+            get { return pose.Transform; }
+            set { pose.Transform = value; }
+        }
+        public float Mass
+        {
+            get { return mass; }
+        }
+
+        public void UpdateMassProperties()
+        {
+            centerOfMass = Vector3.Zero;
+            mass = 0;
+
+            for (int i = 0; i < particles.Length; i++)
+            {
+                mass += particles[i].Size;
+                centerOfMass += particles[i].Position * particles[i].Size;
+            }
+
+            centerOfMass *= mass;
+
+            for (int i = 0; i < particles.Length; i++)
+            {
+                particles[i].Color = 
+                    particles[i].Position - centerOfMass;
+            }
+
+            momentOfInertia = 0;
+            for (int i = 0; i < particles.Length; i++)
+            {
+                Vector3 l = centerOfMass * particles[i].Size;
+                momentOfInertia += VectorHelper.DistanceSquared(ref particles[i].Color, ref l);
+            }
+        }
+        public void ApplyForce(Vector3 force)
+        {
+            pose = ApplyForce(force, pose);
+        }
+        public Pose ApplyForce(Vector3 force, Pose current)
+        {
+            if (VectorHelper.IsZero(ref force))
+            {
+                return current;
+            }
+            Pose ret = current;
+            float length = force.Length();
+
+            force *= length / mass;
+
+            ret.Velocity = ret.Velocity + force;
+            return ret;
+        }
+        public void ApplyForceAt(Vector3 force, Vector3 point)
+        {
+            pose = ApplyForceAt(force, point, pose);
+        }
+        public Pose ApplyForceAt(Vector3 force, Vector3 point, Pose current)
+        {
+            if (VectorHelper.IsZero(ref force))
+            {
+                return current;
+            }
+            Pose situation = current;
+            Vector3 r = point - centerOfMass;
+
+            Vector3 torque;
+            Vector3.Cross(ref r, ref force, out torque);
+
+            float ll = torque.LengthSquared();
+            if (ll != 0.0f)
+            {
+                float tm = (1 / momentOfInertia);
+                Vector3 realAngularAcceleration = Vector3.Multiply(torque, tm);                               
+                float angle = realAngularAcceleration.Length();
+
+                Quaternion quaternionRotation = new Quaternion(torque, AngleMath2.ToDegrees(angle));
+                    
+                if (situation.RotationAngle != 0)
+                {
+                    Quaternion relQ = new Quaternion(situation.RotationAxis, situation.RotationAngle);
+                    Quaternion sum = Quaternion.Add(relQ, quaternionRotation);
+                    AxisAngleConverter.ToAxisAngle(ref sum, out situation.RotationAxis, out situation.RotationAngle);
+                }
+                else
+                {
+                    AxisAngleConverter.ToAxisAngle(ref quaternionRotation, out situation.RotationAxis, out situation.RotationAngle);
+                }
+            }
+                       
+            float aMag = force.Length();
+            
+            if (aMag > 0.0f)
+            {
+                r.Normalize();
+                force.Normalize();
+                float dp;
+                Vector3.Dot(ref r, ref force, out dp);
+                {
+                    aMag = aMag * dp; // cosine of the angle between
+                }
+
+                r *= aMag / mass;
+                
+                Vector3 result;
+                Vector3.TransformNormal(ref r, ref pose.Transform, out result);
+                situation.Velocity = situation.Velocity + result;
+            }
+            return situation;
+        }
+        public Vector3 Momentum
+        {
+            get
+            {
+                Vector3 momentum = pose.Velocity;
+                momentum *= mass; 
+                return momentum;
+            }
+            set
+            {
+                value *= 1 / mass;
+
+                pose.Velocity = value;
+            }
+        }
+        public float AngularMomentum
+        {
+            get
+            {
+                return pose.RotationAngle * momentOfInertia;
+            }
+            set
+            {
+                pose.RotationAngle = value / momentOfInertia;
+            }
+        }
+
+        public void Damp()
+        {
+            pose.Damp(damping, friction);
+        }
+        public void Integrate() { pose.Integrate(); }
+    }
+}

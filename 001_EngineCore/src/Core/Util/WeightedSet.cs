@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+
+namespace Geometry
+{
+	public class ActionSequence<TSource, TArgs, TData>
+    {
+        private ActionStep<TSource, TArgs, TData>[] steps;
+        private TickInterval interval;
+
+        public ActionSequence(ICollection<ActionStep<TSource, TArgs, TData>> collection)
+        {
+            steps = new ActionStep<TSource, TArgs, TData>[collection.Count];
+            interval = TickInterval.Zero;
+            int index = 0;
+            foreach (var step in collection)
+            {
+                steps[index++] = step;
+                interval = TickInterval.Add(interval, step.GetFlags());
+            }
+        }
+
+        public ActionSequence(ActionStep<TSource, TArgs, TData> step)
+        {
+            steps = new ActionStep<TSource, TArgs, TData>[] { step };
+            interval = step.GetFlags();
+        }
+
+        public ActionStep<TSource, TArgs, TData> this[int index] => steps[index];
+
+        public int GetLength() => steps.Length;
+
+        public TickInterval GetFlags() => interval;
+    }
+}

@@ -1,0 +1,6 @@
+namespace Geometry
+{
+	internal sealed class DefaultCommand : PoolItemBase
+	{
+	}
+}

@@ -1,0 +1,69 @@
+using System;
+
+namespace Geometry
+{
+    /// <summary>
+    /// Specialized pool for storing and recycling object resources.
+    /// 
+    /// <para type="note">
+    /// A pool is a collection that enables efficient allocation and reuse of resources. ObjectPool2 is one such collection.
+    /// </para>
+    /// </summary>
+    /// <typeparam name="T">The type maintained in the pool.  This type must implement the <see cref="ICategory"/> interface because instances of T are told their index when stored in and released from the pool.</typeparam>
+    public sealed class ObjectPool2<T> : IndexedPool2<T> where T: ICategory
+    {
+        #region Constructor
+
+        /// <summary>
+        /// Initializes a new instance of ObjectPool2
+        /// </summary>
+        /// <param name="segmentSize">The size of each additional segment the pool allocates when growing.  Must be greater than zero.</param>
+        public ObjectPool2(UInt16 segmentSize)
+            : base(segmentSize)
+        {
+        }
+
+        #endregion
+
+        #region Construction
+
+        /// <summary>
+        /// Stores a resource in the pool.
+        /// <para type="remarks">This method is not thread save. Concurrent calls may lead to unexpected behavior.</para>
+        /// </summary>
+        /// <param name="resource">The resource to add to the pool.</param>
+        /// <returns>The stored index of the resource.</returns>
+        public UInt16 Add3(T resource)
+        {
+            UInt16 index = Acquire();
+            items[index] = resource;
+            resource.SetCategory(index);
+            return index;
+        }
+
+        #endregion
+
+        #region Destruction
+
+        /// <summary>
+        /// Removes the given resource from the collection.
+        /// </summary>
+        /// <param name="resource">The resource to remove.</param>
+        public void Remove(T resource)
+        {
+            UInt16 index = resource.GetCategory();
+            items[index] = default(T);
+            Release(index);
+            resource.SetCategory(65535);
+        }
+
+        internal void Remove(UInt16 entry)
+        {
+            items[entry].SetCategory(65535);
+            items[entry] = default(T);
+            Release(entry);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,8 @@
+namespace Geometry {
+	public sealed class EntityHolder {
+		public readonly Entity Target;
+		public EntityHolder(Entity target) {
+			this.Target = target;
+		}
+	}
+}

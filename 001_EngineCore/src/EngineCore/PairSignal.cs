@@ -1,0 +1,4 @@
+namespace Geometry {
+    public sealed class PairSignal<A, T1> {
+    }
+}

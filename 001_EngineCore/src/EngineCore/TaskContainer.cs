@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+
+namespace Geometry {
+    /// <summary>
+    /// A queue of tasks.
+    /// </summary>
+    public sealed class TaskContainer {
+        private List<PeriodicWorker> workers = new List<PeriodicWorker>();
+
+        /// <summary>
+        /// Creates a worker task.
+        /// </summary>
+        /// <param name="name">The name of the task.</param>
+        /// <param name="generate">The callback the task runs.</param>
+        public WorkerThread AddTask(string name, ParametersCallback generate, object obj, int numObjects, Priority priority) {
+            var q = new WorkerThread(this, name, generate, obj, numObjects, priority);
+            workers.Add(q);
+            return q;
+        }
+
+        /// <summary>
+        /// Creates a task manager.
+        /// </summary>
+        /// <param name="numThreads">The number of threads the manager will use.</param>
+        /// <param name="name">The name of all the threads.</param>
+        /// <param name="action">The event each thread will delegate to.</param>
+        public WorkerThreadGroup AddWorkerGroup(int numThreads, string name, ParametersHandler action, object obj, int numObjects, int flags) {
+            WorkerThreadGroup q = new WorkerThreadGroup(numThreads, this, name, action, obj, numObjects, flags);
+            workers.Add(q);
+            return q;
+        }
+
+        /// <summary>
+        /// Tells the queue to have all the tasks start doing their thing.
+        /// </summary>
+        public void StartAll() {
+            for (int i = 0; i < workers.Count; ++i)
+                workers[i].Abort();
+        }
+
+        /// <summary>
+        /// Pauses execution until all tasks have finished.
+        /// </summary>
+        public void ResetAll() {
+            for (int i = 0; i < workers.Count; ++i)
+                workers[i].WaitStop();
+        }
+
+        public bool IsComplete {
+            get {
+                for (int i = 0; i < workers.Count; ++i)
+                    if (!workers[i].IsStopped)
+                        return false;
+                return true;
+            }
+        }
+    }
+}

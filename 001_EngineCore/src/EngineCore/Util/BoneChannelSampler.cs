@@ -1,0 +1,58 @@
+using Microsoft.Xna.Framework;
+using Daldevio.Engine.Resources;
+
+namespace Geometry
+{
+	//used to time animation channels
+	public sealed class BoneChannelSampler
+	{
+		/// <summary>
+		/// Final combined matrix
+		/// </summary>
+		public Matrix ResultMatrix;
+		
+		/// <summary>
+		/// last time code
+		/// </summary>
+		public float lastTime = float.NaN;
+		
+		public BoneChannelSampler()
+		{
+		}
+
+		public void Sample( BoneChannelResource channel, ref Matrix originalMatrix, float time )
+		{
+			if ( lastTime == time )
+			{
+				return;
+			}
+			lastTime = time;
+			
+			if ( channel.Rotation != null )
+			{
+				int count = (int)time%channel.Rotation.Length; 
+				Matrix.Transform( ref originalMatrix, ref channel.Rotation[count], out ResultMatrix );
+			}
+			else
+			{
+				ResultMatrix = originalMatrix;
+			}
+
+			//is there an offset present?
+			if ( channel.Translation != null )
+			{
+				int count = (int)time%channel.Translation.Length; 
+				ResultMatrix.Translation = channel.Translation[count];
+			}
+			
+			if ( channel.Scale != null )
+			{
+				int count = (int)time%channel.Scale.Length; 
+				Matrix scale;
+				Matrix temp = ResultMatrix;
+				Matrix.CreateScale(ref channel.Scale[count],out scale );
+				Matrix.Multiply(ref scale,ref temp,out ResultMatrix );
+			}
+		}
+	}
+}

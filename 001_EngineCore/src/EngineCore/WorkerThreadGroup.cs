@@ -1,0 +1,108 @@
+using System.Threading;
+
+namespace Geometry {
+    /// <summary>
+    /// Runs a handler on several threads. Each thread is assigned one set bit of the given flags.
+    /// </summary>
+    public sealed class WorkerThreadGroup : PeriodicWorker {
+
+        // Event wait handle
+        private AutoResetEvent[] events;
+
+        // Array of threads from 0 to N
+        private Thread[] threads;
+
+        // Thread priority
+        private ThreadPriority priority;
+ 
+
+        // Handler invoked by each thread
+        private ParametersHandler handler;
+
+        
+        /// <summary>
+        /// Initialize threads with an action for them to complete.
+        /// </summary>
+        /// <param name="numThreads">The number of threads. Cannot be changed once constructed.</param>
+        /// <param name="container">The owning task container.</param>
+        /// <param name="name">The name of each thread.</param>
+        /// <param name="action">The handler each thread invokes with its own arguments.</param>
+        public WorkerThreadGroup(int numThreads, TaskContainer container, string name, ParametersHandler action, object obj, int numObjects, int flags)
+            : base(container, name, numObjects) {
+
+            // Arrays
+            handler = action;
+            threads = new Thread[numThreads];
+            events = new AutoResetEvent[numThreads];
+
+            // Task/thread ID
+            int objID = 0;
+            int threadID = 0;
+
+            // Start threads
+            while (threadID < threads.Length) {
+
+                // Find flag
+                int flag;
+                for (; (flags & (1 << objID)) == 0; ++objID) ;
+                flag = 1 << objID;
+                ++objID;
+
+                // Create AutoResetEvent
+                events[threadID] = new AutoResetEvent(false);
+
+                var context = new IndexedEventArgs(this, obj, threadID, flag);
+                threads[threadID] = new Thread(new ThreadStart(() => ProcessWork(context)));
+                threads[threadID].Start();
+
+                ++threadID;
+            }
+        }
+
+        protected override void Execute(object args) {
+            handler((IndexedEventArgs)args);
+        }
+
+        public int GetThreadCount {
+            get { return threads.Length; }
+        }
+
+        public ThreadPriority GetPriority {
+            get { return priority; }
+        }
+
+        public void SetPriority2(ThreadPriority value) {
+            priority = value;
+            for (int i = 0; i < threads.Length; ++i) {
+                var thread = threads[i];
+                if (thread == null)
+                    continue;
+                thread.Priority = value;
+            }
+        }
+    
+        public override void SetPriority(ThreadPriority value) {
+            SetPriority2(value);
+        }
+        public void SignalThread(int thread) {
+            WaitForWork(events[thread]);
+        }
+
+        public void SignalAll() {
+            for (int i = 0; i < threads.Length; ++i) {
+                events[i].Set();
+            }
+        }
+
+        public void DrainWorkers() {
+            while (ActiveCount != 0) {
+                WaitDone();
+            }
+        }
+
+        public override void Abort() {
+            base.Abort();
+            SignalAll();
+        }
+    }
+}

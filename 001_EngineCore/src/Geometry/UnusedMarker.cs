@@ -1,0 +1,9 @@
+namespace Geometry
+{
+    internal sealed class UnusedMarker
+    {
+        public UnusedMarker()
+        {
+        }
+    }
+}

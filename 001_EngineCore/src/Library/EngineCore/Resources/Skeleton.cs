@@ -1,0 +1,151 @@
+using System;
+
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+
+using Geometry;
+
+namespace Daldevio.Engine.Resources
+{
+	public sealed class Skeleton
+	{
+		[ContentSerializer]
+		public Bone[] Bones;
+		
+		public Matrix[] BindPoses;
+		
+		public Locator[] Locators;
+		
+		public bool[] BoneEnabled;
+
+		[ContentSerializer]
+		int rootBoneIndex;
+
+		/// <summary>
+		/// Instantiates a skeleton.
+		/// </summary>
+		public Skeleton()
+		{
+		}
+
+		public void ComputeBoneMatrices(Matrix[] providedBoneMatrices, Matrix[] calculatedBoneMatrices, ref Matrix RootTransform)
+		{
+			/*
+ * 				boneTransform[i] = bonelocalTransform[i] * (bonelocalTransform[parentIndex[i]] * (... (bonelocalTransform[0] * rootTransform)))
+ * 				boneTransform[i] = bonelocalTransform[i] * boneTransform[parentIndex[i]]
+ * 				boneTransform[i] = bonelocalTransform[i] * bonelocalTransform[parentIndex[i]] * ... * bonelocalTransform[0] * rootTransform;
+ * 			*/
+
+			// Update Root Bone
+			calculatedBoneMatrices[0] = RootTransform;
+
+			// Update Other Bone
+			for (int i = 1; i < Bones.Length; ++i)
+			{
+				Bone bone = Bones[i];
+				
+				Matrix.Multiply(ref providedBoneMatrices[i], ref calculatedBoneMatrices[bone.Index], out calculatedBoneMatrices[i]);
+			}
+		}
+	}
+
+
+	/// <summary>
+	/// Attaches a model to a bone of the skeleton
+	/// </summary>
+	internal sealed class BoneAsset
+	{
+		public int ModelIndex;
+
+		/// <summary>
+		/// Index to the bone to look up in the SkeletonAnimation's CurrentPose collection
+		/// </summary>
+		public int BoneIndex;
+	}
+	
+
+	/// <summary>
+	/// The low-level skinned animation model used by the content pipeline instead of the XNA standard Model
+	/// </summary>
+	public sealed class SkeletonResource : IBoundsSource
+	{
+		[ContentSerializer]
+		public Skeleton Skeleton;
+
+		[ContentSerializer]
+		internal BoneAsset[] BoneAssets;
+		
+		[ContentSerializer]
+		internal Visuals3D.InstancedModel[] Models;
+
+
+		/// <summary>
+		/// Gets the number of bones the skeleton has. 
+		/// </summary>
+		public int BoneCount{ get { return Skeleton.Bones.Length; } }
+		
+
+		public void ComputeBoneMatrices(Matrix[] providedBoneMatrices, Matrix[] calculatedBoneMatrices, ref Matrix RootTransform)
+		{
+			Skeleton.ComputeBoneMatrices(providedBoneMatrices, calculatedBoneMatrices, ref RootTransform);
+		}
+
+
+		// model draw calls
+
+		public void RenderInstances(GraphicsHost manager, bool[] visibility, Matrix[] calculatedBoneMatrices)
+		{
+			if (visibility != null)
+			{
+				for (int i = 0; i < BoneAssets.Length; ++i)
+				{
+					if (visibility[i] == false)
+						continue;
+
+					int j = BoneAssets[i].ModelIndex;
+					if (j >= 0)
+						Models[j].AddInstance(manager, ref calculatedBoneMatrices[BoneAssets[i].BoneIndex]);
+				}
+			}
+			else
+			{
+				for (int i = 0; i < BoneAssets.Length; ++i)
+				{
+					int j = BoneAssets[i].ModelIndex;
+					if (j >= 0)
+						Models[j].AddInstance(manager, ref calculatedBoneMatrices[BoneAssets[i].BoneIndex]);
+				}
+			}
+		}
+
+
+		public void Initialize(GraphicsDevice graphicsDevice)
+		{
+			for (int i = 0; i < Models.Length; ++i)
+				Models[i].Initialize(graphicsDevice);
+		}
+
+
+		public BoundedNode CreateBounds(ref Matrix rootTransform)
+		{
+			SkeletonInstance Content = new SkeletonInstance(this);
+			return new ObservableBounds(Content, ref rootTransform, true);
+		}
+
+		public void TryLocate(string Name, out Locator Locator)
+		{
+			for (int i = 0; i < Skeleton.Locators.Length; ++i)
+			{
+				if (Skeleton.Locators[i].Name.CompareTo(Name) == 0)
+				{
+					Locator = Skeleton.Locators[i];
+					return;
+				}
+			}
+
+			throw new ArgumentException("Locator '" + Name + "' not found");
+		}
+	}
+}

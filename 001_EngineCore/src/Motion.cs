@@ -1,0 +1,7 @@
+namespace Geometry
+{
+	public sealed class Motion
+	{
+		public float Speed;
+	}
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+
+namespace Geometry
+{
+    public sealed class BiDictionary<TFirst, TSecond>
+	{
+		private Dictionary<TFirst, TSecond> firstToSecond = new Dictionary<TFirst, TSecond>();
+		private Dictionary<TSecond, TFirst> secondToFirst = new Dictionary<TSecond, TFirst>();
+        public TSecond this[TFirst key]
+        {
+            get
+            {
+                return this.firstToSecond[key];
+            }
+
+            set
+            {
+                if (this.secondToFirst.ContainsKey(value))
+                {
+                    throw new ArgumentException("Value already exists in Dictionary B");
+                }
+                this.secondToFirst[value] = key;
+                this.firstToSecond[key] = value;
+            }
+        }
+
+        public TFirst this[TSecond key]
+        {
+            get
+            {
+                return this.secondToFirst[key];
+            }
+
+            set
+            {
+                if (this.firstToSecond.ContainsKey(value))
+                {
+                    throw new ArgumentException("Value already exists in Dictionary A");
+                }
+                this.firstToSecond[value] = key;
+                this.secondToFirst[key] = value;
+            }
+        }
+
+        public bool Contains(TFirst key)
+        {
+            return this.firstToSecond.ContainsKey(key);
+        }
+
+        public bool Contains2(TSecond key)
+        {
+            return this.secondToFirst.ContainsKey(key);
+        }
+
+        public bool TryGetValue(TFirst key, out TSecond b)
+        {
+            return this.firstToSecond.TryGetValue(key, out b);
+        }
+
+        public bool TryGetValue2(TSecond key, out TFirst b)
+        {
+            return this.secondToFirst.TryGetValue(key, out b);
+        }
+
+        public void Remove(TFirst key)
+        {
+            this.secondToFirst.Remove(this.firstToSecond[key]);
+            bool flag = this.firstToSecond.Remove(key);
+        }
+
+        public void Remove2(TSecond key)
+        {
+            bool flag = this.firstToSecond.Remove(this.secondToFirst[key]);
+            bool flag2 = this.secondToFirst.Remove(key);
+        }
+    }
+}

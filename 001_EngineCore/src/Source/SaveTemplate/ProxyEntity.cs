@@ -1,0 +1,109 @@
+namespace Geometry
+{
+    using System;
+    using Microsoft.Xna.Framework;
+    
+public class ProxyEntity : Entity , IDisposable
+{
+    private Entity target;
+    private PhysicalCallback destroyedHandler;
+
+    public ProxyEntity()
+    {
+        destroyedHandler = (sender) => OnTargetDestroyed(sender);
+    }
+
+    public ProxyEntity(ProxySource a)
+    {
+        destroyedHandler = (sender) => OnTargetDestroyed(sender);
+        AttachTarget(a);
+    }
+
+    public Entity Target()
+    {
+        return target;
+    }
+
+    public void AttachTarget(Entity a)
+    {
+        Guard.ThrowIfNotNull(LayerKey);
+        Guard.ThrowIfNotNull(target);
+        target = a;
+        target.Destroyed += destroyedHandler;
+        target.LayerKeyChanged += OnTargetLayerKeyChanged;
+        var p = target.LayerKey;
+        if (p != null) p.Link(this);
+    }
+
+    private void OnTargetLayerKeyChanged(Entity a, EntityLinks b)
+    {
+        Guard.ThrowIfNotOfType(target);
+        if (LayerKey != null) LayerKey.Unlink(this);
+        if (b != null) b.Link(this);
+    }
+
+    public void Detach()
+    {
+        Guard.ThrowIfNotOfType(target);
+        target.Destroyed -= destroyedHandler;
+        target.LayerKeyChanged -= OnTargetLayerKeyChanged;
+        target = null;
+        if (LayerKey != null) LayerKey.Unlink(this);
+    }
+
+    public void Dispose()
+    {
+        if (target != null)
+        {
+            target.Destroyed -= destroyedHandler;
+            target.LayerKeyChanged -= OnTargetLayerKeyChanged;
+            target = null;
+        }
+        if (LayerKey != null) LayerKey.Unlink(this);
+        GC.SuppressFinalize(this);
+    }
+
+    private void OnTargetDestroyed(Entity a)
+    {
+        OnDestroyed();
+    }
+
+    public override AABox2 Shape
+    {
+        get
+        {
+            var pos = target.Origin;
+            if (Behavior != null)
+            {
+                var side = Behavior.Size;
+                return new AABox2(pos.X, pos.Y, side, side);
+            }
+            return new AABox2(pos.X, pos.Y);
+        }
+    }
+
+    public override AffineTransform Transform
+    {
+        get { return target.Transform; }
+        set
+        {
+            throw new ApplicationException();
+        }
+    }
+
+    public override Vector2 Origin
+    {
+        get { return target.Origin; }
+        set
+        {
+            throw new ApplicationException();
+        }
+    }
+
+    public override Vector2 Velocity
+    {
+        get { return target.Velocity; }
+    }
+}
+
+}

@@ -1,0 +1,4 @@
+namespace Geometry
+{
+    public delegate void PhysicalHandler(ProxySource physical2D);
+}

@@ -1,0 +1,7 @@
+namespace Geometry
+{
+    public interface IPositionable
+    {
+        void ApplyTransform(GraphicsHost host, ref Microsoft.Xna.Framework.Matrix transform);
+    }
+}

@@ -1,0 +1,655 @@
+namespace Game
+{
+    public abstract class MissionBase
+    {
+
+        private readonly Box<MissionBase> id;
+
+        protected readonly IEntity context;
+
+        protected readonly IBattleCommands target;
+
+        private Stage status;
+
+        public event System.Action
+            <MissionBase,
+                Stage> StatusChanged = delegate { };
+
+
+        public abstract void Begin();
+
+        public abstract void End();
+
+        protected void SetStatus(
+            Stage stage)
+        {
+            status = stage;
+            StatusChanged(this, stage);
+        }
+
+        public Stage Status
+        {
+            get
+            {
+                return status;
+            }
+        }
+
+        protected void LogMission(
+            string message)
+        {
+            Logger.Log("Mission" + id.ToString() + ": " + message);
+        }
+    }
+
+    public sealed class MissionDefinition
+    {
+        public Binding Link;
+
+        public string Title;
+
+        public MissionDefinition.Phase CurrentPhase;
+
+        public enum Phase
+        {
+            Pending,
+            Active,
+            Done
+        }
+    }
+
+    public sealed class TriggerOnce
+    {
+        private bool fired;
+
+        private MissionDefinition definition;
+
+        public TriggerOnce(
+            MissionDefinition definition)
+        {
+            this.definition = definition;
+        }
+
+        public void Trigger(
+            IBattleCommands commands, bool condition)
+        {
+            if
+            (
+                !condition ||
+                    (
+                        fired)
+            )
+            {
+                return;
+            }
+            fired = true;
+            commands.Execute(
+                definition);
+        }
+    }
+
+    public sealed class EntityFactory
+    {
+        public EmptyResult Create(
+            EntityEvents events)
+        {
+            return null;
+        }
+    }
+
+    public sealed class EmptyResult
+    {
+    }
+
+    public sealed class MovingBody : Body
+    {
+        private World world;
+
+        public readonly ObservedTargetList mover;
+
+        public System.Func
+            <MovingBody,
+                IOrderable, bool> CanMove;
+
+        public MovingBody(
+            Binding binding,
+            World world,
+            Microsoft.Xna.Framework.Vector2 position)
+            : base(position)
+        {
+            mover = new ObservedTargetList(binding);
+            this.world = world;
+            base.SetFilter(new DefaultFilter());
+        }
+
+        public float Speed
+        {
+            get
+            {
+                return base.GetMotion().Speed;
+            }
+            set
+            {
+                if
+                (
+                    base.GetMotion().Speed == value)
+                {
+                    return;
+                }
+                base.GetMotion().Speed = value;
+                if
+                (
+                    value == 0.0f
+                )
+                {
+                    world.Remove(this);
+                    return;
+                }
+                world.Add(this);
+            }
+        }
+
+        public override bool CanAttach(
+            Entity entity)
+        {
+            AgentCollider collider =
+                entity as AgentCollider;
+            if
+            (
+                collider ==
+                    null
+            )
+            {
+                return false;
+            }
+            if
+            (
+                collider.GetContacts() ==
+                    null
+            )
+            {
+                return false;
+            }
+            Binding binding =
+                collider.GetContacts();
+            if
+            (
+                !binding.IsActive()
+            )
+            {
+                return false;
+            }
+            if
+            (
+                mover.Contains(
+                    binding)
+            )
+            {
+                return false;
+            }
+            if
+            (
+                CanMove !=
+                    null
+            )
+            {
+                Role role =
+                    binding.Sequence;
+                IOrderable privileges =
+                    role == null ? null : role.GetPrivileges();
+                if
+                (
+                    !CanMove(this, privileges)
+                )
+                {
+                    return false;
+                }
+            }
+            return base.CanAttach(entity);
+        }
+
+        public override System.Action
+            <Entity> Attach(
+            Entity entity,
+            System.Action
+            <Entity> onDone)
+        {
+            AgentCollider collider =
+                entity as AgentCollider;
+            if
+            (
+                collider !=
+                    null
+            )
+            {
+                Binding binding =
+                    collider.GetContacts();
+                if
+                (
+                    binding.IsActive()
+                )
+                {
+                    mover.Add(
+                        binding);
+                }
+            }
+            return null;
+        }
+    }
+
+    public sealed class Attachment
+    {
+        private Binding target;
+
+        public Attachment()
+        {
+        }
+
+        public Attachment(
+            Binding target)
+        {
+            Target = target;
+        }
+
+        public Attachment(
+            Binding target, Binding owner)
+        {
+            owner.Registry.AddUpdatedListener(
+                new UnitCallback(
+                    HandleOwnerEvent));
+            Target = target;
+        }
+
+        private void HandleOwnerEvent(
+            Binding binding)
+        {
+            if
+            (
+                target !=
+                    null
+            )
+            {
+                target.Registry.RemoveUpdatedListener(
+                    new UnitCallback(
+                        HandleTargetEvent));
+            }
+            target = null;
+        }
+
+        private void HandleTargetEvent(
+            Binding binding)
+        {
+            target = null;
+        }
+
+        public Binding Target
+        {
+            get
+            {
+                return target;
+            }
+            set
+            {
+                if
+                (
+                    target ==
+                        value)
+                {
+                    return;
+                }
+                if
+                (
+                    target !=
+                        null
+                )
+                {
+                    target.Registry.RemoveUpdatedListener(
+                        new UnitCallback(
+                            HandleTargetEvent));
+                }
+                target = value;
+                if
+                (
+                    target !=
+                        null
+                )
+                {
+                    target.Registry.AddUpdatedListener(
+                        new UnitCallback(
+                            HandleTargetEvent));
+                }
+            }
+        }
+
+        public void Detach()
+        {
+            if
+            (
+                target !=
+                    null
+            )
+            {
+                target.Registry.RemoveUpdatedListener(
+                    new UnitCallback(
+                        HandleTargetEvent));
+            }
+            target = null;
+        }
+    }
+
+    public sealed class Binding : IEntity, System.IDisposable
+    {
+        private enum BindingState
+        {
+            Created,
+            Attached,
+            Closing,
+            Disposed
+        }
+
+        public bool BreakOnUpdate;
+
+        private Binding.BindingState state;
+
+        private SimulationHost scope;
+
+        private Binding parent;
+
+        private ICombatant listener;
+
+        private EntityEvents registry;
+
+        private IUnitPair tracker;
+
+        private IThrustHost sink;
+
+        private IUnitHandle clock;
+
+        private ItemSequence filter;
+
+        private Entity entity;
+
+        private Cargo onEnter;
+
+        private Cargo onExit;
+
+        private Role sequence;
+        public Binding(
+            SimulationHost scope,
+            Binding parent,
+            ICombatant listener,
+            EntityEvents registry,
+            IUnitPair tracker,
+            IThrustHost sink,
+            IUnitHandle clock,
+            ItemSequence filter,
+            Entity entity,
+            Cargo onEnter)
+            : base(scope.GetWorld())
+        {
+            this.parent = parent;
+            state = Binding.BindingState.Created;
+            this.scope = scope;
+            this.listener = listener;
+            this.registry = registry;
+            this.tracker = tracker;
+            this.sink = sink;
+            this.clock = clock;
+            this.filter = filter;
+            this.entity = entity;
+            this.onEnter = onEnter;
+        }
+
+        public override bool IsActive()
+        {
+            if
+            (
+                state == Binding.BindingState.Attached
+            )
+            {
+                return true;
+            }
+            return state == Binding.BindingState.Created;
+        }
+
+        public void Pause()
+        {
+            Assertions.Check(
+                state ==
+                    Binding.BindingState.Closing ||
+                    state ==
+                        Binding.BindingState.Created);
+            state = Binding.BindingState.Attached;
+            GlobalEvents.RaiseUpdated(this);
+            Registry.RaiseDestroyed(this);
+            GlobalEvents.RaiseDrawn(this);
+        }
+
+        public void Dispose()
+        {
+            Assertions.Check(
+                state ==
+                    Binding.BindingState.Closing);
+            state = Binding.BindingState.Disposed;
+            GlobalEvents.RaiseDisposed(
+                this);
+            if
+            (
+                Registry !=
+                    null
+            )
+            {
+                Registry.RaiseDamaged(
+                    this);
+            }
+            parent = null;
+            base.DisposeEntity();
+        }
+
+        public void Release()
+        {
+            if
+            (
+                BreakOnUpdate)
+            {
+                System.Diagnostics.Debugger.Break();
+            }
+            if
+            (
+                state ==
+                    Binding.BindingState.Closing)
+            {
+                return;
+            }
+            Assertions.Check(
+                state ==
+                    Binding.BindingState.Attached || state ==
+                        Binding.BindingState.Created);
+            if
+            (
+                scope.GetWorld() !=
+                    null
+            )
+            {
+                scope.GetWorld().Schedule(
+                    new IGameContext.ResetHandler(
+                        CompleteRelease));
+                return;
+            }
+            CompleteRelease();
+        }
+
+        private void CompleteRelease()
+        {
+            if
+            (
+                BreakOnUpdate)
+            {
+                System.Diagnostics.Debugger.Break();
+            }
+            if
+            (
+                state ==
+                    Binding.BindingState.Attached)
+            {
+                GlobalEvents.RaiseResized(
+                    this);
+                Registry.RaiseUpdated(
+                    this);
+                GlobalEvents.RaiseFaulted(
+                    this);
+            }
+            state = Binding.BindingState.Closing;
+            base.Deactivate();
+            listener.Join(this);
+        }
+
+        internal void MarkAttached()
+        {
+            state = Binding.BindingState.Created;
+        }
+
+        public IGameContext Context
+        {
+            get
+            {
+                return scope.GetWorld();
+            }
+        }
+
+        public SimulationHost Scope
+        {
+            get
+            {
+                return scope;
+            }
+        }
+
+        public Binding Parent
+        {
+            get
+            {
+                return parent;
+            }
+        }
+
+        public ICombatant Listener
+        {
+            get
+            {
+                return listener;
+            }
+        }
+
+        public EntityEvents Registry
+        {
+            get
+            {
+                return registry;
+            }
+        }
+
+        public IUnitPair Tracker
+        {
+            get
+            {
+                return tracker;
+            }
+        }
+
+        public IThrustHost Sink
+        {
+            get
+            {
+                return sink;
+            }
+        }
+
+        public IUnitHandle Clock
+        {
+            get
+            {
+                return clock;
+            }
+        }
+
+        public ItemSequence Filter
+        {
+            get
+            {
+                return filter;
+            }
+        }
+
+        public AgentCollider AsAttachable
+        {
+            get
+            {
+                return entity as
+                    AgentCollider;
+            }
+        }
+
+        public Entity Entity
+        {
+            get
+            {
+                return entity;
+            }
+        }
+
+        public TargetSelectorBase AsEmitter
+        {
+            get
+            {
+                return entity as
+                    TargetSelectorBase;
+            }
+        }
+
+        public Cargo OnEnter
+        {
+            get
+            {
+                return onEnter;
+            }
+            set
+            {
+                throw new System.ApplicationException();
+            }
+        }
+
+        public Cargo OnExit
+        {
+            get
+            {
+                return onExit;
+            }
+        }
+
+        public Role Sequence
+        {
+            get
+            {
+                return sequence;
+            }
+            set
+            {
+                sequence = value;
+            }
+        }
+
+        public override string ToString()
+        {
+            if
+            (
+                Listener ==
+                    null
+            )
+            {
+                return "Disposed_" + Id.ToString();
+            }
+            return Listener.Name + "_" + Id.ToString();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Game
+{
+	public interface IAttackResolver
+	{
+		void Deliver(Binding target, IAttack attack);
+	}
+}

@@ -1,0 +1,14 @@
+using Microsoft.Xna.Framework;
+
+namespace Game
+{
+	public interface IBattleCommands
+	{
+		IGameContext Bounds { get; }
+		Vector2 Position { get; }
+		Binding Strike(SpatialScene scene, Binding binding, Vector2 from, Vector2 to);
+		Role Technique { get; }
+		Role Finisher { get; }
+		void Execute(MissionDefinition mission);
+	}
+}

@@ -1,0 +1,7 @@
+namespace Game
+{
+	public interface ICaster
+	{
+		IThrustHost Cast(EntityEvents events);
+	}
+}

@@ -1,0 +1,8 @@
+namespace Game
+{
+	internal interface IPathing
+	{
+		Movement Path { get; }
+		void Stop();
+	}
+}

@@ -1,0 +1,10 @@
+namespace Game
+{
+	internal interface IQuota
+	{
+		bool IsEnabled { get; set; }
+		int Capacity { get; }
+		int Count { get; }
+		int Limit { get; }
+	}
+}

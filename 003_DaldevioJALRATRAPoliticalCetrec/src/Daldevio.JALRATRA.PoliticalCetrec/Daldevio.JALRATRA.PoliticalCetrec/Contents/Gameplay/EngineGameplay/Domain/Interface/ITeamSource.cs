@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Game
+{
+	internal interface ITeamSource
+	{
+		IEnumerable<ISelectable> Members { get; }
+	}
+}

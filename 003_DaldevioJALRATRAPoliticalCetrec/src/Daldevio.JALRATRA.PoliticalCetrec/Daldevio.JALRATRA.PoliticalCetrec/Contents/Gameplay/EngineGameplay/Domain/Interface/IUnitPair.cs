@@ -1,0 +1,8 @@
+namespace Game
+{
+	public interface IUnitPair
+	{
+		ITarget First { get; }
+		SceneTransform Second { get; }
+	}
+}

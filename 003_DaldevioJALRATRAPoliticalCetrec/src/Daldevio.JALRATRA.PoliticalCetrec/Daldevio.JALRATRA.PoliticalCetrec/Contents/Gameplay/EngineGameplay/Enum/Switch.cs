@@ -1,0 +1,8 @@
+namespace Game
+{
+	public enum Switch
+	{
+		Off = 0,
+		On = 1
+	}
+}

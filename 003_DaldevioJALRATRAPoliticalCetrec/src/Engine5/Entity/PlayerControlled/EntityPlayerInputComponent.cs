@@ -1,0 +1,181 @@
+namespace Game {
+	public sealed class MoveController {
+		private IEntity owner;
+		private IRenderer body;
+		private ThrustController thrust;
+		private AgentStateHandler moved;
+		private IBattleRecord pathFinder;
+		private IBattleRecord previousPathFinder;
+		private ZeroBasedRange speedRange;
+		private BoundedRange boundedRange;
+		private ModedRange modedRange;
+		private UnboundedRange unboundedRange;
+		private FloatPair arrivalRange;
+		private bool listening;
+		public FloatRange ForwardAcceleration = new FloatRange(0f, 0.002f);
+		public FloatRange ReverseAcceleration = new FloatRange(-0.002f, 0.002f);
+		public MoveController(IEntity owner, IGameContext context, IRenderer body, ThrustController thrust) {
+			this.owner = owner;
+			this.body = body;
+			this.thrust = thrust;
+		}
+		private static float TurnThreshold = 0.1f;
+		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+		public void AddMoved(AgentStateHandler handler) {
+			moved = (AgentStateHandler) global::System.Delegate.Combine(moved, handler);
+		}
+		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+		public void RemoveMoved(AgentStateHandler handler) {
+			moved = (AgentStateHandler) global::System.Delegate.Remove(moved, handler);
+		}
+		public void Stop() {
+			if (pathFinder != null) {
+				SetPathFinder(null);
+			}
+		}
+		public void SetPathFinder(IBattleRecord finder) {
+			pathFinder = finder;
+			if (pathFinder != null) {
+				pathFinder.Snapshot(out speedRange, out boundedRange, out modedRange, out unboundedRange, out arrivalRange);
+				if (arrivalRange != null) {
+					thrust.Gain = arrivalRange.X;
+				}
+				else {
+					thrust.Gain = 0f;
+				}
+			}
+			IsListening = true;
+		}
+		public void Release() {
+			thrust.ClearFlags();
+			IsListening = false;
+		}
+		private void OnFinished(Phase phase) {
+			thrust.ClearFlags();
+			IsListening = false;
+			if (moved != null) {
+				moved(owner, phase);
+			}
+		}
+		private bool IsListening {
+			get {
+				return listening;
+			}
+			set {
+				if (listening == value) {
+					return;
+				}
+				listening = value;
+				if (value) {
+					owner.AddUpdateListener(new IEntity.UpdateHandler(OnUpdate));
+				}
+				else {
+					owner.RemoveUpdateListener(new IEntity.UpdateHandler(OnUpdate));
+				}
+			}
+		}
+		private void OnUpdate(IEntity entity) {
+			if (pathFinder != null) {
+				thrust.Flags.Stop = false;
+				Body target;
+				pathFinder.Evaluate(IQueryFilter.FromIndex(0u), out target);
+				thrust.Destination = target.Position;
+				global::Microsoft.Xna.Framework.Vector2 targetPosition = new global::Microsoft.Xna.Framework.Vector2(target.Position.X, target.Position.Y);
+				global::Microsoft.Xna.Framework.Vector2 currentPosition = new global::Microsoft.Xna.Framework.Vector2(body.Current.Position.X, body.Current.Position.Y);
+				global::Microsoft.Xna.Framework.Vector2 offset = targetPosition - currentPosition;
+				float distance = offset.Length();
+				global::Microsoft.Xna.Framework.Vector2 direction;
+				float dot, cross;
+				bool turnRight;
+				Body current = body.GetBody();
+				global::Microsoft.Xna.Framework.Vector2 heading = current.Direction();
+				if (arrivalRange != null && distance < arrivalRange.X) {
+					thrust.Flags.Arrive = true;
+					direction = target.Direction();
+					if (speedRange != null) {
+						FloatRange.SpeedZone zone = speedRange.GetZone(distance);
+						switch (zone) {
+							case FloatRange.SpeedZone.Above: {
+								thrust.Flags.Forward = true;
+								thrust.Flags.Reverse = false;
+								break;
+							}
+
+							case FloatRange.SpeedZone.Below: {
+								thrust.Flags.Forward = false;
+								thrust.Flags.Reverse = true;
+								break;
+							}
+
+							case FloatRange.SpeedZone.Within: {
+								thrust.Flags.Forward = false;
+								thrust.Flags.Reverse = false;
+								break;
+							}
+						}
+					}
+					else {
+						thrust.Flags.Forward = true;
+						thrust.Flags.Reverse = false;
+					}
+				}
+				else {
+					thrust.Flags.Arrive = false;
+					direction = offset;
+					direction /= distance;
+					if (speedRange != null) {
+						switch (speedRange.GetZone(distance)) {
+							case FloatRange.SpeedZone.Above: {
+								thrust.Flags.Forward = true;
+								thrust.Flags.Reverse = false;
+								break;
+							}
+
+							case FloatRange.SpeedZone.Below: {
+								thrust.Flags.Forward = false;
+								thrust.Flags.Reverse = true;
+								break;
+							}
+
+							case FloatRange.SpeedZone.Within: {
+								thrust.Flags.Forward = false;
+								thrust.Flags.Reverse = false;
+								break;
+							}
+						}
+					}
+					else {
+						thrust.Flags.Arrive = false;
+						direction = offset / distance;
+						thrust.Flags.Forward = true;
+					}
+				}
+				dot = VectorMath.Dot(heading, direction);
+				cross = VectorMath.Cross(heading, direction);
+				if ((dot <= 0f) || (global::System.Math.Abs(cross) > TurnThreshold)) {
+					turnRight = cross < 0f;
+					thrust.Flags.TurnRight = turnRight;
+					thrust.Flags.TurnLeft = !turnRight;
+				}
+				else {
+					thrust.Flags.TurnRight = false;
+					thrust.Flags.TurnLeft = false;
+				}
+			}
+			else {
+				thrust.Flags.Stop = true;
+			}
+			ApplyThrust();
+		}
+		private void ApplyThrust() {
+			global::Microsoft.Xna.Framework.Vector2 force = default(global::Microsoft.Xna.Framework.Vector2);
+			global::Microsoft.Xna.Framework.Vector2 impulse = default(global::Microsoft.Xna.Framework.Vector2);
+			float torque = 0f;
+			thrust.ComputeThrust(ref force, ref impulse, ref torque);
+			global::Microsoft.Xna.Framework.Vector2 applied = force;
+			body.ApplyForce(applied, default(global::Microsoft.Xna.Framework.Vector2));
+			body.ApplyTorque(torque);
+			body.ApplyImpulse(impulse);
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace Game {
+	public sealed class FrameSet {
+		private INamed[] items;
+		public FrameSet() { }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Game
+{
+    public sealed class ItemListAsset
+    {
+        public ItemDefinition[] Items;
+    }
+}

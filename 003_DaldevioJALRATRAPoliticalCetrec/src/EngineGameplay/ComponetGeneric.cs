@@ -1,0 +1,41 @@
+using System;
+
+using Daldevio.Engine.Resources;
+
+namespace Game
+{
+    public sealed class Projectile : IAttack
+    {
+        private IHost<Binding> pending;
+        private float duration;
+        private FloatRange vertexOutStart;
+        private float timeOut;
+
+        public static event Action<Binding, Binding, Projectile> Hit = delegate { };
+
+        public Projectile(IHost<Binding> pending, float duration, FloatRange vertexOutStart, float timeOut)
+        {
+            this.pending = pending;
+            this.duration = duration;
+            this.vertexOutStart = vertexOutStart;
+            this.timeOut = timeOut;
+        }
+
+        public static void RaiseHit(Binding source, Binding target, Projectile projectile)
+        {
+            Hit(source, target, projectile);
+        }
+
+        public IHost<Binding> Pending
+        {
+            get { return pending; }
+        }
+
+        public void Apply(Binding source, Binding target, ref Locator locator)
+        {
+            RaiseHit(source, target, this);
+            GlobalEvents.ResourceHooks.RaiseRestoring(source, target, this, ref locator);
+            target.Clock.Start(this.vertexOutStart.GetValue((float)SimulationHost.GetRandom().NextDouble()));
+        }
+    }
+}

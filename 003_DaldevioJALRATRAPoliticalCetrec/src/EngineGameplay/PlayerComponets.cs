@@ -1,0 +1,109 @@
+using System.Collections.Generic;
+
+namespace Game
+{
+    public sealed class MoverFactory
+    {
+        public MoverFactory()
+        {
+        }
+
+        public ItemSequence CreateMover(EntityEvents events)
+        {
+            return new ItemSequence(events);
+        }
+
+        public IEnumerable<MoverEntry> Entries
+        {
+            get { return null; }
+        }
+    }
+
+    public sealed class CommandQueue
+    {
+        private bool wasCleared;
+        public bool isDirty;
+        private List<TargetSource> items = new List<TargetSource>();
+
+        public CommandQueue()
+        {
+        }
+
+        internal void TakePending(out List<TargetSource> pending, out bool cleared, out bool dirty)
+        {
+            lock (this.items)
+            {
+                pending = this.items;
+                this.items = new List<TargetSource>();
+                cleared = this.wasCleared;
+                dirty = this.isDirty;
+                this.wasCleared = false;
+            }
+        }
+
+        public void Clear()
+        {
+            lock (this.items)
+            {
+                this.wasCleared = true;
+                this.items.Clear();
+            }
+        }
+
+        public void Enqueue(TargetSource item)
+        {
+            this.items.Add(item);
+        }
+
+        public void PushFront(TargetSource item)
+        {
+            this.items.Insert(0, item);
+            this.isDirty = true;
+        }
+    }
+
+    public sealed class MoverController
+    {
+        private ItemSequence sequence;
+        private OrderHandler frontChanged;
+        private OrderHandler itemAdded;
+        private OrderHandler itemRemoved;
+
+        public MoverController(OrderHandler frontChanged, OrderHandler itemAdded, OrderHandler itemRemoved)
+        {
+            this.frontChanged = frontChanged;
+            this.itemAdded = itemAdded;
+            this.itemRemoved = itemRemoved;
+        }
+
+        public void Attach(ItemSequence sequence)
+        {
+            Assertions.IsNull((object)this.sequence);
+            this.sequence = sequence;
+            this.sequence.AddFrontChanged(this.frontChanged);
+            this.sequence.AddItemAdded(this.itemAdded);
+            this.sequence.AddItemRemoved(this.itemRemoved);
+        }
+
+        public void Detach()
+        {
+            Assertions.IsNotNull((object)this.sequence);
+            this.sequence.RemoveFrontChanged(this.frontChanged);
+            this.sequence.RemoveItemAdded(this.itemAdded);
+            this.sequence.RemoveItemRemoved(this.itemRemoved);
+            this.sequence = null;
+        }
+
+        public void Switch(ItemSequence sequence)
+        {
+            if (this.sequence != null)
+            {
+                Detach();
+            }
+            if (sequence != null)
+            {
+                Attach(sequence);
+            }
+        }
+    }
+}

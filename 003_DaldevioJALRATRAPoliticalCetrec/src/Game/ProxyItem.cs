@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Game;
+
+namespace Game {
+
+  public abstract class ProxyItem : TargetSource {
+    protected ObservedTargetList chain;
+
+    protected ProxyItem(ObservedTargetList targets) {
+      chain = targets;
+    }
+
+    public override void CollectTargets(IVisitor<Binding> visitor) {
+      lock (Owner().SyncRoot()) {
+        chain.CopyTo(visitor);
+      }
+    }
+
+    public override Binding FirstTarget() {
+      lock (Owner().SyncRoot()) {
+        if (chain.Count() > 0) {
+          return chain.First();
+        }
+      }
+      return null;
+    }
+
+    public override Binding NearestTarget() {
+      lock (Owner().SyncRoot()) {
+        if (chain.Count() == 0) {
+          return null;
+        }
+        Binding nearest = chain.First();
+        var minDistance = double.PositiveInfinity;
+        var origin = Owner().Owner().get_Entity().Position();
+        foreach (var candidate in chain) {
+          var position = candidate.get_Entity().Position();
+          var distance = (position - origin).LengthSquared();
+          if (distance >= minDistance) continue;
+          nearest = candidate;
+          minDistance = distance;
+        }
+        return nearest;
+      }
+    }
+
+    protected override void OnActivate() {
+      lock (Owner().SyncRoot()) {
+        if (chain.Count() == 0) {
+          RaiseTriggered();
+          return;
+        }
+        var first = chain.First();
+        if (first.IsActive()) return;
+        chain.Remove(first);
+      }
+    }
+
+    internal override void OnRefreshed() {
+      chain.Clear();
+      base.OnRefreshed();
+    }
+
+    public void Enqueue(ObservedTargetList targets) {
+      chain.Add(targets);
+    }
+  }
+}

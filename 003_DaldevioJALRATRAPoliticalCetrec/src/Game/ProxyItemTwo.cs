@@ -1,0 +1,9 @@
+using Game;
+
+namespace Game {
+
+  public sealed class ProxyItemTwo : ProxyItem {
+    public ProxyItemTwo(ObservedTargetList targets) : base(targets) {
+    }
+  }
+}

@@ -1,0 +1,221 @@
+using System;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+namespace Game
+{
+    public class TargetTracker : TargetSelectorBase
+    {
+        private Binding target;
+
+        public readonly ObservedTargetList targets;
+
+        public TargetTracker(Binding binding)
+        {
+            target = binding;
+            targets = new ObservedTargetList(binding);
+            SetFilter(new DefaultFilter());
+        }
+
+        protected Binding Target()
+        {
+            return target;
+        }
+
+        public float Intensity()
+        {
+            return GetState().Intensity;
+        }
+
+        public void Intensity(float value)
+        {
+            if (GetState().Intensity == value)
+            {
+                return;
+            }
+            GetState().Intensity = value;
+            if (value == 0)
+            {
+                Detach();
+            }
+            else
+            {
+                if (GetParent() == null)
+                {
+                    Attach(target.get_Entity());
+                }
+            }
+        }
+
+        protected Binding FindTarget(Entity entity)
+        {
+            AgentCollider collider = entity as AgentCollider;
+            if (collider == null)
+            {
+                return null;
+            }
+            if (collider.GetContacts() == null)
+            {
+                return null;
+            }
+            Binding contact = collider.GetContacts();
+            if (contact.Equals(Target()))
+            {
+                return null;
+            }
+            if (!contact.IsActive())
+            {
+                return null;
+            }
+            if (targets.Contains(contact))
+            {
+                return null;
+            }
+            return contact;
+        }
+
+        protected bool CanTrack(Entity entity)
+        {
+            Binding candidate = FindTarget(entity);
+            if (candidate == null)
+            {
+                return false;
+            }
+            return base.IsValidTarget(entity);
+        }
+
+        protected Binding FindFriendly(Entity entity)
+        {
+            Binding candidate = FindTarget(entity);
+            if (candidate == null)
+            {
+                return null;
+            }
+            Role role = candidate.get_Sequence();
+            if (role != null)
+            {
+                if (!Target().get_Sequence().GetPrivileges().Intersects(role.GetPrivileges()))
+                {
+                    return null;
+                }
+            }
+            return candidate;
+        }
+
+        protected bool CanTrackFriendly(Entity entity)
+        {
+            Binding candidate = FindFriendly(entity);
+            if (candidate == null)
+            {
+                return false;
+            }
+            return base.IsValidTarget(entity);
+        }
+
+        public override Action<Entity> TryAttach(Entity entity, Action<Entity> callback)
+        {
+            AgentCollider collider = entity as AgentCollider;
+            if (collider != null)
+            {
+                Binding contact = collider.GetContacts();
+                if (contact.IsActive())
+                {
+                    if (!targets.Contains(contact))
+                    {
+                        targets.Add(contact);
+                    }
+                }
+            }
+            return null;
+        }
+
+        public override bool IsValidTarget(Entity entity)
+        {
+            return CanTrack(entity);
+        }
+    }
+
+    public sealed class FriendlyTargetTracker : TargetTracker
+    {
+        public FriendlyTargetTracker(Binding binding) : base(binding)
+        {
+        }
+
+        public override bool IsValidTarget(Entity entity)
+        {
+            return CanTrackFriendly(entity);
+        }
+
+    }
+
+    sealed class TimerState
+    {
+        bool running;  //Bool Running
+        TimeSpan remaining;  //TimeSpan Remaining
+        string title;
+        string name;
+        bool visible;
+
+        public TimerState()
+        {
+        }
+
+        bool Running
+        {
+            get
+            {
+                return running;
+            }
+            set
+            {
+                running = value;
+            }
+        }
+
+        TimeSpan Remaining
+        {
+            get
+            {
+                return remaining;
+            }
+            set
+            {
+                remaining = value;
+            }
+        }
+        string Title
+        {
+            get
+            {
+                return title;
+            }
+            set
+            {
+                title = value;
+            }
+        }
+        string Name
+        {
+            get
+            {
+                return name;
+            }
+            set
+            {
+                name = value;
+            }
+        }
+        bool Visible
+        {
+            get
+            {
+                return visible;
+            }
+            set
+            {
+                visible = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+namespace Game
+{
+    public abstract class ListTargetSource : TargetSource
+    {
+        protected ObservedTargetList targetList;
+
+        protected ListTargetSource(ObservedTargetList list)
+        {
+            targetList = list;
+        }
+
+        public virtual void CollectTargets(IVisitor<Binding> visitor)
+        {
+            lock (targetList)
+            {
+                targetList.CopyTo(visitor);
+            }
+        }
+
+        public override Binding FirstTarget()
+        {
+            lock (targetList)
+            {
+                if (targetList.Count() > 0)
+                {
+                    return targetList.First();
+                }
+            }
+            return null;
+        }
+
+        public override Binding NearestTarget()
+        {
+            Binding nearest = null;
+            double nearestDistance;
+            lock (targetList)
+            {
+                if (targetList.Count() == 0)
+                {
+                    return null;
+                }
+                nearest = targetList.First();
+                nearestDistance = double.PositiveInfinity;
+                Binding self = Owner().Owner();
+                Entity selfEntity = (Entity)self.get_AsAttachable();
+                Vector2 selfPosition = selfEntity.GetPosition();
+                foreach (Binding candidate in targetList)
+                {
+                    Entity candidateEntity = (Entity)candidate.get_AsAttachable();
+                    Vector2 candidatePosition = candidateEntity.GetPosition();
+                    float distance = (candidatePosition - selfPosition).LengthSquared();
+                    if (nearest.get_Sequence() != null)
+                    {
+                        if (candidate.get_Sequence() == null || distance > nearestDistance)
+                        {
+                            continue;
+                        }
+                    }
+                    else if (candidate.get_Sequence() == null && distance > nearestDistance)
+                    {
+                        continue;
+                    }
+                    nearest = candidate;
+                    nearestDistance = distance;
+                }
+            }
+            return nearest;
+        }
+
+        protected override void OnActivate()
+        {
+            lock (targetList)
+            {
+                if (targetList.Count() == 0)
+                {
+                    RaiseTriggered();
+                    return;
+                }
+                Binding first = targetList.First();
+                if (!first.IsActive())
+                {
+                    targetList.Remove(first);
+                }
+            }
+        }
+
+        internal override void OnRefreshed()
+        {
+            base.OnRefreshed();
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Game
+{
+    internal sealed class Launcher
+    {
+    }
+}

@@ -1,0 +1,22 @@
+namespace Game
+{
+    public sealed class CargoSpace
+    {
+        [Tunable]
+        public readonly double width;
+        [Tunable]
+        public readonly double depth;
+        public readonly ConstraintSet<Occupancy> constraints = default(ConstraintSet<Occupancy>);
+
+        public CargoSpace(double width, double depth)
+        {
+            this.width = width;
+            this.depth = depth;
+        }
+
+        public Cargo CreateCargo()
+        {
+            return new Cargo(this);
+        }
+    }
+}

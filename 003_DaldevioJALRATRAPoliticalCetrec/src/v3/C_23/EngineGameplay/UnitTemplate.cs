@@ -1,0 +1,40 @@
+namespace Game
+{
+    public sealed class Occupancy
+    {
+        public readonly Footprint footprint;
+        private Cargo carrier;
+
+        public Occupancy(Footprint footprint)
+        {
+            this.footprint = footprint;
+        }
+
+        private Cargo Carrier
+        {
+            get
+            {
+                return this.carrier;
+            }
+            set
+            {
+                this.carrier = value;
+            }
+        }
+    }
+
+    public sealed class Footprint
+    {
+        [Tunable]
+        public readonly double width;
+        [Tunable]
+        public readonly double depth;
+        public readonly IObjectPool<Occupancy> occupant = default(IObjectPool<Occupancy>);
+
+        public Footprint(double width, double depth)
+        {
+            this.width = width;
+            this.depth = depth;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace App.Beams
+{
+    public delegate void ChangedEventHandler(object sender, KeyLocationEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace App.Beams
+{
+    public delegate void ControllerCallback(OrbitCamera controller);
+}

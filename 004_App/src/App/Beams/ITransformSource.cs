@@ -1,0 +1,8 @@
+namespace App.Beams
+{
+    public interface ITransformSource
+    {
+        
+        UiDispatchedSet Transform { get; }
+    }
+}

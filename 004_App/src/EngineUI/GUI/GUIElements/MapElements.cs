@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+
+namespace App.Beams
+{
+    public sealed class SceneProxy : ISceneGraph
+    {
+        private CommandMap er;
+        private readonly ItemCallback itemCallback;
+        private Matrix lastTransformMatrix = Matrix.Identity;
+        private bool needReDraw = true;
+        private readonly List<KeyCombo2> mObjs = new List<KeyCombo2>();
+        public SceneProxy(CommandMap er)
+        {
+            this.er = er;
+            this.er.Changed2(new CanvasCallback(onPasrentLocationChanged));
+            itemCallback = new ItemCallback(onItemChanged);
+        }
+        private void onPasrentLocationChanged(CommandMap er)
+        {
+            var parentLoc = er.Host.GetFinalTransform().GetMatrix();
+            needReDraw = MatrixHelper.NearlyEqual(ref parentLoc, ref lastTransformMatrix, 1e-3f, 1e-2f);
+            if (!needReDraw)
+            {
+                lastTransformMatrix = parentLoc;
+            }
+        }
+
+
+        public override bool IsVisible
+        {
+            get { return needReDraw; }
+        }
+        public void SetVisible(bool e)
+        {
+            needReDraw = e;
+        }
+        public override bool Intersects(ref BoundingSphere bs)
+        {
+            return er.Intersects(ref bs);
+        }
+
+        public override void AddEntry(Leaf entry, float weight)
+        {
+            er.AddEntry(entry, weight);
+        }
+
+        public override bool Contains(KeyCombo2 item)
+        {
+            return er.Contains(item);
+        }
+
+        public override void RemoveEntry(Leaf entry)
+        {
+            er.RemoveEntry(entry);
+        }
+
+        public override void AddKey(KeyCombo2 item)
+        {
+            er.AddKey(item);
+            item.Subscribe(itemCallback);
+            base.OnKeyAdded(item);
+        }
+
+        public override void RemoveKey(KeyCombo2 item)
+        {
+            er.RemoveKey(item);
+            item.Unsubscribe(itemCallback);
+            base.OnKeyRemoved(item);
+        }
+
+        public override IEnumerable<ushort> Indices
+        {
+            get { return er.Keys; }
+        }
+
+        void onItemChanged(KeyCombo2 item)
+        {
+            lock (mObjs)
+            {
+                mObjs.Add(item);
+            }
+        }
+
+        public void Flush()
+        {
+            KeyCombo2[] items;
+            lock (mObjs)
+            {
+                if (mObjs.Count == 0)
+                    return;
+                items = mObjs.ToArray();
+                mObjs.Clear();
+            }
+            for (int i = 0; i < items.Length; i++)
+            {
+                items[i].Apply(this);
+            }
+        }
+
+        public IdGenerator Effect
+        {
+            get { return effect; }
+            set { effect = value; }
+        }
+
+        public IdGenerator FallbackEffect
+        {
+            get { return fallbackEffect; }
+            set { fallbackEffect = value; }
+        }
+    }
+}

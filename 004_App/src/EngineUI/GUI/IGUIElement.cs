@@ -1,0 +1,230 @@
+using System.Runtime.CompilerServices;
+
+namespace App.Beams
+{
+    public abstract class SceneNode
+    {
+        private TransformUpdateHandler mc_stateChanged;
+
+        #region Node Variables
+        protected OwnerNode owner;
+        protected bool isActive;
+        protected Bucket<IVisualItem> children;
+        protected int subscriberCount;
+        protected NodeState state;
+        private readonly VisualChangedHandler mc_visualChangedHandler;
+        protected readonly OwnerChangedHandler onOwnerChanged;
+        #endregion
+
+        protected abstract ITransformSource Parent { get; }
+
+        protected abstract void OnActivated();
+
+        protected abstract void OnOwnerChanged();
+
+        protected abstract void OnCountChanged();
+
+        protected abstract void OnChildrenChanged();
+
+        public SceneNode()
+        {
+            mc_visualChangedHandler = new VisualChangedHandler(AttachChild);
+            onOwnerChanged = new OwnerChangedHandler(HandleOwnerChanged);
+        }
+
+        #region StateChanged Properties
+
+        public event TransformUpdateHandler StateChanged
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                mc_stateChanged += value;
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                mc_stateChanged -= value;
+            }
+        }
+
+        protected void RaiseStateChanged(ref NodeState c)
+        {
+            if (mc_stateChanged == null)
+            {
+                return;
+            }
+            else
+            {
+                mc_stateChanged(ref c);
+            }
+        }
+
+        protected bool HasStateChangedListeners
+        {
+            get
+            {
+                return mc_stateChanged != null;
+            }
+        }
+
+        public NodeState State
+        {
+            get
+            {
+                return state;
+            }
+        }
+
+        #endregion
+
+        #region Activation
+
+        protected void Activate()
+        {
+            if (isActive)
+            {
+                return;
+            }
+            isActive = true;
+            if (Parent != null)
+            {
+                UiDispatchedSet lSet = Parent.Transform();
+                if (lSet != null && children != null)
+                {
+                    foreach (IVisualItem lChild in children)
+                    {
+                        if (lChild.CurrentVisual() != null)
+                        {
+                            lSet.Track(lChild.CurrentVisual());
+                        }
+                    }
+                }
+            }
+        }
+
+        protected void Deactivate()
+        {
+            if (!isActive)
+            {
+                return;
+            }
+            isActive = false;
+            if (Parent != null && children != null)
+            {
+                UiDispatchedSet lSet = Parent.Transform();
+                if (lSet != null)
+                {
+                    foreach (IVisualItem lChild in children)
+                    {
+                        if (lChild.CurrentVisual() != null)
+                        {
+                            lSet.Untrack(lChild.CurrentVisual());
+                        }
+                    }
+                }
+            }
+        }
+
+        #endregion
+
+        #region Child Adding/Removing
+
+        public void AddChild(IVisualItem value)
+        {
+            if (children == null)
+            {
+                children = new Bucket<IVisualItem>();
+            }
+            else
+            {
+                NodeRegistry.AssertFalse(children.Contains(value));
+            }
+            children.Add(value);
+            if (subscriberCount == 0)
+            {
+                OnActivated();
+            }
+            value.AddVisualChangedHandler(mc_visualChangedHandler);
+            value.AddChangeListener(this);
+            AttachChild(value, value.CurrentVisual(), null, false);
+        }
+
+        public void RemoveChild(IVisualItem value)
+        {
+            NodeRegistry.AssertTrue(children.Contains(value));
+            children.Remove(value);
+            DetachChild(value);
+            OnChildrenChanged();
+        }
+
+        public void ClearChildren()
+        {
+            if (children != null)
+            {
+                if (children.Count() > 0)
+                {
+                    foreach (IVisualItem lChild in children)
+                    {
+                        DetachChild(lChild);
+                    }
+                }
+                NodeRegistry.AssertNull(children);
+                OnChildrenChanged();
+            }
+        }
+
+        protected void AttachChild(IVisualItem c, InputState newVisual, InputState oldVisual, bool removed)
+        {
+            UiDispatchedSet lSet = Parent == null ? null : Parent.Transform();
+            if (oldVisual != null && lSet != null)
+            {
+                lSet.Untrack(oldVisual);
+            }
+            if (removed)
+            {
+                RemoveChild(c);
+                return;
+            }
+            if (newVisual != null)
+            {
+                NodeRegistry.AssertFalse(removed);
+                subscriberCount++;
+                OnCountChanged();
+                if (lSet != null)
+                {
+                    lSet.Track(newVisual);
+                }
+            }
+        }
+
+        private void DetachChild(IVisualItem c)
+        {
+            c.RemoveVisualChangedHandler(mc_visualChangedHandler);
+            c.RemoveChangeListener(this);
+            if (Parent != null)
+            {
+                InputState lVisual = c.CurrentVisual();
+                if (lVisual != null)
+                {
+                    Parent.Transform().Untrack(lVisual);
+                }
+            }
+            subscriberCount -= 1;
+            if (subscriberCount == 0)
+            {
+                children = null;
+            }
+        }
+
+        #endregion
+
+        protected void HandleOwnerChanged(OwnerNode c)
+        {
+            if (Parent != null)
+            {
+                OnOwnerChanged();
+            }
+        }
+    }
+}

@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+
+namespace App.Beams
+{
+   
+    public sealed class DeferredRelay<T> : IDisposable
+    {
+        protected Action<T> handler;
+        private ActionDispatcher dispatcher;
+        private Bucket<T> _list = new Bucket<T>();
+        public DeferredRelay(ActionDispatcher dispatcher, Action<T> handler)
+        {
+            NodeRegistry.ThrowIfNull(dispatcher);
+            NodeRegistry.ThrowIfNull(handler);
+            this.handler = handler;
+            this.dispatcher = dispatcher;
+        }
+        public void Dispose()
+        {
+            NodeRegistry.ThrowIfNull(_list);
+            lock (_list)
+            {
+                NodeRegistry.CheckThrow(_list.Count == 0);
+                _list = null;
+            }
+            dispatcher.Enqueue(Flush);
+            dispatcher = null;
+            handler = null;
+        }
+
+        public void Relay(T e)
+        {
+            lock (_list)
+            {
+                _list.Add(e);
+                if (_list.Count == 1)
+                    dispatcher.Post(Flush);
+            }
+        }
+
+        internal void Flush()
+        {
+            lock (_list)
+            {
+                NodeRegistry.CheckThrow(_list.Count > 0);
+                var vLen = _list.ToArray();
+                _list.Clear();
+                dispatcher.Enqueue(Flush);
+                for (int i = 0; i < vLen.Length; i++)
+                    handler(vLen[i]);
+            }
+        }
+    }
+
+    public sealed class ActionDispatcher : IDisposable
+    {
+        private bool disposed;
+        private ActionQueue queue;
+        private DeferredRelay<Action> relay;
+        private Bucket<Action> pending = new Bucket<Action>();
+        public ActionDispatcher()
+        {
+            queue = new ActionQueue(this);
+            relay = new DeferredRelay<Action>(this, InvokeAction);
+        }
+
+        public void Post(Action action)
+        {
+            lock (pending)
+            {
+                pending.Add(action);
+                if (pending.Count == 1)
+                    RunPending();
+            }
+        }
+
+        public void Enqueue(Action action)
+        {
+            lock (pending)
+            {
+                pending.Remove(action);
+            }
+        }
+
+        private void RunPending()
+        {
+            Action[] actions;
+            lock (pending)
+            {
+                actions = pending.ToArray();
+                pending.Clear();
+            }
+            if (actions == null || actions.Length == 0)
+                return;
+            for (int i = 0; i < actions.Length; i++)
+                actions[i]();
+        }
+
+        public ActionQueue Queue
+        {
+            get { return queue; }
+        }
+
+        public DeferredRelay<Action> Relay
+        {
+            get { return relay; }
+        }
+
+        private void InvokeAction(Action action)
+        {
+            action();
+        }
+
+        public void Dispose()
+        {
+            if (disposed)
+                return;
+            relay.Dispose();
+            relay = null;
+            queue.Dispose();
+            queue = null;
+            disposed = true;
+        }
+    }
+
+    public sealed class ActionQueue : IDisposable
+    {
+        private ActionDispatcher dispatcher;
+        private List<Action> actions = new List<Action>();
+        public ActionQueue(ActionDispatcher dispatcher)
+        {
+            NodeRegistry.ThrowIfNull(dispatcher);
+            this.dispatcher = dispatcher;
+        }
+
+        public void Dispose()
+        {
+            NodeRegistry.ThrowIfNull(actions);
+            lock (actions)
+            {
+                NodeRegistry.CheckThrow(actions.Count == 0);
+                actions = null;
+            }
+            dispatcher.Enqueue(Flush);
+            dispatcher = null;
+        }
+
+        public void Enqueue(Action action)
+        {
+            lock (actions)
+            {
+                actions.Add(action);
+                if (actions.Count == 1)
+                    dispatcher.Post(Flush);
+            }
+        }
+
+        private void Flush()
+        {
+            lock (actions)
+            {
+                NodeRegistry.CheckThrow(actions.Count > 0);
+                actions.ForEach(a => a());
+                actions.Clear();
+                dispatcher.Enqueue(Flush);
+            }
+        }
+    }
+}

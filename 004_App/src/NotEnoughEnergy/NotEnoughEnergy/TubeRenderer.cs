@@ -1,0 +1,367 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace App.Beams {
+  public sealed partial class TubeRenderer {
+    public const int MaxRingCount = 32;
+    private const int ck_Resolution = 12;
+    private const int cs_MaxTubes = 1000;
+    private const int cs_MaxTubeUnits = 31999;
+    private const int cs_ResolutionRingVertexDataCount = 13;
+    private const int cs_ResolutionRingIndicesCount = 24;
+    private const int cs_RingVertices = cs_MaxTubeUnits * cs_ResolutionRingVertexDataCount;
+    private const int cs_RingIndices = cs_MaxTubeUnits * cs_ResolutionRingIndicesCount;
+    private const int cs_IndexDataCount = cs_MaxTubeUnits * c_VertexDeclarationSize;
+    private const int c_VertexDeclarationSize = 72;
+    
+    BasicEffect m_sceneEffect;
+    EffectParameter m_viewParam, m_projectionParam, m_viewportParam, m_currentTimeParam;
+    DynamicIndexBuffer[] m_indexBuffer;
+    DynamicVertexBuffer[] m_vertexBuffer;
+    VertexPositionNormalTexture[] m_verticesData;
+    BitArray[] m_verticesNeedUpdateData;
+    Texture2D m_texture;
+    int m_RingDivisions;
+    VertexDeclaration m_vertexDeclaration;
+    Camera m_camera;
+    GraphicsDevice m_gDevice;
+    int m_currentIndexBufferId = 0;
+
+    List<int>[] m_verticesToUpdate;
+    Vector3[] m_YZ, m_NYZ, m_NY, m_NZ;
+    float[] m_sinu;
+    int[] m_indices;
+    object m_lock = new object();
+    IdPool<RingIndex> m_tubes = new IdPool<RingIndex>((ushort)cs_MaxTubeUnits);
+
+    private struct RingSlot {
+      public ushort TubeIndex;
+      public ushort TubeVertexIndex;
+      public int RingIndex;
+      public override string ToString() {
+        return "TubeIndex:" + TubeIndex + " TubeVertexIndex:" 
+        + TubeVertexIndex + " RingIndex:" + RingIndex;
+      } 
+    }
+
+    List<RingSlot> m_tubeUnitData = new List<RingSlot>();
+    public float tubeRadius = 1.0f;
+
+    public TubeRenderer(Camera camera, GraphicsDevice gDevice, Texture2D tex, int RingDivision, float radius) {
+      m_camera = camera;
+      m_gDevice = gDevice;
+      m_RingDivisions = RingDivision;
+      m_texture = tex;
+      tubeRadius = radius;
+      ArgumentGuard.Assert(cs_RingIndices <= gDevice.GraphicsDeviceCapabilities.MaxPrimitiveCount);
+
+      int verticesSize = cs_RingVertices;
+      m_verticesData = new VertexPositionNormalTexture[verticesSize];
+      InitEffect();
+
+      m_vertexDeclaration = new VertexDeclaration(gDevice, VertexPositionNormalTexture.VertexElements);
+      int bufferVerticesSize = verticesSize * VertexPositionNormalTexture.SizeInBytes;
+      m_vertexBuffer = new DynamicVertexBuffer[2];
+      m_vertexBuffer[0] = new DynamicVertexBuffer(gDevice,
+        bufferVerticesSize, BufferUsage.WriteOnly);
+      m_vertexBuffer[1] = new DynamicVertexBuffer(gDevice,
+        bufferVerticesSize, BufferUsage.WriteOnly);
+      m_verticesNeedUpdateData = new BitArray[2];
+      m_verticesNeedUpdateData[0] = new BitArray(verticesSize);
+      m_verticesNeedUpdateData[1] = new BitArray(verticesSize);
+      m_verticesToUpdate = new List<int>[2];
+      m_verticesToUpdate[0] = new List<int>();
+      m_verticesToUpdate[1] = new List<int>();
+
+      m_indexBuffer = new DynamicIndexBuffer[2];
+      m_indexBuffer[0] = new DynamicIndexBuffer(gDevice, cs_IndexDataCount * sizeof(int), BufferUsage.WriteOnly, IndexElementSize.ThirtyTwoBits);
+      m_indexBuffer[1] = new DynamicIndexBuffer(gDevice, cs_IndexDataCount * sizeof(int), BufferUsage.WriteOnly, IndexElementSize.ThirtyTwoBits);
+      m_indices = new int[(6 * ck_Resolution) * cs_MaxTubeUnits];
+
+      m_sinu = new float[ck_Resolution + 1];
+      float newCoordUnit = (float)1.0 / (m_RingDivisions * (float)cs_ResolutionRingVertexDataCount);
+      for (int s = 0; s < ck_Resolution + 1; s++) {
+        m_sinu[s] = newCoordUnit * s;
+      }
+
+      m_YZ = new Vector3[ck_Resolution + 1];
+      m_NYZ = new Vector3[ck_Resolution + 1];
+      m_NY = new Vector3[ck_Resolution + 1];
+      m_NZ = new Vector3[ck_Resolution + 1];
+
+
+      float phimax = MathHelper.TwoPi / ck_Resolution;
+      for (int i = 0; i < ck_Resolution + 1; i++) {
+        float phi = i * phimax;
+        float s = (float)(Math.Sin(phi));
+        float c = (float)(Math.Cos(phi));
+        m_YZ[i] = new Vector3(s, c, 0);
+        m_NY[i] = new Vector3(s, c, 0);
+      }
+    }
+
+    static int vertexSize = VertexPositionNormalTexture.SizeInBytes;
+
+    int TubeCount { get { return ((IIdPool)m_tubes).GetCount(); } }
+
+    void InitEffect() {
+      EffectPool pool = new EffectPool();
+      m_sceneEffect = new BasicEffect(m_gDevice, pool);
+      EffectParameterCollection effectParams = m_sceneEffect.Parameters;
+      m_viewParam = effectParams["View"];
+      m_projectionParam = effectParams["Projection"];
+      m_viewportParam = effectParams["ViewportHeight"];
+      m_currentTimeParam = effectParams["CurrentTime"];
+      m_sceneEffect.Texture = m_texture;
+      m_sceneEffect.TextureEnabled = true;
+      m_sceneEffect.VertexColorEnabled = false;
+      m_sceneEffect.EnableDefaultLighting();
+      m_sceneEffect.SpecularColor = new Vector3(0, 0, 0);
+      m_sceneEffect.FogEnabled = false;
+      m_sceneEffect.DirectionalLight0.Enabled = true;
+      m_sceneEffect.DirectionalLight0.SpecularColor = Vector3.Zero;
+      m_sceneEffect.DirectionalLight1.Enabled = true;
+      m_sceneEffect.DirectionalLight1.SpecularColor = Vector3.Zero;
+      m_sceneEffect.DirectionalLight2.Enabled = true;
+      m_sceneEffect.DirectionalLight2.SpecularColor = Vector3.Zero;
+      m_sceneEffect.PreferPerPixelLighting = true;
+    }
+
+    public void Draw(ref Matrix world) {
+      BasicDirectionalLight defaultLight = m_sceneEffect.DirectionalLight0;
+      defaultLight.Direction = new Vector3(1, 1, -1);
+      int tubeUnitsDataCount = m_tubeUnitData.Count;
+      if (tubeUnitsDataCount < 2) return;
+
+      m_viewParam.SetValue(m_camera.LogicCameraView);
+      m_projectionParam.SetValue(m_camera.LogicCameraProj);
+      m_sceneEffect.Projection = m_camera.LogicCameraProj;
+      m_sceneEffect.View = m_camera.LogicCameraView;
+      m_sceneEffect.World = world;
+
+      SetBasicRasterState(m_gDevice.RenderState);
+      m_gDevice.VertexDeclaration = m_vertexDeclaration;
+
+      FillVertexBufferSubData();
+
+      m_gDevice.Vertices[0].SetSource(m_vertexBuffer[m_currentIndexBufferId], 0, VertexPositionNormalTexture.SizeInBytes);
+      m_gDevice.Indices = m_indexBuffer[m_currentIndexBufferId];
+      m_gDevice.VertexDeclaration = m_vertexDeclaration;
+
+      m_sceneEffect.Begin();
+      foreach (EffectPass p in m_sceneEffect.CurrentTechnique.Passes) {
+        p.Begin();
+        m_gDevice.DrawIndexedPrimitives(
+          PrimitiveType.TriangleList,
+          0, 0,
+          cs_ResolutionRingVertexDataCount * (tubeUnitsDataCount + 1),
+          0/*start indice*/,
+          tubeUnitsDataCount * cs_ResolutionRingIndicesCount
+        );
+        p.End();
+      }
+      m_sceneEffect.End();
+    }
+
+    void SetBasicRasterState(RenderState state) {
+      state.AlphaBlendEnable = false;
+      state.SourceBlend = Blend.SourceAlpha;
+      state.DestinationBlend = Blend.InverseSourceAlpha;
+      state.AlphaTestEnable = false;
+      state.AlphaFunction = CompareFunction.Always;
+      state.ReferenceAlpha = 0;
+      state.DepthBufferEnable = true;
+      state.DepthBufferWriteEnable = true;
+    }
+
+    private void FillVertexBufferSubData() {
+      int bufferId;
+      DynamicIndexBuffer indexBuffer;
+      DynamicVertexBuffer vertexBuffer;
+      List<int> verticesToUpdate;
+      BitArray verticesDone;
+      if (m_currentIndexBufferId == 1) {
+        indexBuffer = m_indexBuffer[0];
+        vertexBuffer = m_vertexBuffer[0];
+        verticesToUpdate = m_verticesToUpdate[0];
+        verticesDone = m_verticesNeedUpdateData[0];
+        m_currentIndexBufferId = 0;
+      }
+      else {
+        indexBuffer = m_indexBuffer[1];
+        vertexBuffer = m_vertexBuffer[1];
+        verticesToUpdate = m_verticesToUpdate[1];
+        verticesDone = m_verticesNeedUpdateData[1];
+        m_currentIndexBufferId = 1;
+      }
+      int tubeUnitsN = m_tubeUnitData.Count;
+      for (int i = 0; i < verticesToUpdate.Count; i++) {
+        int ringId = verticesToUpdate[i];
+        if (!verticesDone.Get(ringId)) continue;
+        verticesDone.Set(ringId, false);
+        // upload following dirty rings together with this one in a single SetData call
+        bufferId = ringId + 1;
+        while (bufferId < tubeUnitsN) {
+          if (!verticesDone.Get(bufferId)) break;
+          verticesDone.Set(bufferId, false);
+          ++bufferId;
+        }
+        vertexBuffer.SetData(cs_ResolutionRingVertexDataCount * ringId * vertexSize /*vertexOffset*/,
+          m_verticesData, cs_ResolutionRingVertexDataCount * ringId /*offsetInVertices*/, cs_ResolutionRingVertexDataCount * (bufferId - ringId + 1) /*vertexCount*/,
+          vertexSize, SetDataOptions.NoOverwrite);
+        indexBuffer.SetData(c_VertexDeclarationSize * ringId * sizeof(int), m_indices, c_VertexDeclarationSize * ringId, c_VertexDeclarationSize * (bufferId - ringId + 1), SetDataOptions.NoOverwrite);
+      }
+      verticesToUpdate.Clear();
+    }
+
+    void CreateNewTubeRing(int ringIndex, int bufferIndex) {
+      int startVertexDataMark = ringIndex * cs_ResolutionRingVertexDataCount;
+      int otherVertexDataMark = bufferIndex * cs_ResolutionRingVertexDataCount;
+      // update indice array
+      int startIndiceDataMark = ringIndex * c_VertexDeclarationSize;
+      int vertex = 0;
+      int vertex2 = 0;
+      int i = 0;
+
+      for (int s = 0; s < ck_Resolution; s++) {
+        vertex = startVertexDataMark + s;
+        vertex2 = otherVertexDataMark + s;
+        i = 6 * s + startIndiceDataMark;
+
+        m_indices[i] = vertex;
+        m_indices[i + 1] = vertex2;
+        m_indices[i + 2] = vertex + 1;
+        m_indices[i + 3] = vertex + 1;
+        m_indices[i + 4] = vertex2;
+        m_indices[i + 5] = vertex2 + 1;
+      }
+    }
+
+    public void ReleaseTube(ushort id) {
+
+      lock (m_lock) {
+       RingIndex block = m_tubes.ArrayPtr(id);
+       ReleaseTube(block);
+      }
+    }
+
+    public void RemoveTube(ushort id) {
+      lock (m_lock) {
+        RingIndex block = m_tubes.ArrayPtr(id);
+        int[] IndiceSink = block.RingCounts;
+        List<int> iV1UpdateVector = m_verticesToUpdate[0];
+        List<int> iV2UpdateVector = m_verticesToUpdate[1];
+        BitArray iV1WorkArray = m_verticesNeedUpdateData[0];
+        BitArray iV2WorkArray = m_verticesNeedUpdateData[1];
+        int sinksCount = IndiceSink.Length;
+        RingSlot lastTubeHandle;
+        int lastTubeId;
+        for (int i = 0; i < sinksCount; i++)
+        {
+          int tubeId = IndiceSink[i];
+          ArgumentGuard.Assert(tubeId < cs_MaxTubeUnits);
+          lastTubeId = m_tubeUnitData.Count - 1;
+          if (tubeId != lastTubeId)
+          {
+            lastTubeHandle = m_tubeUnitData[lastTubeId];
+            RingIndex lastBlock = m_tubes.ArrayPtr(lastTubeHandle.TubeIndex);
+            lastBlock.RingCounts[lastTubeHandle.TubeVertexIndex - 1] = tubeId;
+            if (lastTubeHandle.TubeIndex != id)
+            {
+              #region set renderrings, new ring in vertex buffer for update
+              iV1WorkArray.Set(tubeId, true);
+              iV2WorkArray.Set(tubeId, true);
+              iV1UpdateVector.Add(tubeId);
+              iV2UpdateVector.Add(tubeId);
+
+              int vdMarkStart = tubeId * cs_ResolutionRingVertexDataCount;
+              int vdMarkStop = vdMarkStart + cs_ResolutionRingVertexDataCount;
+              int lastRingMarkStart = lastTubeHandle.RingIndex * cs_ResolutionRingVertexDataCount;
+              for (int vdMark = vdMarkStart; vdMark < vdMarkStop; vdMark++)
+              {
+                m_verticesData[vdMark] = m_verticesData[lastRingMarkStart++];
+              }
+
+              // create index array
+              if (lastTubeHandle.TubeVertexIndex >= lastBlock.RingCounts.Length - 1)
+              {
+                int iStart = tubeId * c_VertexDeclarationSize;
+                int iStop = iStart + c_VertexDeclarationSize;
+                while (iStart < iStop)
+                {
+                  m_indices[iStart] = 0;
+                  iStart++;
+                }
+              }
+              else
+              {
+                int tubeId2 = lastBlock.RingCounts[(int)lastTubeHandle.TubeVertexIndex];
+                CreateNewTubeRing(tubeId, tubeId2);
+              }
+              if (lastTubeHandle.TubeVertexIndex > 1)
+              {
+                int previousRingIdx = lastBlock.RingCounts[(int)lastTubeHandle.TubeVertexIndex - 2];
+                ArgumentGuard.Assert(previousRingIdx < cs_MaxTubeUnits);
+                iV1UpdateVector.Add(previousRingIdx);
+                iV1WorkArray.Set(previousRingIdx, true);
+                iV2UpdateVector.Add(previousRingIdx);
+                iV2WorkArray.Set(previousRingIdx, true);
+                CreateNewTubeRing(previousRingIdx, tubeId);
+              }
+              #endregion
+            }
+
+            lastTubeHandle.RingIndex = tubeId;
+            m_tubeUnitData[tubeId] = lastTubeHandle;
+            m_tubeUnitData.RemoveAt(lastTubeId);
+          }
+          else
+          {
+            m_tubeUnitData.RemoveAt(tubeId);
+          }
+        }
+        m_tubes.Release(id);
+      }
+    }
+
+
+    public ushort AddTube(Vector3[] pts, float width, int type) {
+      ushort tubeArrayIndex;
+      RingSlot giveBack;
+      RingIndex dataBlock;
+      int[] indiceSink;
+      int indiceCount;
+      int editIndex;
+
+      lock (m_lock) {
+        tubeArrayIndex = ((IIdPool)m_tubes).GetFree();
+        ArgumentGuard.Assert(type < m_RingDivisions);
+        float unitFactor = ((float)type) / m_RingDivisions;
+		
+        dataBlock = new RingIndex(pts, width, unitFactor, tubeArrayIndex);
+        indiceSink = dataBlock.RingCounts;
+        indiceCount = indiceSink.Length;
+        giveBack = new RingSlot();
+        giveBack.TubeIndex = tubeArrayIndex;
+        for (int i = 0; i < indiceCount; i++) {
+          giveBack.TubeVertexIndex = (ushort)(i + 1);
+          editIndex = m_tubeUnitData.Count;
+          giveBack.RingIndex = indiceSink[i] = editIndex;
+
+          ArgumentGuard.Assert((m_tubeUnitData.Count < cs_MaxTubeUnits));
+          m_tubeUnitData.Add(giveBack);
+        }
+        ReleaseTube(dataBlock);
+        m_tubes.Items[tubeArrayIndex] = dataBlock;
+      }
+      return tubeArrayIndex;
+    }
+
+    public object GetTube(ushort tubeId) {
+      return m_tubes.ArrayPtr(tubeId);
+    }
+  }
+}
