@@ -22,10 +22,10 @@ namespace Geometry
             this.Mode = mode;
             this.action = action;
             
-            if(this.action.BoneChannels != null)
+            if(this.action.BoneChannelList != null)
             {
-				this.samplers = new BoneChannelSampler[this.action.BoneChannels.Length];
-				for(int i = 0; i < this.action.BoneChannels.Length; i++)
+				this.samplers = new BoneChannelSampler[this.action.BoneChannelList.Length];
+				for(int i = 0; i < this.action.BoneChannelList.Length; i++)
 				{
 					this.samplers[i] = new BoneChannelSampler();
 				}
@@ -41,23 +41,23 @@ namespace Geometry
 
         public float Progress()
         {
-            return (float)this.frame / this.action.GetFrameCount();
+            return (float)this.frame / this.action.Duration;
         }
 
         public void Progress(float value)
         {
             value = ((value < 0f) ? 0f : value);
             value = ((value > 1f) ? 1f : value);
-            this.frame = value * this.action.GetFrameCount();
+            this.frame = value * this.action.Duration;
         }
 
         private void SampleBones(Matrix[] transforms, float time)
         {
             if(this.samplers != null)
             {
-				for(int i = 0; i < this.action.BoneChannels.Length; i++)
+				for(int i = 0; i < this.action.BoneChannelList.Length; i++)
 				{
-					BoneChannelResource boneChannelResource = this.action.BoneChannels[i];
+					BoneChannelResource boneChannelResource = this.action.BoneChannelList[i];
 					this.samplers[i].Sample(boneChannelResource, ref transforms[boneChannelResource.BoneIndex], time);
 				}
 			}
@@ -86,7 +86,7 @@ namespace Geometry
 			{
 				this.frame += 1f;
 
-				if(action.GetFrameCount() < frame) {
+				if(action.Duration < frame) {
 					Stop(actor);
 				}
 				break;
@@ -95,20 +95,20 @@ namespace Geometry
 				break;
 			}
 
-			this.SampleBones(bounds.Skeleton.Resource.Hierarchy.LocalTransforms, this.frame);
+			this.SampleBones(bounds.Skeleton.Resource.Skeleton.BindPoses, this.frame);
 			SkeletonInstance skeleton = bounds.Skeleton;
-            if (action.BoneChannels != null)
+            if (action.BoneChannelList != null)
             {
-                for (int k = 0; k < action.BoneChannels.Length; k++)
+                for (int k = 0; k < action.BoneChannelList.Length; k++)
 				{
-					skeleton.SetBoneTransform(action.BoneChannels[k].BoneIndex, ref this.samplers[k].ResultMatrix);
+					skeleton.SetBoneTransform(action.BoneChannelList[k].BoneIndex, ref this.samplers[k].ResultMatrix);
 				}
             }
-			if (action.BoolChannels != null)
+			if (action.BoolChannelList != null)
             {
-                for (int k = 0; k < action.BoolChannels.Length; k++)
+                for (int k = 0; k < action.BoolChannelList.Length; k++)
                 {
-	                skeleton.ApplyBoolChannel(action.BoolChannels[k], this.frame);
+	                skeleton.ApplyBoolChannel(action.BoolChannelList[k], this.frame);
                 }
             }
 			

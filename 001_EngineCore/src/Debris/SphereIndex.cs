@@ -22,7 +22,7 @@ namespace Geometry {
 
 		public static Dictionary<ushort, T> ItemMap;
 		
-		static IdPool idPool;
+		static IndexPool2 idPool;
 
 		static BoundingSphere[] spheres;
 
@@ -62,19 +62,19 @@ namespace Geometry {
 				float left = x - radius;
 
 				if (right <= node.Bounds.Center.X) {
-					if (left > node.Bounds.Left()) {
+					if (left > node.Bounds.Left) {
 						float low = z - radius;
 						float high = z + radius;
 
 						if (low > node.Bounds.Center.Y) {
-							if (high < node.Bounds.Bottom()) {
+							if (high < node.Bounds.Bottom) {
 								quadrant = 1;
 								return true;
 							}
 						}
 						else {
 							if (high < node.Bounds.Center.Y) {
-								if (low > node.Bounds.Top()) {
+								if (low > node.Bounds.Top) {
 									quadrant = 2;
 									return true;
 								}
@@ -84,19 +84,19 @@ namespace Geometry {
 				}
 				else {
 					if (left > node.Bounds.Center.X &&
-						right < node.Bounds.Right()) {
+						right < node.Bounds.Right) {
 						float low = z - radius;
 						float high = z + radius;
 
 						if (low > node.Bounds.Center.Y) {
-							if (high < node.Bounds.Bottom()) {
+							if (high < node.Bounds.Bottom) {
 								quadrant = 3;
 								return true;
 							}
 						}
 						else {
 							if (high < node.Bounds.Center.Y) {
-								if (low > node.Bounds.Top()) {
+								if (low > node.Bounds.Top) {
 									quadrant = 4;
 									return true;
 								}
@@ -117,7 +117,7 @@ namespace Geometry {
 
 		public static void Initialize(ushort nodeCapacity, ushort itemCapacity, ref AABox2 bounds, int queueCapacity, float minSize) {
 			SphereIndex<T>.nodePool = new ValuePool<SphereIndex<T>.QuadNode>(nodeCapacity);
-			SphereIndex<T>.idPool = new IdPool(itemCapacity);
+			SphereIndex<T>.idPool = new IndexPool2(itemCapacity);
 			SphereIndex<T>.ItemMap = new Dictionary<ushort, T>(itemCapacity);
 			Guard.Require(nodeCapacity <= MaxNodes);
 			SphereIndex<T>.spheres = new BoundingSphere[itemCapacity];

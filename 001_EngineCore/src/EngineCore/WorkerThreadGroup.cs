@@ -95,7 +95,7 @@ namespace Geometry {
         }
 
         public void DrainWorkers() {
-            while (ActiveCount != 0) {
+            while (ActiveCount() != 0) {
                 WaitDone();
             }
         }

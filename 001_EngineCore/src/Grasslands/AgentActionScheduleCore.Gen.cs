@@ -34,7 +34,7 @@ namespace Geometry
         // Redefinition of constructor if automatic Id assignment is used
         public AgentActionSchedule(ref Id<AgentActionSchedule> id, ScheduleFactory a, SceneNode b, object c) : base(Id<AgentActionSchedule>.Create(), a, b, c) 
         {
-            if (id.HasValue())
+            if (id.HasValue)
             {
                 throw new System.ArgumentException("ScheduleId Id cannot be valid when using automatic Id assignment.");
             }

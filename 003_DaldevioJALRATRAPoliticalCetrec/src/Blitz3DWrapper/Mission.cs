@@ -1,11 +1,13 @@
+using Geometry;
+
 namespace Game
 {
     public abstract class MissionBase
     {
 
-        private readonly Box<MissionBase> id;
+        private readonly Id<MissionBase> id;
 
-        protected readonly IEntity context;
+        protected readonly SceneNode context;
 
         protected readonly IBattleCommands target;
 
@@ -103,7 +105,7 @@ namespace Game
 
     public sealed class MovingBody : Body
     {
-        private World world;
+        private EntityLinks world;
 
         public readonly ObservedTargetList mover;
 
@@ -113,7 +115,7 @@ namespace Game
 
         public MovingBody(
             Binding binding,
-            World world,
+            EntityLinks world,
             Microsoft.Xna.Framework.Vector2 position)
             : base(position)
         {
@@ -142,10 +144,10 @@ namespace Game
                     value == 0.0f
                 )
                 {
-                    world.Remove(this);
+                    world.Unlink(this);
                     return;
                 }
-                world.Add(this);
+                world.Link(this);
             }
         }
 
@@ -337,7 +339,7 @@ namespace Game
         }
     }
 
-    public sealed class Binding : IEntity, System.IDisposable
+    public sealed class Binding : SceneNode, System.IDisposable
     {
         private enum BindingState
         {
@@ -385,7 +387,7 @@ namespace Game
             ItemSequence filter,
             Entity entity,
             Cargo onEnter)
-            : base(scope.GetWorld())
+            : base(scope.GetWorld().Bounds())
         {
             this.parent = parent;
             state = Binding.BindingState.Created;
@@ -414,7 +416,7 @@ namespace Game
 
         public void Pause()
         {
-            Assertions.Check(
+            Guard.Require(
                 state ==
                     Binding.BindingState.Closing ||
                     state ==
@@ -427,7 +429,7 @@ namespace Game
 
         public void Dispose()
         {
-            Assertions.Check(
+            Guard.Require(
                 state ==
                     Binding.BindingState.Closing);
             state = Binding.BindingState.Disposed;
@@ -461,7 +463,7 @@ namespace Game
             {
                 return;
             }
-            Assertions.Check(
+            Guard.Require(
                 state ==
                     Binding.BindingState.Attached || state ==
                         Binding.BindingState.Created);
@@ -471,8 +473,8 @@ namespace Game
                     null
             )
             {
-                scope.GetWorld().Schedule(
-                    new IGameContext.ResetHandler(
+                scope.GetWorld().QueueBehavior(
+                    new SceneManager.DeferredAction(
                         CompleteRelease));
                 return;
             }
@@ -509,7 +511,7 @@ namespace Game
             state = Binding.BindingState.Created;
         }
 
-        public IGameContext Context
+        public SceneManager Context
         {
             get
             {

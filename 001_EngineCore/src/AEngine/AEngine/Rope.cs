@@ -52,7 +52,7 @@ namespace Geometry
                 centerOfMass += particles[i].Position * particles[i].Size;
             }
 
-            centerOfMass *= mass;
+            centerOfMass /= mass;
 
             for (int i = 0; i < particles.Length; i++)
             {
@@ -63,8 +63,8 @@ namespace Geometry
             momentOfInertia = 0;
             for (int i = 0; i < particles.Length; i++)
             {
-                Vector3 l = centerOfMass * particles[i].Size;
-                momentOfInertia += VectorHelper.DistanceSquared(ref particles[i].Color, ref l);
+                Vector3 l = Vector3.Zero;
+                momentOfInertia += VectorHelper.DistanceSquared(ref particles[i].Color, ref l) * particles[i].Size;
             }
         }
         public void ApplyForce(Vector3 force)
@@ -79,6 +79,7 @@ namespace Geometry
             }
             Pose ret = current;
             float length = force.Length();
+            force.Normalize();
 
             force *= length / mass;
 
@@ -108,12 +109,12 @@ namespace Geometry
                 Vector3 realAngularAcceleration = Vector3.Multiply(torque, tm);                               
                 float angle = realAngularAcceleration.Length();
 
-                Quaternion quaternionRotation = new Quaternion(torque, AngleMath2.ToDegrees(angle));
+                Quaternion quaternionRotation = AxisAngleConverter.FromAxisAngle(Vector3.Normalize(torque), AngleMath2.ToDegrees(angle));
                     
                 if (situation.RotationAngle != 0)
                 {
-                    Quaternion relQ = new Quaternion(situation.RotationAxis, situation.RotationAngle);
-                    Quaternion sum = Quaternion.Add(relQ, quaternionRotation);
+                    Quaternion relQ = Quaternion.CreateFromAxisAngle(situation.RotationAxis, situation.RotationAngle);
+                    Quaternion sum = Quaternion.Multiply(relQ, quaternionRotation);
                     AxisAngleConverter.ToAxisAngle(ref sum, out situation.RotationAxis, out situation.RotationAngle);
                 }
                 else

@@ -81,12 +81,12 @@ namespace Geometry
         }
         public void Schedule(NamedAction<T1, T2, T3> a, Tick b, TickInterval e)
         {
-            if (Tick.IsLess(b, _wait) || _schedule.Count == 0)
+            if (b < _wait || _schedule.Count == 0)
                 _wait = b;
 
             if (_schedule.Count > 0)
             {
-                if (Tick.IsLess(b, _lastSchedule) && Tick.IsNotEqual(b, Tick.Zero))
+                if (b < _lastSchedule && b != Tick.Zero)
                 {
                     throw new ApplicationException("Action scheduled to occur before the last scheduled action.");
                 }
@@ -120,22 +120,22 @@ namespace Geometry
                 return false;
             }
 
-            if (Tick.IsLess(now, _wait))
+            if (now < _wait)
                 return true;
 
             ScheduledEntry schedule = _schedule.Peek();
-            while (schedule != null && Tick.IsLessOrEqual(schedule.DueTime, now))
+            while (schedule != null && schedule.DueTime <= now)
             {
                 _schedule.Dequeue();
                 if (_handler != null)
                     _handler(this, schedule.DueTime, schedule.Action, _arg, _udata);
                 schedule.Action.Raise(_arg, _udata);
 
-                if (TickInterval.ToDouble(schedule.Period) > 0)
+                if ((double)schedule.Period > 0)
                 {
-                    if (Tick.IsEqual(schedule.DueTime, Tick.Zero))
+                    if (schedule.DueTime == Tick.Zero)
                         schedule.DueTime = now;
-                    schedule.DueTime = Tick.Add(schedule.DueTime, schedule.Period);
+                    schedule.DueTime = schedule.DueTime + schedule.Period;
 
                     _schedule.Enqueue(schedule);
                 }

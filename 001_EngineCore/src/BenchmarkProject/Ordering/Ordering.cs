@@ -20,7 +20,7 @@ namespace Geometry
                 for (int i = 0; i < tsa.Count; i++)
                 {
                     ActionQueue<A, T1, T2, T3> entry = tsa[i];
-                    if (Tick.IsGreater(entry.GetCurrentTime(), now))
+                    if (entry.GetCurrentTime() > now)
                     {
                         continue;
                     }

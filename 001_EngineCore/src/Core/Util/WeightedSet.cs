@@ -15,7 +15,7 @@ namespace Geometry
             foreach (var step in collection)
             {
                 steps[index++] = step;
-                interval = TickInterval.Add(interval, step.GetFlags());
+                interval = interval + step.GetFlags();
             }
         }
 

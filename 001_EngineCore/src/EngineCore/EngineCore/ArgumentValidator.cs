@@ -18,6 +18,7 @@ namespace Geometry
         /// <param name="exception"></param>
         public static void Throw(Exception exception)
         {
+            throw exception;
         }
 
         #endregion
@@ -221,6 +222,7 @@ namespace Geometry
             RequireFinite(value.M41);
             RequireFinite(value.M42);
             RequireFinite(value.M43);
+            RequireFinite(value.M44);
         }
 
         #endregion
@@ -232,7 +234,7 @@ namespace Geometry
         /// </summary>
         public static void RequireLessThanOrEqual(float value1, float value2)
         {
-            Forbid(value1 <= value2, "LessThanOrEqual failed.");
+            Require(value1 <= value2, "LessThanOrEqual failed.");
         }
 
         /// <summary>
@@ -240,7 +242,7 @@ namespace Geometry
         /// </summary>
         public static void RequireLessThan(float value1, float value2)
         {
-            Forbid(value1 < value2, "LessThan failed.");
+            Require(value1 < value2, "LessThan failed.");
         }
 
         /// <summary>
@@ -248,7 +250,7 @@ namespace Geometry
         /// </summary>
         public static void RequireGreaterThanOrEqual(float value1, float value2)
         {
-            Forbid(value1 >= value2, "GreaterThanOrEqual failed.");
+            Require(value1 >= value2, "GreaterThanOrEqual failed.");
         }
 
         /// <summary>
@@ -256,7 +258,7 @@ namespace Geometry
         /// </summary>
         public static void RequireGreaterThan(float value1, float value2)
         {
-            Forbid(value1 > value2, "GreaterThan failed.");
+            Require(value1 > value2, "GreaterThan failed.");
         }
 
         #endregion

@@ -34,20 +34,20 @@ namespace Geometry
         public ScheduledAction(Id<ActionGroupTag> group, ref Id<ScheduledAction> id)
             : base(group, Id<ScheduledAction>.Create())
         {
-            if (id.HasValue())
+            if (id.HasValue)
                 throw new ArgumentException("Action Id cannot be valid when using automatic Id assignment.");
-            id = Key();
+            id = Key;
         }
 
         public ScheduledAction(ref Id<ActionGroupTag> group, ref Id<ScheduledAction> id)
             : base(Id<ActionGroupTag>.Create(), Id<ScheduledAction>.Create())
         {
-            if (id.HasValue())
+            if (id.HasValue)
                 throw new ArgumentException("Action Id cannot be valid when using automatic Id assignment.");
-            if (group.HasValue())
+            if (group.HasValue)
                 throw new ArgumentException("Action group Id cannot be valid when using automatic Id assignment.");
-            group = Group();
-            id = Key();
+            group = Group;
+            id = Key;
         }
 
         public ScheduledAction(Id<ActionGroupTag> group)

@@ -31,7 +31,9 @@ namespace Geometry
 			if ( channel.Rotation != null )
 			{
 				int count = (int)time%channel.Rotation.Length; 
-				Matrix.Transform( ref originalMatrix, ref channel.Rotation[count], out ResultMatrix );
+				Matrix rotation;
+				Matrix.CreateFromQuaternion( ref channel.Rotation[count], out rotation );
+				Matrix.Multiply( ref originalMatrix, ref rotation, out ResultMatrix );
 			}
 			else
 			{
@@ -45,12 +47,12 @@ namespace Geometry
 				ResultMatrix.Translation = channel.Translation[count];
 			}
 			
-			if ( channel.Scale != null )
+			if ( channel.Scaling != null )
 			{
-				int count = (int)time%channel.Scale.Length; 
+				int count = (int)time%channel.Scaling.Length; 
 				Matrix scale;
 				Matrix temp = ResultMatrix;
-				Matrix.CreateScale(ref channel.Scale[count],out scale );
+				Matrix.CreateScale(ref channel.Scaling[count],out scale );
 				Matrix.Multiply(ref scale,ref temp,out ResultMatrix );
 			}
 		}

@@ -30,7 +30,7 @@ namespace Geometry
             get { return allocatedCount; }
         }
 
-        public ushort Allocate()
+        public ushort Acquire()
         {
             ushort queue = freeIndices[freeCount++];
             slotByIndex[queue] = allocatedCount;
@@ -59,25 +59,25 @@ namespace Geometry
         }
     }
 
-    public class ObjectPool<A> : IndexPool2
+    public class IndexedPool2<A> : IndexPool2
     {
-        public A[] Items;
+        public A[] items;
 
-        protected ObjectPool(ushort length) : base(length)
+        protected IndexedPool2(ushort length) : base(length)
         {
-            Items = new A[length];
+            items = new A[length];
         }
 
         public ushort Add(A element)
         {
-            ushort index = Allocate();
-            Items[index] = element;
+            ushort index = Acquire();
+            items[index] = element;
             return index;
         }
 
         public A Get(ushort index)
         {
-            return Items[index];
+            return items[index];
         }
     }
 }

@@ -62,7 +62,7 @@ namespace Daldevio.Engine.Visuals3D
         public BoundedNode CreateBounds(ref Matrix worldTransform)
         {
             var t = new InstancedModelAdapter(this);
-            return new UnboundedBounds(t, ref worldTransform);
+            return new UnboundedBounds(t, ref worldTransform, true);
         }
 
         public void AddInstance(GraphicsHost args, ref Matrix worldTransform)
@@ -70,7 +70,7 @@ namespace Daldevio.Engine.Visuals3D
             if (!inQueue)
             {
                 inQueue = true;
-                args.AddChanged(drawInstance);
+                args.Changed += drawInstance;
             }
             
             TransformQueue.Add(worldTransform);
@@ -81,7 +81,7 @@ namespace Daldevio.Engine.Visuals3D
             if (TransformQueue.Count == 0)
             {
                 inQueue = false;
-                args.RemoveChanged(drawInstance);
+                args.Changed -= drawInstance;
 
                 return;
             }

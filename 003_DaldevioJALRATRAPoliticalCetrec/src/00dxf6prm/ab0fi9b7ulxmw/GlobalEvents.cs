@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using Daldevio.Engine.Resources;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
+using Geometry;
 
 namespace Game {
 public static class GlobalEvents
@@ -141,8 +142,8 @@ public sealed class DefaultAsset : SpatialException
 }
 public sealed class ModelInstance : IDescribable, ITarget
 {
-	private IModel model;
-	public ModelInstance(IModel model) {
+	private IBoundsSource model;
+	public ModelInstance(IBoundsSource model) {
 		this.model = model;
 	}
 	[SpecialName]
@@ -154,37 +155,45 @@ public sealed class ModelInstance : IDescribable, ITarget
 		return GetType().Name;
 	}
 	[Transient]
-	public IModel Model {
+	public IBoundsSource Model {
 		get { return model; }
 	}
 	public IUnitPair Match(EntityEvents events) {
-		return (IUnitPair)(object)new TransformBinding(this,events);
+		return new TransformBinding(this,events);
+	}
+	public void Locate(string name,out Locator locator) {
+		model.TryLocate(name,out locator);
 	}
 }
 
-public sealed class TransformBinding
+public sealed class TransformBinding : IUnitPair
 {
-	private readonly SceneTransform transform;
+	private readonly Actor transform;
+	private readonly ModelInstance instance;
 
 	public TransformBinding(ModelInstance instance,EntityEvents events) {
 		var identity = Matrix.Identity;
-		var worldTransform = instance.Model.CreateTransform(ref identity);
-		transform = new SceneTransform(worldTransform);
+		var worldTransform = instance.Model.CreateBounds(ref identity);
+		transform = new Actor(worldTransform);
+		this.instance = instance;
 		events.AddCreatedListener(new UnitCallback(OnCreated));
 		events.AddUpdatedListener(new UnitCallback(OnUpdated));
 	}
+	public ITarget First {
+		get { return instance; }
+	}
 	[Exposed]
-	public SceneTransform Transform {
+	public Actor Second {
 		get { return transform; }
 	}
 	private void OnUpdated(Binding binding) {
-		binding.get_Context().Apply(transform);
-		binding.get_Registry().RemoveUpdatedListener(new UnitCallback(OnUpdated));
+		binding.Context.DestroyActor(transform);
+		binding.Registry.RemoveUpdatedListener(new UnitCallback(OnUpdated));
 	}
 	private void OnCreated(Binding binding) {
-		binding.GetProperties()[SceneTransform.Key] = transform;
-		binding.get_Registry().RemoveCreatedListener(new UnitCallback(OnCreated));
-		binding.get_Registry().RaiseRemoved(binding);
+		binding.GetProperties()[Actor.SharedIds] = transform;
+		binding.Registry.RemoveCreatedListener(new UnitCallback(OnCreated));
+		binding.Registry.RaiseRemoved(binding);
 	}
 }
 
@@ -215,13 +224,13 @@ public sealed class ContentModel : IDescribable, ITarget
 		get { return resource; }
 	}
 	[Transient]
-	public IModel Model {
+	public IBoundsSource Model {
 		get { return Factory(); }
 	}
 	public void Load(ContentContext context) {
 		resource = context.Content.Load<ContentResource>(AssetPath);
 		var skeleton = resource.Skeleton;
-		skeleton.Load(context.Graphics);
+		skeleton.Initialize(context.Graphics);
 		Factory = new ContextProvider(() => skeleton);
 	}
 	public IUnitPair Match(EntityEvents events) {
@@ -229,20 +238,20 @@ public sealed class ContentModel : IDescribable, ITarget
 	}
 	public void Locate(string name,out Locator locator) {
 		var model = Model;
-		model.Locate(name,out locator);
+		model.TryLocate(name,out locator);
 	}
 }
 
 public sealed class ModelInstanceTransform : IUnitPair
 {
 	private ContentModel model;
-	private SceneTransform transform;
+	private Actor transform;
 
 	public ModelInstanceTransform(ContentModel model,EntityEvents events) {
 		this.model = model;
 		var instance = model.Factory();
 		if(instance == null) { throw new ApplicationException(); }
-		transform = new SceneTransform(new TransformFactory(CreateWorldTransform));
+		transform = new Actor(new BoundsFactory(CreateWorldTransform));
 		if(events != null) {
 			events.AddCreatedListener(new UnitCallback(OnCreated));
 			events.AddUpdatedListener(new UnitCallback(OnUpdated));
@@ -253,22 +262,22 @@ public sealed class ModelInstanceTransform : IUnitPair
 		get { return model; }
 	}
 	[Exposed]
-	public SceneTransform Second {
+	public Actor Second {
 		get { return transform; }
 	}
-	private IWorldTransform CreateWorldTransform() {
+	private BoundedNode CreateWorldTransform() {
 		var instance = model.Factory();
 		var identity = Matrix.Identity;
-		var worldTransform = instance.CreateTransform(ref identity);
+		var worldTransform = instance.CreateBounds(ref identity);
 		return worldTransform;
 	}
 	private void OnUpdated(Binding binding) {
-		var removed = binding.GetProperties().Remove(SceneTransform.Key);
-		binding.get_Context().Apply(transform);
+		var removed = binding.GetProperties().Remove(Actor.SharedIds);
+		binding.Context.DestroyActor(transform);
 	}
 	private void OnCreated(Binding binding) {
-		binding.GetProperties()[SceneTransform.Key] = transform;
-		binding.get_Registry().RaiseRemoved(binding);
+		binding.GetProperties()[Actor.SharedIds] = transform;
+		binding.Registry.RaiseRemoved(binding);
 	}
 }
 
@@ -276,21 +285,21 @@ public sealed class AssetRecord
 {
 	private string name;
 	private string source;
-	private AssetLoader<AssetRecord> loader;
+	private ItemSet<AssetRecord> loader;
 }
 
 public abstract class LayoutStrategy
 {
-	public abstract void Layout(IVector2Source origin,Dictionary<Binding,IVector2Source> slots);
-	protected void ArrangeRange(IVector2Source origin,Dictionary<Binding,IVector2Source> slots,KeyValuePair<Binding,IVector2Source>[] entries,int row,int start,int count,float skew) {
+	public abstract void Layout(AffineTransform origin,Dictionary<Binding,AffineTransform> slots);
+	protected void ArrangeRange(AffineTransform origin,Dictionary<Binding,AffineTransform> slots,KeyValuePair<Binding,AffineTransform>[] entries,int row,int start,int count,float skew) {
 		var spacing = 20f;
 		var center = spacing * (count + 1) / 2f;
 		var depth = -row * spacing;
 		while(count > 0) {
 			var offset = count * spacing - center;
 			var x = depth + Math.Abs(offset) * skew;
-			var local = new IVector2Source(1.0f,0.0f,0.0f,1.0f,x,offset);
-			var placed = IVector2Source.Multiply(local,origin);
+			var local = new AffineTransform(1.0f,0.0f,0.0f,1.0f,x,offset);
+			var placed = AffineTransform.Multiply(local,origin);
 			count--;
 			slots[(entries[start + count].Key)] = placed;
 		}
@@ -301,7 +310,7 @@ public sealed class ListLayout : LayoutStrategy
 {
 	public ListLayout() {
 	}
-	public override void Layout(IVector2Source origin,Dictionary<Binding,IVector2Source> slots) {
+	public override void Layout(AffineTransform origin,Dictionary<Binding,AffineTransform> slots) {
 		var entries = slots.ToArray();
 		var count = entries.Length;
 		ArrangeRange(origin,slots,entries,0,0,count,0.0f);
@@ -314,7 +323,7 @@ public sealed class GridLayout : LayoutStrategy
 	public GridLayout(int size) {
 		rowSize = size;
 	}
-	public override void Layout(IVector2Source origin,Dictionary<Binding,IVector2Source> slots) {
+	public override void Layout(AffineTransform origin,Dictionary<Binding,AffineTransform> slots) {
 		int start = 0;
 		var entries = slots.ToArray();
 		var remaining = entries.Length;

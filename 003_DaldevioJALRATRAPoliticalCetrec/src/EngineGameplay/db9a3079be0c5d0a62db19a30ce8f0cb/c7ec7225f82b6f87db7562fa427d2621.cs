@@ -1,15 +1,16 @@
 using System;
+using Geometry;
 
 namespace Game
 {
     public sealed class LinkRegistry : IDisposable
     {
-        private ActionSource actionSource;
-        private SlotPool<EntityLink> links = new SlotPool<EntityLink>(1000);
+        private SceneNode actionSource;
+        private ClassSlotStore<EntityLink> links = new ClassSlotStore<EntityLink>(1000);
 
-        public LinkRegistry(Engine2 engine)
+        public LinkRegistry(SceneManager engine)
         {
-            this.actionSource = new ActionSource(engine);
+            this.actionSource = new SceneNode(engine.Bounds());
             this.actionSource.AddPostCallback(this.CallbackPost);
         }
 
@@ -18,15 +19,15 @@ namespace Game
             this.actionSource.RemovePostCallback(this.CallbackPost);
         }
 
-        private void CallbackPost(ActionSource source)
+        private void CallbackPost(SceneNode source)
         {
-            for (int i = 0; i < this.links.Count(); i++)
+            for (int i = 0; i < this.links.AllocatedCount; i++)
             {
-                ushort slot = this.links.ActiveIndices[i];
-                EntityLink link = this.links.Items[(int)slot];
+                ushort slot = this.links.SlotIndices[i];
+                EntityLink link = this.links.items[(int)slot];
                 if (!link.IsLinked())
                 {
-                    this.links.Free(slot);
+                    this.links.Release(slot);
                     link.EmptySlot = ushort.MaxValue;
                     i--;
                 }
@@ -35,12 +36,12 @@ namespace Game
 
         public void Link(EntityLink link)
         {
-            link.EmptySlot = this.links.Allocate(link);
+            link.EmptySlot = this.links.Add(link);
         }
 
         public void Unlink(EntityLink link)
         {
-            this.links.Free(link.EmptySlot);
+            this.links.Release(link.EmptySlot);
             link.EmptySlot = ushort.MaxValue;
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Geometry;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -100,7 +101,7 @@ namespace App.Beams
             /// <summary>
             /// camera viewport
             /// </summary>
-            public ViewportInfo Viewport;
+            public BoundsRect Viewport;
 
 
 
@@ -116,6 +117,14 @@ namespace App.Beams
 
             #endregion
             #region Constructors
+            public PerspectiveCamera()
+            {
+                Up = Vector3.Up;
+                FieldOfView = MathHelper.PiOver4;
+                NearPlane = 1f;
+                FarPlane = 1000f;
+                AspectRatio = 1f;
+            }
             #endregion
 
             #region Properties
@@ -176,10 +185,10 @@ namespace App.Beams
             /// <param name="perspective">变换矩阵</param>
             private void CreateProjectionMatrix(out Matrix perspective)
             {
-                float cx = (float)Viewport.cb328f6464c4be61cff1091c66189a28a / 2;
-                float cy = (float)Viewport.cf81815348a7c3b6642dd0da80af0a9d9 / 2;
-                float x = (float)Viewport.c5fa6bcb003493fa985d096c69e43a5d4 + cx;
-                float y = (float)Viewport.c48d98ffebd1a06eff1b0622cb5507768 + cy;
+                float cx = (float)Viewport.Width / 2;
+                float cy = (float)Viewport.Height / 2;
+                float x = (float)Viewport.X + cx;
+                float y = (float)Viewport.Y + cy;
 
                 // 方式一：  通过自己的计算方式进行设置
                 perspective = new Matrix(cx, 0, 0, 0,
@@ -199,6 +208,7 @@ namespace App.Beams
 
                 // view
                  Matrix.CreateLookAt(ref Position, ref Target, ref Up, out viewMatrix);
+                CreateProjectionMatrix(out viewportMatrix);
 
                 // 求逆观察矩阵
                 Matrix.Invert(ref viewMatrix, out inverseViewMatrix);
@@ -210,7 +220,7 @@ namespace App.Beams
                 Microsoft.Xna.Framework.Matrix.Multiply(ref viewMatrix, ref projectionMatrix, out viewProjectionMatrix);
 
                 // 判断是否有新矩阵
-                isStable = MatrixHelper.c42563a0cc7f03bd16969f3b22f7becac(ref cullingMatrix, ref viewProjectionMatrix, 0.0001f, 0.01f);
+                isStable = MatrixHelper.AreNearlyEqual(ref cullingMatrix, ref viewProjectionMatrix, 0.0001f, 0.01f);
                 if (!isStable)
                 {
                     // 新矩阵：记录
@@ -243,7 +253,7 @@ namespace App.Beams
             /// <returns>投影坐标</returns>
             public Vector2 ProjectToScreen(Vector3 location)
             {
-                Vector3 onv = Vector3.Transform(location, viewProjectionMatrix);
+                Vector3 onv = ToScreen(location);
                 return new Vector2(onv.X, onv.Y);
             }
 
@@ -253,7 +263,7 @@ namespace App.Beams
         /// <param name="emitter">深度点</param>
         /// <param name="location">屏幕坐标</param>
         public void ProjectToScreen(
-            ref DepthPoint emitter, out DepthPoint location)
+            ref PositionScale emitter, out PositionScale location)
             {
                 // 数值拷贝，不会影响不同的对象不会互相影响
                 location = emitter;
@@ -265,27 +275,27 @@ namespace App.Beams
             /// 转换到屏幕坐标
             /// </summary>
             /// <param name="emitter">深度点</param>
-            public void ProjectToScreen(ref DepthPoint emitter)
+            public void ProjectToScreen(ref PositionScale emitter)
             {
             // 位置
-            Microsoft.Xna.Framework.Vector3 location = emitter.c6d7f1b96fcba5e85ab19790fa1619825;
+            Microsoft.Xna.Framework.Vector3 location = emitter.Position;
 
             // 大小
-            Single depth = emitter.c2d5138fe044e1c312749f3875a2cd390;
+            Single depth = emitter.Scale;
 
             // 转换到屏幕坐标
-            Microsoft.Xna.Framework.Vector3.Transform(ref location, ref viewProjectionMatrix, out emitter.c6d7f1b96fcba5e85ab19790fa1619825);
+            emitter.Position = ToScreen(location);
 
                 if (Single.IsPositiveInfinity(depth))
                 {
-                    emitter.c2d5138fe044e1c312749f3875a2cd390 = Single.PositiveInfinity;
+                    emitter.Scale = Single.PositiveInfinity;
                     return;
                 }
 
                 Vector3 cameraLoc = location - Position;
                 Single viewLength = cameraLoc.Length();
 
-                emitter.c2d5138fe044e1c312749f3875a2cd390 = depth / (viewLength * FieldOfView) * (float)Viewport.cb328f6464c4be61cff1091c66189a28a;
+                emitter.Scale = depth / (viewLength * FieldOfView) * (float)Viewport.Width;
             }
 
             /// <summary>
@@ -297,9 +307,9 @@ namespace App.Beams
             {
                 // 移动矩阵
                 Microsoft.Xna.Framework.Matrix transMat;
-                Microsoft.Xna.Framework.Matrix.CreateTranslation(screenCoords.Y, screenCoords.X *(float)Viewport.cf81815348a7c3b6642dd0da80af0a9d9 /(float) Viewport.cb328f6464c4be61cff1091c66189a28a /*width*/, 0f, out transMat);
+                Microsoft.Xna.Framework.Matrix.CreateTranslation(screenCoords.X, screenCoords.Y *(float)Viewport.Height /(float) Viewport.Width /*width*/, 0f, out transMat);
                 Microsoft.Xna.Framework.Matrix rayMatrix;
-                Microsoft.Xna.Framework.Matrix.Multiply(ref transMat, ref viewMatrix, out rayMatrix);
+                Microsoft.Xna.Framework.Matrix.Multiply(ref transMat, ref inverseViewMatrix, out rayMatrix);
 
                 pickRay = new Microsoft.Xna.Framework.Ray(new Vector3(rayMatrix.M41, rayMatrix.M42, rayMatrix.M43), new Vector3(-rayMatrix.M31, -rayMatrix.M32, -rayMatrix.M33));
             }
@@ -319,19 +329,29 @@ namespace App.Beams
                 Matrix.Invert(ref viewportMatrix, out ivViewport);
 
                 Microsoft.Xna.Framework.Matrix result;
-                Matrix.Multiply(ref ivProj, ref ivViewport, out result);
+                Matrix.Multiply(ref ivViewport, ref ivProj, out result);
+                Matrix.Multiply(ref result, ref inverseViewMatrix, out result);
 
 
                 var screenLoc = new Microsoft.Xna.Framework.Vector3(screenCoords.X,
                                                                    screenCoords.Y,
                                                                    1);
-                Vector3 testPoint;
-                Vector3.Transform(ref screenLoc, ref result, out testPoint);
+                Vector4 h = Vector4.Transform(screenLoc, result);
+                Vector3 testPoint = new Vector3(h.X, h.Y, h.Z) / h.W;
 
                 Vector3 lineDir = testPoint - Position;
-                lineDir = VectorHelper.c34d7a43762b44019d8e1aeeec3f5cbea(ref lineDir);
+                lineDir = VectorHelper.Normalized(ref lineDir);
                 pickRay.Position = (this.Position + lineDir * NearPlane);
                 pickRay.Direction = lineDir;
+            }
+
+            /// <summary>
+            /// 轴坐标经投影、透视除法和视口变换到屏幕坐标
+            /// </summary>
+            private Vector3 ToScreen(Vector3 location)
+            {
+                Vector4 h = Vector4.Transform(location, viewProjectionMatrix);
+                return Vector3.Transform(new Vector3(h.X, h.Y, h.Z) / h.W, viewportMatrix);
             }
 
             /// <summary>
@@ -347,16 +367,16 @@ namespace App.Beams
             /// 获取相机裁剪区域的长方形
             /// </summary>
             /// <returns>长方形区域</returns>
-            public void GetFrustumBounds(out BoundingFrustum frustum, out GroundBounds rect)
+            public void GetFrustumBounds(out BoundingFrustum frustum, out AABox2 rect)
             {
                 frustum = this.frustum;
                 frustum.GetCorners(frustumCorners);
 
                 // 计算水平裁剪区域：x维度，z维度
-                rect = new GroundBounds(frustumCorners[0].X, frustumCorners[0].Z);
+                rect = new AABox2(frustumCorners[0].X, frustumCorners[0].Z);
                 for (int i = 1; i < frustumCorners.Length; i++)
                 {
-                    rect.c828c6d97e7ac0c7b733c6c0bd360e669(frustumCorners[i].X, frustumCorners[i].Z);
+                    rect.ClampPoint(frustumCorners[i].X, frustumCorners[i].Z);
                 }
             }
 
@@ -380,7 +400,7 @@ namespace App.Beams
             {
                 cameraLocation = Position;
                 targetLocation = Target;
-                cameraDirection = new Vector3(0, 1, 0);
+                cameraDirection = Vector3.Normalize(Target - Position);
 
             }
             #endregion

@@ -14,7 +14,7 @@ namespace App.Beams
         private Rectangle[] c_outerRectangles;
         private Rectangle[] c_innerRectangles;
 
-        public BorderOverlay(Game game) : base(game)
+        public BorderOverlay(Microsoft.Xna.Framework.Game game) : base(game)
         {
             DrawOrder = int.MaxValue;
             c_borderOuterColor = new Color(255, 0, 0, 127);
@@ -50,7 +50,7 @@ namespace App.Beams
             c_spriteBatch = new SpriteBatch(GraphicsDevice);
 
             // Create Pixel
-            c_pixel = new Texture2D(GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            c_pixel = new Texture2D(GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
             c_pixel.SetData(new Color[] { Color.White });
 
             // Define the sizes of the four rectangles to be drawn along all four edges of the screen 
@@ -90,7 +90,7 @@ namespace App.Beams
 
         public override void Draw(GameTime gameTime)
         {
-            c_spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.FrontToBack, SaveStateMode.SaveState);
+            c_spriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.NonPremultiplied);
 
             for (int i = 0; i < c_outerRectangles.Length; ++i)
             {

@@ -56,18 +56,18 @@ namespace App.Beams {
       m_RingDivisions = RingDivision;
       m_texture = tex;
       tubeRadius = radius;
-      ArgumentGuard.Assert(cs_RingIndices <= gDevice.GraphicsDeviceCapabilities.MaxPrimitiveCount);
+      ArgumentGuard.Assert(cs_RingIndices <= (gDevice.GraphicsProfile == GraphicsProfile.HiDef ? 1048575 : 65535));
 
       int verticesSize = cs_RingVertices;
       m_verticesData = new VertexPositionNormalTexture[verticesSize];
       InitEffect();
 
-      m_vertexDeclaration = new VertexDeclaration(gDevice, VertexPositionNormalTexture.VertexElements);
-      int bufferVerticesSize = verticesSize * VertexPositionNormalTexture.SizeInBytes;
+      m_vertexDeclaration = VertexPositionNormalTexture.VertexDeclaration;
+      int bufferVerticesSize = verticesSize;
       m_vertexBuffer = new DynamicVertexBuffer[2];
-      m_vertexBuffer[0] = new DynamicVertexBuffer(gDevice,
+      m_vertexBuffer[0] = new DynamicVertexBuffer(gDevice, m_vertexDeclaration,
         bufferVerticesSize, BufferUsage.WriteOnly);
-      m_vertexBuffer[1] = new DynamicVertexBuffer(gDevice,
+      m_vertexBuffer[1] = new DynamicVertexBuffer(gDevice, m_vertexDeclaration,
         bufferVerticesSize, BufferUsage.WriteOnly);
       m_verticesNeedUpdateData = new BitArray[2];
       m_verticesNeedUpdateData[0] = new BitArray(verticesSize);
@@ -77,8 +77,8 @@ namespace App.Beams {
       m_verticesToUpdate[1] = new List<int>();
 
       m_indexBuffer = new DynamicIndexBuffer[2];
-      m_indexBuffer[0] = new DynamicIndexBuffer(gDevice, cs_IndexDataCount * sizeof(int), BufferUsage.WriteOnly, IndexElementSize.ThirtyTwoBits);
-      m_indexBuffer[1] = new DynamicIndexBuffer(gDevice, cs_IndexDataCount * sizeof(int), BufferUsage.WriteOnly, IndexElementSize.ThirtyTwoBits);
+      m_indexBuffer[0] = new DynamicIndexBuffer(gDevice, IndexElementSize.ThirtyTwoBits, cs_IndexDataCount, BufferUsage.WriteOnly);
+      m_indexBuffer[1] = new DynamicIndexBuffer(gDevice, IndexElementSize.ThirtyTwoBits, cs_IndexDataCount, BufferUsage.WriteOnly);
       m_indices = new int[(6 * ck_Resolution) * cs_MaxTubeUnits];
 
       m_sinu = new float[ck_Resolution + 1];
@@ -103,13 +103,12 @@ namespace App.Beams {
       }
     }
 
-    static int vertexSize = VertexPositionNormalTexture.SizeInBytes;
+    static int vertexSize = VertexPositionNormalTexture.VertexDeclaration.VertexStride;
 
     int TubeCount { get { return ((IIdPool)m_tubes).GetCount(); } }
 
     void InitEffect() {
-      EffectPool pool = new EffectPool();
-      m_sceneEffect = new BasicEffect(m_gDevice, pool);
+      m_sceneEffect = new BasicEffect(m_gDevice);
       EffectParameterCollection effectParams = m_sceneEffect.Parameters;
       m_viewParam = effectParams["View"];
       m_projectionParam = effectParams["Projection"];
@@ -131,29 +130,24 @@ namespace App.Beams {
     }
 
     public void Draw(ref Matrix world) {
-      BasicDirectionalLight defaultLight = m_sceneEffect.DirectionalLight0;
+      DirectionalLight defaultLight = m_sceneEffect.DirectionalLight0;
       defaultLight.Direction = new Vector3(1, 1, -1);
       int tubeUnitsDataCount = m_tubeUnitData.Count;
       if (tubeUnitsDataCount < 2) return;
 
-      m_viewParam.SetValue(m_camera.LogicCameraView);
-      m_projectionParam.SetValue(m_camera.LogicCameraProj);
       m_sceneEffect.Projection = m_camera.LogicCameraProj;
       m_sceneEffect.View = m_camera.LogicCameraView;
       m_sceneEffect.World = world;
 
-      SetBasicRasterState(m_gDevice.RenderState);
-      m_gDevice.VertexDeclaration = m_vertexDeclaration;
+      SetBasicRasterState(m_gDevice);
 
       FillVertexBufferSubData();
 
-      m_gDevice.Vertices[0].SetSource(m_vertexBuffer[m_currentIndexBufferId], 0, VertexPositionNormalTexture.SizeInBytes);
+      m_gDevice.SetVertexBuffer(m_vertexBuffer[m_currentIndexBufferId]);
       m_gDevice.Indices = m_indexBuffer[m_currentIndexBufferId];
-      m_gDevice.VertexDeclaration = m_vertexDeclaration;
 
-      m_sceneEffect.Begin();
       foreach (EffectPass p in m_sceneEffect.CurrentTechnique.Passes) {
-        p.Begin();
+        p.Apply();
         m_gDevice.DrawIndexedPrimitives(
           PrimitiveType.TriangleList,
           0, 0,
@@ -161,20 +155,12 @@ namespace App.Beams {
           0/*start indice*/,
           tubeUnitsDataCount * cs_ResolutionRingIndicesCount
         );
-        p.End();
       }
-      m_sceneEffect.End();
     }
 
-    void SetBasicRasterState(RenderState state) {
-      state.AlphaBlendEnable = false;
-      state.SourceBlend = Blend.SourceAlpha;
-      state.DestinationBlend = Blend.InverseSourceAlpha;
-      state.AlphaTestEnable = false;
-      state.AlphaFunction = CompareFunction.Always;
-      state.ReferenceAlpha = 0;
-      state.DepthBufferEnable = true;
-      state.DepthBufferWriteEnable = true;
+    void SetBasicRasterState(GraphicsDevice state) {
+      state.BlendState = BlendState.Opaque;
+      state.DepthStencilState = DepthStencilState.Default;
     }
 
     private void FillVertexBufferSubData() {
@@ -210,9 +196,9 @@ namespace App.Beams {
           ++bufferId;
         }
         vertexBuffer.SetData(cs_ResolutionRingVertexDataCount * ringId * vertexSize /*vertexOffset*/,
-          m_verticesData, cs_ResolutionRingVertexDataCount * ringId /*offsetInVertices*/, cs_ResolutionRingVertexDataCount * (bufferId - ringId + 1) /*vertexCount*/,
+          m_verticesData, cs_ResolutionRingVertexDataCount * ringId /*offsetInVertices*/, cs_ResolutionRingVertexDataCount * (bufferId - ringId) /*vertexCount*/,
           vertexSize, SetDataOptions.NoOverwrite);
-        indexBuffer.SetData(c_VertexDeclarationSize * ringId * sizeof(int), m_indices, c_VertexDeclarationSize * ringId, c_VertexDeclarationSize * (bufferId - ringId + 1), SetDataOptions.NoOverwrite);
+        indexBuffer.SetData(c_VertexDeclarationSize * ringId * sizeof(int), m_indices, c_VertexDeclarationSize * ringId, c_VertexDeclarationSize * (bufferId - ringId), SetDataOptions.NoOverwrite);
       }
       verticesToUpdate.Clear();
     }

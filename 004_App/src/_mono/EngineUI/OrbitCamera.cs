@@ -1,4 +1,5 @@
 using System;
+using Geometry;
 using Microsoft.Xna.Framework;
 
 namespace App.Beams {
@@ -25,8 +26,8 @@ public sealed class OrbitCamera {
 	}
 	public void OnSizeChanged(RenderSurface surface) {
 		renderSize = surface.RenderSize;
-		ArgumentGuard.Require((renderSize.X>0));
-		ArgumentGuard.Require((renderSize.Y>0));
+		Guard.Require((renderSize.X>0));
+		Guard.Require((renderSize.Y>0));
 		bool unchanged;
 		if(!updateRequested && ScreenSize.Convert(lastScreenSize)==renderSize) {
 			unchanged=CameraPosition==lastCameraPosition;
@@ -37,7 +38,7 @@ public sealed class OrbitCamera {
 		updateRequested = false;
 		lastScreenSize = ScreenSize.Convert(renderSize);
 		View.AspectRatio = renderSize.X/renderSize.Y;
-		ArgumentGuard.RequireFinite(View.AspectRatio);
+		Guard.RequireFinite(View.AspectRatio);
 		UpdateView();
 		if(unchanged) {
 			unchanged=View.GetIsStable();
@@ -109,7 +110,7 @@ public sealed class OrbitCamera {
 			Microsoft.Xna.Framework.Quaternion.Concatenate(ref pitchRotation,ref yawRotation, out targetRotation);
 		}
 
-		ArgumentGuard.RequireFinite(targetRotation);
+		Guard.RequireFinite(targetRotation);
 		rotation=Microsoft.Xna.Framework.Quaternion.Slerp(rotation,targetRotation,0.1f);
 		if(!FiniteCheck.IsFinite(rotation)) {
 			rotation=default(Microsoft.Xna.Framework.Quaternion);
@@ -126,7 +127,7 @@ public sealed class OrbitCamera {
 		Microsoft.Xna.Framework.Vector3.TransformNormal(ref offset,ref viewMatrix, out rotatedOffset);
 		cameraPosition=focusPoint+rotatedOffset;
 		viewMatrix.Translation=cameraPosition;
-		ArgumentGuard.RequireFinite(viewMatrix);
+		Guard.RequireFinite(viewMatrix);
 		ApplyZoomStep();
 	}
 	private void OnTrackerEnd(InputTracker tracker) {}
@@ -147,15 +148,15 @@ public sealed class OrbitCamera {
 
 	private const float DefaultFieldOfView = 0.3f;
 
-	public readonly Range DistanceRange = new Range(200f,3000f);
+	public readonly FloatRange DistanceRange = new FloatRange(200f,3000f);
 
 	public float StartPitch = -1.1f;
 
-	public readonly Range PitchRange = new Range(-1.1f,0f);
+	public readonly FloatRange PitchRange = new FloatRange(-1.1f,0f);
 
-	public readonly Range YawRange = new Range(100f,340f);
+	public readonly FloatRange YawRange = new FloatRange(100f,340f);
 
-	public readonly Range SmoothingRange = new Range(0.15f,0.6f);
+	public readonly FloatRange SmoothingRange = new FloatRange(0.15f,0.6f);
 
 	private InputTracker inputTracker;
 
@@ -225,12 +226,12 @@ public sealed class OrbitCamera {
 
 	protected ScreenSize lastScreenSize;
 
-	public OrbitCamera(PageIndex pageIndex,Range planeRange) {
+	public OrbitCamera(PageIndex pageIndex,FloatRange planeRange) {
 		targetPitch=pitch=StartPitch;
 		inputTracker=new InputTracker(pageIndex);
 		inputTracker.AddUpdateHandler(new InputTracker.TrackerHandler(this.OnTrackerUpdate));
 		inputTracker.AddEndHandler(new InputTracker.TrackerHandler(this.OnTrackerEnd));
-		this.SetupPerspective(DefaultFieldOfView,planeRange.Minimum,planeRange.Maximum,1f);
+		this.SetupPerspective(DefaultFieldOfView,planeRange.Min,planeRange.Max,1f);
 	}
 	public PerspectiveCamera View {
 		get {
@@ -242,7 +243,7 @@ public sealed class OrbitCamera {
 			return panScale;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			panScale=value;
 		}
 	}
@@ -251,7 +252,7 @@ public sealed class OrbitCamera {
 			return zoomStep;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			zoomStep=value;
 		}
 	}
@@ -260,7 +261,7 @@ public sealed class OrbitCamera {
 			return height;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			this.targetHeight=this.height=((this.LimitsEnabled?this.DistanceRange.Clamp(value):value));
 		}
 	}
@@ -269,7 +270,7 @@ public sealed class OrbitCamera {
 			return targetHeight;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			targetHeight=((LimitsEnabled?DistanceRange.Clamp(value):value));
 		}
 	}
@@ -278,7 +279,7 @@ public sealed class OrbitCamera {
 			return rollSpeed;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			rollSpeed=value;
 		}
 	}
@@ -287,7 +288,7 @@ public sealed class OrbitCamera {
 			return zoom;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			value=LimitsEnabled?YawRange.Clamp(value):value;
 			TargetZoom=value;
 			if(zoom!=value) {
@@ -301,7 +302,7 @@ public sealed class OrbitCamera {
 			return targetZoom;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			this.targetZoom=((this.LimitsEnabled?this.YawRange.Clamp(value):value));
 		}
 	}
@@ -310,7 +311,7 @@ public sealed class OrbitCamera {
 			return zoomSmoothing;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			zoomSmoothing=value;
 		}
 	}
@@ -329,7 +330,7 @@ public sealed class OrbitCamera {
 			return panSmoothing;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			value=LimitsEnabled?SmoothingRange.Clamp(value):value;
 			TargetPanSmoothing=value;
 			if(panSmoothing!=value) {
@@ -343,7 +344,7 @@ public sealed class OrbitCamera {
 			return targetPanSmoothing;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			this.targetPanSmoothing=((this.LimitsEnabled?this.SmoothingRange.Clamp(value):value));
 		}
 	}
@@ -352,12 +353,12 @@ public sealed class OrbitCamera {
 			return rotationSmoothing;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			rotationSmoothing=value;
 		}
 	}
 	public void SetStartPitch(float value) {
-		ArgumentGuard.RequireInRange(value,PitchRange.Minimum,PitchRange.Maximum);
+		Guard.RequireInsideClosedInterval(value,PitchRange.Min,PitchRange.Max);
 		TargetPitch=(StartPitch=value);
 	}
 	public float TargetPitch {
@@ -365,7 +366,7 @@ public sealed class OrbitCamera {
 			return targetPitch;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			if(LimitsEnabled) {
 				value=PitchRange.Clamp(value);
 			}
@@ -379,7 +380,7 @@ public sealed class OrbitCamera {
 			return pitch;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			pitch=((LimitsEnabled?PitchRange.Clamp(value):value));
 			rotationDirty=true;
 		}
@@ -389,7 +390,7 @@ public sealed class OrbitCamera {
 			return yaw;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			yaw=targetYaw=value;
 			resetRotation=rotationDirty=true;
 		}
@@ -399,7 +400,7 @@ public sealed class OrbitCamera {
 			return targetYaw;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			targetYaw=value;
 			rotationDirty=true;
 		}
@@ -409,7 +410,7 @@ public sealed class OrbitCamera {
 			return focusPoint;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			focusPoint=targetPosition=value;
 		}
 	}
@@ -418,7 +419,7 @@ public sealed class OrbitCamera {
 			return targetPosition;
 		}
 		set {
-			ArgumentGuard.RequireFinite(value);
+			Guard.RequireFinite(value);
 			targetPosition=value;
 		}
 	}

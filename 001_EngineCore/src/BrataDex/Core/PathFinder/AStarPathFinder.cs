@@ -179,11 +179,13 @@ namespace Geometry
                 if (costs.Sum >
                     second.GetCost().Sum)
                     return 1;
+                if (costs.Sum < second.GetCost().Sum)
+                    return -1;
 
                 if (first
                     .Equals(second))
                     return 0; // if values are equals then return equals else exception will thrown
-                return -1;
+                return first.GetHashCode() < second.GetHashCode() ? -1 : 1;
             }
         }
 

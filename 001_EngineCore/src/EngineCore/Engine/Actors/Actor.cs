@@ -487,8 +487,8 @@ namespace Geometry
                 }
             }
 
-            Tick tick = shape.GetSecondaryPoints();
-            if (!boundsSettled || !shape.IsEnabled() || Tick.IsGreater(tick, lastTick))
+            Tick tick = shape.GetSecondaryPoints;
+            if (!boundsSettled || !shape.IsEnabled || tick > lastTick)
             {
                 if (double.IsInfinity((double)cachedSphere.Radius))
                 {
@@ -656,7 +656,7 @@ namespace Geometry
         {
             lock (subscribedActors)
             {
-                if (subscribedActors.Count() > 0)
+                if (subscribedActors.Count > 0)
                 {
                     List<Actor> actors = new List<Actor>(subscribedActors);
                     for (int i = 0; i < actors.Count; i++)

@@ -163,7 +163,7 @@ public sealed class SceneManager : IBoundsProvider {
     }
 
     public bool HasPendingWork {
-        get { return worker.IsComplete(); }
+        get { return worker.IsComplete; }
     }
 
     public void JoinWorker() {
@@ -185,7 +185,7 @@ public sealed class SceneManager : IBoundsProvider {
                     continue; // Update no further.
                 }
 
-                globalFrameCounter = Tick.Add(globalFrameCounter, behaviorInterval);
+                globalFrameCounter = globalFrameCounter + behaviorInterval;
 
                 ProcessFrame();
 
@@ -292,7 +292,7 @@ public sealed class SceneManager : IBoundsProvider {
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Input);
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Physics);
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Logic);
-        SphereIndex<Actor>.Stats.Reset();
+        SphereIndex<Actor>.Stats.RunAll();
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Animation);
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Render);
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Ui);
@@ -300,13 +300,13 @@ public sealed class SceneManager : IBoundsProvider {
         int passedBehaviorNodeCount;
 
         lock (pendingActions)
-            passedBehaviorNodeCount = pendingActions.Count();
+            passedBehaviorNodeCount = pendingActions.Count;
 
         while (passedBehaviorNodeCount > 0) {
 
             lock (pendingActions) {
                 int neededCapacity = pendBehavior.Count +
-                pendingActions.Count();
+                pendingActions.Count;
 
                 if (pendBehavior.Capacity < neededCapacity)
                     pendBehavior.Capacity = neededCapacity + 10;
@@ -321,7 +321,7 @@ public sealed class SceneManager : IBoundsProvider {
             pendBehavior.Clear();
 
             lock (pendingActions)
-                passedBehaviorNodeCount = pendingActions.Count();
+                passedBehaviorNodeCount = pendingActions.Count;
         }
 
         scheduler.Flush();
@@ -334,7 +334,7 @@ public sealed class SceneManager : IBoundsProvider {
     }
 
     public void ProcessFrame() {
-        frameCounter = Tick.Increment(frameCounter);
+        frameCounter++;
         scheduleCollection.DispatchDue(frameCounter);
 
         InternalBehavior();
@@ -370,7 +370,7 @@ public sealed class SceneManager : IBoundsProvider {
         Array.Sort(passCullableIndex, 0, passCullableCount);
 
         int childCount = 0;
-        foreach (ushort ind in shape.Indices()) {
+        foreach (ushort ind in shape.Indices) {
             childIndex[childCount++] = ind;
         }
         Array.Sort(childIndex, 0, childCount);

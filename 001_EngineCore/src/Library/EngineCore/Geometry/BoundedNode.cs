@@ -54,7 +54,7 @@ namespace Geometry
 			bounds.Radius = axis.Length();
 		}
 
-		public virtual float GetScale { get { return 0f; } }
+		public virtual float GetScale() { return 0f; }
 
 		public IPositionable Parent { get { return parent; } }
 

@@ -154,8 +154,8 @@ namespace Geometry
 		
 		internal void ApplyBoolChannel(BoolChannelResource Trigger, float time)
 		{
-			int index = ((int)time) % Trigger.Data.Length;
-			this.SetBoneEnabled(Trigger.BoneIndex, Trigger.Data[index]);
+			int index = ((int)time) % Trigger.KeyList.Length;
+			this.SetBoneEnabled(Trigger.BoneIndex, Trigger.KeyList[index]);
 		}
 		
 

@@ -60,12 +60,12 @@ namespace Geometry
             float num = (float)Math.Cos((double)theta);
             float num2 = (float)Math.Sin((double)theta);
             AffineTransform cat0 = this;
-            this.M11 = cat0.M11 * num + cat0.M12 * num2;
+            this.M11 = cat0.M11 * num + cat0.M12 * -num2;
             this.M12 = cat0.M11 * num2 + cat0.M12 * num;
             this.M21 = cat0.M21 * num + cat0.M22 * -num2;
             this.M22 = cat0.M21 * num2 + cat0.M22 * num;
-            this.M31 = cat0.M31 * num + cat0.M32 * num2;
-            this.M32 = cat0.M31 * -num2 + cat0.M32 * num;
+            this.M31 = cat0.M31 * num + cat0.M32 * -num2;
+            this.M32 = cat0.M31 * num2 + cat0.M32 * num;
         }
 
         public void PreRotate(float theta)

@@ -6,7 +6,7 @@ namespace Geometry
 {
     public sealed class GraphicsHost
     {
-        private RenderState2 state;
+        private RenderState2 state = new RenderState2();
         public GraphicsDevice Device;
         private Action<GraphicsHost> changed;
 

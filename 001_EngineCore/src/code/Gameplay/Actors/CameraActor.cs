@@ -21,6 +21,6 @@ namespace Geometry
         }
 
         public override void Render(GraphicsHost host)
-        { Parent().ApplyTransform(host, ref transform); }
+        { Parent.ApplyTransform(host, ref transform); }
     }
 }

@@ -1,19 +1,20 @@
 namespace Game
 {
     using System;
+    using Geometry;
 
     public sealed class SimulationHost : IDisposable
     {
         private static Random random;
-        private IGameContext context;
+        private SceneManager context;
         private LinkRegistry links;
-        private World view;
+        private EntityLinks view;
 
         public SimulationHost()
         {
-            this.context = new IGameContext();
+            this.context = new SceneManager();
             this.links = new LinkRegistry(this.context);
-            this.view = new World(this.context.GetScene());
+            this.view = new EntityLinks(this.context.Bounds());
             this.context.Start();
         }
 
@@ -37,13 +38,13 @@ namespace Game
             this.links.Dispose();
             if (this.context != null)
             {
-                this.context.Shutdown();
+                this.context.Stop();
                 this.context = null;
             }
             this.view = null;
         }
 
-        public IGameContext GetWorld()
+        public SceneManager GetWorld()
         {
             return this.context;
         }
@@ -53,7 +54,7 @@ namespace Game
             return this.links;
         }
 
-        public World GetView()
+        public EntityLinks GetView()
         {
             return this.view;
         }

@@ -1,4 +1,5 @@
 using System;
+using Geometry;
 
 namespace App.Beams
 {
@@ -18,11 +19,11 @@ namespace App.Beams
 		{
 			get
 			{
-				return ((PageHandle<Optional<PageMap>, Optional<EventDispatcher>, Optional<PageKey>, InputTracker>)Map).IsEnabled;
+				return ((PageHandle<Id<PageMap>, Id<EventDispatcher>, Id<PageKey>, InputTracker>)Map).IsEnabled;
 			}
 			set
 			{
-				PageHandle<Optional<PageMap>, Optional<EventDispatcher>, Optional<PageKey>, InputTracker> handle = (PageHandle<Optional<PageMap>, Optional<EventDispatcher>, Optional<PageKey>, InputTracker>)Map;
+				PageHandle<Id<PageMap>, Id<EventDispatcher>, Id<PageKey>, InputTracker> handle = (PageHandle<Id<PageMap>, Id<EventDispatcher>, Id<PageKey>, InputTracker>)Map;
 				if (handle.IsEnabled == value)
 				{
 					return;
@@ -30,7 +31,7 @@ namespace App.Beams
 				handle.IsEnabled = value;
 				if (value)
 				{
-					handle.Attach((IEventSource<Optional<EventDispatcher>, Optional<PageKey>, InputTracker>)Host.Dispatcher, IdGenerator.Generate(Host.Index.GetRoot(), Host.Owner), Host.Owner);
+					handle.Attach((IEventSource<Id<EventDispatcher>, Id<PageKey>, InputTracker>)Host.Dispatcher, Host.Index.GetRoot(), Host.Owner);
 				}
 				else
 				{

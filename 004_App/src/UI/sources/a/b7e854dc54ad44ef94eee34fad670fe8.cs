@@ -1,4 +1,5 @@
 using System;
+using Geometry;
 
 namespace App.Beams
 {
@@ -10,19 +11,19 @@ namespace App.Beams
 
 		internal PageIndex Index;
 
-		public readonly Optional<EventDispatcher> Pending = default(Optional<EventDispatcher>);
+		public readonly Id<EventDispatcher> Pending = default(Id<EventDispatcher>);
 
 		public PageHost(PageIndex index, PageOwner owner)
 		{
 			Index = index;
 			Dispatcher = new EventDispatcher(EmptyKey, Pending);
-			((IEventSource<Optional<EventDispatcher>, Optional<PageKey>, InputTracker>)Dispatcher).Subscribe(new PageEventCallback<InputTracker>(OnDispatched));
+			((IEventSource<Id<EventDispatcher>, Id<PageKey>, InputTracker>)Dispatcher).Subscribe(new PageEventCallback<InputTracker>(OnDispatched));
 			Owner = owner;
 		}
 
 		public event PageChangedHandler Changed;
 
-		public static readonly Optional<PageKey> EmptyKey = default(Optional<PageKey>);
+		public static readonly Id<PageKey> EmptyKey = default(Id<PageKey>);
 
 		private void OnDispatched(InputTracker tracker, object state)
 		{

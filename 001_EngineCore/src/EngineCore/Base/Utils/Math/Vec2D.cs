@@ -171,7 +171,13 @@ namespace Geometry
 
 		public static void SetRotation(ref AffineTransform transform, ref Vector2 direction)
 		{
-			throw new ApplicationException("Needs to be implemented correctly.");
+			Vector2 axis = Vector2.Normalize(direction);
+			float scaleX = (float)Math.Sqrt(transform.M11 * transform.M11 + transform.M12 * transform.M12);
+			float scaleY = (float)Math.Sqrt(transform.M21 * transform.M21 + transform.M22 * transform.M22);
+			transform.M11 = axis.X * scaleX;
+			transform.M12 = axis.Y * scaleX;
+			transform.M21 = -axis.Y * scaleY;
+			transform.M22 = axis.X * scaleY;
 		}
 
 		public static void CreateRotation(out AffineTransform transform, float angle)
@@ -291,22 +297,22 @@ namespace Geometry
 
 		public static void CreateFromRegion(out AffineTransform transform, ref AABox2 region)
 		{
-			transform = new AffineTransform((float)region.Width(), 0f, 0f, (float)region.Height(),
-				(float)region.Left(), (float)region.Top());
+			transform = new AffineTransform((float)region.Width, 0f, 0f, (float)region.Height,
+				(float)region.Left, (float)region.Top);
 		}
 
 
 
 		public static void WrapTranslation(ref AffineTransform transform, AABox2 region)
 		{
-			float x = transform.M31 - (float)region.Left();
-			float y = transform.M32 - (float)region.Top();
+			float x = transform.M31 - (float)region.Left;
+			float y = transform.M32 - (float)region.Top;
 
-			float width = (float)region.Width();
+			float width = (float)region.Width;
 
 			if (width <= 0f)
 			{
-				x = (float)region.Left();
+				x = (float)region.Left;
 			}
 			else
 			{
@@ -317,14 +323,14 @@ namespace Geometry
 					x += width;
 				}
 
-				x += (float)region.Left();
+				x += (float)region.Left;
 			}
 
-			float height = (float)region.Height();
+			float height = (float)region.Height;
 
 			if (height <= 0f)
 			{
-				y = (float)region.Top();
+				y = (float)region.Top;
 			}
 			else
 			{
@@ -335,7 +341,7 @@ namespace Geometry
 					y += height;
 				}
 
-				y += (float)region.Top();
+				y += (float)region.Top;
 			}
 
 			transform.M31 = x;
