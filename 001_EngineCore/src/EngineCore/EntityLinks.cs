@@ -1,7 +1,7 @@
 using System;
 namespace Geometry {
 	public sealed class EntityLinks {
-		public static ReleasingPool<EntityLinks> Pool=new ReleasingPool<EntityLinks>(1);
+		public static ClassSlotStore<EntityLinks> Pool=new ClassSlotStore<EntityLinks>(1);
 		private ushort slot;
 		private SweepAndPrune broadPhase;
 		private SceneNode node;
@@ -25,7 +25,7 @@ namespace Geometry {
 			if(slot==65535){
 				return null;
 			}
-			return Pool .Items [slot];
+			return Pool .items [slot];
 		}
 		private void OnPairRemoved(Entity first,Entity second){
 			this.links.TryRemoveEdge(first,second);

@@ -1,6 +1,21 @@
 namespace Geometry {
 	public sealed class ClassSlotStore <T> : IndexedPool2<T> where T : class{
 		public ClassSlotStore(ushort capacity): base(capacity){}
+		// Grows when full (EntityLinks makes its pool of layers with capacity 1 and takes more layers).
+		public new ushort Add(T item){
+			if (freeCount == items.Length){
+				int length = items.Length, grown = length * 2;
+				System.Array.Resize(ref items, grown);
+				System.Array.Resize(ref freeIndices, grown);
+				System.Array.Resize(ref SlotIndices, grown);
+				System.Array.Resize(ref slotByIndex, grown);
+				for (int i = length; i < grown; ++i){
+					freeIndices[i] = (ushort)i;
+					SlotIndices[i] = slotByIndex[i] = InvalidIndex;
+				}
+			}
+			return base.Add(item);
+		}
 		public void Release(ushort index){
 			base.Release(index);
 			items [index] = default (T);

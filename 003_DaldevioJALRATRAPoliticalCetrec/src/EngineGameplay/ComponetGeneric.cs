@@ -1,6 +1,7 @@
 using System;
 
 using Daldevio.Engine.Resources;
+using Geometry;
 
 namespace Game
 {
@@ -35,7 +36,7 @@ namespace Game
         {
             RaiseHit(source, target, this);
             GlobalEvents.ResourceHooks.RaiseRestoring(source, target, this, ref locator);
-            target.Clock.Start(this.vertexOutStart.GetValue((float)SimulationHost.GetRandom().NextDouble()));
+            target.Clock.Restore(this.vertexOutStart.Lerp((float)SimulationHost.GetRandom().NextDouble()));
         }
     }
 }

@@ -2,10 +2,20 @@ using System.Collections.Generic;
 
 namespace Game
 {
-    public sealed class MoverFactory
+    public sealed class MoverFactory : IDescribable
     {
         public MoverFactory()
         {
+        }
+
+        public AbilityKind Category()
+        {
+            return AbilityKind.Magic;
+        }
+
+        public string Label()
+        {
+            return GetType().Name;
         }
 
         public ItemSequence CreateMover(EntityEvents events)

@@ -1,6 +1,7 @@
 #region References
 using System;
 using System.Collections.Generic;
+using Geometry;
 #endregion
 
 namespace App.Beams {
@@ -15,12 +16,12 @@ namespace App.Beams {
         private KeyCombo _Root;
         private int _NumActiveCombos;
         private InputHandler _ChunkSource;
-        private ChunkIndex _Index;
+        private CommandManager _Index;
         private bool _IsTracking = false;
         private List<KeyPress> _PressedKeys = new List<KeyPress>();
         private readonly KeyCombo[] _ActiveCombos = new KeyCombo[3];
-        private KeyedMap<KeyCombo, Bucket<Item<Payload>>> _CommandsByCombo = new KeyedMap<KeyCombo, Bucket<Item<Payload>>>();
-        private IdGenerator _LastId = IdGenerator.Initial;
+        private Dictionary<KeyCombo, ItemSet<Id<ActionNode>>> _CommandsByCombo = new Dictionary<KeyCombo, ItemSet<Id<ActionNode>>>();
+        private Tick _LastId = Tick.Zero;
 
         public bool IsComplete {
             get {
@@ -47,7 +48,7 @@ namespace App.Beams {
             }
         }
 
-        public ChunkIndex Index {
+        public CommandManager Index {
             get {
                 return _Index;
             }
@@ -96,17 +97,17 @@ namespace App.Beams {
             _IsComplete = _Root.HasUniqueKeys();
         }
 
-        public void BindCommand (KeyCombo combo, Item<Payload> command) {
-            Bucket<Item<Payload>> commands;
+        public void BindCommand (KeyCombo combo, Id<ActionNode> command) {
+            ItemSet<Id<ActionNode>> commands;
             if (_CommandsByCombo.TryGetValue(combo, out commands) == false) {
-                commands = new Bucket<Item<Payload>>();
-                _CommandsByCombo.Set(combo, commands);
+                commands = new ItemSet<Id<ActionNode>>();
+                _CommandsByCombo[combo] = commands;
             }
             commands.Add(command);
         }
 
-        public void UnbindCommand (KeyCombo combo, Item<Payload> command) {
-            Bucket<Item<Payload>> commands;
+        public void UnbindCommand (KeyCombo combo, Id<ActionNode> command) {
+            ItemSet<Id<ActionNode>> commands;
             if (!_CommandsByCombo.TryGetValue(combo, out commands)) {
                 throw new ArgumentException("InputKeyCombo not present in command map");
             }
@@ -116,7 +117,7 @@ namespace App.Beams {
             }
 
             commands.Remove(command);
-            if (commands.Count() <= 0) {
+            if (commands.Count <= 0) {
                 _CommandsByCombo.Remove(combo);
             }
         }
@@ -131,26 +132,26 @@ namespace App.Beams {
             ChunkSource.RemoveGestureEndedHandler(new ChangedEventHandler(handleKeyUp));
         }
 
-        public bool TryFindChunks (KeyCombo combo, ChunkAction action, KeyLocation location, out IEnumerable<Payload> values) {
-            Bucket<Item<Payload>> commands;
+        public bool TryFindChunks (KeyCombo combo, ActivationState action, KeyLocation location, out IEnumerable<ActionNode> values) {
+            ItemSet<Id<ActionNode>> commands;
             if (_CommandsByCombo.TryGetValue(combo, out commands)) {
-                _LastId = IdGenerator.Next(_LastId);
-                ChunkQuery query = new ChunkQuery(action, location.GetLocation(), _LastId);
-                return _Index.TryFindChunks(commands, query, out values);
+                _LastId++;
+                InputEvent query = new InputEvent(action, location.GetLocation(), _LastId);
+                return _Index.CollectExisting(commands, query, out values);
             }
 
             values = null;
             return false;
         }
 
-        private bool TryActivate (KeyCombo combo, ChunkAction action, KeyLocation location) {
-            Bucket<Item<Payload>> commands;
+        private bool TryActivate (KeyCombo combo, ActivationState action, KeyLocation location) {
+            ItemSet<Id<ActionNode>> commands;
             if (_CommandsByCombo.TryGetValue(combo, out commands)) {
-                bool result = true;
+                bool result = false;
                 foreach (var command in commands) {
-                    _LastId = IdGenerator.Next(_LastId);
-                    ChunkQuery query = new ChunkQuery(action, location.GetLocation(), _LastId);
-                    result = _Index.TryActivate(command, query);
+                    _LastId++;
+                    InputEvent query = new InputEvent(action, location.GetLocation(), _LastId);
+                    result |= _Index.ApplyFilter(command, query);
                 }
                 return result;
             }
@@ -169,12 +170,12 @@ namespace App.Beams {
             _PressedKeys.Add(key);
             _LastPressed = key;
             UpdateRoot();
-            TryActivate(KeyCombo.FromKeyCode(key), ChunkAction.Down, location);
+            TryActivate(KeyCombo.FromKeyCode(key), ActivationState.Inactive, location);
             if (!_Root.GetSecondKey().IsDown()) {
                 return;
             }
-            NodeRegistry.Assert(_NumActiveCombos < 3);
-            if (TryActivate(_Root, ChunkAction.Down, location)) {
+            Guard.Require(_NumActiveCombos < 3);
+            if (TryActivate(_Root, ActivationState.Inactive, location)) {
                 _ActiveCombos[_NumActiveCombos] = _Root;
                 _NumActiveCombos++;
             }
@@ -191,16 +192,16 @@ namespace App.Beams {
             }
             _PressedKeys.Remove(key);
             if (key.IsSameKey(_LastPressed) && _Root.HasUniqueKeys()) {
-                if (!TryActivate(_Root, ChunkAction.Press, location)) {
-                    TryActivate(KeyCombo.FromKeyCode(key), ChunkAction.Press, location);
+                if (!TryActivate(_Root, ActivationState.Finished, location)) {
+                    TryActivate(KeyCombo.FromKeyCode(key), ActivationState.Finished, location);
                 }
             }
 
-            TryActivate(KeyCombo.FromKeyCode(key), ChunkAction.Up, location);
+            TryActivate(KeyCombo.FromKeyCode(key), ActivationState.Active, location);
             if (_Root.CountKeys() > 1) {
                 for (int i = _NumActiveCombos - 1; i >= 0; i--) {
                     if (_ActiveCombos[i].ContainsKey(key)) {
-                        TryActivate(_ActiveCombos[i], ChunkAction.Up, location);
+                        TryActivate(_ActiveCombos[i], ActivationState.Active, location);
                         _ActiveCombos[i].Update();
                         _NumActiveCombos--;
                         _ActiveCombos[i] = _ActiveCombos[_NumActiveCombos];

@@ -1,6 +1,8 @@
 #region References
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using Geometry;
 using Microsoft.Xna.Framework;
 #endregion
 namespace App.Beams {
@@ -8,12 +10,14 @@ namespace App.Beams {
         private static CommandMap _this;
         private SpatialIndex _Spatial;
         private OrbitCamera _Host;
-        private Bucket<ushort> _Keys = new Bucket<ushort>();
+        private ItemSet<ushort> _Keys = new ItemSet<ushort>();
         private SortedList<SortKey, Leaf> _Entries = new SortedList<SortKey, Leaf>();
+        private readonly Stopwatch _Clock = Stopwatch.StartNew();
+        private int _Frames, _FrameRate;
 
         public CommandMap (OrbitCamera host) {
             _this = this;
-            _Spatial = new SpatialIndex(host.View());
+            _Spatial = new SpatialIndex(host.View);
             _Host = host;
         }
 
@@ -69,15 +73,22 @@ namespace App.Beams {
         public IEnumerable<ushort> Keys { get { return _Keys; } }
 
         public bool Intersects (ref BoundingSphere sphere) {
-            return _Host.View().IsVisible(ref sphere);
+            return _Host.View.IsSphereVisible(ref sphere);
         }
 
         public event CanvasCallback Changed;
 
         public void Invalidate () {
             _Host.OnSizeChanged(_Spatial);
+            _Frames++;
+            if (_Clock.ElapsedMilliseconds >= 1000) { _FrameRate = _Frames; _Frames = 0; _Clock.Restart(); }
             if (Changed != null)
                 Changed(this);
+        }
+
+        /// <summary>Frames invalidated in the last whole second.</summary>
+        public int GetFrameRate () {
+            return _FrameRate;
         }
 
         public void Accept (IVisitor visitor) {
@@ -90,7 +101,7 @@ namespace App.Beams {
 
         private sealed class SortKey : IComparable<SortKey> {
             private readonly double _Priority;
-            private readonly Item<SortKey> _Tiebreak = Item<SortKey>.Create();
+            private readonly Id<SortKey> _Tiebreak = Id<SortKey>.Create();
 
             public SortKey (double priority) {
                 _Priority = priority;

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
+using Geometry;
 using Microsoft.Xna.Framework;
 
 namespace App.Beams
@@ -24,10 +25,10 @@ namespace App.Beams
         public AutoResetEvent FrameReady = new AutoResetEvent(false);
         AutoResetEvent unloadingSignal = new AutoResetEvent(false);
 
-        readonly Bucket<KeyCombo2> backgroundDrawables = new Bucket<KeyCombo2>();
-        readonly Bucket<KeyCombo2> shadowDrawables = new Bucket<KeyCombo2>();
-        readonly Bucket<KeyCombo2> visibleDrawables = new Bucket<KeyCombo2>();
-        readonly Bucket<KeyCombo2> overlayDrawables = new Bucket<KeyCombo2>();
+        readonly ItemSet<KeyCombo2> backgroundDrawables = new ItemSet<KeyCombo2>();
+        readonly ItemSet<KeyCombo2> shadowDrawables = new ItemSet<KeyCombo2>();
+        readonly ItemSet<KeyCombo2> visibleDrawables = new ItemSet<KeyCombo2>();
+        readonly ItemSet<KeyCombo2> overlayDrawables = new ItemSet<KeyCombo2>();
     #endregion Class Variables
 
     #region Entry Point
@@ -36,7 +37,7 @@ namespace App.Beams
         nodeChangedCallback = new ItemCallback(nodeChanged);
 
         PerspectiveCamera view = camera.View;
-        ViewportInfo viewport = default(ViewportInfo);
+        BoundsRect viewport = default(BoundsRect);
         viewport.X = 0f;
         viewport.Y = 0f;
         viewport.Width = size.Width;
@@ -58,8 +59,8 @@ namespace App.Beams
     public RenderSettings Renderer { get { return renderer; } }
     public Scheduler RenderWorkerProperty() { return renderWorker; }
     public void SetRenderWorker(Scheduler worker) { renderWorker = worker; }
-    public IdGenerator RenderQueueProperty() { return Graph.Effect; }
-    public void SetRenderQueue(IdGenerator queue) { Graph.Effect = queue; }
+    public Tick RenderQueueProperty() { return Graph.Effect; }
+    public void SetRenderQueue(Tick queue) { Graph.Effect = queue; }
     public CommandMap Services { get { return services; } }
     public ISceneGraph GraphProperty { get { return Graph; } }
 
@@ -87,7 +88,7 @@ namespace App.Beams
         threadExitRequest = false;
         renderer.GetRenderInterval();
         this.isInitialized = true;
-        services.Host.AddChangedHandler(new ControllerCallback(cameraChanged));
+        services.Host.Changed += new ControllerCallback(cameraChanged);
     }
 
     private static void trace(string message) { Trace.WriteLine(message); }
@@ -104,7 +105,7 @@ namespace App.Beams
         detachRenderWorker();
         this.isInitialized = false;
 
-        services.Host.RemoveChangedHandler(new ControllerCallback(cameraChanged));
+        services.Host.Changed -= new ControllerCallback(cameraChanged);
         trace("SceneView3D.Shutdown: Thread shutdown completed.");
     }
 
@@ -169,7 +170,7 @@ namespace App.Beams
 
     private void drainQueues()
     {
-        bool wasVisible = Graph.IsVisible();
+        bool wasVisible = Graph.IsVisible;
         Graph.SetVisible(false);
         Graph.FallbackEffect = Scheduler.GetDefaultEffect();
 
@@ -245,7 +246,7 @@ namespace App.Beams
         services.Invalidate();
         drainQueues();
         Graph.Flush();
-        Graph.Effect = IdGenerator.Next(Graph.Effect);
+        Graph.Effect = Graph.Effect + TickInterval.One;
         SetRenderQueue(Graph.Effect);
         OwnerNode.EndFrame();
     }

@@ -49,7 +49,7 @@ namespace Geometry
         public void DispatchDue(Tick now)
         {
             foreach (KeyValuePair<uint, QueueRegistry<A, T1, T2, T3>> kvp in _engines)
-                if (now.Value % kvp.Key == 0)
+                if (kvp.Key == 0 || now.Value % kvp.Key == 0)
                     kvp.Value.DispatchAll(now);
         }
     }

@@ -25,6 +25,21 @@ namespace Geometry
             return false;
         }
 
+        // Releases the pair (first, second), if it is allocated (SweepAndPrune, when two proxies part).
+        public void Release(ushort first, ushort second)
+        {
+            for(ushort link = Lookup[first]; link != InvalidId; link = links.items[link].Next)
+            {
+                ushort id = links.items[link].Owner;
+                PackedState state = states.items[id];
+                if((state.Slot0 == first && state.Slot1 == second) || (state.Slot0 == second && state.Slot1 == first))
+                {
+                    Release(id);
+                    return;
+                }
+            }
+        }
+
         public ushort Allocate(ushort first, ushort second)
         {
             ushort id = states.Acquire();

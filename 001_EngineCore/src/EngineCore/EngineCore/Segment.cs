@@ -171,7 +171,7 @@ namespace Geometry
         public bool IntersectPlane(ref Plane plane, out Vector3 intersection)
         {
             var normalTimesDistance = plane.Normal;
-            var distance = plane.D;
+            var distance = -plane.D;
             var planePoint = new Vector3(
                 normalTimesDistance.X*distance,
                 normalTimesDistance.Y*distance,

@@ -144,7 +144,7 @@ namespace Geometry
 
         public bool IntersectPlane(ref Plane p, out Vector3 ip)
         {
-            var direction = p.Normal * p.D;
+            var direction = p.Normal * -p.D;
             var project = direction - Position;
 
             float divP;

@@ -204,8 +204,8 @@ namespace Geometry
 		public unsafe SweepAndPrune()
 		{
 			destroyedHandler = OnEntityDestroyed;
-			pairs.AddReleased(OnPairAdded);
-			pairs.AddAllocated(OnPairRemoved);
+			pairs.AddAllocated(OnPairAdded);
+			pairs.AddReleased(OnPairRemoved);
 
 			fixed (Endpoint* nodes = endpoints.items)
 			{
@@ -229,7 +229,7 @@ namespace Geometry
 
 		public int RemovedCount
 		{
-			get { return addedCount; }
+			get { return pendingRemovalCount; }
 		}
 
 		public int PairCount
@@ -306,7 +306,7 @@ namespace Geometry
 		{
 			lock (syncRoot)
 			{
-				if (entity.Data.OverlapIndex != 0)
+				if (entity.Data.Value0 != 0)
 				{
 					return;
 				}
@@ -315,7 +315,7 @@ namespace Geometry
 				{
 					overlaps[overlapCount++] = entity.GetCategory();
 				}
-				entity.Data.OverlapIndex = overlapCount;
+				entity.Data.Value0 = overlapCount;
 			}
 		}
 
@@ -332,10 +332,10 @@ namespace Geometry
 				{
 					added[addedCount++] = id;
 				}
-				entityA.Data.IsActive = false;
-				entityA.Data.AddedIndex = addedCount;
-				entityA.Data.OverlapIndex = 0;
-				entityA.Data.RemovalIndex = 0;
+				entityA.Data.IsSet = false;
+				entityA.Data.Value1 = addedCount;
+				entityA.Data.Value0 = 0;
+				entityA.Data.Value2 = 0;
 			}
 		}
 
@@ -347,7 +347,7 @@ namespace Geometry
 				{
 					pendingRemovals[pendingRemovalCount++] = entityA.GetCategory();
 				}
-				entityA.Data.RemovalIndex = pendingRemovalCount;
+				entityA.Data.Value2 = pendingRemovalCount;
 			}
 		}
 
@@ -374,7 +374,7 @@ namespace Geometry
 					continue;
 				}
 
-				if (current.Data.IsActive)
+				if (current.Data.IsSet)
 				{
 					ushort firstId = current.GetCategory();
 					for (var j = i + 1; j < 500; ++j)
@@ -385,7 +385,7 @@ namespace Geometry
 							continue;
 						}
 
-						if (other.Data.IsActive)
+						if (other.Data.IsSet)
 						{
 							ushort secondId = other.GetCategory();
 
@@ -432,10 +432,10 @@ namespace Geometry
 				}
 
 				entity.Destroyed -= destroyedHandler;
-				entity.Data.IsActive = false;
-				entity.Data.OverlapIndex = 0;
-				entity.Data.AddedIndex = 0;
-				entity.Data.RemovalIndex = 0;
+				entity.Data.IsSet = false;
+				entity.Data.Value0 = 0;
+				entity.Data.Value1 = 0;
+				entity.Data.Value2 = 0;
 			}
 
 			overlapCount = 0;

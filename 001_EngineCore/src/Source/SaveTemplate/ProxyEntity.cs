@@ -13,7 +13,7 @@ public class ProxyEntity : Entity , IDisposable
         destroyedHandler = (sender) => OnTargetDestroyed(sender);
     }
 
-    public ProxyEntity(ProxySource a)
+    public ProxyEntity(Entity a)
     {
         destroyedHandler = (sender) => OnTargetDestroyed(sender);
         AttachTarget(a);
@@ -75,7 +75,7 @@ public class ProxyEntity : Entity , IDisposable
             var pos = target.Origin;
             if (Behavior != null)
             {
-                var side = Behavior.Size;
+                var side = Behavior.Speed;
                 return new AABox2(pos.X, pos.Y, side, side);
             }
             return new AABox2(pos.X, pos.Y);

@@ -48,13 +48,11 @@ namespace Geometry
                 {
                     if (current.children == null || position >= current.children.Length)
                     {
-                        position = current.index;
-                        if (current.parent != start && current.parent != null)
-                        {
-                            current = current.parent;
-                            return true;
-                        }
-                        break;
+                        if (current == start)
+                            break;
+                        position = current.index + 1;
+                        current = current.parent;
+                        continue;
                     }
                     else
                     {

@@ -1,13 +1,14 @@
 using System.Collections.Generic;
+using Geometry;
 
 namespace Game
 {
     public static class UnitFactory
     {
-        private const int NumUnitComponentTypes = 12;
+        private const int NumUnitComponentTypes = 13;
         private static Dictionary<string, IDescribable>[] UnitComponentTypes = new Dictionary<string, IDescribable>[NumUnitComponentTypes];
         private static Dictionary<string, ItemDefinition> itemDefinitions = new Dictionary<string, ItemDefinition>();
-        private static Dictionary<string, CompiledTemplate<Binding>> templates = new Dictionary<string, CompiledTemplate<Binding>>();
+        private static Dictionary<string, FilterSet<Binding>> templates = new Dictionary<string, FilterSet<Binding>>();
         static UnitFactory()
         {
             for (int i = 0; i < NumUnitComponentTypes; i++)
@@ -24,7 +25,7 @@ namespace Game
 
         public static void RegisterTemplate(
             string name,
-            ref CompiledTemplate<Binding> template)
+            ref FilterSet<Binding> template)
         {
             templates.Add(name, template);
         }
@@ -55,7 +56,7 @@ namespace Game
             return (IDamageable)UnitComponentTypes[6][name];
         }
 
-        public static CompiledTemplate<Binding> GetTemplate(string name)
+        public static FilterSet<Binding> GetTemplate(string name)
         {
             return templates[name];
         }

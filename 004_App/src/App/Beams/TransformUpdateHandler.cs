@@ -1,4 +1,6 @@
+using Geometry;
+
 namespace App.Beams
 {
-    public delegate void TransformUpdateHandler(ref NodeState matrix);
+    public delegate void TransformUpdateHandler(ref AffineTransform matrix);
 }

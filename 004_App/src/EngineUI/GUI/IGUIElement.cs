@@ -1,4 +1,6 @@
 using System.Runtime.CompilerServices;
+using Geometry;
+using Microsoft.Xna.Framework;
 
 namespace App.Beams
 {
@@ -9,14 +11,19 @@ namespace App.Beams
         #region Node Variables
         protected OwnerNode owner;
         protected bool isActive;
-        protected Bucket<IVisualItem> children;
+        protected ItemSet<IVisualItem> children;
         protected int subscriberCount;
-        protected NodeState state;
+        protected AffineTransform state;
         private readonly VisualChangedHandler mc_visualChangedHandler;
         protected readonly OwnerChangedHandler onOwnerChanged;
         #endregion
 
         protected abstract ITransformSource Parent { get; }
+
+        /// <summary>The drawn node this node stands for.</summary>
+        public OwnerNode Owner { get { return owner; } set { owner = value; } }
+
+        public Matrix WorldTransform { get { return owner.Transform; } }
 
         protected abstract void OnActivated();
 
@@ -48,7 +55,7 @@ namespace App.Beams
             }
         }
 
-        protected void RaiseStateChanged(ref NodeState c)
+        protected void RaiseStateChanged(ref AffineTransform c)
         {
             if (mc_stateChanged == null)
             {
@@ -68,7 +75,7 @@ namespace App.Beams
             }
         }
 
-        public NodeState State
+        public AffineTransform State
         {
             get
             {
@@ -89,14 +96,14 @@ namespace App.Beams
             isActive = true;
             if (Parent != null)
             {
-                UiDispatchedSet lSet = Parent.Transform();
+                UiDispatchedSet lSet = Parent.Transform;
                 if (lSet != null && children != null)
                 {
                     foreach (IVisualItem lChild in children)
                     {
-                        if (lChild.CurrentVisual() != null)
+                        if (lChild.CurrentVisual != null)
                         {
-                            lSet.Track(lChild.CurrentVisual());
+                            lSet.Track(lChild.CurrentVisual);
                         }
                     }
                 }
@@ -112,14 +119,14 @@ namespace App.Beams
             isActive = false;
             if (Parent != null && children != null)
             {
-                UiDispatchedSet lSet = Parent.Transform();
+                UiDispatchedSet lSet = Parent.Transform;
                 if (lSet != null)
                 {
                     foreach (IVisualItem lChild in children)
                     {
-                        if (lChild.CurrentVisual() != null)
+                        if (lChild.CurrentVisual != null)
                         {
-                            lSet.Untrack(lChild.CurrentVisual());
+                            lSet.Untrack(lChild.CurrentVisual);
                         }
                     }
                 }
@@ -134,11 +141,11 @@ namespace App.Beams
         {
             if (children == null)
             {
-                children = new Bucket<IVisualItem>();
+                children = new ItemSet<IVisualItem>();
             }
             else
             {
-                NodeRegistry.AssertFalse(children.Contains(value));
+                Guard.Forbid(children.Contains(value));
             }
             children.Add(value);
             if (subscriberCount == 0)
@@ -147,12 +154,12 @@ namespace App.Beams
             }
             value.AddVisualChangedHandler(mc_visualChangedHandler);
             value.AddChangeListener(this);
-            AttachChild(value, value.CurrentVisual(), null, false);
+            AttachChild(value, value.CurrentVisual, null, false);
         }
 
         public void RemoveChild(IVisualItem value)
         {
-            NodeRegistry.AssertTrue(children.Contains(value));
+            Guard.Require(children.Contains(value));
             children.Remove(value);
             DetachChild(value);
             OnChildrenChanged();
@@ -162,21 +169,21 @@ namespace App.Beams
         {
             if (children != null)
             {
-                if (children.Count() > 0)
+                if (children.Count > 0)
                 {
                     foreach (IVisualItem lChild in children)
                     {
                         DetachChild(lChild);
                     }
                 }
-                NodeRegistry.AssertNull(children);
+                Guard.ThrowIfNotNull(children);
                 OnChildrenChanged();
             }
         }
 
         protected void AttachChild(IVisualItem c, InputState newVisual, InputState oldVisual, bool removed)
         {
-            UiDispatchedSet lSet = Parent == null ? null : Parent.Transform();
+            UiDispatchedSet lSet = Parent == null ? null : Parent.Transform;
             if (oldVisual != null && lSet != null)
             {
                 lSet.Untrack(oldVisual);
@@ -188,7 +195,7 @@ namespace App.Beams
             }
             if (newVisual != null)
             {
-                NodeRegistry.AssertFalse(removed);
+                Guard.Forbid(removed);
                 subscriberCount++;
                 OnCountChanged();
                 if (lSet != null)
@@ -204,10 +211,10 @@ namespace App.Beams
             c.RemoveChangeListener(this);
             if (Parent != null)
             {
-                InputState lVisual = c.CurrentVisual();
+                InputState lVisual = c.CurrentVisual;
                 if (lVisual != null)
                 {
-                    Parent.Transform().Untrack(lVisual);
+                    Parent.Transform.Untrack(lVisual);
                 }
             }
             subscriberCount -= 1;

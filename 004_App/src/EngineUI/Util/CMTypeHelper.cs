@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Geometry;
 
 namespace App.Beams
 {
@@ -8,20 +9,20 @@ namespace App.Beams
     {
         protected Action<T> handler;
         private ActionDispatcher dispatcher;
-        private Bucket<T> _list = new Bucket<T>();
+        private ItemSet<T> _list = new ItemSet<T>();
         public DeferredRelay(ActionDispatcher dispatcher, Action<T> handler)
         {
-            NodeRegistry.ThrowIfNull(dispatcher);
-            NodeRegistry.ThrowIfNull(handler);
+            Guard.ThrowIfNotOfType(dispatcher);
+            Guard.ThrowIfNotOfType(handler);
             this.handler = handler;
             this.dispatcher = dispatcher;
         }
         public void Dispose()
         {
-            NodeRegistry.ThrowIfNull(_list);
+            Guard.ThrowIfNotOfType(_list);
             lock (_list)
             {
-                NodeRegistry.CheckThrow(_list.Count == 0);
+                Guard.Require(_list.Count == 0);
                 _list = null;
             }
             dispatcher.Enqueue(Flush);
@@ -43,7 +44,7 @@ namespace App.Beams
         {
             lock (_list)
             {
-                NodeRegistry.CheckThrow(_list.Count > 0);
+                Guard.Require(_list.Count > 0);
                 var vLen = _list.ToArray();
                 _list.Clear();
                 dispatcher.Enqueue(Flush);
@@ -58,7 +59,7 @@ namespace App.Beams
         private bool disposed;
         private ActionQueue queue;
         private DeferredRelay<Action> relay;
-        private Bucket<Action> pending = new Bucket<Action>();
+        private ItemSet<Action> pending = new ItemSet<Action>();
         public ActionDispatcher()
         {
             queue = new ActionQueue(this);
@@ -130,16 +131,16 @@ namespace App.Beams
         private List<Action> actions = new List<Action>();
         public ActionQueue(ActionDispatcher dispatcher)
         {
-            NodeRegistry.ThrowIfNull(dispatcher);
+            Guard.ThrowIfNotOfType(dispatcher);
             this.dispatcher = dispatcher;
         }
 
         public void Dispose()
         {
-            NodeRegistry.ThrowIfNull(actions);
+            Guard.ThrowIfNotOfType(actions);
             lock (actions)
             {
-                NodeRegistry.CheckThrow(actions.Count == 0);
+                Guard.Require(actions.Count == 0);
                 actions = null;
             }
             dispatcher.Enqueue(Flush);
@@ -160,7 +161,7 @@ namespace App.Beams
         {
             lock (actions)
             {
-                NodeRegistry.CheckThrow(actions.Count > 0);
+                Guard.Require(actions.Count > 0);
                 actions.ForEach(a => a());
                 actions.Clear();
                 dispatcher.Enqueue(Flush);

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Geometry;
 
 namespace App.Beams {
   public sealed partial class TubeRenderer {
@@ -26,7 +27,7 @@ namespace App.Beams {
     Texture2D m_texture;
     int m_RingDivisions;
     VertexDeclaration m_vertexDeclaration;
-    Camera m_camera;
+    PerspectiveCamera m_camera;
     GraphicsDevice m_gDevice;
     int m_currentIndexBufferId = 0;
 
@@ -35,7 +36,7 @@ namespace App.Beams {
     float[] m_sinu;
     int[] m_indices;
     object m_lock = new object();
-    IdPool<RingIndex> m_tubes = new IdPool<RingIndex>((ushort)cs_MaxTubeUnits);
+    ClassSlotStore<RingIndex> m_tubes = new ClassSlotStore<RingIndex>((ushort)cs_MaxTubeUnits);
 
     private struct RingSlot {
       public ushort TubeIndex;
@@ -50,13 +51,13 @@ namespace App.Beams {
     List<RingSlot> m_tubeUnitData = new List<RingSlot>();
     public float tubeRadius = 1.0f;
 
-    public TubeRenderer(Camera camera, GraphicsDevice gDevice, Texture2D tex, int RingDivision, float radius) {
+    public TubeRenderer(PerspectiveCamera camera, GraphicsDevice gDevice, Texture2D tex, int RingDivision, float radius) {
       m_camera = camera;
       m_gDevice = gDevice;
       m_RingDivisions = RingDivision;
       m_texture = tex;
       tubeRadius = radius;
-      ArgumentGuard.Assert(cs_RingIndices <= (gDevice.GraphicsProfile == GraphicsProfile.HiDef ? 1048575 : 65535));
+      Guard.Require(cs_RingIndices <= (gDevice.GraphicsProfile == GraphicsProfile.HiDef ? 1048575 : 65535));
 
       int verticesSize = cs_RingVertices;
       m_verticesData = new VertexPositionNormalTexture[verticesSize];
@@ -105,7 +106,7 @@ namespace App.Beams {
 
     static int vertexSize = VertexPositionNormalTexture.VertexDeclaration.VertexStride;
 
-    int TubeCount { get { return ((IIdPool)m_tubes).GetCount(); } }
+    int TubeCount { get { return m_tubes.AllocatedCount; } }
 
     void InitEffect() {
       m_sceneEffect = new BasicEffect(m_gDevice);
@@ -135,8 +136,8 @@ namespace App.Beams {
       int tubeUnitsDataCount = m_tubeUnitData.Count;
       if (tubeUnitsDataCount < 2) return;
 
-      m_sceneEffect.Projection = m_camera.LogicCameraProj;
-      m_sceneEffect.View = m_camera.LogicCameraView;
+      m_sceneEffect.Projection = m_camera.GetProjection();
+      m_sceneEffect.View = m_camera.GetView();
       m_sceneEffect.World = world;
 
       SetBasicRasterState(m_gDevice);
@@ -229,14 +230,14 @@ namespace App.Beams {
     public void ReleaseTube(ushort id) {
 
       lock (m_lock) {
-       RingIndex block = m_tubes.ArrayPtr(id);
+       RingIndex block = m_tubes.Get(id);
        ReleaseTube(block);
       }
     }
 
     public void RemoveTube(ushort id) {
       lock (m_lock) {
-        RingIndex block = m_tubes.ArrayPtr(id);
+        RingIndex block = m_tubes.Get(id);
         int[] IndiceSink = block.RingCounts;
         List<int> iV1UpdateVector = m_verticesToUpdate[0];
         List<int> iV2UpdateVector = m_verticesToUpdate[1];
@@ -248,12 +249,12 @@ namespace App.Beams {
         for (int i = 0; i < sinksCount; i++)
         {
           int tubeId = IndiceSink[i];
-          ArgumentGuard.Assert(tubeId < cs_MaxTubeUnits);
+          Guard.Require(tubeId < cs_MaxTubeUnits);
           lastTubeId = m_tubeUnitData.Count - 1;
           if (tubeId != lastTubeId)
           {
             lastTubeHandle = m_tubeUnitData[lastTubeId];
-            RingIndex lastBlock = m_tubes.ArrayPtr(lastTubeHandle.TubeIndex);
+            RingIndex lastBlock = m_tubes.Get(lastTubeHandle.TubeIndex);
             lastBlock.RingCounts[lastTubeHandle.TubeVertexIndex - 1] = tubeId;
             if (lastTubeHandle.TubeIndex != id)
             {
@@ -290,7 +291,7 @@ namespace App.Beams {
               if (lastTubeHandle.TubeVertexIndex > 1)
               {
                 int previousRingIdx = lastBlock.RingCounts[(int)lastTubeHandle.TubeVertexIndex - 2];
-                ArgumentGuard.Assert(previousRingIdx < cs_MaxTubeUnits);
+                Guard.Require(previousRingIdx < cs_MaxTubeUnits);
                 iV1UpdateVector.Add(previousRingIdx);
                 iV1WorkArray.Set(previousRingIdx, true);
                 iV2UpdateVector.Add(previousRingIdx);
@@ -323,8 +324,8 @@ namespace App.Beams {
       int editIndex;
 
       lock (m_lock) {
-        tubeArrayIndex = ((IIdPool)m_tubes).GetFree();
-        ArgumentGuard.Assert(type < m_RingDivisions);
+        tubeArrayIndex = m_tubes.Acquire();
+        Guard.Require(type < m_RingDivisions);
         float unitFactor = ((float)type) / m_RingDivisions;
 		
         dataBlock = new RingIndex(pts, width, unitFactor, tubeArrayIndex);
@@ -337,17 +338,17 @@ namespace App.Beams {
           editIndex = m_tubeUnitData.Count;
           giveBack.RingIndex = indiceSink[i] = editIndex;
 
-          ArgumentGuard.Assert((m_tubeUnitData.Count < cs_MaxTubeUnits));
+          Guard.Require((m_tubeUnitData.Count < cs_MaxTubeUnits));
           m_tubeUnitData.Add(giveBack);
         }
         ReleaseTube(dataBlock);
-        m_tubes.Items[tubeArrayIndex] = dataBlock;
+        m_tubes.items[tubeArrayIndex] = dataBlock;
       }
       return tubeArrayIndex;
     }
 
     public object GetTube(ushort tubeId) {
-      return m_tubes.ArrayPtr(tubeId);
+      return m_tubes.Get(tubeId);
     }
   }
 }

@@ -1,4 +1,5 @@
 using System;
+using Geometry;
 
 namespace App.Beams
 {
@@ -9,11 +10,11 @@ namespace App.Beams
 		private bool topmost;
 		public bool Paused;
 		public bool Visible;
-		private IdGenerator previousPoint;
-		private IdGenerator currentPoint;
+		private Tick previousPoint;
+		private Tick currentPoint;
 		private uint segmentCount;
 		private float segmentWeight;
-		private IdGenerator lastPoint;
+		private Tick lastPoint;
 		private bool tracking;
 		private bool cursorHidden;
 		private bool clipped;
@@ -103,7 +104,7 @@ namespace App.Beams
 
 		public bool IsReady()
 		{
-			return view.IsStopping();
+			return view.IsStopping;
 		}
 
 		public bool IsLoaded()
@@ -133,20 +134,20 @@ namespace App.Beams
 
 		public int GetFrameRate()
 		{
-			return view.Services().GetFrameRate();
+			return view.Services.GetFrameRate();
 		}
 
-		public IdGenerator GetBackingPoint()
+		public Tick GetBackingPoint()
 		{
 			return view.RenderQueueProperty();
 		}
 
-		public IdGenerator GetPreviousPoint()
+		public Tick GetPreviousPoint()
 		{
 			return previousPoint;
 		}
 
-		public IdGenerator GetCurrentPoint()
+		public Tick GetCurrentPoint()
 		{
 			return currentPoint;
 		}
@@ -161,7 +162,7 @@ namespace App.Beams
 			return segmentWeight;
 		}
 
-		public IdGenerator GetLastPoint()
+		public Tick GetLastPoint()
 		{
 			return lastPoint;
 		}
@@ -236,11 +237,11 @@ namespace App.Beams
 			minimized = b;
 		}
 
-		public void UpdatePoints(IdGenerator point, IdGenerator last)
+		public void UpdatePoints(Tick point, Tick last)
 		{
 			lastPoint = last;
 
-			if (IdGenerator.IsEqualTo(previousPoint, IdGenerator.Zero))
+			if (previousPoint == Tick.Zero)
 			{
 				previousPoint = currentPoint = point;
 				segmentCount = 1u;
@@ -250,8 +251,8 @@ namespace App.Beams
 
 			previousPoint = currentPoint;
 			currentPoint = point;
-			segmentCount = (uint)MathUtil.Ceiling(IdGenerator.Distance(currentPoint, previousPoint));
-			segmentWeight = 1f / (float)segmentCount;
+			segmentCount = (uint)Math.Ceiling((double)(currentPoint - previousPoint));
+			segmentWeight = 1f / (float)Math.Max(segmentCount, 1u);
 		}
 	}
 }

@@ -8,9 +8,9 @@ namespace App.Beams
 
 		public void AddVisualChangedHandler(VisualChangedHandler handler) { }
 		public void RemoveVisualChangedHandler(VisualChangedHandler handler) { }
-		public InputState CurrentVisual()
+		public InputState CurrentVisual
 		{
-			return StateStore;
+			get { return StateStore; }
 		}
 
 		public void AddChangeListener(SceneNode node) { }

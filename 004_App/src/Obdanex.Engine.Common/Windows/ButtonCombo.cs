@@ -305,7 +305,7 @@ namespace App.Beams
 
 		public bool ContainsAll(KeyCombo c)
 		{
-			if (this.buttonA.IsSameKey(c.buttonA))
+			if (this.ContainsKey(c.buttonA))
 			{
 			}
 			else

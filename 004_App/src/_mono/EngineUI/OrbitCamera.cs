@@ -80,7 +80,7 @@ public sealed class OrbitCamera {
 		Microsoft.Xna.Framework.Vector3 pan;
 		pan=targetPosition-focusPoint;
 		pan=pan*panScale;
-		if(pan.X!=0||pan.Y!=0) {
+		if(pan.X!=0||pan.Y!=0||pan.Z!=0) {
 			focusPoint=focusPoint+pan;
 		}
 

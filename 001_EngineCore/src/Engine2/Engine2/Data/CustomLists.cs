@@ -126,7 +126,7 @@ namespace Geometry
 
     public sealed class UpdateScheduler
     {
-        private Dictionary<Id<SceneNode>, SceneNode>[] phaseDictionaries = new Dictionary<Id<SceneNode>, SceneNode>[6];
+        private Dictionary<Id<SceneNode>, SceneNode>[] phaseDictionaries = new Dictionary<Id<SceneNode>, SceneNode>[7];
         private readonly List<VoidCallback> deferredActions = new List<VoidCallback>();
         private readonly List<PendingEntry> entriesToAttach = new List<PendingEntry>();
         private readonly List<PendingEntry> entriesToDetach = new List<PendingEntry>();
@@ -135,7 +135,7 @@ namespace Geometry
 
         public UpdateScheduler()
         {
-            for (int i = 0; i < 6; ++i) { this.phaseDictionaries[i] = new Dictionary<Id<SceneNode>, SceneNode>(); }
+            for (int i = 0; i < 7; ++i) { this.phaseDictionaries[i] = new Dictionary<Id<SceneNode>, SceneNode>(); }
         }
 
         internal void AddListener(UpdatePhase phase, SceneNode node)

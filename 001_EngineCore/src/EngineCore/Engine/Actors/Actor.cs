@@ -307,6 +307,7 @@ namespace Geometry
                     if (updatePending)
                     {
                         SphereIndex<Actor>.Stats.Remove3(updateDepth, updateCallback);
+                        updatePending = false;
                     }
                     SphereIndex<Actor>.Remove(SpatialId);
                     SpatialId = 65535;

@@ -29,7 +29,7 @@ namespace Geometry
                     return true;
 
             if (aX < b.radius)
-                if (aY < b.radius)
+                if (aX * aX + aY * aY < b.RadiusSquared)
                     return true;
 
             if (IntersectsCircle(a.LeftEdgeFromTop, b)) return true;

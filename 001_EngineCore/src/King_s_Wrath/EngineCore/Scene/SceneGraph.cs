@@ -93,7 +93,7 @@ public sealed class SceneManager : IBoundsProvider {
     }
 
     public bool IsActive {
-        get { return isUpdateRunning && stopRequested; }
+        get { return isUpdateRunning && !stopRequested; }
     }
 
     public bool IsPaused {
@@ -163,7 +163,7 @@ public sealed class SceneManager : IBoundsProvider {
     }
 
     public bool HasPendingWork {
-        get { return worker.IsComplete; }
+        get { return !worker.IsComplete; }
     }
 
     public void JoinWorker() {
@@ -228,8 +228,9 @@ public sealed class SceneManager : IBoundsProvider {
     public void DestroyActor(Actor actor) {
         Guard.ThrowIfNotOfType(actor);
         AcquireLock();
-        actor.SetKeepRegistered(true);
-        actor.Register();
+        actor.SetKeepRegistered(false);
+        if (actor.GetActiveCount() == 0u)
+            actor.Unregister();
         ReleaseLock();
 
         if (ActorRemoved != null)
@@ -258,10 +259,9 @@ public sealed class SceneManager : IBoundsProvider {
 
     public void AddActor(Actor actor) {
         Guard.ThrowIfNotOfType(actor);
-        actor.SetKeepRegistered(false);
+        actor.SetKeepRegistered(true);
         AcquireLock();
-        if (actor.GetActiveCount() == 0u)
-            actor.Unregister();
+        actor.Register();
         ReleaseLock();
 
         if (ActorAdded != null)
@@ -293,6 +293,7 @@ public sealed class SceneManager : IBoundsProvider {
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Physics);
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Logic);
         SphereIndex<Actor>.Stats.RunAll();
+        Actor.NotifyAllSubscribers();
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Animation);
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Render);
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Ui);
@@ -442,7 +443,7 @@ public sealed class SceneManager : IBoundsProvider {
     public AgentActionSchedule ScheduleTask(ActorGroup group, Id<AgentActionSchedule> id,
         SceneNode node, object state) {
         ScheduleFactory bucket = GetComponentBucket(group);
-        return bucket.CreateSchedule(id, node, state);
+        return new AgentActionSchedule(id, bucket, node, state);
     }
 
     public void Reset() {

@@ -50,7 +50,7 @@ namespace Geometry
 			
 			// bounding sphere
 			bool running = false;
-			for (int i = 0; i < calculatedBoneMatrices.Length; ++i)
+			for (int i = 0; i < Resource.BoneAssets.Length; ++i)
 			{
 				int assetIndex = Resource.BoneAssets[i].ModelIndex;
 				if (assetIndex >= 0)
@@ -60,14 +60,14 @@ namespace Geometry
 					// center bounding sphere
 					
 					Vector3 localCenter;
-					Vector3.Transform(ref instancedModel.Bounds.Center, ref calculatedBoneMatrices[i], out localCenter);
+					Vector3.Transform(ref instancedModel.Bounds.Center, ref calculatedBoneMatrices[Resource.BoneAssets[i].BoneIndex], out localCenter);
 
 					// radius bounding sphere
 					float radiusMax = instancedModel.Bounds.Radius;
 					Vector3 localRadius = new Vector3(radiusMax, radiusMax, radiusMax);
 
 					Vector3 wliRadius;
-					Vector3.TransformNormal(ref localRadius, ref calculatedBoneMatrices[i], out wliRadius);
+					Vector3.TransformNormal(ref localRadius, ref calculatedBoneMatrices[Resource.BoneAssets[i].BoneIndex], out wliRadius);
 
 					// bounding sphere
 					if (!running)

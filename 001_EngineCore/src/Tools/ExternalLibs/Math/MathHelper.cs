@@ -141,7 +141,7 @@ namespace Geometry
 			float b = -2.0f * Dot(TargetSpeed, (Target - Orign));
 			float c = -(Target -Orign).LengthSquared();
 
-			float t = (b + (float)Math.Sqrt((double)(b * b - 4.0f * a * c))) / (2.0f * a);
+			float t = (-b + (float)Math.Sqrt((double)(b * b - 4.0f * a * c))) / (2.0f * a);
 
 			return Target + (t * TargetSpeed);
 		}

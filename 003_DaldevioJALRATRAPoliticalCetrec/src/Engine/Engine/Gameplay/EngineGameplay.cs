@@ -1,4 +1,4 @@
-using EngineCore;
+using Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +28,7 @@ namespace Game
         private IRenderable areaTest;
         private EntityFactory distanceTest;
         private PathFinder filterSet;
-        private readonly IGameContext.ResetHandler resetHandler;
+        private readonly SceneManager.DeferredAction resetHandler;
         private UnitCallback added;
         private UnitCallback removed;
         private readonly List<Binding> pool;
@@ -36,7 +36,7 @@ namespace Game
         {
             Entities = new List<Binding>();
             pool = new List<Binding>();
-            resetHandler = new IGameContext.ResetHandler(ClearPool);
+            resetHandler = new SceneManager.DeferredAction(ClearPool);
         }
         [TextProperty]
         public string Name
@@ -158,9 +158,12 @@ namespace Game
                 cooldown = value;
             }
         }
-        public MoverFactory get_CurrentClock()
+        public MoverFactory CurrentClock
         {
-            return filter;
+            get
+            {
+                return filter;
+            }
         }
         public void SetFilter(MoverFactory value)
         {
@@ -253,7 +256,7 @@ namespace Game
                 Cargo cargo = ((condition == null) ? null : condition.CreateCargo());
                 ItemSequence sequence = ((filter == null) ? null : filter.CreateMover(events));
                 binding = new Binding(host, parent, this, events, pair, thrustHost, handle, sequence, entity, cargo);
-                binding.get_Registry().RaiseCreated(binding);
+                binding.Registry.RaiseCreated(binding);
                 GlobalEvents.RaiseLoaded(binding);
                 if (added != null)
                 {
@@ -268,7 +271,7 @@ namespace Game
             {
                 removed(binding);
             }
-            Assertions.IsTrue(binding.get_Listener() == this);
+            Guard.Require(binding.Listener == this);
             binding.Dispose();
         }
         public void ClearPool()
@@ -280,8 +283,8 @@ namespace Game
     {
         public static bool TryFindNearest(Binding origin, Binding candidate, FloatRange range, ref Binding nearest, ref float nearestDistance)
         {
-            Vector2 vector = ((Entity)origin.get_AsAttachable()).GetPosition();
-            Vector2 value = ((Entity)candidate.get_AsAttachable()).GetPosition();
+            Vector2 vector = ((Entity)origin.AsAttachable).Origin;
+            Vector2 value = ((Entity)candidate.AsAttachable).Origin;
             Vector2 vector2 = value - vector;
             float num = vector2.Length();
             if (!range.Contains(num))
@@ -298,22 +301,22 @@ namespace Game
         }
         public static bool TryFindNearestWithin(Binding origin, Binding candidate, float minAlignment, float maxDistance, ref Binding nearest, ref float nearestDistance)
         {
-            Vector2 vector = origin.get_Entity().GetPosition();
-            Vector2 value = candidate.get_Entity().GetPosition();
+            Vector2 vector = origin.Entity.Origin;
+            Vector2 value = candidate.Entity.Origin;
             Vector2 value2 = value - vector;
             float num = value2.Length();
             if (num > maxDistance)
             {
                 return false;
             }
-            if (num > nearestDistance && nearest.get_Sequence() == null)
+            if (num > nearestDistance && nearest.Sequence == null)
             {
                 return false;
             }
             value2 /= num;
-            IVector2Source facing = origin.get_Entity().GetFacing();
-            Vector2 value3 = new Vector2(facing.X, facing.Y);
-            float num2 = VectorMath.Dot(value3, value2);
+            AffineTransform facing = origin.Entity.Transform;
+            Vector2 value3 = new Vector2(facing.M11, facing.M12);
+            float num2 = Vector2Helpers.Dot(value3, value2);
             if (num2 > minAlignment)
             {
                 nearest = candidate;
@@ -334,7 +337,7 @@ namespace Game
         }
         public AbilityKind Category()
         {
-            return AbilityKind.Cooldown;
+            return AbilityKind.Arcane;
         }
         public string Label()
         {
@@ -405,10 +408,10 @@ namespace Game
     public sealed class QueryContext
     {
         public readonly ICombatant Owner;
-        public readonly IQueryFilter Filter;
+        public readonly TickInterval Filter;
         public readonly IEnumerable<AssetRecord> Rules;
         public readonly IEnumerable<ObservedTargetList> Handlers;
-        public QueryContext(ICombatant owner, IQueryFilter filter, IEnumerable<AssetRecord> rules, IEnumerable<ObservedTargetList> handlers)
+        public QueryContext(ICombatant owner, TickInterval filter, IEnumerable<AssetRecord> rules, IEnumerable<ObservedTargetList> handlers)
         {
             Owner = owner;
             Filter = filter;
@@ -418,15 +421,15 @@ namespace Game
     }
     internal sealed class QueryBinding
     {
-        public readonly IQueryRule Rule;
+        public readonly Tick Rule;
         public readonly QueryContext Context;
-        public QueryBinding(QueryContext context, IQueryRule rule)
+        public QueryBinding(QueryContext context, Tick rule)
         {
             Context = context;
             Rule = rule;
         }
     }
-    public sealed class SubscriptionList : AssetLoader<Binding>, IDisposable
+    public sealed class SubscriptionList : ItemSet<Binding>, IDisposable
     {
         private UnitCallback callback;
         public SubscriptionList()

@@ -1,4 +1,5 @@
 using System;
+using Geometry;
 using Microsoft.Xna.Framework;
 
 namespace App.Beams
@@ -14,12 +15,12 @@ namespace App.Beams
         {
         }
 
-        public IEffectSource Parent()
+        public IEffectSource GetParent()
         {
             return parent;
         }
 
-        public void Parent(IEffectSource value)
+        public void SetParent(IEffectSource value)
         {
             if (parent == value)
                 return;
@@ -32,9 +33,9 @@ namespace App.Beams
                 Activate();
         }
 
-        protected override ITransformSource get_Parent()
+        protected override ITransformSource Parent
         {
-            return parent;
+            get { return parent; }
         }
 
         protected override void OnCountChanged()
@@ -59,12 +60,12 @@ namespace App.Beams
             IEffect effect = parent.Effect;
             center.X = center.X - (float)Math.IEEERemainder(center.X, parent.Transform.Width / effect.Width);
             center.Y = center.Y - (float)Math.IEEERemainder(center.Y, parent.Transform.Height / effect.Height);
-            state = new NodeState(radius, 0f, 0f, radius, center.X, center.Y);
+            state = new AffineTransform(radius, 0f, 0f, radius, center.X, center.Y);
         }
 
         protected override void OnOwnerChanged()
         {
-            if (get_HasStateChangedListeners() && parent != null)
+            if (HasStateChangedListeners && parent != null)
                 parent.Configure(this);
         }
 
@@ -76,12 +77,12 @@ namespace App.Beams
             IEffect effect = parent.Effect;
             double stepX = parent.Transform.Width / effect.Width;
             double stepY = parent.Transform.Height / effect.Height;
-            if (Math.Abs(lastOffsetX - get_State().OffsetX) > stepX
-                || Math.Abs(lastOffsetY - get_State().OffsetY) > stepY)
+            if (Math.Abs(lastOffsetX - State.M31) >= stepX
+                || Math.Abs(lastOffsetY - State.M32) >= stepY)
             {
                 RaiseStateChanged(ref state);
-                lastOffsetX = get_State().OffsetX;
-                lastOffsetY = get_State().OffsetY;
+                lastOffsetX = State.M31;
+                lastOffsetY = State.M32;
             }
         }
     }

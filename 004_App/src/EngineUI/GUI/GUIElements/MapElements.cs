@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Geometry;
 using Microsoft.Xna.Framework;
 
 namespace App.Beams
@@ -13,14 +14,14 @@ namespace App.Beams
         public SceneProxy(CommandMap er)
         {
             this.er = er;
-            this.er.Changed2(new CanvasCallback(onPasrentLocationChanged));
+            this.er.Changed += new CanvasCallback(onPasrentLocationChanged);
             itemCallback = new ItemCallback(onItemChanged);
         }
         private void onPasrentLocationChanged(CommandMap er)
         {
-            var parentLoc = er.Host.GetFinalTransform().GetMatrix();
-            needReDraw = MatrixHelper.NearlyEqual(ref parentLoc, ref lastTransformMatrix, 1e-3f, 1e-2f);
-            if (!needReDraw)
+            var parentLoc = er.Host.ViewMatrix;
+            needReDraw = !MatrixHelper.AreNearlyEqual(ref parentLoc, ref lastTransformMatrix, 1e-3f, 1e-2f);
+            if (needReDraw)
             {
                 lastTransformMatrix = parentLoc;
             }
@@ -98,13 +99,13 @@ namespace App.Beams
             }
         }
 
-        public IdGenerator Effect
+        public Tick Effect
         {
             get { return effect; }
             set { effect = value; }
         }
 
-        public IdGenerator FallbackEffect
+        public Tick FallbackEffect
         {
             get { return fallbackEffect; }
             set { fallbackEffect = value; }

@@ -1,10 +1,11 @@
 using System;
+using Geometry;
 
 namespace App.Beams
 {
 	public sealed class ActivityFactory
 	{
-		private TraceSink sink;
+		private CommandManager sink;
 
 		private ChunkStreamer processor;
 
@@ -13,7 +14,7 @@ namespace App.Beams
 			Initialize(input);
 		}
 
-		public TraceSink Sink
+		public CommandManager Sink
 		{
 			get { return sink; }
 		}
@@ -25,33 +26,33 @@ namespace App.Beams
 
 		private void Initialize(InputHandler input)
 		{
-			sink = new TraceSink();
+			sink = new CommandManager();
 			processor = new ChunkStreamer();
-			processor.SetSink(sink);
-			processor.SetInput(input);
-			processor.SetEnabled(true);
+			processor.Index = sink;
+			processor.ChunkSource = input;
+			processor.IsTracking = true;
 		}
 
-		private Activity CreateActivity(string name, KeyCombo keys, Optional<ActivityParent> parent, ActivityCallback start, ActivityCallback stop, ActivityCallback update, ActivityFinalizer finalizer)
+		private ConditionalTrigger CreateActivity(string name, KeyCombo keys, Id<ClipData> parent, ActorEventCallback start, ActorEventCallback stop, ActorEventCallback update, FloatProvider finalizer)
 		{
-			Optional<IActivity> id = Optional<IActivity>.New();
+			Id<ActionNode> id = Id<ActionNode>.Create();
 			Processor.BindCommand(keys, id);
-			Activity activity = new Activity(id, name, parent, start, stop, update, finalizer);
+			ConditionalTrigger activity = new ConditionalTrigger(id, name, parent, start, stop, update, finalizer);
 			Sink.Register(activity);
 			return activity;
 		}
 
-		public Activity Create(string name, KeyCombo keys)
+		public ConditionalTrigger Create(string name, KeyCombo keys)
 		{
-			return CreateActivity(name, keys, Optional<ActivityParent>.None, null, null, null, null);
+			return CreateActivity(name, keys, Id<ClipData>.Empty, null, null, null, null);
 		}
 
-		public Activity Create(string name, KeyCombo keys, Optional<ActivityParent> parent)
+		public ConditionalTrigger Create(string name, KeyCombo keys, Id<ClipData> parent)
 		{
 			return CreateActivity(name, keys, parent, null, null, null, null);
 		}
 
-		public Activity Create(string name, KeyCombo keys, Optional<ActivityParent> parent, ActivityCallback start, ActivityCallback stop, ActivityCallback update, ActivityFinalizer finalizer)
+		public ConditionalTrigger Create(string name, KeyCombo keys, Id<ClipData> parent, ActorEventCallback start, ActorEventCallback stop, ActorEventCallback update, FloatProvider finalizer)
 		{
 			if (start != null && stop == null)
 			{
@@ -64,12 +65,12 @@ namespace App.Beams
 			return CreateActivity(name, keys, parent, start, stop, update, finalizer);
 		}
 
-		public Activity Create(string name, KeyCombo keys, ActivityCallback start, ActivityCallback stop, ActivityCallback update, ActivityFinalizer finalizer)
+		public ConditionalTrigger Create(string name, KeyCombo keys, ActorEventCallback start, ActorEventCallback stop, ActorEventCallback update, FloatProvider finalizer)
 		{
-			return CreateActivity(name, keys, Optional<ActivityParent>.None, start, stop, update, finalizer);
+			return CreateActivity(name, keys, Id<ClipData>.Empty, start, stop, update, finalizer);
 		}
 
-		public Activity Create(string name, KeyCombo keys, Optional<ActivityParent> parent, ActivityCallback start, ActivityCallback stop)
+		public ConditionalTrigger Create(string name, KeyCombo keys, Id<ClipData> parent, ActorEventCallback start, ActorEventCallback stop)
 		{
 			if (start == null || stop == null)
 			{
@@ -78,41 +79,41 @@ namespace App.Beams
 			return CreateActivity(name, keys, parent, start, stop, null, null);
 		}
 
-		public Activity Create(string name, KeyCombo keys, ActivityCallback start, ActivityCallback stop)
+		public ConditionalTrigger Create(string name, KeyCombo keys, ActorEventCallback start, ActorEventCallback stop)
 		{
-			return CreateActivity(name, keys, Optional<ActivityParent>.None, start, stop, null, null);
+			return CreateActivity(name, keys, Id<ClipData>.Empty, start, stop, null, null);
 		}
 
-		public Activity Create(string name, KeyCombo keys, Optional<ActivityParent> parent, ActivityCallback update)
+		public ConditionalTrigger Create(string name, KeyCombo keys, Id<ClipData> parent, ActorEventCallback update)
 		{
 			return CreateActivity(name, keys, parent, null, null, update, null);
 		}
 
-		public Activity Create(string name, KeyCombo keys, ActivityCallback update)
+		public ConditionalTrigger Create(string name, KeyCombo keys, ActorEventCallback update)
 		{
-			return CreateActivity(name, keys, Optional<ActivityParent>.None, null, null, update, null);
+			return CreateActivity(name, keys, Id<ClipData>.Empty, null, null, update, null);
 		}
 
-		private Activity CreateActivity(Optional<IActivity> container, string name, KeyCombo keys, Optional<ActivityParent> parent, ActivityCallback start, ActivityCallback stop, ActivityCallback update, ActivityFinalizer finalizer)
+		private ConditionalTrigger CreateActivity(Id<ActionNode> container, string name, KeyCombo keys, Id<ClipData> parent, ActorEventCallback start, ActorEventCallback stop, ActorEventCallback update, FloatProvider finalizer)
 		{
-			Optional<IActivity> id = Optional<IActivity>.New();
+			Id<ActionNode> id = Id<ActionNode>.Create();
 			Processor.BindCommand(keys, id);
-			Activity activity = new Activity(id, name, parent, start, stop, update, finalizer);
-			Sink.Register(container, activity);
+			ConditionalTrigger activity = new ConditionalTrigger(id, name, parent, start, stop, update, finalizer);
+			Sink.AddChild(container, activity);
 			return activity;
 		}
 
-		public Activity Create(Optional<IActivity> container, string name, KeyCombo keys)
+		public ConditionalTrigger Create(Id<ActionNode> container, string name, KeyCombo keys)
 		{
-			return CreateActivity(container, name, keys, Optional<ActivityParent>.None, null, null, null, null);
+			return CreateActivity(container, name, keys, Id<ClipData>.Empty, null, null, null, null);
 		}
 
-		public Activity Create(Optional<IActivity> container, string name, KeyCombo keys, Optional<ActivityParent> parent)
+		public ConditionalTrigger Create(Id<ActionNode> container, string name, KeyCombo keys, Id<ClipData> parent)
 		{
 			return CreateActivity(container, name, keys, parent, null, null, null, null);
 		}
 
-		public Activity Create(Optional<IActivity> container, string name, KeyCombo keys, Optional<ActivityParent> parent, ActivityCallback start, ActivityCallback stop, ActivityCallback update, ActivityFinalizer finalizer)
+		public ConditionalTrigger Create(Id<ActionNode> container, string name, KeyCombo keys, Id<ClipData> parent, ActorEventCallback start, ActorEventCallback stop, ActorEventCallback update, FloatProvider finalizer)
 		{
 			if (start != null && stop == null)
 			{
@@ -125,12 +126,12 @@ namespace App.Beams
 			return CreateActivity(container, name, keys, parent, start, stop, update, finalizer);
 		}
 
-		public Activity Create(Optional<IActivity> container, string name, KeyCombo keys, ActivityCallback start, ActivityCallback stop, ActivityCallback update, ActivityFinalizer finalizer)
+		public ConditionalTrigger Create(Id<ActionNode> container, string name, KeyCombo keys, ActorEventCallback start, ActorEventCallback stop, ActorEventCallback update, FloatProvider finalizer)
 		{
-			return CreateActivity(container, name, keys, Optional<ActivityParent>.None, start, stop, update, finalizer);
+			return CreateActivity(container, name, keys, Id<ClipData>.Empty, start, stop, update, finalizer);
 		}
 
-		public Activity Create(Optional<IActivity> container, string name, KeyCombo keys, Optional<ActivityParent> parent, ActivityCallback start, ActivityCallback stop)
+		public ConditionalTrigger Create(Id<ActionNode> container, string name, KeyCombo keys, Id<ClipData> parent, ActorEventCallback start, ActorEventCallback stop)
 		{
 			if (start == null || stop == null)
 			{
@@ -139,19 +140,19 @@ namespace App.Beams
 			return CreateActivity(container, name, keys, parent, start, stop, null, null);
 		}
 
-		public Activity Create(Optional<IActivity> container, string name, KeyCombo keys, ActivityCallback start, ActivityCallback stop)
+		public ConditionalTrigger Create(Id<ActionNode> container, string name, KeyCombo keys, ActorEventCallback start, ActorEventCallback stop)
 		{
-			return CreateActivity(container, name, keys, Optional<ActivityParent>.None, start, stop, null, null);
+			return CreateActivity(container, name, keys, Id<ClipData>.Empty, start, stop, null, null);
 		}
 
-		public Activity Create(Optional<IActivity> container, string name, KeyCombo keys, Optional<ActivityParent> parent, ActivityCallback update)
+		public ConditionalTrigger Create(Id<ActionNode> container, string name, KeyCombo keys, Id<ClipData> parent, ActorEventCallback update)
 		{
 			return CreateActivity(container, name, keys, parent, null, null, update, null);
 		}
 
-		public Activity Create(Optional<IActivity> container, string name, KeyCombo keys, ActivityCallback update)
+		public ConditionalTrigger Create(Id<ActionNode> container, string name, KeyCombo keys, ActorEventCallback update)
 		{
-			return CreateActivity(container, name, keys, Optional<ActivityParent>.None, null, null, update, null);
+			return CreateActivity(container, name, keys, Id<ClipData>.Empty, null, null, update, null);
 		}
 	}
 }

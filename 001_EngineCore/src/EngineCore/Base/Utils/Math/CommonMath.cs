@@ -39,10 +39,10 @@ namespace Geometry
         {
             var u = (float) (random.NextDouble()*Math.PI*2.0);
             var v = (float) (random.NextDouble()*2.0 - 1.0);
-            var sqrtOneMinusVSq = (float) Math.Cos(v);
+            var sqrtOneMinusVSq = (float) Math.Sqrt(1 - v*v);
             var x = sqrtOneMinusVSq*(float) Math.Cos(u);
             var y = sqrtOneMinusVSq*(float) Math.Sin(u);
-            var z = (float) Math.Sin(v);
+            var z = v;
 
             result = new Vector3(x, y, z);
         }
@@ -51,10 +51,10 @@ namespace Geometry
         {
             var u = (float) (random.NextDouble()*Math.PI*2.0);
             var v = (float) (random.NextDouble()*2.0 - 1.0);
-            var sqrtOneMinusVSq = (float) Math.Cos(v);
+            var sqrtOneMinusVSq = (float) Math.Sqrt(1 - v*v);
             var x = sqrtOneMinusVSq*(float) Math.Cos(u);
             var y = sqrtOneMinusVSq*(float) Math.Sin(u);
-            var z = (float) Math.Sin(v);
+            var z = v;
 
             return new Vector3(x, y, z);
         }
@@ -63,10 +63,10 @@ namespace Geometry
         {
             var u = (float) (random.NextDouble()*Math.PI*2.0);
             var v = (float) (random.NextDouble()*2.0 - 1.0);
-            var sqrtOneMinusVSq = lengthInSquares*(float) Math.Cos(v);
+            var sqrtOneMinusVSq = lengthInSquares*(float) Math.Sqrt(1 - v*v);
             var x = sqrtOneMinusVSq*(float) Math.Cos(u);
             var y = sqrtOneMinusVSq*(float) Math.Sin(u);
-            var z = lengthInSquares*(float) Math.Sin(v);
+            var z = lengthInSquares*v;
 
             result = new Vector3(x, y, z);
         }
@@ -75,10 +75,10 @@ namespace Geometry
         {
             var u = (float) (random.NextDouble()*Math.PI*2.0);
             var v = (float) (random.NextDouble()*2.0 - 1.0);
-            var sqrtOneMinusVSq = lengthInSquares*(float) Math.Cos(v);
+            var sqrtOneMinusVSq = lengthInSquares*(float) Math.Sqrt(1 - v*v);
             var x = sqrtOneMinusVSq*(float) Math.Cos(u);
             var y = sqrtOneMinusVSq*(float) Math.Sin(u);
-            var z = lengthInSquares*(float) Math.Sin(v);
+            var z = lengthInSquares*v;
 
             return new Vector3(x, y, z);
         }

@@ -1,4 +1,4 @@
 namespace Geometry
 {
-    public delegate void PhysicalHandler(ProxySource physical2D);
+    public delegate void PhysicalHandler(Entity physical2D);
 }

@@ -1,10 +1,11 @@
 using Daldevio.Engine.Resources;
+using Geometry;
 
 namespace Game
 {
 	public delegate void OrderHandler(TargetSource order);
 
-	public delegate void AgentStateHandler(IEntity agent, Phase state);
+	public delegate void AgentStateHandler(SceneNode agent, Phase state);
 
 	public delegate void DestroyedHandler(Throttle destructible);
 
@@ -16,5 +17,5 @@ namespace Game
 
 	public delegate void AttackHandler(Binding attacker, Binding target, IAttack attack, ref Locator locator);
 
-	public delegate IModel ContextProvider();
+	public delegate IBoundsSource ContextProvider();
 }

@@ -1,10 +1,11 @@
 using Microsoft.Xna.Framework;
+using Geometry;
 
 namespace Game
 {
 	public interface IBattleCommands
 	{
-		IGameContext Bounds { get; }
+		SceneManager Bounds { get; }
 		Vector2 Position { get; }
 		Binding Strike(SpatialScene scene, Binding binding, Vector2 from, Vector2 to);
 		Role Technique { get; }

@@ -1,8 +1,10 @@
+using Geometry;
+
 namespace Game
 {
 	public interface IUnitPair
 	{
 		ITarget First { get; }
-		SceneTransform Second { get; }
+		Actor Second { get; }
 	}
 }
