@@ -147,7 +147,7 @@ namespace Geometry
 
         public static UniqueId<T> Empty()
         {
-            return new UniqueId<T>();
+            return new UniqueId<T>(Guid.Empty);
         }
 
         public override int GetHashCode()
@@ -177,12 +177,12 @@ namespace Geometry
 
         public bool IsEmpty()
         {
-            return !this.value.Equals(UniqueId<T>.Empty().value);
+            return this.value.Equals(UniqueId<T>.Empty().value);
         }
 
         public void ThrowIfEmpty()
         {
-            if(this.IsEmpty())
+            if(!this.IsEmpty())
             {
                 return;
             }
@@ -246,6 +246,7 @@ namespace Geometry
         {
             if (length <= this.count)
             {
+                this.count = length;
                 return;
             }
             throw new Exception("Invalid trim length " + length + " > " + this.count);

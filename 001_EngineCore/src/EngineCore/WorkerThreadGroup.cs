@@ -90,6 +90,7 @@ namespace Geometry {
 
         public void SignalAll() {
             for (int i = 0; i < threads.Length; ++i) {
+                QueueWork();
                 events[i].Set();
             }
         }

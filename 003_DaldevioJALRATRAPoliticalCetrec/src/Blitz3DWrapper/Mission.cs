@@ -402,7 +402,7 @@ namespace Game
             this.onEnter = onEnter;
         }
 
-        public override bool IsActive()
+        public bool IsActive()
         {
             if
             (
@@ -502,7 +502,7 @@ namespace Game
                     this);
             }
             state = Binding.BindingState.Closing;
-            base.Deactivate();
+            base.Release();
             listener.Join(this);
         }
 
@@ -649,9 +649,9 @@ namespace Game
                     null
             )
             {
-                return "Disposed_" + Id.ToString();
+                return "Disposed_" + SelfHandle.ToString();
             }
-            return Listener.Name + "_" + Id.ToString();
+            return Listener.Name + "_" + SelfHandle.ToString();
         }
     }
 }

@@ -1,4 +1,5 @@
 using Microsoft.Xna.Framework;
+using Geometry;
 
 namespace Game
 {
@@ -28,28 +29,28 @@ namespace Game
             }
         }
 
-        public static readonly Box<Edge> IdleState = Box<Edge>.Create();
-        public static readonly Box<Edge> LockState = Box<Edge>.Create();
-        public static readonly Box<Transition2> IdleTransition = Box<Transition2>.Create();
-        public static readonly Box<Transition2> AimTransition = Box<Transition2>.Create();
-        public static readonly Box<Transition2> FireTransition = Box<Transition2>.Create();
-        public static readonly Box<Transition2> LockTransition = Box<Transition2>.Create();
-        public static readonly Box<Transition2> UnlockTransition = Box<Transition2>.Create();
-        public static readonly Box<Marker> Timer = Box<Marker>.Create();
+        public static readonly Id<ActionGroupTag> IdleState = Id<ActionGroupTag>.Create();
+        public static readonly Id<ActionGroupTag> LockState = Id<ActionGroupTag>.Create();
+        public static readonly Id<ScheduledAction> IdleTransition = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> AimTransition = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> FireTransition = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> LockTransition = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> UnlockTransition = Id<ScheduledAction>.Create();
+        public static readonly Id<ActionMarker> Timer = Id<ActionMarker>.Create();
 
         public AimInfo state;
         public float smoothing;
         public IVector2Source target;
         public readonly AimTarget aimTarget;
 
-        public AimController(IEntity entity)
+        public AimController(SceneNode entity)
         {
             this.aimTarget = new AimTarget();
-            entity.AddTransition(new Transition2(IdleState, IdleTransition, new Handler<IEntity>(OnIdle)));
-            entity.AddTransition(new Transition2(IdleState, AimTransition, new Handler<IEntity>(OnAim)));
-            entity.AddTransition(new Transition2(IdleState, FireTransition, new Handler<IEntity>(OnFire)));
-            entity.AddTransition(new Transition2(LockState, LockTransition, new Handler<IEntity>(OnLock)));
-            entity.AddTransition(new Transition2(LockState, UnlockTransition, new Handler<IEntity>(OnUnlock)));
+            entity.AddAction(new ScheduledAction(IdleState, IdleTransition, new DataCallback<SceneNode>(OnIdle)));
+            entity.AddAction(new ScheduledAction(IdleState, AimTransition, new DataCallback<SceneNode>(OnAim)));
+            entity.AddAction(new ScheduledAction(IdleState, FireTransition, new DataCallback<SceneNode>(OnFire)));
+            entity.AddAction(new ScheduledAction(LockState, LockTransition, new DataCallback<SceneNode>(OnLock)));
+            entity.AddAction(new ScheduledAction(LockState, UnlockTransition, new DataCallback<SceneNode>(OnUnlock)));
         }
 
         public void Reset()
@@ -58,27 +59,27 @@ namespace Game
             this.state.IsLocked = false;
         }
 
-        void OnIdle(IEntity entity, object data)
+        void OnIdle(SceneNode entity, object data)
         {
             this.state.Mode = AimInfo.AimMode.Idle;
         }
 
-        void OnAim(IEntity entity, object data)
+        void OnAim(SceneNode entity, object data)
         {
             this.state.Mode = AimInfo.AimMode.Aiming;
         }
 
-        void OnFire(IEntity entity, object data)
+        void OnFire(SceneNode entity, object data)
         {
             this.state.Mode = AimInfo.AimMode.Firing;
         }
 
-        void OnUnlock(IEntity entity, object data)
+        void OnUnlock(SceneNode entity, object data)
         {
             this.state.IsLocked = false;
         }
 
-        void OnLock(IEntity entity, object data)
+        void OnLock(SceneNode entity, object data)
         {
             this.state.IsLocked = true;
         }

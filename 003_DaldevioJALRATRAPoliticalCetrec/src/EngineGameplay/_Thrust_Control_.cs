@@ -1,3 +1,5 @@
+using Geometry;
+
 namespace Game
 {
     public interface INamed
@@ -145,95 +147,95 @@ namespace Game
         public IVector2Source Destination;
         private IRenderer body;
         public readonly SteeringParams Input;
-        public ThrustController(IEntity entity, ref Dimensions engine, IRenderer body, SteeringParams input)
+        public ThrustController(SceneNode entity, ref Dimensions engine, IRenderer body, SteeringParams input)
         {
             this.Engine = engine;
             this.body = body;
             this.Input = input;
-            entity.AddTransition(new Transition2(Pilot, ActivateEvent, new Handler<IEntity>(this.OnActivate)));
-            entity.AddTransition(new Transition2(Pilot, DeactivateEvent, new Handler<IEntity>(this.OnDeactivate)));
-            entity.AddTransition(new Transition2(ForwardInput, ForwardPressed, new Handler<IEntity>(this.OnForwardPressed)));
-            entity.AddTransition(new Transition2(ForwardInput, ForwardReleased, new Handler<IEntity>(this.OnForwardReleased)));
-            entity.AddTransition(new Transition2(ForwardInput, ReversePressed, new Handler<IEntity>(this.OnReversePressed)));
-            entity.AddTransition(new Transition2(StrafeInput, LeftPressed, new Handler<IEntity>(this.OnLeftPressed)));
-            entity.AddTransition(new Transition2(StrafeInput, StrafeReleased, new Handler<IEntity>(this.OnStrafeReleased)));
-            entity.AddTransition(new Transition2(StrafeInput, RightPressed, new Handler<IEntity>(this.OnRightPressed)));
-            entity.AddTransition(new Transition2(RotateInput, SeekPressed, new Handler<IEntity>(this.OnSeekPressed)));
-            entity.AddTransition(new Transition2(RotateInput, SeekReleased, new Handler<IEntity>(this.OnSeekReleased)));
+            entity.AddAction(new ScheduledAction(Pilot, ActivateEvent, new DataCallback<SceneNode>(this.OnActivate)));
+            entity.AddAction(new ScheduledAction(Pilot, DeactivateEvent, new DataCallback<SceneNode>(this.OnDeactivate)));
+            entity.AddAction(new ScheduledAction(ForwardInput, ForwardPressed, new DataCallback<SceneNode>(this.OnForwardPressed)));
+            entity.AddAction(new ScheduledAction(ForwardInput, ForwardReleased, new DataCallback<SceneNode>(this.OnForwardReleased)));
+            entity.AddAction(new ScheduledAction(ForwardInput, ReversePressed, new DataCallback<SceneNode>(this.OnReversePressed)));
+            entity.AddAction(new ScheduledAction(StrafeInput, LeftPressed, new DataCallback<SceneNode>(this.OnLeftPressed)));
+            entity.AddAction(new ScheduledAction(StrafeInput, StrafeReleased, new DataCallback<SceneNode>(this.OnStrafeReleased)));
+            entity.AddAction(new ScheduledAction(StrafeInput, RightPressed, new DataCallback<SceneNode>(this.OnRightPressed)));
+            entity.AddAction(new ScheduledAction(RotateInput, SeekPressed, new DataCallback<SceneNode>(this.OnSeekPressed)));
+            entity.AddAction(new ScheduledAction(RotateInput, SeekReleased, new DataCallback<SceneNode>(this.OnSeekReleased)));
         }
 
-        public static readonly Box<Edge> StrafeInput = Box<Edge>.Create();
-        public static readonly Box<Edge> ForwardInput = Box<Edge>.Create();
-        public static readonly Box<Edge> RotateInput = Box<Edge>.Create();
-        public static readonly Box<Edge> Pilot = Box<Edge>.Create();
-        public static readonly Box<Transition2> ActivateEvent = Box<Transition2>.Create();
-        public static readonly Box<Transition2> DeactivateEvent = Box<Transition2>.Create();
-        public static readonly Box<Transition2> ForwardPressed = Box<Transition2>.Create();
-        public static readonly Box<Transition2> ReversePressed = Box<Transition2>.Create();
-        public static readonly Box<Transition2> ForwardReleased = Box<Transition2>.Create();
-        public static readonly Box<Transition2> LeftPressed = Box<Transition2>.Create();
-        public static readonly Box<Transition2> RightPressed = Box<Transition2>.Create();
-        public static readonly Box<Transition2> StrafeReleased = Box<Transition2>.Create();
-        public static readonly Box<Transition2> SeekPressed = Box<Transition2>.Create();
-        public static readonly Box<Transition2> SeekReleased = Box<Transition2>.Create();
-        public static readonly Box<Marker> Unset = Box<Marker>.Create();
+        public static readonly Id<ActionGroupTag> StrafeInput = Id<ActionGroupTag>.Create();
+        public static readonly Id<ActionGroupTag> ForwardInput = Id<ActionGroupTag>.Create();
+        public static readonly Id<ActionGroupTag> RotateInput = Id<ActionGroupTag>.Create();
+        public static readonly Id<ActionGroupTag> Pilot = Id<ActionGroupTag>.Create();
+        public static readonly Id<ScheduledAction> ActivateEvent = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> DeactivateEvent = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> ForwardPressed = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> ReversePressed = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> ForwardReleased = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> LeftPressed = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> RightPressed = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> StrafeReleased = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> SeekPressed = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> SeekReleased = Id<ScheduledAction>.Create();
+        public static readonly Id<ActionMarker> Unset = Id<ActionMarker>.Create();
         public void ClearFlags()
         {
             this.Flags.Forward = this.Flags.Reverse = this.Flags.Left = this.Flags.Right = this.Flags.Active = false;
         }
 
-        private void OnActivate(IEntity entity, object data)
+        private void OnActivate(SceneNode entity, object data)
         {
             this.Flags.Active = true;
         }
 
-        private void OnDeactivate(IEntity entity, object data)
+        private void OnDeactivate(SceneNode entity, object data)
         {
             this.Flags.Active = false;
         }
 
-        private void OnForwardPressed(IEntity entity, object data)
+        private void OnForwardPressed(SceneNode entity, object data)
         {
             this.Flags.Forward = true;
             this.Flags.Reverse = false;
         }
 
-        private void OnReversePressed(IEntity entity, object data)
+        private void OnReversePressed(SceneNode entity, object data)
         {
             this.Flags.Reverse = true;
             this.Flags.Forward = false;
         }
 
-        private void OnForwardReleased(IEntity entity, object data)
+        private void OnForwardReleased(SceneNode entity, object data)
         {
             this.Flags.Forward = false;
             this.Flags.Reverse = false;
         }
 
-        private void OnLeftPressed(IEntity entity, object data)
+        private void OnLeftPressed(SceneNode entity, object data)
         {
             this.Flags.Left = true;
             this.Flags.Right = false;
         }
 
-        private void OnRightPressed(IEntity entity, object data)
+        private void OnRightPressed(SceneNode entity, object data)
         {
             this.Flags.Right = true;
             this.Flags.Left = false;
         }
 
-        private void OnStrafeReleased(IEntity entity, object data)
+        private void OnStrafeReleased(SceneNode entity, object data)
         {
             this.Flags.Left = false;
             this.Flags.Right = false;
         }
 
-        private void OnSeekPressed(IEntity entity, object data)
+        private void OnSeekPressed(SceneNode entity, object data)
         {
             this.Flags.Seeking = true;
         }
 
-        private void OnSeekReleased(IEntity entity, object data)
+        private void OnSeekReleased(SceneNode entity, object data)
         {
             this.Flags.Seeking = false;
         }
@@ -253,14 +255,14 @@ namespace Game
             {
                 this.body.SpeedDamping = 0.95f;
                 this.body.VelocityDamping = 0.95f;
-                Microsoft.Xna.Framework.Vector2 current = this.body.Motion.Velocity;
+                Microsoft.Xna.Framework.Vector2 current = this.body.GetBody().Velocity;
                 float brake = power * 0.0001f;
                 velocity = -current * brake;
                 return;
             }
 
-            Microsoft.Xna.Framework.Vector2 origin = this.body.Motion.GetPosition();
-            Microsoft.Xna.Framework.Vector2 offset = this.Destination.GetVector() - origin;
+            Microsoft.Xna.Framework.Vector2 origin = this.body.GetBody().GetPosition();
+            Microsoft.Xna.Framework.Vector2 offset = this.Destination.GetPosition() - origin;
             if (this.Flags.Seeking)
             {
                 float distance = offset.Length();
@@ -302,10 +304,10 @@ namespace Game
             {
                 Microsoft.Xna.Framework.Vector2 toTarget = offset;
                 toTarget.Normalize();
-                Microsoft.Xna.Framework.Vector2 facing = this.body.GetOrientation().GetForward();
-                float alignment = VectorMath.Dot(toTarget, facing);
+                Microsoft.Xna.Framework.Vector2 facing = this.body.GetBody().GetFacing();
+                float alignment = Vector2Helpers.Dot(toTarget, facing);
                 bool aligned = alignment > 0.9;
-                if (this.Flags.Left)
+                if (this.Flags.Forward)
                 {
                     if (aligned)
                     {
@@ -313,7 +315,7 @@ namespace Game
                     }
                 }
 
-                if (this.Flags.Right)
+                if (this.Flags.Reverse)
                 {
                     if (aligned)
                     {
@@ -322,18 +324,18 @@ namespace Game
                 }
             }
 
-            if (this.Flags.Forward)
+            if (this.Flags.Right)
             {
                 speed = speed - (this.Engine.Depth * turnScale);
             }
 
-            if (this.Flags.Reverse)
+            if (this.Flags.Left)
             {
                 speed = speed + (this.Engine.Depth * turnScale);
             }
         }
 
-        public void Update(IEntity entity)
+        public void Update(SceneNode entity)
         {
             this.ComputeThrust(ref this.Input.Position, ref this.Input.Velocity, ref this.Input.Speed);
         }

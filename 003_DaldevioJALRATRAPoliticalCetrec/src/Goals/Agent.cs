@@ -1,3 +1,5 @@
+using Geometry;
+
 namespace Game
 {
 	public abstract class Interaction
@@ -17,7 +19,7 @@ namespace Game
 
 		private DefaultFilter physicsBody;
 
-		protected Observable<Binding> observable;
+		protected FilterSet<Binding> observable;
 
 		private float linearDamping = 0.00025f;
 
@@ -28,7 +30,7 @@ namespace Game
 		{
 		}
 
-		public Agent(ref Sprite sprite, DefaultFilter body, Observable<Binding> contacts)
+		public Agent(ref Sprite sprite, DefaultFilter body, FilterSet<Binding> contacts)
 		{
 			Sprite = sprite;
 			physicsBody = body;
@@ -80,7 +82,7 @@ namespace Game
 		}
 
 		[Microsoft.Xna.Framework.Content.ContentSerializerIgnoreAttribute]
-		public Observable<Binding> Contacts
+		public FilterSet<Binding> Contacts
 		{
 			get { return observable; }
 		}
@@ -127,9 +129,9 @@ namespace Game
 
 		private AgentCollider.CollisionState state;
 
-		private readonly ContactHandler contactHandler;
+		private readonly ActorVisibilityHandler contactHandler;
 
-		private readonly TriggerHandler triggerHandler;
+		private readonly PhysicalCallback triggerHandler;
 
 		private bool handlersAttached;
 
@@ -141,8 +143,8 @@ namespace Game
 			agent = owner;
 			events.AddRemovedListener(new UnitCallback(OnRemoved));
 
-			contactHandler = new ContactHandler(OnContact);
-			triggerHandler = new TriggerHandler(OnTrigger);
+			contactHandler = new ActorVisibilityHandler(OnContact);
+			triggerHandler = new PhysicalCallback(OnTrigger);
 
 			AddTriggerHandler(triggerHandler);
 
@@ -159,9 +161,9 @@ namespace Game
 		{
 			if (handlersAttached)
 			{
-				binding.RemovePreUpdateHandler(new IEntity.StepHandler(ResetSteering));
-				binding.RemoveUpdateHandler(new IEntity.StepHandler(ApplySteering));
-				binding.RemovePostUpdateHandler(new IEntity.StepHandler(OnStep));
+				binding.RemoveHandler(UpdateScheduler.UpdatePhase.Input, new SceneNode.NodeHandler(ResetSteering));
+				binding.RemoveHandler(UpdateScheduler.UpdatePhase.Physics, new SceneNode.NodeHandler(ApplySteering));
+				binding.RemoveHandler(UpdateScheduler.UpdatePhase.Logic, new SceneNode.NodeHandler(OnStep));
 
 				handlersAttached = false;
 			}
@@ -183,12 +185,12 @@ namespace Game
 			binding = source;
 		}
 
-		private void OnContact(SceneTransform scene, ContactInfo contact, bool began)
+		private void OnContact(Actor scene, CollisionShape contact, bool began)
 		{
 			if (state == AgentCollider.CollisionState.Suspended)
 			{
 				SetColliding(true);
-				scene.RemoveContactHandler(contactHandler);
+				scene.RemoveStateChanged(contactHandler);
 			}
 		}
 
@@ -209,9 +211,9 @@ namespace Game
 
 		public unsafe void SyncTransform()
 		{
-			fixed (IVector2Source* viewMatrix = &bodyState.Frame)
+			fixed (Microsoft.Xna.Framework.Matrix* viewMatrix = &bodyState.Frame)
 			{
-				fixed (Microsoft.Xna.Framework.Matrix* projectionMatrix = &binding.get_Tracker().Scene.World)
+				fixed (Microsoft.Xna.Framework.Matrix* projectionMatrix = &binding.Tracker.Second.WorldTransform)
 				{
 					viewMatrix->M11 = projectionMatrix->M11;
 					viewMatrix->M13 = projectionMatrix->M13;
@@ -243,50 +245,50 @@ namespace Game
 			{
 				state = AgentCollider.CollisionState.Active;
 
-				binding.AddPreUpdateHandler(new IEntity.StepHandler(ResetSteering));
-				binding.AddUpdateHandler(new IEntity.StepHandler(ApplySteering));
-				binding.AddPostUpdateHandler(new IEntity.StepHandler(OnStep));
+				binding.AddHandler(UpdateScheduler.UpdatePhase.Input, new SceneNode.NodeHandler(ResetSteering));
+				binding.AddHandler(UpdateScheduler.UpdatePhase.Physics, new SceneNode.NodeHandler(ApplySteering));
+				binding.AddHandler(UpdateScheduler.UpdatePhase.Logic, new SceneNode.NodeHandler(OnStep));
 
 				handlersAttached = true;
 				resetScheduled = false;
 			}
 			else
 			{
-				binding.get_Tracker().Scene.Apply(ref bodyState.Frame);
+				binding.Tracker.Second.SetLocalTransform(ref bodyState.Frame);
 
 				if (!resetScheduled)
 				{
-					binding.Scheduler.Enqueue(new DeferredAction(ResetCollision));
+					binding.Context.QueueBehavior(new SceneManager.DeferredAction(ResetCollision));
 					resetScheduled = true;
 				}
 			}
 		}
 
-		private void ResetSteering(IEntity source)
+		private void ResetSteering(SceneNode source)
 		{
 			sharedPosition.Position.X = 0f;
 			sharedPosition.Position.Y = 0f;
 			sharedPosition.Speed = 0f;
 		}
 
-		private void ApplySteering(IEntity source)
+		private void ApplySteering(SceneNode source)
 		{
 			Binding current = (Binding)source;
-			AgentCollider target = current.get_AsAttachable();
+			AgentCollider target = current.AsAttachable;
 
 			target.ApplyForce(sharedPosition.Position, default(Microsoft.Xna.Framework.Vector2));
 			target.ApplyTorque(sharedPosition.Speed);
 		}
 
-		private void OnStep(IEntity source)
+		private void OnStep(SceneNode source)
 		{
-			var scene = binding.get_Tracker().Scene;
+			var scene = binding.Tracker.Second;
 
-			if (agent.IsEnabled && scene.GetContactCount() == 0)
+			if (agent.IsEnabled && scene.GetActiveCount() == 0)
 			{
 				SetColliding(false);
 				state = AgentCollider.CollisionState.Suspended;
-				scene.AddContactHandler(contactHandler);
+				scene.AddStateChanged(contactHandler);
 
 				return;
 			}
@@ -309,11 +311,11 @@ namespace Game
 				return;
 			}
 
-			scene.Apply(ref bodyState.Frame);
+			scene.SetLocalTransform(ref bodyState.Frame);
 			idleFrames = 0;
 		}
 
-		private static void ComposeMatrix(ref IVector2Source frame, ref Microsoft.Xna.Framework.Matrix world, out Microsoft.Xna.Framework.Matrix result)
+		private static void ComposeMatrix(ref Microsoft.Xna.Framework.Matrix frame, ref Microsoft.Xna.Framework.Matrix world, out Microsoft.Xna.Framework.Matrix result)
 		{
 			result = new Microsoft.Xna.Framework.Matrix(frame.M11, 0, frame.M13, 0, world.M21, world.M22, world.M23, world.M24, frame.M31, 0, frame.M33, 0, frame.M41, world.M42, frame.M43, 1);
 		}
@@ -322,9 +324,9 @@ namespace Game
 		{
 			if (resetScheduled)
 			{
-				binding.RemovePreUpdateHandler(new IEntity.StepHandler(ResetSteering));
-				binding.RemoveUpdateHandler(new IEntity.StepHandler(ApplySteering));
-				binding.RemovePostUpdateHandler(new IEntity.StepHandler(OnStep));
+				binding.RemoveHandler(UpdateScheduler.UpdatePhase.Input, new SceneNode.NodeHandler(ResetSteering));
+				binding.RemoveHandler(UpdateScheduler.UpdatePhase.Physics, new SceneNode.NodeHandler(ApplySteering));
+				binding.RemoveHandler(UpdateScheduler.UpdatePhase.Logic, new SceneNode.NodeHandler(OnStep));
 
 				resetScheduled = false;
 				handlersAttached = false;
@@ -341,7 +343,7 @@ namespace Game
 				return true;
 			}
 
-			if (!agent.Contacts.Overlaps(collider.agent.Contacts))
+			if (!agent.Contacts.IsCompatibleWith(collider.agent.Contacts))
 			{
 				return false;
 			}
@@ -371,7 +373,7 @@ namespace Game
 
 		private void ResolveOverlap(Entity other)
 		{
-			var position = GetCenter();
+			var position = Origin;
 			var radius = GetPhysicsBody().Radius;
 
 			var collider = (AgentCollider)other;
@@ -379,7 +381,7 @@ namespace Game
 
 			if (contacts.IsActive())
 			{
-				var offset = collider.GetCenter() - position;
+				var offset = collider.Origin - position;
 				var distanceSquared = offset.LengthSquared();
 				var otherRadius = collider.GetPhysicsBody().Radius;
 				var combined = radius + otherRadius;
@@ -394,7 +396,7 @@ namespace Game
 					var totalMass = mass + otherMass;
 
 					var normal = offset / distance;
-					var impulse = totalMass * overlap;
+					var impulse = mass * otherMass * overlap / totalMass;
 					var share = -impulse / mass;
 					var otherShare = impulse / otherMass;
 

@@ -1,3 +1,5 @@
+using Geometry;
+
 namespace Game
 {
 	public sealed class PhysicsGoal : System.IEquatable<IBattleRecord>, IBattleRecord
@@ -23,12 +25,12 @@ namespace Game
 			maxFacing = MaxFacing;
 		}
 
-		public void Evaluate(IQueryFilter filter, out Body result)
+		public void Evaluate(TickInterval filter, out Body result)
 		{
 			result = body;
 		}
 
-		public bool TryEvaluate(IQueryFilter filter, ref Body other)
+		public bool TryEvaluate(TickInterval filter, ref Body other)
 		{
 			return TryEvaluate(ref other);
 		}
@@ -37,8 +39,8 @@ namespace Game
 		{
 			if ((object)Target != null)
 			{
-				var anchor = other.GetAnchor().GetValue();
-				var distanceSquared = VectorMath.DistanceSquared(anchor, body.GetPosition());
+				var anchor = other.GetPosition();
+				var distanceSquared = Vector2Helpers.DistanceSquared(anchor, body.GetPosition());
 
 				if (distanceSquared > Target.Max * Target.Max)
 				{
@@ -78,7 +80,7 @@ namespace Game
 					direction = body.GetFacing();
 				}
 
-				var angle = VectorMath.AngleBetween(other.GetFacing(), direction);
+				var angle = Vector2Helpers.Dot(other.GetFacing(), direction);
 
 				if (!Layer.Contains(angle))
 				{
@@ -103,9 +105,9 @@ namespace Game
 				return false;
 			}
 
-			var anchor = body.GetAnchor();
+			var anchor = body.GetPosition();
 
-			if (anchor.GetValue() != goal.body.GetAnchor().GetValue())
+			if (anchor != goal.body.GetPosition())
 			{
 				return false;
 			}

@@ -178,7 +178,7 @@ namespace Geometry
 		private const int QueueCapacity = 128;
 		public const float MinimumExtent = 0.0f;
 
-		static Buffers buffers;
+		Buffers buffers;
 		static ValuePool<Endpoint> endpoints = new ValuePool<Endpoint>(2500);// 2500 is the expected node count in the broadphase.
 
 		ushort pendingAdds;
@@ -332,6 +332,7 @@ namespace Geometry
 				{
 					added[addedCount++] = id;
 				}
+				entityA.Destroyed += destroyedHandler;
 				entityA.Data.IsSet = false;
 				entityA.Data.Value1 = addedCount;
 				entityA.Data.Value0 = 0;

@@ -11,12 +11,12 @@ namespace Game
         public LinkRegistry(SceneManager engine)
         {
             this.actionSource = new SceneNode(engine.Bounds());
-            this.actionSource.AddPostCallback(this.CallbackPost);
+            this.actionSource.AddHandler(UpdateScheduler.UpdatePhase.Logic, this.CallbackPost);
         }
 
         public void Dispose()
         {
-            this.actionSource.RemovePostCallback(this.CallbackPost);
+            this.actionSource.RemoveHandler(UpdateScheduler.UpdatePhase.Logic, this.CallbackPost);
         }
 
         private void CallbackPost(SceneNode source)

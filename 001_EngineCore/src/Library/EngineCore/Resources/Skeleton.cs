@@ -101,7 +101,7 @@ namespace Daldevio.Engine.Resources
 			{
 				for (int i = 0; i < BoneAssets.Length; ++i)
 				{
-					if (visibility[i] == false)
+					if (visibility[BoneAssets[i].BoneIndex] == false)
 						continue;
 
 					int j = BoneAssets[i].ModelIndex;

@@ -72,12 +72,12 @@ namespace Geometry
 					// bounding sphere
 					if (!running)
 					{
-						Bounds = new BoundingSphere(localCenter, localRadius.X);
+						Bounds = new BoundingSphere(localCenter, wliRadius.Length());
 						running = true;
 					}
 					else
 						Bounds = BoundingSphere.CreateMerged(Bounds,
-							new BoundingSphere(localCenter, localRadius.X));
+							new BoundingSphere(localCenter, wliRadius.Length()));
 				}
 			}
 		}

@@ -28,7 +28,8 @@ namespace Geometry
 
         public void RaiseChanged()
         {
-            changed(this);
+            if (changed != null)
+                changed(this);
         }
     }
 }

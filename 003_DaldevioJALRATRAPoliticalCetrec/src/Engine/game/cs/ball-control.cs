@@ -1,15 +1,16 @@
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
+using Geometry;
 
 namespace Game
 {
-	using SimulationGraph = IGraphConnector<Box<Simulation>, Box<Transition2>, Box<Edge>, IEntity>;
-	using TransitionBuilder = IGraphBuilder<Box<Transition2>, Box<Edge>, IEntity>;
-	using EntryCollection = IEntryCollection<Box<Transition2>, Box<Edge>, IEntity>;
-	using EntryGroupView = IEntryGroup<Box<Transition2>, Box<Edge>, IEntity>;
-	using EntryStepView = IEntryStep<Box<Transition2>, Box<Edge>, IEntity>;
-	using ContactNode = ISearchNode<Box<Transition2>, Box<Edge>, IEntity, ContactSolver.ContactState>;
+	using SimulationGraph = ActionQueue<Id<AgentActionSchedule>, Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode>;
+	using TransitionBuilder = NamedAction<Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode>;
+	using EntryCollection = ActionBatch<Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode>;
+	using EntryGroupView = ActionSequence<Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode>;
+	using EntryStepView = ActionStep<Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode>;
+	using ContactNode = ScopedPair<Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode, ContactSolver.ContactState>;
 
 	/**
 	 * \class ContactSolver
@@ -27,25 +28,25 @@ namespace Game
 		ModedRange facingRange;              ///< accepted facing alignment
 		UnboundedRange angleRange;           ///< accepted angle
 		FloatPair limits;                    ///< near distance (X) and speed limit (Y)
-		IEntity entity;                      ///< controlled entity
+		SceneNode entity;                    ///< controlled entity
 		IRenderer renderer;                  ///< body simulation
 		ThrustController controller;         ///< thrust input state
-		IGameContext context;                ///< game context
-		EntryList entries;                   ///< registered control transitions
-		Simulation simulation;               ///< playback of the chosen sequence
+		SceneManager context;                ///< game context
+		ScheduledActionSet entries;          ///< registered control transitions
+		AgentActionSchedule simulation;      ///< playback of the chosen sequence
 
 		public FloatRange ForwardRange = new FloatRange( 0f, 0.002f );
 		public FloatRange ReverseRange = new FloatRange( -0.002f, 0.002f );
 
-		readonly Box<Simulation> graphBox = Box<Simulation>.Create();
-		readonly Box<Simulation> simulationBox = Box<Simulation>.Create();
+		readonly Id<AgentActionSchedule> graphBox = Id<AgentActionSchedule>.Create();
+		readonly Id<AgentActionSchedule> simulationBox = Id<AgentActionSchedule>.Create();
 
 		/**
 		 * Constructs a new solver and registers its control transitions.
 		 *
 		 * \exfmt ArgumentException Thrown if entity or context is null.
 		 */
-		public ContactSolver( IEntity entity, IGameContext context, IRenderer renderer, ThrustController controller )
+		public ContactSolver( SceneNode entity, SceneManager context, IRenderer renderer, ThrustController controller )
 		{
 			if ( entity == null || context == null )
 				throw new System.ArgumentException();
@@ -54,25 +55,25 @@ namespace Game
 			this.entity = entity;
 			this.renderer = renderer;
 			this.controller = controller;
-			_ = ( SceneTransform )entity.GetProperties()[ SceneTransform.Key ];
+			_ = ( Actor )entity.GetProperties()[ Actor.SharedIds ];
 
-			entries = new EntryList();
+			entries = new ScheduledActionSet();
 			RegisterThrustTransitions();
 			RegisterStrafeTransitions();
 			RegisterSeekTransitions();
 
-			GameArea area = context.GetArea( IGameContext.AreaKind.Primary );
-			simulation = new Simulation( simulationBox, area, entity, null );
+			ScheduleFactory area = context.GetComponentBucket( SceneManager.ActorGroup.Static );
+			simulation = new AgentActionSchedule( simulationBox, area, entity, null );
 
 			SimulationGraph graph = simulation;
-			graph.SetStartHandler( new GraphCallback<SimulationGraph>( OnStart ) );
-			graph.SetTransitionHandler( new GraphTransitionCallback<SimulationGraph, TransitionBuilder, IEntity>( OnTransition ) );
-			graph.SetFinishHandler( new GraphCallback<SimulationGraph>( OnFinish ) );
-			entity.AddSimulation( simulation );
+			graph.SetStarting( new ScheduleCallback<SimulationGraph>( OnStart ) );
+			graph.SetHandler( new ScheduledCallback<SimulationGraph, TransitionBuilder, SceneNode>( OnTransition ) );
+			graph.SetFinished( new ScheduleCallback<SimulationGraph>( OnFinish ) );
+			entity.Attach( simulation );
 		}
 
-		static readonly Box<Edge> edgeBox = Box<Edge>.Create();
-		static readonly Box<Transition2> transitionBox = Box<Transition2>.Create();
+		static readonly Id<ActionGroupTag> edgeBox = Id<ActionGroupTag>.Create();
+		static readonly Id<ScheduledAction> transitionBox = Id<ScheduledAction>.Create();
 
 		public static float ContactStiffness = 17f;
 		public static float FrictionFactor = 0f;
@@ -88,11 +89,11 @@ namespace Game
 		/** Raised when a planned sequence finished or no plan was found. */
 		public event AgentStateHandler Completed;
 
-		void AddTransition( Box<Transition2> key, object data, uint ticks )
+		void AddTransition( Id<ScheduledAction> key, object data, uint ticks )
 		{
-			Transition2 transition = entity.FindTransition( key );
+			ScheduledAction transition = entity.Find( key );
 			if ( transition != null )
-				( ( EntryCollection )entries ).Add( new EntryGroup( new EntryStep( transition, entity, data, IQueryFilter.FromUInt( ticks ) ) ) );
+				( ( EntryCollection )entries ).AddSequence( new ScheduledActionCollection( new ScheduledActionItem( transition, entity, data, ( TickInterval )ticks ) ) );
 		}
 
 		void RegisterThrustTransitions()
@@ -124,10 +125,10 @@ namespace Game
 		{
 		}
 
-		void OnTransition( object graph, IQueryRule rule, object transition, IEntity owner, object data )
+		void OnTransition( object graph, Tick rule, object transition, SceneNode owner, object data )
 		{
-			_ = ( Simulation )graph;
-			_ = ( Transition2 )transition;
+			_ = ( AgentActionSchedule )graph;
+			_ = ( ScheduledAction )transition;
 		}
 
 		void OnFinish( object graph )
@@ -136,19 +137,19 @@ namespace Game
 			if ( Completed != null )
 			{
 				Phase phase = Phase.Active;
-				IQueryFilter filter = default( IQueryFilter );
+				TickInterval filter = default( TickInterval );
 				Body body = renderer.GetBody();
 				if ( !goal.TryEvaluate( filter, ref body ) )
 					phase = Phase.Done;
-				( ( SimulationGraph )simulation ).SetActive( false );
+				( ( SimulationGraph )simulation ).SetEnabled( false );
 				Completed.Invoke( entity, phase );
 			}
 		}
 
 		bool IsGoal( ContactPair pair )
 		{
-			Body body = ( ( ContactNode )pair ).GetValue().GetState();
-			return goal.TryEvaluate( ( ( ContactNode )pair ).GetValue().GetBody(), ref body );
+			Body body = ( ( ContactNode )pair ).Value().GetState();
+			return goal.TryEvaluate( ( ( ContactNode )pair ).Value().GetBody(), ref body );
 		}
 
 		/** Sets the goal to solve for and starts a new search. */
@@ -166,8 +167,8 @@ namespace Game
 		/** Sets a goal that keeps the distance to the bound object between min and max. */
 		public void AddContact( Binding binding, float min, float max )
 		{
-			_ = ( ( Entity )binding.AsAttachable ).GetPosition();
-			IVector2Source source = binding.AsAttachable.Body.Slot;
+			_ = ( ( Entity )binding.AsAttachable ).Origin;
+			IVector2Source source = binding.AsAttachable.GetBodyState().Slot;
 			Body body = default( Body );
 			body.Slot.Center = source.Center;
 			body.Slot.Extent = source.Extent;
@@ -186,23 +187,23 @@ namespace Game
 		public void Solve()
 		{
 			SimulationGraph graph = simulation;
-			if ( goal.Equals( solvedGoal ) && graph.GetPendingCount() > 0 && graph.IsBusy() )
+			if ( goal.Equals( solvedGoal ) && graph.GetCount() > 0 && graph.IsEnabled() )
 				return;
 
 			solvedGoal = goal;
 			ContactOrderComparer comparer = new ContactOrderComparer();
-			BestFirstSearch<ContactOrder, ContactPair> search = new BestFirstSearch<ContactOrder, ContactPair>( ContactPair.Wrap, Expand, Score, IsGoal, comparer );
+			PathSearch<ContactOrder, ContactPair> search = new PathSearch<ContactOrder, ContactPair>( ContactPair.Wrap, Expand, Score, IsGoal, comparer );
 
 			Body savedBody = renderer.GetBody();
 			ThrustController.ThrustFlags savedFlags = controller.Flags;
-			ContactPair start = new ContactPair( null, new ContactState( default( IQueryFilter ), renderer.GetBody(), controller.Flags, default( Vector2 ) ) );
-			search.Run( start, MaxIterations, 1e+09f );
+			ContactPair start = new ContactPair( null, new ContactState( default( TickInterval ), renderer.GetBody(), controller.Flags, default( Vector2 ) ) );
+			search.Seed( start, MaxIterations, 1e+09f );
 			renderer.SetBody( savedBody );
 			controller.Flags = savedFlags;
 			graph.Clear();
 
-			List<ContactPair> path = search.GetPath();
-			IQueryRule rule = context.GetDefaultRule();
+			List<ContactPair> path = search.FindPath();
+			Tick rule = context.FrameCounter;
 			if ( path == null )
 			{
 				Finish( Phase.Idle );
@@ -213,33 +214,33 @@ namespace Game
 			for ( int i = 0; i < path.Count; i++ )
 			{
 				ContactPair pair = path[ i ];
-				if ( ( ( ContactNode )pair ).GetGroup() == null )
+				if ( ( ( ContactNode )pair ).Scope() == null )
 					continue;
 
-				for ( int n = 0; n < ( ( ContactNode )pair ).GetGroup().GetCount(); n++ )
+				for ( int n = 0; n < ( ( ContactNode )pair ).Scope().GetLength(); n++ )
 				{
-					EntryStepView step = ( EntryStep )( ( ContactNode )pair ).GetGroup().GetAt( n );
+					EntryStepView step = ( ScheduledActionItem )( ( ContactNode )pair ).Scope()[ n ];
 					if ( !started )
 					{
-						step.Refresh();
-						if ( IQueryFilter.AreEqual( step.GetDuration(), IQueryFilter.FromUInt( 0u ) ) )
+						step.Execute();
+						if ( step.GetFlags() != TickInterval.Zero )
 							started = true;
 					}
 					else
 					{
-						graph.Add( step.GetTransition(), rule, IQueryFilter.Zero );
+						graph.Schedule( step.GetAction(), rule, TickInterval.Zero );
 					}
-					rule = IQueryRule.Combine( rule, step.GetDuration() );
+					rule = rule + step.GetFlags();
 				}
 			}
 
-			if ( graph.GetPendingCount() > 0 )
+			if ( graph.GetCount() > 0 )
 			{
-				graph.SetActive( true );
+				graph.SetEnabled( true );
 				return;
 			}
 
-			Finish( search.HitLimit() ? Phase.Active : Phase.Idle );
+			Finish( !search.IsFound() ? Phase.Active : Phase.Idle );
 		}
 
 		/** Stops the playback and clears the thrust input. */
@@ -247,7 +248,7 @@ namespace Game
 		{
 			SimulationGraph graph = simulation;
 			graph.Clear();
-			graph.SetActive( false );
+			graph.SetEnabled( false );
 			controller.ClearFlags();
 		}
 
@@ -263,22 +264,22 @@ namespace Game
 		IEnumerable<ContactPair> Expand( ContactPair pair )
 		{
 			Body target;
-			goal.Evaluate( ( ( ContactNode )pair ).GetValue().GetBody(), out target );
+			goal.Evaluate( ( ( ContactNode )pair ).Value().GetBody(), out target );
 			controller.Destination = target.GetSlot();
 
-			ContactPair[] successors = new ContactPair[ ( ( EntryCollection )entries ).GetCount() ];
-			for ( int index = 0; index < ( ( EntryCollection )entries ).GetCount(); index++ )
+			ContactPair[] successors = new ContactPair[ ( ( EntryCollection )entries ).GetLength() ];
+			for ( int index = 0; index < ( ( EntryCollection )entries ).GetLength(); index++ )
 			{
-				renderer.SetBody( ( ( ContactNode )pair ).GetValue().GetState() );
-				controller.Flags = ( ( ContactNode )pair ).GetValue().GetOwner();
-				EntryGroup group = ( EntryGroup )( ( EntryCollection )entries ).GetAt( index );
+				renderer.SetBody( ( ( ContactNode )pair ).Value().GetState() );
+				controller.Flags = ( ( ContactNode )pair ).Value().GetOwner();
+				ScheduledActionCollection group = ( ScheduledActionCollection )( ( EntryCollection )entries )[ index ];
 				ulong elapsed = 0ul;
 
-				for ( int i = 0; i < ( ( EntryGroupView )group ).GetCount(); i++ )
+				for ( int i = 0; i < ( ( EntryGroupView )group ).GetLength(); i++ )
 				{
-					EntryStepView step = ( EntryStep )( ( EntryGroupView )group ).GetAt( i );
-					step.Refresh();
-					ulong ticks = ( ulong )IQueryFilter.ToTicks( step.GetDuration() );
+					EntryStepView step = ( ScheduledActionItem )( ( EntryGroupView )group )[ i ];
+					step.Execute();
+					ulong ticks = ( ulong )( long )step.GetFlags();
 					if ( ticks > 0ul )
 					{
 						elapsed += ticks;
@@ -291,27 +292,27 @@ namespace Game
 						{
 							renderer.ApplyForce( force, default( Vector2 ) );
 							renderer.ApplyTorque( torque );
-							renderer.ApplyInput( controller.Input.Current );
+							renderer.ApplyInput( controller.Input.Velocity );
 							renderer.Step();
 						}
 					}
 				}
 
-				successors[ index ] = new ContactPair( group, new ContactState( new IQueryFilter( elapsed ), renderer.GetBody(), controller.Flags, default( Vector2 ) ) );
+				successors[ index ] = new ContactPair( group, new ContactState( new TickInterval( elapsed ), renderer.GetBody(), controller.Flags, default( Vector2 ) ) );
 			}
 
 			return successors;
 		}
 
-		SearchScore Score( SearchScore score, ContactPair from, ContactPair to )
+		Coordinate Score( Coordinate score, ContactPair from, ContactPair to )
 		{
-			SearchScore result = score;
-			result.SetCost( result.GetCost() + ( float )IQueryFilter.ToTicks( ( ( ContactNode )to ).GetGroup().GetDuration() ) );
+			Coordinate result = score;
+			result.X = result.X + ( float )( ( ContactNode )to ).Scope().GetFlags();
 
-			Body state = ( ( ContactNode )to ).GetValue().GetState();
-			Vector2 start = state.GetSlot().ToVector2();
+			Body state = ( ( ContactNode )to ).Value().GetState();
+			Vector2 start = state.GetSlot().GetPosition();
 			Body target;
-			goal.Evaluate( ( ( ContactNode )to ).GetValue().GetBody(), out target );
+			goal.Evaluate( ( ( ContactNode )to ).Value().GetBody(), out target );
 			Vector2 targetPosition = target.GetPosition();
 
 			float cost = 0f;
@@ -324,7 +325,7 @@ namespace Game
 				if ( !near && state.Velocity.Length() < 0.1f )
 					cost += StickForce;
 			}
-			cost += distanceRange.Target( distance ) * ContactStiffness;
+			cost += distanceRange.DistanceTo( distance ) * ContactStiffness;
 
 			Vector2 velocity = state.Velocity;
 			float speed = velocity.Length();
@@ -341,10 +342,10 @@ namespace Game
 				if ( inRange )
 				{
 					if ( speedRange != null && !speedRange.Contains( speed ) )
-						cost += speedRange.Target( speed ) * AttenuationWeight;
+						cost += speedRange.DistanceTo( speed ) * AttenuationWeight;
 
 					if ( angleRange != null && !angleRange.Contains( state.Angle ) )
-						cost += angleRange.Target( state.Angle ) * BounceWeight;
+						cost += angleRange.DistanceTo( state.Angle ) * BounceWeight;
 
 					if ( facingRange != null )
 					{
@@ -360,7 +361,7 @@ namespace Game
 							Vector2.Dot( ref targetFacing, ref look, out alignment );
 						}
 						if ( !facingRange.Contains( alignment ) )
-							cost += facingRange.Target( alignment ) * LimitWeight;
+							cost += facingRange.DistanceTo( alignment ) * LimitWeight;
 					}
 				}
 			}
@@ -382,19 +383,19 @@ namespace Game
 				cost += ( speed - limits.Y ) * EdgeForce;
 			}
 
-			result.SetEstimate( cost );
+			result.Y = cost;
 			return result;
 		}
 
 		/** State reached after simulating a group of transitions. */
 		public sealed class ContactState
 		{
-			IQueryFilter elapsed;
+			TickInterval elapsed;
 			Body state;
 			ThrustController.ThrustFlags owner;
 			Vector2 offset;
 
-			public ContactState( IQueryFilter elapsed, Body state, ThrustController.ThrustFlags owner, Vector2 offset )
+			public ContactState( TickInterval elapsed, Body state, ThrustController.ThrustFlags owner, Vector2 offset )
 			{
 				this.elapsed = elapsed;
 				this.state = state;
@@ -402,7 +403,7 @@ namespace Game
 				this.offset = offset;
 			}
 
-			public IQueryFilter GetBody()
+			public TickInterval GetBody()
 			{
 				return elapsed;
 			}
@@ -430,7 +431,7 @@ namespace Game
 
 			public ContactOrder( ContactPair pair )
 			{
-				Pair = ( ( ContactNode )pair ).GetValue();
+				Pair = ( ( ContactNode )pair ).Value();
 			}
 
 			public int CompareTo( ContactOrder Other )
@@ -468,9 +469,9 @@ namespace Game
 			}
 		}
 
-		public sealed class ContactPair : SearchNode<ContactState>
+		public sealed class ContactPair : ScheduledActionList<ContactState>
 		{
-			public ContactPair( EntryGroup group, ContactState state ) : base( group, state )
+			public ContactPair( ScheduledActionCollection group, ContactState state ) : base( group, state )
 			{
 			}
 

@@ -1,6 +1,8 @@
+using Geometry;
+
 namespace Game {
 	public sealed class MoveController {
-		private IEntity owner;
+		private SceneNode owner;
 		private IRenderer body;
 		private ThrustController thrust;
 		private AgentStateHandler moved;
@@ -14,7 +16,7 @@ namespace Game {
 		private bool listening;
 		public FloatRange ForwardAcceleration = new FloatRange(0f, 0.002f);
 		public FloatRange ReverseAcceleration = new FloatRange(-0.002f, 0.002f);
-		public MoveController(IEntity owner, IGameContext context, IRenderer body, ThrustController thrust) {
+		public MoveController(SceneNode owner, SceneManager context, IRenderer body, ThrustController thrust) {
 			this.owner = owner;
 			this.body = body;
 			this.thrust = thrust;
@@ -67,47 +69,47 @@ namespace Game {
 				}
 				listening = value;
 				if (value) {
-					owner.AddUpdateListener(new IEntity.UpdateHandler(OnUpdate));
+					owner.AddHandler(UpdateScheduler.UpdatePhase.Physics, new SceneNode.NodeHandler(OnUpdate));
 				}
 				else {
-					owner.RemoveUpdateListener(new IEntity.UpdateHandler(OnUpdate));
+					owner.RemoveHandler(UpdateScheduler.UpdatePhase.Physics, new SceneNode.NodeHandler(OnUpdate));
 				}
 			}
 		}
-		private void OnUpdate(IEntity entity) {
+		private void OnUpdate(SceneNode entity) {
 			if (pathFinder != null) {
-				thrust.Flags.Stop = false;
+				thrust.Flags.Active = false;
 				Body target;
-				pathFinder.Evaluate(IQueryFilter.FromIndex(0u), out target);
-				thrust.Destination = target.Position;
-				global::Microsoft.Xna.Framework.Vector2 targetPosition = new global::Microsoft.Xna.Framework.Vector2(target.Position.X, target.Position.Y);
-				global::Microsoft.Xna.Framework.Vector2 currentPosition = new global::Microsoft.Xna.Framework.Vector2(body.Current.Position.X, body.Current.Position.Y);
+				pathFinder.Evaluate(TickInterval.Zero, out target);
+				thrust.Destination = target.GetSlot();
+				global::Microsoft.Xna.Framework.Vector2 targetPosition = new global::Microsoft.Xna.Framework.Vector2(target.GetSlot().X, target.GetSlot().Y);
+				global::Microsoft.Xna.Framework.Vector2 currentPosition = new global::Microsoft.Xna.Framework.Vector2(body.GetBody().GetSlot().X, body.GetBody().GetSlot().Y);
 				global::Microsoft.Xna.Framework.Vector2 offset = targetPosition - currentPosition;
 				float distance = offset.Length();
 				global::Microsoft.Xna.Framework.Vector2 direction;
 				float dot, cross;
 				bool turnRight;
 				Body current = body.GetBody();
-				global::Microsoft.Xna.Framework.Vector2 heading = current.Direction();
+				global::Microsoft.Xna.Framework.Vector2 heading = current.GetFacing();
 				if (arrivalRange != null && distance < arrivalRange.X) {
-					thrust.Flags.Arrive = true;
-					direction = target.Direction();
+					thrust.Flags.Seeking = true;
+					direction = target.GetFacing();
 					if (speedRange != null) {
-						FloatRange.SpeedZone zone = speedRange.GetZone(distance);
+						FloatRange.RangePosition zone = speedRange.GetPosition(distance);
 						switch (zone) {
-							case FloatRange.SpeedZone.Above: {
+							case FloatRange.RangePosition.Above: {
 								thrust.Flags.Forward = true;
 								thrust.Flags.Reverse = false;
 								break;
 							}
 
-							case FloatRange.SpeedZone.Below: {
+							case FloatRange.RangePosition.Below: {
 								thrust.Flags.Forward = false;
 								thrust.Flags.Reverse = true;
 								break;
 							}
 
-							case FloatRange.SpeedZone.Within: {
+							case FloatRange.RangePosition.Within: {
 								thrust.Flags.Forward = false;
 								thrust.Flags.Reverse = false;
 								break;
@@ -120,24 +122,24 @@ namespace Game {
 					}
 				}
 				else {
-					thrust.Flags.Arrive = false;
+					thrust.Flags.Seeking = false;
 					direction = offset;
 					direction /= distance;
 					if (speedRange != null) {
-						switch (speedRange.GetZone(distance)) {
-							case FloatRange.SpeedZone.Above: {
+						switch (speedRange.GetPosition(distance)) {
+							case FloatRange.RangePosition.Above: {
 								thrust.Flags.Forward = true;
 								thrust.Flags.Reverse = false;
 								break;
 							}
 
-							case FloatRange.SpeedZone.Below: {
+							case FloatRange.RangePosition.Below: {
 								thrust.Flags.Forward = false;
 								thrust.Flags.Reverse = true;
 								break;
 							}
 
-							case FloatRange.SpeedZone.Within: {
+							case FloatRange.RangePosition.Within: {
 								thrust.Flags.Forward = false;
 								thrust.Flags.Reverse = false;
 								break;
@@ -145,25 +147,25 @@ namespace Game {
 						}
 					}
 					else {
-						thrust.Flags.Arrive = false;
+						thrust.Flags.Seeking = false;
 						direction = offset / distance;
 						thrust.Flags.Forward = true;
 					}
 				}
-				dot = VectorMath.Dot(heading, direction);
-				cross = VectorMath.Cross(heading, direction);
+				dot = Vector2Helpers.Dot(heading, direction);
+				cross = Vector2Helpers.Cross(heading, direction);
 				if ((dot <= 0f) || (global::System.Math.Abs(cross) > TurnThreshold)) {
 					turnRight = cross < 0f;
-					thrust.Flags.TurnRight = turnRight;
-					thrust.Flags.TurnLeft = !turnRight;
+					thrust.Flags.Right = turnRight;
+					thrust.Flags.Left = !turnRight;
 				}
 				else {
-					thrust.Flags.TurnRight = false;
-					thrust.Flags.TurnLeft = false;
+					thrust.Flags.Right = false;
+					thrust.Flags.Left = false;
 				}
 			}
 			else {
-				thrust.Flags.Stop = true;
+				thrust.Flags.Active = true;
 			}
 			ApplyThrust();
 		}

@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
+using Geometry;
 
 namespace Game
 {
@@ -7,7 +8,7 @@ namespace Game
     {
         public readonly TAgent agent;
         public FriendlyTargetTracker speedController;
-        public FormationSlot unit;
+        public AffineTransform unit;
         private Phase _phase;
         private AimController _aimController;
         public VehicleController mover;
@@ -46,33 +47,33 @@ namespace Game
         private void _OnCreated( Binding binding )
         {
             speedController = new FriendlyTargetTracker( binding );
-            var node = new UnitNode( binding.Context.GetService( Engine2.ServiceKind.Scheduler ), (ActionSource)binding );
-            var transition = new Transition2();
-            ((IGraphBuilder<Box<Transition2>, Box<Edge>, ActionSource>)transition).AddHandler( new Handler<ActionSource>( _OnTransition ) );
-            var connector = (IGraphConnector<Box<UnitNode>, Box<Transition2>, Box<Edge>, ActionSource>)node;
-            connector.Connect( (IGraphBuilder<Box<Transition2>, Box<Edge>, ActionSource>)transition, Transition.Immediate, new Duration( 10L ) );
-            connector.SetActive( true );
+            var node = new AgentActionSchedule( binding.Context.GetComponentBucket( SceneManager.ActorGroup.Static ), (SceneNode)binding );
+            var transition = new ScheduledAction();
+            ((NamedAction<Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode>)transition).AddHandler( new DataCallback<SceneNode>( _OnTransition ) );
+            var connector = (ActionQueue<Id<AgentActionSchedule>, Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode>)node;
+            connector.Schedule( (NamedAction<Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode>)transition, Tick.Zero, new TickInterval( 10L ) );
+            connector.SetEnabled( true );
             binding.Attach( node );
             AgentCollider collider = binding.AsAttachable;
-            collider.LinearDamping = 0.99f;
-            collider.AngularDamping = 0.99f;
+            collider.agent.LinearDamping = 0.99f;
+            collider.agent.AngularDamping = 0.99f;
             _aimController = new AimController( binding );
-            mover = new VehicleController( binding, binding.Context, binding.Tracker.Settings, _aimController );
+            mover = new VehicleController( binding, binding.Context, binding.Tracker.Second, _aimController );
             mover.AddChangeHandler( new AgentStateHandler( _OnPhaseChanged ) );
         }
 
-        private void _OnPhaseChanged( ActionSource source, Phase phase )
+        private void _OnPhaseChanged( SceneNode source, Phase phase )
         {
             _phase = phase;
         }
 
-        private void _OnTransition( ActionSource source, object state )
+        private void _OnTransition( SceneNode source, object state )
         {
             var binding = (Binding)(object)source;
             binding.Filter.Clear();
             if ( _phase != default( Phase ) )
                 _phase = Phase.Idle;
-            binding.Filter.Enqueue( marker );
+            binding.Filter.AppendRange( marker );
         }
     }
 }

@@ -1,6 +1,7 @@
 namespace Game
 {
     using System;
+    using Geometry;
 
     public sealed class VehicleBinding<TBody> : IDisposable where TBody: TimedBody
     {
@@ -45,28 +46,28 @@ namespace Game
         private void OnCreated(Binding unit)
         {
             this.driver = new FriendlyTargetTracker(unit);
-            Simulation node = new Simulation(unit.Context.GetService(IGameContext.ServiceKind.Primary), unit);
-            Transition2 transition = new Transition2();
-            IGraphBuilder<Box<Transition2>, Box<Edge>, IEntity> builder = transition;
-            builder.SetHandler(new Handler<IEntity>(this.OnTransition));
-            IGraphConnector<Box<Simulation>, Box<Transition2>, Box<Edge>, IEntity> connector = node;
-            connector.Connect(builder, IQueryRule.Timed, new IQueryFilter(10L));
+            AgentActionSchedule node = new AgentActionSchedule(unit.Context.GetComponentBucket(SceneManager.ActorGroup.Static), unit);
+            ScheduledAction transition = new ScheduledAction();
+            NamedAction<Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode> builder = transition;
+            builder.AddHandler(new DataCallback<SceneNode>(this.OnTransition));
+            ActionQueue<Id<AgentActionSchedule>, Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode> connector = node;
+            connector.Schedule(builder, Tick.Zero, new TickInterval(10L));
             connector.SetEnabled(true);
             unit.Attach(node);
             AgentCollider collider = unit.AsAttachable;
-            collider.linearDamping = 0.99f;
-            collider.angularDamping = 0.99f;
+            collider.agent.LinearDamping = 0.99f;
+            collider.agent.AngularDamping = 0.99f;
             this.thrust = new ThrustController(unit, ref this.body.state, collider, collider.sharedPosition);
             this.steering = new MoveController(unit, unit.Context, collider, this.thrust);
             this.steering.AddMoved(new AgentStateHandler(this.OnMoved));
         }
 
-        private void OnMoved(IEntity entity, Phase newPhase)
+        private void OnMoved(SceneNode entity, Phase newPhase)
         {
             this.phase = newPhase;
         }
 
-        private void OnTransition(IEntity entity, object state)
+        private void OnTransition(SceneNode entity, object state)
         {
             Binding unit = (Binding) entity;
             unit.Filter.Clear();
@@ -74,7 +75,7 @@ namespace Game
             {
                 this.phase = Phase.Idle;
             }
-            unit.Filter.Push(this.marker);
+            unit.Filter.AppendRange(this.marker);
         }
     }
 }

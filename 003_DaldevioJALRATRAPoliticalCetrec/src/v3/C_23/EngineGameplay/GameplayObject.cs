@@ -1,17 +1,19 @@
+using Geometry;
+
 namespace Game
 {
     public abstract class TimedBody
     {
-        private IQueryFilter time;
+        private TickInterval time;
         public Dimensions state;
 
         protected TimedBody(long ticks, ref Dimensions state)
         {
-            this.time = new IQueryFilter(ticks);
+            this.time = new TickInterval(ticks);
             this.state = state;
         }
 
-        public IQueryFilter GetTime()
+        public TickInterval GetTime()
         {
             return this.time;
         }

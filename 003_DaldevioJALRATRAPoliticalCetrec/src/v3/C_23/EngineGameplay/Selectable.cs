@@ -1,11 +1,12 @@
 namespace Game
 {
     using System;
+    using Geometry;
 
     public sealed class VehicleController
     {
         private Binding binding;
-        private SceneTransform transform;
+        private Actor transform;
         private AimController aim;
         private AgentStateHandler changeHandler;
         private IBattleRecord target;
@@ -20,7 +21,7 @@ namespace Game
         public FloatRange forwardRange = new FloatRange(0f, 0.002f);
         public FloatRange reverseRange = new FloatRange(-0.002f, 0.002f);
 
-        public VehicleController(Binding binding, IGameContext context, SceneTransform transform, AimController aim)
+        public VehicleController(Binding binding, SceneManager context, Actor transform, AimController aim)
         {
             this.binding = binding;
             this.transform = transform;
@@ -95,34 +96,34 @@ namespace Game
                 this.tracking = value;
                 if (value)
                 {
-                    this.binding.AddTickListener(new IEntity.TickHandler(this.OnTick));
+                    this.binding.AddHandler(UpdateScheduler.UpdatePhase.Logic, new SceneNode.NodeHandler(this.OnTick));
                 }
                 else
                 {
-                    this.binding.RemoveTickListener(new IEntity.TickHandler(this.OnTick));
+                    this.binding.RemoveHandler(UpdateScheduler.UpdatePhase.Logic, new SceneNode.NodeHandler(this.OnTick));
                 }
             }
         }
 
-        private void OnTick(IEntity entity)
+        private void OnTick(SceneNode entity)
         {
             if (this.target != null)
             {
                 Body body;
-                this.target.Evaluate(IQueryFilter.Create(0u), out body);
-                this.aim.target = body.position;
-                Microsoft.Xna.Framework.Vector2 origin = new Microsoft.Xna.Framework.Vector2(this.transform.WorldMatrix.M41, this.transform.WorldMatrix.M43);
-                Microsoft.Xna.Framework.Vector2 aimPoint = new Microsoft.Xna.Framework.Vector2(body.position.X, body.position.Z);
+                this.target.Evaluate(TickInterval.Zero, out body);
+                this.aim.target = body.GetSlot();
+                Microsoft.Xna.Framework.Vector2 origin = new Microsoft.Xna.Framework.Vector2(this.transform.WorldTransform.M41, this.transform.WorldTransform.M43);
+                Microsoft.Xna.Framework.Vector2 aimPoint = body.GetPosition();
                 if (this.projectileSpeed > 0f)
                 {
-                    aimPoint = VectorMath.PredictIntercept(ref origin, this.projectileSpeed, ref aimPoint, ref body.velocity);
+                    aimPoint = Vector2Helpers.RayCircleIntersection(ref origin, this.projectileSpeed, ref aimPoint, ref body.Velocity);
                 }
                 Microsoft.Xna.Framework.Vector2 offset = aimPoint - origin;
                 float distance = offset.Length();
-                Microsoft.Xna.Framework.Vector2 forward = new Microsoft.Xna.Framework.Vector2(this.transform.WorldMatrix.M11, this.transform.WorldMatrix.M13);
+                Microsoft.Xna.Framework.Vector2 forward = new Microsoft.Xna.Framework.Vector2(this.transform.WorldTransform.M11, this.transform.WorldTransform.M13);
                 Microsoft.Xna.Framework.Vector2 direction = offset / distance;
-                float alignment = VectorMath.Dot(forward, direction);
-                float side = VectorMath.Cross(forward, direction);
+                float alignment = Vector2Helpers.Dot(forward, direction);
+                float side = Vector2Helpers.Cross(forward, direction);
                 if ((alignment > 0f) && (Math.Abs(side) <= alignmentTolerance))
                 {
                     this.aim.state.Mode = AimController.AimInfo.AimMode.Idle;
@@ -130,7 +131,7 @@ namespace Game
                 else
                 {
                     bool turnLeft = side < 0f;
-                    this.aim.state.Mode = turnLeft ? AimController.AimInfo.AimMode.TurnLeft : AimController.AimInfo.AimMode.TurnRight;
+                    this.aim.state.Mode = turnLeft ? AimController.AimInfo.AimMode.Aiming : AimController.AimInfo.AimMode.Firing;
                 }
             }
             else
@@ -142,9 +143,9 @@ namespace Game
 
         private void ApplyAimRotation()
         {
-            Microsoft.Xna.Framework.Matrix localMatrix = this.transform.LocalMatrix;
+            Microsoft.Xna.Framework.Matrix localMatrix = this.transform.LocalTransform;
             this.aim.ApplyRotation(ref localMatrix);
-            this.transform.SetLocalMatrix(ref localMatrix);
+            this.transform.SetLocalTransform(ref localMatrix);
         }
     }
 }
