@@ -103,7 +103,7 @@ namespace Game
     {
     }
 
-    public sealed class MovingBody : Body
+    public sealed class MovingBody : TargetSelectorBase
     {
         private EntityLinks world;
 
@@ -151,7 +151,7 @@ namespace Game
             }
         }
 
-        public override bool CanAttach(
+        public override bool IsValidTarget(
             Entity entity)
         {
             AgentCollider collider =
@@ -207,11 +207,11 @@ namespace Game
                     return false;
                 }
             }
-            return base.CanAttach(entity);
+            return base.IsValidTarget(entity);
         }
 
         public override System.Action
-            <Entity> Attach(
+            <Entity> TryAttach(
             Entity entity,
             System.Action
             <Entity> onDone)

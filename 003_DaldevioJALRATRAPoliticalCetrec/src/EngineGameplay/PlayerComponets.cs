@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Geometry;
 
 namespace Game
 {
@@ -48,6 +49,7 @@ namespace Game
                 cleared = this.wasCleared;
                 dirty = this.isDirty;
                 this.wasCleared = false;
+                this.isDirty = false;
             }
         }
 
@@ -88,7 +90,7 @@ namespace Game
 
         public void Attach(ItemSequence sequence)
         {
-            Assertions.IsNull((object)this.sequence);
+            Guard.ThrowIfNotNull((object)this.sequence);
             this.sequence = sequence;
             this.sequence.AddFrontChanged(this.frontChanged);
             this.sequence.AddItemAdded(this.itemAdded);
@@ -97,7 +99,7 @@ namespace Game
 
         public void Detach()
         {
-            Assertions.IsNotNull((object)this.sequence);
+            Guard.ThrowIfNotOfType((object)this.sequence);
             this.sequence.RemoveFrontChanged(this.frontChanged);
             this.sequence.RemoveItemAdded(this.itemAdded);
             this.sequence.RemoveItemRemoved(this.itemRemoved);

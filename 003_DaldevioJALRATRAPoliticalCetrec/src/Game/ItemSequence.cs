@@ -150,6 +150,7 @@ namespace Game {
         if (pending.Count > 0) {
           lock (SyncRoot()) {
             if (First() != null) {
+              First().RemoveTriggered(triggeredHandler);
               RaiseItemAdded(First());
             }
             for (int i = pending.Count - 1; i >= 0; i--) {
@@ -221,8 +222,10 @@ namespace Game {
         item.RemoveTriggered(triggeredHandler);
         RaiseItemAdded(item);
         item.OnRefreshed();
-        if (items.First != null)
+        if (items.First != null) {
+          items.First.Value.AddTriggered(triggeredHandler);
           RaiseFrontChanged(items.First.Value);
+        }
       }
       item.SetOwner(null);
     }
@@ -241,10 +244,11 @@ namespace Game {
       }
       for (i = 0; i < removed.Count; i++) {
         removed[i].OnRefreshed();
+        removed[i].SetOwner(null);
       }
     }
 
-    public void Accept(IVisitor<Binding> visitor) {
+    public void Accept(ICollection<Binding> visitor) {
       lock (SyncRoot()) {
         foreach (TargetSource item in items) {
           item.CollectTargets(visitor);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Game;
+using Geometry;
 
 namespace Game {
 
@@ -11,7 +12,7 @@ namespace Game {
       chain = targets;
     }
 
-    public override void CollectTargets(IVisitor<Binding> visitor) {
+    public override void CollectTargets(ICollection<Binding> visitor) {
       lock (Owner().SyncRoot()) {
         chain.CopyTo(visitor);
       }
@@ -33,9 +34,9 @@ namespace Game {
         }
         Binding nearest = chain.First();
         var minDistance = double.PositiveInfinity;
-        var origin = Owner().Owner().get_Entity().Position();
+        var origin = Owner().Owner().Entity.Origin;
         foreach (var candidate in chain) {
-          var position = candidate.get_Entity().Position();
+          var position = candidate.Entity.Origin;
           var distance = (position - origin).LengthSquared();
           if (distance >= minDistance) continue;
           nearest = candidate;

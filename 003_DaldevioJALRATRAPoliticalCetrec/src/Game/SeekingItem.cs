@@ -48,7 +48,7 @@ namespace Game {
     protected override void OnActivate() {
       CreateSteering();
       var collider = Owner().Owner()
-          .get_AsAttachable();
+          .AsAttachable;
       var state = collider.GetBodyState();
       arrived =
           steering.TryEvaluate(ref state);

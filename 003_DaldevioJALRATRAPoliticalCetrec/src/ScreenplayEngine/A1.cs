@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Geometry;
 
 namespace Game
 {
@@ -25,16 +26,16 @@ namespace Game
 
         public float Intensity()
         {
-            return GetState().Intensity;
+            return GetState().Speed;
         }
 
         public void Intensity(float value)
         {
-            if (GetState().Intensity == value)
+            if (GetState().Speed == value)
             {
                 return;
             }
-            GetState().Intensity = value;
+            GetState().Speed = value;
             if (value == 0)
             {
                 Detach();
@@ -43,7 +44,7 @@ namespace Game
             {
                 if (GetParent() == null)
                 {
-                    Attach(target.get_Entity());
+                    Attach(target.Entity);
                 }
             }
         }
@@ -92,10 +93,10 @@ namespace Game
             {
                 return null;
             }
-            Role role = candidate.get_Sequence();
+            Role role = candidate.Sequence;
             if (role != null)
             {
-                if (!Target().get_Sequence().GetPrivileges().Intersects(role.GetPrivileges()))
+                if (!Target().Sequence.GetPrivileges().IsBefore(role.GetPrivileges()))
                 {
                     return null;
                 }

@@ -19,7 +19,7 @@ namespace Game
             owner = binding;
             if (owner != null)
             {
-                owner.get_Registry().Subscribe(new UnitCallback(OnOwnerRemoved));
+                owner.Registry.AddUpdatedListener(new UnitCallback(OnOwnerRemoved));
             }
         }
 
@@ -28,7 +28,7 @@ namespace Game
             owner = binding;
             if (owner != null)
             {
-                owner.get_Registry().Subscribe(new UnitCallback(OnOwnerRemoved));
+                owner.Registry.AddUpdatedListener(new UnitCallback(OnOwnerRemoved));
             }
             Add(other);
         }
@@ -38,7 +38,7 @@ namespace Game
             owner = binding;
             if (owner != null)
             {
-                owner.get_Registry().Subscribe(new UnitCallback(OnOwnerRemoved));
+                owner.Registry.AddUpdatedListener(new UnitCallback(OnOwnerRemoved));
             }
             Add(item);
         }
@@ -61,7 +61,7 @@ namespace Game
                 items = new List<Binding>(1);
                 removedCallback = new UnitCallback(OnItemRemoved);
             }
-            item.get_Registry().Subscribe(removedCallback);
+            item.Registry.AddUpdatedListener(removedCallback);
             items.Add(item);
         }
 
@@ -74,7 +74,7 @@ namespace Game
             }
             foreach (Binding item in other)
             {
-                item.get_Registry().Subscribe(removedCallback);
+                item.Registry.AddUpdatedListener(removedCallback);
                 items.Add(item);
             }
         }
@@ -82,7 +82,7 @@ namespace Game
         public void Remove(Binding item)
         {
             bool removed = items.Remove(item);
-            item.get_Registry().Unsubscribe(removedCallback);
+            item.Registry.RemoveUpdatedListener(removedCallback);
             if (items.Count == 0)
             {
                 removedCallback = null;
@@ -98,7 +98,7 @@ namespace Game
             }
             for (int index = 0; index < items.Count; index++)
             {
-                items[index].get_Registry().Unsubscribe(removedCallback);
+                items[index].Registry.RemoveUpdatedListener(removedCallback);
             }
             removedCallback = null;
             items = null;
@@ -140,7 +140,7 @@ namespace Game
             return items.GetEnumerator();
         }
 
-        public void CopyTo(IVisitor<Binding> visitor)
+        public void CopyTo(ICollection<Binding> visitor)
         {
             if (items != null)
             {

@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Geometry;
 
 namespace Game
 {
@@ -22,7 +24,7 @@ namespace Game
 
         internal void SetOwner(ItemSequence sequence)
         {
-            Assertions.Assert(sequence != null ? owner == null : owner != null);
+            Guard.Require(sequence != null ? owner == null : owner != null);
             owner = sequence;
         }
 
@@ -36,7 +38,7 @@ namespace Game
             return owner.Owner();
         }
 
-        public virtual void CollectTargets(IVisitor<Binding> visitor)
+        public virtual void CollectTargets(ICollection<Binding> visitor)
         {
 
         }

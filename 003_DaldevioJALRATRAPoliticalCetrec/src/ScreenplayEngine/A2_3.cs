@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Geometry;
 
 namespace Game
 {
@@ -15,7 +16,7 @@ namespace Game
             targetList = list;
         }
 
-        public virtual void CollectTargets(IVisitor<Binding> visitor)
+        public override void CollectTargets(ICollection<Binding> visitor)
         {
             lock (targetList)
             {
@@ -48,21 +49,21 @@ namespace Game
                 nearest = targetList.First();
                 nearestDistance = double.PositiveInfinity;
                 Binding self = Owner().Owner();
-                Entity selfEntity = (Entity)self.get_AsAttachable();
-                Vector2 selfPosition = selfEntity.GetPosition();
+                Entity selfEntity = (Entity)self.AsAttachable;
+                Vector2 selfPosition = selfEntity.Origin;
                 foreach (Binding candidate in targetList)
                 {
-                    Entity candidateEntity = (Entity)candidate.get_AsAttachable();
-                    Vector2 candidatePosition = candidateEntity.GetPosition();
+                    Entity candidateEntity = (Entity)candidate.AsAttachable;
+                    Vector2 candidatePosition = candidateEntity.Origin;
                     float distance = (candidatePosition - selfPosition).LengthSquared();
-                    if (nearest.get_Sequence() != null)
+                    if (nearest.Sequence != null)
                     {
-                        if (candidate.get_Sequence() == null || distance > nearestDistance)
+                        if (candidate.Sequence == null || distance > nearestDistance)
                         {
                             continue;
                         }
                     }
-                    else if (candidate.get_Sequence() == null && distance > nearestDistance)
+                    else if (candidate.Sequence == null && distance > nearestDistance)
                     {
                         continue;
                     }

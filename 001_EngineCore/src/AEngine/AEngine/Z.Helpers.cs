@@ -199,12 +199,12 @@ namespace Geometry
 
         System.Collections.Generic.IEnumerator<T> System.Collections.Generic.IEnumerable<T>.GetEnumerator()
         {
-            return new KeyEnumerator<T, bool>(hashMap);
+            return hashMap.Keys.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return new KeyEnumerator<T, bool>(hashMap);
+            return hashMap.Keys.GetEnumerator();
         }
     }
 }

@@ -25,18 +25,18 @@ namespace Game
             Binding Nearest = NearestTarget();
             if (Nearest != null)
             {
-                Vector2 Location = ((IEntity)Nearest.AsAttachable).GetPosition();
+                Vector2 Location = Nearest.AsAttachable.Origin;
                 MoveAction(Target(), Nearest);
             }
             else
             {
-                Target().Sink.Halt(Target(), attachment.Target);
+                Target().Sink.Unlink(Target(), attachment.Target);
             }
             return;
         }
         private static void WorldLocationChanged(Binding InBody, Binding InParentBody)
         {
-            InBody.Sink.MoveTowards(InBody, InParentBody);
+            InBody.Sink.Link(InBody, InParentBody);
             return;
         }
     }

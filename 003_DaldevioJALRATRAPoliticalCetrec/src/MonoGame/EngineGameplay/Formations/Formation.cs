@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using Geometry;
 
 namespace Game
 {
@@ -22,7 +23,7 @@ namespace Game
         public delegate void FormationHandler( Formation formation );
 
         private UnitCallback _onAgentRemoved;
-        private FormationSlot _centerSquare;
+        private AffineTransform _centerSquare;
 
         private event FormationHandler _onRearranged;
 
@@ -34,7 +35,7 @@ namespace Game
         private LayoutStrategy _model;
         private int _modelIndex;
         private bool _resolving;
-        private Dictionary<Binding,FormationSlot> _squareOffsets = new Dictionary<Binding,FormationSlot>();
+        private Dictionary<Binding,AffineTransform> _squareOffsets = new Dictionary<Binding,AffineTransform>();
         private readonly List<LayoutStrategy> _modelChoices = new List<LayoutStrategy>();
 
         public Formation()
@@ -102,7 +103,7 @@ namespace Game
         {
             if ( _modelIndex == index ) return;
             _modelIndex = index;
-            Guard.AssertTrue( _modelIndex < _modelChoices.Count || _modelIndex == 0 );
+            Guard.Require( _modelIndex < _modelChoices.Count );
             _model = _modelChoices[ _modelIndex ];
             UpdateOffsets();
         }
@@ -112,12 +113,12 @@ namespace Game
             return _modelChoices.Count;
         }
 
-        public FormationSlot GetLeader()
+        public AffineTransform GetLeader()
         {
             return _centerSquare;
         }
 
-        public void SetLeader( FormationSlot leader )
+        public void SetLeader( AffineTransform leader )
         {
             _centerSquare = leader;
             UpdateOffsets();
@@ -132,12 +133,12 @@ namespace Game
             //      R = |            |
             //          |sin     cos|
             // we will rotate the center pos to point in the direction of heading
-            var newHeading = newPoint - _centerSquare.Position();
+            var newHeading = newPoint - _centerSquare.GetTranslation();
             newHeading.Normalize();
-            _centerSquare.CosX = newHeading.X;
-            _centerSquare.SinY = newHeading.Y;
-            _centerSquare.NegSinX = -newHeading.Y;
-            _centerSquare.CosY = newHeading.X;
+            _centerSquare.M11 = newHeading.X;
+            _centerSquare.M12 = newHeading.Y;
+            _centerSquare.M21 = -newHeading.Y;
+            _centerSquare.M22 = newHeading.X;
             UpdateOffsets();
         }
 
@@ -146,7 +147,7 @@ namespace Game
             return _squareOffsets.Count;
         }
 
-        public IEnumerable<KeyValuePair<Binding,FormationSlot>> GetAgentOffsets()
+        public IEnumerable<KeyValuePair<Binding,AffineTransform>> GetAgentOffsets()
         {
             return _squareOffsets;
         }
@@ -156,7 +157,7 @@ namespace Game
             return _squareOffsets.Keys;
         }
 
-        public FormationSlot GetOffset( Binding agent )
+        public AffineTransform GetOffset( Binding agent )
         {
             return _squareOffsets[ agent ];
         }
@@ -179,7 +180,7 @@ namespace Game
             return _resolving;
         }
 
-        public void ReplaceAgents( IEnumerable<Binding> agents, FormationSlot leader )
+        public void ReplaceAgents( IEnumerable<Binding> agents, AffineTransform leader )
         {
             _centerSquare = leader;
             _squareOffsets.Clear();
@@ -228,14 +229,14 @@ namespace Game
             {
                 agent = item;
                 if ( agent.IsActive() )
-                    _squareOffsets.Add( agent, ((Entity)agent.AsAttachable).GetLeader() );
+                    _squareOffsets.Add( agent, ((Entity)agent.AsAttachable).Transform );
             }
             if ( _squareOffsets.Count > 0 )
                 _Activate();
             UpdateOffsets();
         }
 
-        public FormationSlot GetAgentOffset( Binding agent )
+        public AffineTransform GetAgentOffset( Binding agent )
         {
             return _squareOffsets[ agent ];
         }
@@ -287,16 +288,16 @@ namespace Game
 
     public sealed class TimedObject
     {
-        private Duration _duration;
+        private TickInterval _duration;
 
         public string[] tags;
 
         protected TimedObject( long ticks )
         {
-            _duration = new Duration( ticks );
+            _duration = new TickInterval( ticks );
         }
 
-        public Duration GetDuration()
+        public TickInterval GetDuration()
         {
             return _duration;
         }

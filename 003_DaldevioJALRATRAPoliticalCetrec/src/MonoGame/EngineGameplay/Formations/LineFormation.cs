@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Geometry;
 
 namespace Game
 {
     public sealed class SquareRootArrangement : LayoutStrategy
     {
-        public override void Layout( FormationSlot center, Dictionary<Binding,FormationSlot> offsets )
+        public override void Layout( AffineTransform center, Dictionary<Binding,AffineTransform> offsets )
         {
             var lookup = offsets.ToArray();
             var agentCount = lookup.Length;
@@ -38,7 +39,7 @@ namespace Game
             _rowLength = length;
         }
 
-        public override void Layout( FormationSlot center, Dictionary<Binding,FormationSlot> offsets )
+        public override void Layout( AffineTransform center, Dictionary<Binding,AffineTransform> offsets )
         {
             var idx = 0;
             var lookup = offsets.ToArray();

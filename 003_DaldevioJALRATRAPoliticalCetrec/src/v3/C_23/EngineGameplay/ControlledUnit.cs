@@ -60,6 +60,18 @@ namespace Game
             this.thrust = new ThrustController(unit, ref this.body.state, collider, collider.sharedPosition);
             this.steering = new MoveController(unit, unit.Context, collider, this.thrust);
             this.steering.AddMoved(new AgentStateHandler(this.OnMoved));
+            unit.Filter.AddFrontChanged(new OrderHandler(this.OnFrontChanged));
+        }
+
+        // The front order is the one carried out: a go-to order's goal is handed to the steering, which keeps it until the next.
+        private void OnFrontChanged(TargetSource order)
+        {
+            order.Activate();
+            SeekingItem seeking = order as SeekingItem;
+            if (seeking != null && !seeking.IsArrived())
+            {
+                this.steering.SetPathFinder(seeking.Steering());
+            }
         }
 
         private void OnMoved(SceneNode entity, Phase newPhase)

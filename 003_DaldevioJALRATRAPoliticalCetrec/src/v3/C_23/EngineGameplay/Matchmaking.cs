@@ -2,13 +2,14 @@ namespace Game
 {
     using System;
     using System.Collections.Generic;
+    using Geometry;
 
     public sealed class Cargo
     {
         public readonly CargoSpace space;
         private double usedWidth;
         private double usedDepth;
-        private readonly AssetLoader<Binding> units = new AssetLoader<Binding>();
+        private readonly ItemSet<Binding> units = new ItemSet<Binding>();
 
         public Cargo(CargoSpace space)
         {
@@ -17,12 +18,12 @@ namespace Game
 
         private Tile CanLoad(Binding unit)
         {
-            Footprint footprint = unit.Listener.footprint;
+            Footprint footprint = unit.Listener.Squad;
             if (footprint == null)
             {
                 return Tile.NoFootprint;
             }
-            if (!this.space.constraints.Accepts(footprint.occupant))
+            if (!this.space.constraints.Matches(footprint.occupant))
             {
                 return Tile.NotAllowed;
             }
@@ -49,9 +50,9 @@ namespace Game
                 return result;
             }
             this.units.Add(unit);
-            Occupancy occupancy = unit.Listener;
-            this.usedWidth += occupancy.footprint.width;
-            this.usedDepth += occupancy.footprint.depth;
+            Footprint occupancy = unit.Listener.Squad;
+            this.usedWidth += occupancy.width;
+            this.usedDepth += occupancy.depth;
             return Tile.Loaded;
         }
 
@@ -62,7 +63,7 @@ namespace Game
                 throw new ArgumentException("Unit not carried by this carrier.");
             }
             this.units.Remove(unit);
-            Footprint footprint = unit.Listener.footprint;
+            Footprint footprint = unit.Listener.Squad;
             if (footprint != null)
             {
                 this.usedWidth -= footprint.width;

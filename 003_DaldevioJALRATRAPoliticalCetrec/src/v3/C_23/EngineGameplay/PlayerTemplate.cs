@@ -1,3 +1,5 @@
+using Geometry;
+
 namespace Game
 {
     public sealed class CargoSpace
@@ -6,7 +8,7 @@ namespace Game
         public readonly double width;
         [Tunable]
         public readonly double depth;
-        public readonly ConstraintSet<Occupancy> constraints = default(ConstraintSet<Occupancy>);
+        public readonly FilterRule<Occupancy> constraints = default(FilterRule<Occupancy>);
 
         public CargoSpace(double width, double depth)
         {

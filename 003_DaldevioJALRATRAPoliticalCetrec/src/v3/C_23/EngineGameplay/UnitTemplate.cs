@@ -1,3 +1,5 @@
+using Geometry;
+
 namespace Game
 {
     public sealed class Occupancy
@@ -29,7 +31,7 @@ namespace Game
         public readonly double width;
         [Tunable]
         public readonly double depth;
-        public readonly IObjectPool<Occupancy> occupant = default(IObjectPool<Occupancy>);
+        public readonly BitMask<Occupancy> occupant = default(BitMask<Occupancy>);
 
         public Footprint(double width, double depth)
         {

@@ -2,6 +2,7 @@ namespace Game
 {
 	public enum Tile
 	{
+		NoFootprint = 7, NotAllowed, TooWide, TooDeep, Fits, AlreadyCarried, Loaded,
 		Sword = 0,
 		Spear = 1,
 		Bow = 2,
