@@ -279,8 +279,8 @@ namespace PoliticalCetrec.Tests
             public void AddVisualChangedHandler(VisualChangedHandler h) { handlers += h; }
             public void RemoveVisualChangedHandler(VisualChangedHandler h) { handlers -= h; }
             public InputState CurrentVisual { get { return State; } }
-            public void AddChangeListener(SceneNode node) { }
-            public void RemoveChangeListener(SceneNode node) { }
+            public void AddChangeListener(App.Beams.SceneNode node) { }
+            public void RemoveChangeListener(App.Beams.SceneNode node) { }
             public void Change()
             {
                 InputState old = State;

@@ -69,4 +69,17 @@ namespace App.Beams
             ((SceneDrawer)visitor).Draw(mesh, ref World);
         }
     }
+
+    /// <summary>
+    /// The drawn node of an actor's model: it follows the actor's world transform.
+    /// </summary>
+    public sealed class ActorNode : OwnerNode
+    {
+        public ActorNode(Actor actor, float radius)
+            : base(new ModelLeaf(actor.GetMesh()), new BoundingSphere(Vector3.Zero, radius), 0f)
+        {
+            Transform = actor.WorldTransform;
+            actor.AddSubscriber(a => Transform = a.WorldTransform);
+        }
+    }
 }

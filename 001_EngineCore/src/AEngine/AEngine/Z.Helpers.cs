@@ -199,12 +199,12 @@ namespace Geometry
 
         System.Collections.Generic.IEnumerator<T> System.Collections.Generic.IEnumerable<T>.GetEnumerator()
         {
-            return hashMap.Keys.GetEnumerator();
+            return new KeyEnumerator<T, bool>(hashMap);
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return hashMap.Keys.GetEnumerator();
+            return new KeyEnumerator<T, bool>(hashMap);
         }
     }
 }

@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Geometry;
+using Microsoft.Xna.Framework;
+using Xunit;
+using Phase = Geometry.UpdateScheduler.UpdatePhase;
+
+namespace PoliticalCetrec.Tests
+{
+    /// <summary>The scene runtime: frame pump, phased updates, timed actions, actors.
+    /// In the Graphics collection: every game makes a SceneManager, which resets the static actor index.</summary>
+    [Collection("Graphics")]
+    public class SceneRuntimeTests
+    {
+        /// <summary>A started SceneManager; Frame() pumps one frame and waits for its end.</summary>
+        private sealed class RunningScene : IDisposable
+        {
+            public readonly SceneManager Scene = new SceneManager();
+            private readonly AutoResetEvent frameDone = new AutoResetEvent(false);
+
+            public RunningScene() { Scene.AddWaitHandle(frameDone); Scene.Start(); }
+
+            public void Frame() { Scene.JoinWorker(); Assert.True(frameDone.WaitOne(5000), "frame did not end"); }
+
+            public void Dispose() { Scene.Stop(); }
+        }
+
+        /// <summary>A culling shape that is a camera frustum looking down at a point.</summary>
+        private sealed class FrustumShape : CollisionShape
+        {
+            private BoundingFrustum frustum;
+            private readonly List<ushort> members = new List<ushort>();
+
+            public BoundingFrustum Look(Vector3 target)
+            {
+                frustum = new BoundingFrustum(Matrix.CreateLookAt(target + new Vector3(0f, 50f, 0f), target, Vector3.UnitX)
+                    * Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, 1f, 1f, 1000f));
+                secondaryPoints++;
+                return frustum;
+            }
+
+            public override bool IsEnabled => true;
+            public override bool Intersects(ref BoundingSphere sphere) => frustum.Intersects(sphere);
+            public override void AttachCollidable(BoundedNode t, float distanceSquared) { }
+            public override void DetachCollidable(BoundedNode t) { }
+            public override bool Overlaps(IPhysicalBody v) => false;
+            public override void AttachInfo(IPhysicalBody v) => members.Add(v.GetLayer());
+            public override void DetachInfo(IPhysicalBody v) => members.Remove(v.GetLayer());
+            public override IEnumerable<ushort> Indices => members;
+        }
+
+        [Fact]
+        public void FramePumpRunsQueuedBehaviorOnItsWorkerAndStops()
+        {
+            using (var run = new RunningScene())
+            {
+                Assert.True(run.Scene.IsActive);
+                Assert.True(run.Scene.HasPendingWork);
+                Tick before = run.Scene.FrameCounter;
+                Thread ranOn = null;
+                run.Scene.QueueBehavior(() => ranOn = Thread.CurrentThread);
+
+                run.Frame();
+
+                Assert.Equal(before + TickInterval.One, run.Scene.FrameCounter);
+                Assert.NotNull(ranOn);
+                Assert.NotSame(Thread.CurrentThread, ranOn);
+                run.Scene.Stop();
+                Assert.False(run.Scene.IsActive);
+                Assert.True(SpinWait.SpinUntil(() => !run.Scene.HasPendingWork, 5000));
+            }
+        }
+
+        [Fact]
+        public void PhaseHandlersRunInOrderAndJoinOrLeaveAtTheFrameEnd()
+        {
+            using (var run = new RunningScene())
+            {
+                var node = new SceneNode(run.Scene.Bounds());
+                var seen = new List<Phase>();
+                foreach (Phase phase in Enum.GetValues(typeof(Phase)))
+                {
+                    Phase p = phase;
+                    node.AddHandler(p, sender => seen.Add(p));
+                }
+                run.Frame();
+                Assert.Empty(seen);
+                run.Frame();
+                Assert.Equal(new[] { Phase.Input, Phase.Physics, Phase.Logic, Phase.Animation, Phase.Render, Phase.Ui }, seen);
+
+                var other = new SceneNode(run.Scene.Bounds());
+                int logic = 0, damaged = 0;
+                SceneNode.NodeHandler onLogic = sender => logic++;
+                other.AddHandler(Phase.Logic, onLogic);
+                other.Damaged += sender => damaged++;
+                run.Frame();
+                run.Frame();
+                other.RemoveHandler(Phase.Logic, onLogic);
+                run.Frame();
+                other.Release();
+                run.Frame();
+                run.Frame();
+                Assert.Equal(2, logic);
+                Assert.Equal(3, damaged);
+            }
+        }
+
+        [Fact]
+        public void ScheduledActionFiresAtItsFrameAndPeriodicOneRepeats()
+        {
+            using (var run = new RunningScene())
+            {
+                var node = new SceneNode(run.Scene.Bounds());
+                var once = new ScheduledAction();
+                var fired = new List<ulong>();
+                once.AddHandler((agent, data) => fired.Add(run.Scene.FrameCounter.Value));
+                node.AddAction(once);
+                AgentActionSchedule schedule = run.Scene.ScheduleTask(SceneManager.ActorGroup.Static, Id<AgentActionSchedule>.Create(), node, null);
+                Tick due = run.Scene.FrameCounter + new TickInterval(3L);
+                schedule.Schedule(node.Find(once.Key), due, TickInterval.Zero);
+                schedule.SetEnabled(true);
+
+                AgentActionSchedule periodic = run.Scene.ScheduleTask(SceneManager.ActorGroup.None, Id<AgentActionSchedule>.Create(), node, null);
+                Tick start = run.Scene.FrameCounter + TickInterval.One;
+                var beats = new List<ulong>();
+                periodic.CreateAction(start, new TickInterval(2L)).AddHandler((agent, data) => beats.Add(run.Scene.FrameCounter.Value));
+                periodic.SetEnabled(true);
+
+                for (int i = 0; i < 6; i++) run.Frame();
+
+                Assert.Equal(new[] { due.Value }, fired);
+                Assert.Equal(new[] { start.Value, start.Value + 2, start.Value + 4 }, beats);
+            }
+        }
+
+        [Fact]
+        public void StepsOfAnAgentScheduleSetSumTheirIntervalsAndRaiseTheirActions()
+        {
+            var node = new SceneNode(new UpdateScheduler());
+            var first = new ScheduledAction();
+            var second = new ScheduledAction();
+            SceneNode raisedWith = null;
+            second.AddHandler((agent, data) => raisedWith = agent);
+            node.AddAction(first);
+            node.AddAction(second);
+            var steps = new AgentScheduleSet(node, null);
+            steps.AddStep(first.Key, new TickInterval(2L));
+            steps.AddStep(second.Key, new TickInterval(3L));
+
+            var sequence = new ScheduledActionCollection(steps);
+            var set = new ScheduledActionSet();
+            set.AddSequence(sequence);
+            set[0][1].Execute();
+
+            Assert.Equal(new TickInterval(5L), sequence.GetFlags());
+            Assert.Same(node, raisedWith);
+        }
+
+        [Fact]
+        public void ActorsTakeWorldTransformsAtTheFrameAndShowAgainstTheCullingShape()
+        {
+            using (var run = new RunningScene())
+            {
+                var parent = new Actor(Matrix.CreateTranslation(10f, 0f, 0f));
+                var child = new Actor(Matrix.CreateTranslation(0f, 0f, 5f));
+                run.Scene.AttachActor(parent, child);
+                run.Scene.AddActor(parent);
+                int notified = 0;
+                Action<Actor> onFrame = actor => notified++;
+                parent.AddSubscriber(onFrame);
+                run.Frame();
+                Assert.Equal(new Vector3(10f, 0f, 5f), child.WorldTransform.Translation);
+                Assert.Equal(1, notified);
+
+                Matrix moved = Matrix.CreateTranslation(-20f, 0f, 0f);
+                parent.SetLocalTransform(ref moved);
+                run.Frame();
+                Assert.Equal(new Vector3(-20f, 0f, 5f), child.WorldTransform.Translation);
+
+                var visibility = new List<bool>();
+                parent.AddStateChanged((actor, shape, visible) => visibility.Add(visible));
+                var camera = new FrustumShape();
+                BoundingFrustum frustum = camera.Look(new Vector3(-20f, 0f, 0f));
+                run.Scene.QueueCull(camera, ref frustum);
+                frustum = camera.Look(new Vector3(500f, 0f, 500f));
+                run.Scene.QueueCull(camera, ref frustum);
+                Assert.Equal(new[] { true, false }, visibility);
+                parent.RemoveSubscriber(onFrame);
+            }
+        }
+
+        [Fact]
+        public void ActorAddedDestroyedAndAddedAgainIsIndexedAndUpdated()
+        {
+            using (var run = new RunningScene())
+            {
+                int count = run.Scene.ActorCount;
+                var actor = new Actor(Matrix.CreateTranslation(3f, 0f, 0f));
+                run.Scene.AddActor(actor);
+                Assert.Equal(count + 1, run.Scene.ActorCount);
+                run.Scene.DestroyActor(actor);
+                Assert.Equal(count, run.Scene.ActorCount);
+                run.Scene.AddActor(actor);
+                run.Frame();
+                Assert.Equal(new Vector3(3f, 0f, 0f), actor.WorldTransform.Translation);
+            }
+        }
+
+        [Fact]
+        public void BoundedActorTreeYieldsEveryActorOnce()
+        {
+            using (var run = new RunningScene())
+            {
+                var actors = new[] { new Actor(Matrix.CreateTranslation(50f, 0f, 50f)),
+                    new Actor(Matrix.CreateTranslation(25f, 0f, 25f)), new Actor(Matrix.CreateTranslation(-50f, 0f, -50f)) };
+                foreach (Actor actor in actors) run.Scene.AddActor(actor);
+                run.Frame();
+                var tree = new BoundedActor(2, 1f, AABox2.FromCenterAndUniformExtents(Vector2.Zero, 100f));
+                foreach (Actor actor in actors) tree.Add(actor);
+
+                var found = new List<Actor>(tree.Root.Values);
+                foreach (MultiLevelIndex<AABox2, AABox2, Id<Actor>, Actor>.Node node in tree.Root)
+                    found.AddRange(node.Values);
+
+                Assert.Equal(actors.Length, found.Count);
+                foreach (Actor actor in actors) Assert.Contains(actor, found);
+            }
+        }
+    }
+}
