@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Geometry;
 using Xunit;
@@ -178,6 +179,75 @@ namespace PoliticalCetrec.Tests
             Assert.Contains("|Name=box", dump);
             Assert.Contains("|Missing=(null)", dump);
             Assert.Contains("|Broken=(error)", dump);
+        }
+
+        [Fact]
+        public void ItemSetsCombineAndCompareAsSets()
+        {
+            var a = new ItemSet<int>(new[] { 1, 2, 3 });
+            var b = new ItemSet<int>(new[] { 2, 3, 4 });
+            Assert.Equal(new[] { 1, 2, 3, 4 }, (a + b).OrderBy(x => x));
+            Assert.Equal(new[] { 1 }, (a - b).ToArray());
+            Assert.Equal(new[] { 2, 3 }, (a * b).OrderBy(x => x));
+            Assert.Equal(new[] { 1, 4 }, (a ^ b).OrderBy(x => x));
+            Assert.True(a * b < a);
+            Assert.True(a <= new ItemSet<int>(a));
+            Assert.False(a < a);
+            Assert.False(a > b);
+            Assert.True(a.Equals(new ItemSet<int>(new[] { 3, 2, 1 })));
+            a.IntersectWith(b);
+            Assert.Equal(2, a.Count);
+        }
+
+        [Fact]
+        public void RelationGraphLinksBothWaysAndReportsRemovals()
+        {
+            var graph = new RelationGraph<int>();
+            var removed = new List<string>();
+            graph.Removed += e => removed.Add(e.Source + "-" + e.Target);
+            graph.AddEdge(1, 2);
+            graph.AddEdge(2, 3);
+            graph.AddEdge(4, 5);
+            Assert.True(graph.HasEdge(2, 1));
+            Assert.Equal(new[] { 1, 3 }, graph.GetNeighbors(2).OrderBy(x => x));
+            Assert.Equal(3, graph.Count);
+
+            graph.RemoveNode(2);
+            Assert.Equal(new[] { "1-2", "2-3" }, removed.OrderBy(x => x));
+            Assert.False(graph.HasNode(1));
+            Assert.True(graph.TryRemoveEdge(5, 4));
+            Assert.False(graph.TryRemoveEdge(5, 4));
+            graph.AddEdge(6, 7);
+            graph.Clear();
+            Assert.Equal(0, graph.Count);
+            Assert.Equal(4, removed.Count);
+        }
+
+        [Fact]
+        public void HandlerEventsCallEachHandlerOnceUntilRemoved()
+        {
+            int calls = 0;
+            var none = new ParameterlessEvent();
+            Action count = () => calls++;
+            none.AddHandler(count);
+            none.AddHandler(count);
+            none.Raise();
+            none.RemoveHandler(count);
+            none.Raise();
+
+            var one = new OneArgEvent<int>();
+            one.AddHandler(x => calls += x);
+            one.Raise(10);
+            var two = new TwoArgEvent<int, int>();
+            two.AddHandler((x, y) => calls += x * y);
+            two.Raise(10, 10);
+            var three = new ThreeArgEvent<int, int, int>();
+            Action<int, int, int> add = (x, y, z) => calls += x + y + z;
+            three.AddHandler(add);
+            three.Raise(1000, 0, 0);
+            three.RemoveHandler(add);
+            three.Raise(1000, 0, 0);
+            Assert.Equal(1111, calls);
         }
 
         private sealed class Dumped
