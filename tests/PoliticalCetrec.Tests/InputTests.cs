@@ -43,6 +43,81 @@ namespace PoliticalCetrec.Tests
             Assert.False(ab.ContainsAll(KeyCombo.FromXnaKeys(Keys.C)));
         }
 
+        // job 2: keys on the keyboard start, stop and fire the activities bound to them
+        [Fact]
+        public void KeysStartStopAndFireActivities()
+        {
+            var input = new InputHandler();
+            var factory = new ActivityFactory(input);
+            var log = new List<string>();
+            factory.Create("orbit", KeyCombo.FromXnaKeys(Keys.Left), e => log.Add("start"), e => log.Add("stop"));
+            factory.Create("form up", KeyCombo.FromXnaKeys(Keys.F), e => log.Add("fire " + e.Position));
+            Hold(input, Keys.Left);
+            Hold(input);
+            Hold(input, Keys.F);
+            Hold(input);
+            Assert.Equal(new[] { "start", "stop", "fire {X:40 Y:30}" }, log);
+            Assert.Throws<ArgumentNullException>(() => factory.Create("bad", KeyCombo.FromXnaKeys(Keys.B), Id<ClipData>.Empty, e => { }, null, null, null));
+        }
+
+        [Fact]
+        public void ChordStopsEachActivityItStarted()
+        {
+            var input = new InputHandler();
+            var factory = new ActivityFactory(input);
+            var log = new List<string>();
+            KeyCombo chord = new KeyCombo(KeyPress.FromKey(Keys.LeftControl), KeyPress.FromKey(Keys.G));
+            factory.Create("go", chord, e => log.Add("start"), e => log.Add("stop"));
+            factory.Create("mark", chord, e => log.Add("fire"));
+            Hold(input, Keys.LeftControl);
+            Hold(input, Keys.LeftControl, Keys.G);
+            Hold(input, Keys.LeftControl);
+            Hold(input);
+            Assert.Equal(new[] { "start", "fire", "stop" }, log);
+        }
+
+        [Fact]
+        public void UnbindAndUnloadLetKeysGo()
+        {
+            var input = new InputHandler();
+            var factory = new ActivityFactory(input);
+            var log = new List<string>();
+            ConditionalTrigger zoom = factory.Create("zoom", KeyCombo.FromXnaKeys(Keys.Z), e => log.Add("start"), e => log.Add("stop"));
+            Hold(input, Keys.Z);
+            factory.Processor.UnloadAll();
+            Assert.Equal(new[] { "start", "stop" }, log);
+            factory.Processor.UnbindCommand(KeyCombo.FromXnaKeys(Keys.Z), zoom.Parent());
+            Hold(input);
+            Hold(input, Keys.Z);
+            Assert.Equal(2, log.Count);
+            Assert.Throws<ArgumentException>(() => factory.Processor.UnbindCommand(KeyCombo.FromXnaKeys(Keys.Z), zoom.Parent()));
+        }
+
+        // job 3: the command tree and its triggers
+        [Fact]
+        public void CommandTreeHoldsTriggersThatWaitForTheirProgress()
+        {
+            var manager = new CommandManager();
+            var group = new ActionGroup(Id<ActionNode>.Create(), "orders", Id<ClipData>.Empty);
+            manager.AddChild(CommandManager.RootId, group);
+            float progress = 0.5f;
+            var log = new List<string>();
+            var move = new ConditionalTrigger(Id<ActionNode>.Create(), "move", Id<ClipData>.Empty, e => log.Add("start"), e => log.Add("stop"), e => log.Add("fire"), () => progress);
+            manager.AddChild(group.Parent(), move);
+            ActionNode found;
+            Assert.True(manager.TryGetCommand(move.Parent(), out found) && found == move);
+            Assert.Contains(move, group);
+            var at = new Vector2(1, 2);
+            Assert.False(manager.ApplyFilter(move.Parent(), new InputEvent(ActivationState.Inactive, at, Tick.Zero)));
+            progress = 1f;
+            Assert.True(move.Execute(new InputEvent(ActivationState.Inactive, at, Tick.Zero)) && move.IsActive());
+            Assert.True(move.Execute(new InputEvent(ActivationState.Active, at, Tick.Zero)) && !move.IsActive());
+            Assert.True(move.Execute(new InputEvent(ActivationState.Finished, at, Tick.Zero)));
+            Assert.Equal(new[] { "start", "stop", "fire" }, log);
+            Assert.Throws<ArgumentException>(() => manager.Register(move));
+            Assert.Throws<ArgumentException>(() => manager.AddChild(Id<ActionNode>.Create(), new ActionGroup(Id<ActionNode>.Create(), "lost", Id<ClipData>.Empty)));
+        }
+
         // job 4: trackers run each frame; a session turns its host's page on and off
         [Fact]
         public void TrackersRunEachFrameAndSessionsTurnPagesOnAndOff()
@@ -63,5 +138,18 @@ namespace PoliticalCetrec.Tests
             Assert.Equal(new[] { "update", "end", "update", "page", "end", "update", "end" }, log);
         }
 
+        // job 5: posted and queued actions run, relayed values reach their handler
+        [Fact]
+        public void DispatcherRunsPostedQueuedAndRelayedWork()
+        {
+            var dispatcher = new ActionDispatcher();
+            var log = new List<string>();
+            dispatcher.Post(() => log.Add("post"));
+            dispatcher.Queue.Enqueue(() => log.Add("queue"));
+            dispatcher.Relay.Relay(() => log.Add("relay"));
+            var relay = new DeferredRelay<int>(dispatcher, i => log.Add("value " + i));
+            relay.Relay(7);
+            Assert.Equal(new[] { "post", "queue", "relay", "value 7" }, log);
+        }
     }
 }

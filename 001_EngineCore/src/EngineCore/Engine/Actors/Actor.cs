@@ -184,6 +184,11 @@ namespace Geometry
 
         public BoundedNode GetMesh()
         {
+            if (mesh == null && meshFactory != null)
+            {
+                mesh = meshFactory();
+                RefreshRadius();
+            }
             return mesh;
         }
 
