@@ -75,8 +75,8 @@ namespace App.Beams
     /// </summary>
     public sealed class ActorNode : OwnerNode
     {
-        public ActorNode(Actor actor, float radius)
-            : base(new ModelLeaf(actor.GetMesh()), new BoundingSphere(Vector3.Zero, radius), 0f)
+        public ActorNode(Actor actor)
+            : base(new ModelLeaf(actor.GetMesh()), new BoundingSphere(Vector3.Zero, actor.GetMesh().GetScale()), 0f)
         {
             Transform = actor.WorldTransform;
             actor.AddSubscriber(a => Transform = a.WorldTransform);
