@@ -305,6 +305,12 @@ namespace PoliticalCetrec.Tests
             Assert.Contains(child.State, source.Set);
             tile.RemoveChild(child);
             Assert.Empty(source.Set);
+            // a node losing its parent lets go of its children, also those whose visual changed
+            var other = new Visual();
+            tile.AddChild(other);
+            other.Change();
+            tile.SetParent(null);
+            Assert.Empty(source.Set);
         }
 
         [Fact]

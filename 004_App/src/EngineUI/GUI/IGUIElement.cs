@@ -196,7 +196,7 @@ namespace App.Beams
             if (newVisual != null)
             {
                 Guard.Forbid(removed);
-                subscriberCount++;
+                if (oldVisual == null) subscriberCount++;
                 OnCountChanged();
                 if (lSet != null)
                 {
