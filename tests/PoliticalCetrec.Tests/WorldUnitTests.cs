@@ -87,6 +87,7 @@ namespace PoliticalCetrec.Tests
                 foreach (Binding unit in game.Units)
                 {
                     Assert.True(unit.IsActive());
+                    Assert.Same(unit, unit.Filter.Owner());
                     Actor actor = unit.Tracker.Second;
                     Assert.Same(actor, unit.GetProperties()[Actor.SharedIds]);
                     Assert.NotEqual((ushort)65535, actor.SpatialId);
