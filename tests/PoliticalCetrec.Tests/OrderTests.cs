@@ -150,20 +150,30 @@ namespace PoliticalCetrec.Tests
             Assert.Equal(new Vector2(300, 0), goal.GetPosition());
         }
 
-        [Fact]
-        public void TheFrontGoToOrderSteersTheVehicle()
+        private sealed class Pair : IUnitPair
         {
-            var sprite = new Sprite(1f, 1f);
-            var template = new SpatialScene { Name = "car", Motion = new Agent(ref sprite, new DefaultFilter(), default(FilterSet<Binding>)) };
-            template.SetFilter(new MoverFactory());
-            template.NarrowPhase = new VehicleSettings("car", new Dimensions { Weight = 1f, Depth = 0.001f }, 100.0);
-            Binding car = template.Acquire(host, null);
-            car.Registry.RaiseRemoved(car);
-            car.Filter.Append(new SeekingItem(new IVector2Source(100, 0)));
-            host.GetWorld().ProcessFrame(); // the steering's handler joins the physics phase
-            host.GetWorld().ProcessFrame();
-            car.AsAttachable.Step();
-            Assert.True(car.AsAttachable.Velocity.X > 0f);
+            public ITarget First { get { return null; } }
+            public Actor Second { get; } = new Actor(Matrix.Identity);
+        }
+
+        // A vehicle as the world spawns one: body, transform pair, vehicle wiring and order queue, then activated.
+        [Fact]
+        public void TheFrontGoToOrderSteersTheVehicleThere()
+        {
+            var sprite = new Sprite(1f, 100f);
+            var events = new EntityEvents();
+            Entity body = new Agent(ref sprite, new DefaultFilter { Radius = 1f }, new FilterSet<Binding>(1, 1, 0)).CreateInteraction(events);
+            new VehicleSettings("car", new Dimensions { Weight = 0.01f, Depth = 0.001f }, 300.0).Cast(events);
+            var car = new Binding(host, null, null, events, new Pair(), null, null, new MoverFactory().CreateMover(events), body, null);
+            events.RaiseCreated(car);
+            events.RaiseRemoved(car);
+            car.Pause();
+            for (int i = 0; i < 10; i++)
+                host.GetWorld().ProcessFrame(); // the body comes to rest
+            car.Filter.Append(new SeekingItem(new IVector2Source(30f, 0f)));
+            for (int i = 0; i < 300; i++)
+                host.GetWorld().ProcessFrame();
+            Assert.InRange(car.AsAttachable.Origin.X, 20f, 40f);
         }
 
         // job 3: targets and sensors

@@ -63,7 +63,8 @@ namespace Game
             unit.Filter.AddFrontChanged(new OrderHandler(this.OnFrontChanged));
         }
 
-        // The front order is the one carried out: a go-to order's goal is handed to the steering, which keeps it until the next.
+        // The front order is the one carried out: a go-to order's goal is handed to the steering (which keeps it until
+        // the next) and the unit's body, which may have come to rest, is woken.
         private void OnFrontChanged(TargetSource order)
         {
             order.Activate();
@@ -71,6 +72,7 @@ namespace Game
             if (seeking != null && !seeking.IsArrived())
             {
                 this.steering.SetPathFinder(seeking.Steering());
+                order.Target().AsAttachable.SetColliding(true);
             }
         }
 
