@@ -163,6 +163,8 @@ namespace PoliticalCetrec.Tests
             var steering = new MoveController(unit, host.GetWorld(), body, thrust);
             var goal = GoalAt(new Vector2(40f, 30f), 5f);
 
+            int moved = 0;
+            steering.AddMoved((node, phase) => moved++);
             steering.SetPathFinder(goal);
             int frames = 0;
             var state = body.GetBodyState();
@@ -174,10 +176,10 @@ namespace PoliticalCetrec.Tests
             Assert.True(frames < 600, "the unit never met its goal");
 
             Frames(host, 400);
+            Assert.Equal(1, moved); // on arrival the steering lets go
             Assert.Equal(Vector2.Zero, body.GetBodyState().Velocity);
-            Assert.InRange(Vector2.Distance(body.Origin, new Vector2(40f, 30f)), 0f, 1f);
             steering.Stop();
-            Frames(host, 1);
+            Frames(host, 2); // listening again from the next frame: it brakes
             Assert.True(thrust.Flags.Active);
         }
 

@@ -163,17 +163,19 @@ namespace PoliticalCetrec.Tests
             var sprite = new Sprite(1f, 100f);
             var events = new EntityEvents();
             Entity body = new Agent(ref sprite, new DefaultFilter { Radius = 1f }, new FilterSet<Binding>(1, 1, 0)).CreateInteraction(events);
-            new VehicleSettings("car", new Dimensions { Weight = 0.01f, Depth = 0.001f }, 300.0).Cast(events);
-            var car = new Binding(host, null, null, events, new Pair(), null, null, new MoverFactory().CreateMover(events), body, null);
+            var vehicle = (VehicleBinding<VehicleSettings>)new VehicleSettings("car", new Dimensions { Weight = 0.01f, Depth = 0.001f }, 300.0).Cast(events);
+            var car = new Binding(host, null, null, events, new Pair(), vehicle, null, new MoverFactory().CreateMover(events), body, null);
             events.RaiseCreated(car);
             events.RaiseRemoved(car);
             car.Pause();
             for (int i = 0; i < 10; i++)
                 host.GetWorld().ProcessFrame(); // the body comes to rest
+            float arrivedAt = 0f;
+            vehicle.steering.AddMoved((unit, phase) => arrivedAt = car.AsAttachable.Origin.X);
             car.Filter.Append(new SeekingItem(new IVector2Source(30f, 0f)));
             for (int i = 0; i < 300; i++)
                 host.GetWorld().ProcessFrame();
-            Assert.InRange(car.AsAttachable.Origin.X, 20f, 40f);
+            Assert.InRange(arrivedAt, 25f, 35f);
         }
 
         // job 3: targets and sensors
@@ -218,15 +220,17 @@ namespace PoliticalCetrec.Tests
             var body = new MovingBody(owner, world, new Vector2(0, 0));
             body.CanMove = (b, privileges) => privileges != null && privileges.IsBefore(ours.GetPrivileges());
             body.Speed = 10f;
+            body.Speed = 20f;
             Assert.Same(world, body.LayerKey);
-            foreach (Binding other in new[] { friend, stranger })
-            {
-                if (body.CanCollideWith(other.Entity))
-                    body.GetCollisionHandler(other.Entity, null);
-            }
+            world.Link(friend.Entity);
+            world.Link(stranger.Entity);
+            host.GetWorld().ProcessFrame(); // the layer's node joins the physics phase
+            host.GetWorld().ProcessFrame(); // its broadphase pairs the body with the units it overlaps
             Assert.Equal(new[] { friend }, body.mover);
             body.Speed = 0f;
             Assert.Null(body.LayerKey);
+            body.Speed = 10f;
+            Assert.Same(world, body.LayerKey);
         }
 
         // job 4: formations

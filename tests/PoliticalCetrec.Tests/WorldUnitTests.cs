@@ -5,6 +5,7 @@ using App.Beams;
 using Daldevio.Engine.Resources;
 using Game;
 using Geometry;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace PoliticalCetrec.Tests
@@ -19,6 +20,21 @@ namespace PoliticalCetrec.Tests
             var game = new PoliticalCetrecGame();
             game.RunOneFrame();
             return game;
+        }
+
+        // The program with its scene's worker stopped, so that the test runs the scene's frames itself.
+        private static PoliticalCetrecGame RunGameHoldingItsScene()
+        {
+            PoliticalCetrecGame game = RunGame();
+            game.Scene.Stop();
+            Assert.True(SpinWait.SpinUntil(() => !game.Scene.IsRunning, 2000));
+            return game;
+        }
+
+        private static void Frames(PoliticalCetrecGame game, int count)
+        {
+            for (int i = 0; i < count; i++)
+                game.Scene.ProcessFrame();
         }
 
         private static Binding Spawn(SimulationHost host, string name)
@@ -147,6 +163,79 @@ namespace PoliticalCetrec.Tests
                 {
                     Projectile.Hit -= onHit;
                 }
+            }
+        }
+
+        [Fact]
+        public void SpawnedUnitsJoinTheLayerArePushedApartAndSensedByRoleUntilReleased()
+        {
+            using (PoliticalCetrecGame game = RunGameHoldingItsScene())
+            {
+                Binding u0 = game.Spawn("Scout", new Vector3(1000f, 0f, 1000f)), u1 = game.Spawn("Scout", new Vector3(1001f, 0f, 1000f));
+                Binding tank = game.Spawn("Tank", new Vector3(1000f, 0f, 1020f));
+                var any = new TargetTracker(u0);
+                any.Intensity(100f);
+                Frames(game, 2);
+                Assert.Equal(new Vector2(999.5f, 1000f), u0.AsAttachable.Origin);
+                Assert.Equal(new Vector2(1001.5f, 1000f), u1.AsAttachable.Origin);
+                Assert.True(any.targets.Count() == 2 && any.targets.Contains(u1) && any.targets.Contains(tank));
+                Assert.Equal(new[] { u1 }, ((VehicleBinding<VehicleSettings>)u0.Sink).driver.targets);
+
+                u1.Release();
+                Frames(game, 1);
+                Assert.Null(u1.Entity.LayerKey);
+                Assert.Same(game.Host.GetView(), u0.Entity.LayerKey);
+            }
+        }
+
+        [Fact]
+        public void ASeekOrderBringsTheUnitToTheNearestTargetAndWithoutTargetsStopsIt()
+        {
+            using (PoliticalCetrecGame game = RunGameHoldingItsScene())
+            {
+                Binding seeker = game.Spawn("Scout", new Vector3(1000f, 0f, 1000f)), near = game.Spawn("Tank", new Vector3(1040f, 0f, 1000f));
+                Binding far = game.Spawn("Tank", new Vector3(1000f, 0f, 1200f));
+                var targets = new ObservedTargetList(seeker);
+                targets.Add(far);
+                targets.Add(near);
+                float reachedAt = -1f;
+                ((VehicleBinding<VehicleSettings>)seeker.Sink).steering.AddMoved((unit, phase) => reachedAt = Vector2.Distance(seeker.AsAttachable.Origin, near.AsAttachable.Origin));
+                seeker.Filter.Append(new SeekBehavior(seeker, near, targets));
+                for (int i = 0; i < 2000 && reachedAt < 0f; i++)
+                    Frames(game, 1);
+                Assert.InRange(reachedAt, 0f, 5f);
+
+                targets.Add(far);
+                seeker.Filter.Append(new SeekBehavior(seeker, far, new ObservedTargetList(seeker, far)));
+                Frames(game, 20);
+                seeker.Filter.Append(new SeekBehavior(seeker, far, new ObservedTargetList(seeker)));
+                Frames(game, 200);
+                Assert.Equal(Vector2.Zero, seeker.AsAttachable.GetBodyState().Velocity);
+                Assert.True(Vector2.Distance(seeker.AsAttachable.Origin, far.AsAttachable.Origin) > 100f);
+            }
+        }
+
+        [Fact]
+        public void AUnitThatArrivesAtItsGoToPointRaisesMovedOnce()
+        {
+            using (PoliticalCetrecGame game = RunGameHoldingItsScene())
+            {
+                Binding unit = game.Spawn("Scout", new Vector3(1000f, 0f, 1000f));
+                MoveController steering = ((VehicleBinding<VehicleSettings>)unit.Sink).steering;
+                int moved = 0;
+                float arrivedAt = -1f;
+                AgentStateHandler count = (u, phase) => { moved++; arrivedAt = Vector2.Distance(unit.AsAttachable.Origin, new Vector2(1030f, 1010f)); };
+                steering.AddMoved(count);
+                unit.Filter.Clear();
+                unit.Filter.Append(new SeekingItem(new IVector2Source(1030f, 1010f)));
+                Frames(game, 500);
+                Assert.Equal(1, moved);
+                Assert.InRange(arrivedAt, 0f, 5f);
+
+                steering.RemoveMoved(count);
+                unit.Filter.Append(new SeekingItem(new IVector2Source(1000f, 1000f)));
+                Frames(game, 2000);
+                Assert.Equal(1, moved);
             }
         }
 

@@ -147,7 +147,7 @@ namespace Game
                     world.Unlink(this);
                     return;
                 }
-                world.Link(this);
+                if (LayerKey == null) world.Link(this);
             }
         }
 

@@ -81,6 +81,11 @@ namespace Game {
 				thrust.Flags.Active = false;
 				Body target;
 				pathFinder.Evaluate(TickInterval.Zero, out target);
+				Body reached = body.GetBody();
+				if (pathFinder.TryEvaluate(TickInterval.Zero, ref reached)) {
+					OnFinished(Phase.Done);
+					return;
+				}
 				thrust.Destination = target.GetSlot();
 				global::Microsoft.Xna.Framework.Vector2 targetPosition = new global::Microsoft.Xna.Framework.Vector2(target.GetSlot().X, target.GetSlot().Y);
 				global::Microsoft.Xna.Framework.Vector2 currentPosition = new global::Microsoft.Xna.Framework.Vector2(body.GetBody().GetSlot().X, body.GetBody().GetSlot().Y);

@@ -3,7 +3,7 @@ namespace Game
     using System;
     using Geometry;
 
-    public sealed class VehicleBinding<TBody> : IDisposable where TBody: TimedBody
+    public sealed class VehicleBinding<TBody> : IDisposable, IThrustHost where TBody: TimedBody
     {
         public readonly TBody body;
         public FriendlyTargetTracker driver;
@@ -12,6 +12,7 @@ namespace Game
         private ThrustController thrust;
         public MoveController steering;
         public readonly CommandQueue marker = new CommandQueue();
+        private UnitTargetHandler finished;
 
         public VehicleBinding(TBody body, EntityEvents events, double range)
         {
@@ -79,6 +80,46 @@ namespace Game
         private void OnMoved(SceneNode entity, Phase newPhase)
         {
             this.phase = newPhase;
+            if (this.finished != null) this.finished((Binding) entity, this.driver.targets);
+        }
+
+        public ICaster Anchor()
+        {
+            return this.body as ICaster;
+        }
+
+        public void ApplyThrust(Binding unit, IVector2Source target, ThrustLevel level, Switch toggle)
+        {
+            this.thrust.Destination = target;
+            this.thrust.Flags.Seeking = toggle == Switch.On;
+        }
+
+        public void AdjustThrust(Binding unit, ObservedTargetList targets, ThrustLevel level)
+        {
+            if (targets.Count() > 0) this.Link(unit, targets.First());
+        }
+
+        public void Finished2(UnitTargetHandler handler)
+        {
+            this.finished -= handler;
+        }
+
+        public void Finished(UnitTargetHandler handler)
+        {
+            this.finished += handler;
+        }
+
+        // A seek order's target: the steering takes the target's position as its goal, and the unit's body is woken.
+        public void Link(Binding source, Binding target)
+        {
+            Body goal = new Body(target.AsAttachable.Origin, Microsoft.Xna.Framework.Vector2.Zero);
+            this.steering.SetPathFinder(new PhysicsGoal(ref goal) { Target = new ZeroBasedRange(0f, 5f) });
+            source.AsAttachable.SetColliding(true);
+        }
+
+        public void Unlink(Binding source, Binding target)
+        {
+            this.steering.Stop();
         }
 
         private void OnTransition(SceneNode entity, object state)

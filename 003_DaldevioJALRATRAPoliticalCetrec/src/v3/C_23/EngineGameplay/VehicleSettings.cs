@@ -28,8 +28,7 @@ namespace Game
 
         public IThrustHost Cast(EntityEvents events)
         {
-            new VehicleBinding<VehicleSettings>(this, events, range);
-            return null;
+            return new VehicleBinding<VehicleSettings>(this, events, range);
         }
     }
 }
