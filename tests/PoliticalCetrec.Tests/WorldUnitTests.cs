@@ -99,7 +99,7 @@ namespace PoliticalCetrec.Tests
         {
             using (PoliticalCetrecGame game = RunGame())
             {
-                Assert.Equal(2, game.Units.Count);
+                Assert.Equal(3, game.Units.Count);
                 foreach (Binding unit in game.Units)
                 {
                     Assert.True(unit.IsActive());
@@ -236,6 +236,22 @@ namespace PoliticalCetrec.Tests
                 unit.Filter.Append(new SeekingItem(new IVector2Source(1000f, 1000f)));
                 Frames(game, 2000);
                 Assert.Equal(1, moved);
+            }
+        }
+
+        [Fact]
+        public void AnAimingUnitTurnsToFaceItsGoToPoint()
+        {
+            using (PoliticalCetrecGame game = RunGameHoldingItsScene())
+            {
+                Binding turret = game.Spawn("Turret", new Vector3(1000f, 0f, 1000f));
+                Frames(game, 5);
+                turret.Filter.Clear();
+                turret.Filter.Append(new SeekingItem(new IVector2Source(1000f, 1030f)));
+                Frames(game, 60);
+                Matrix facing = turret.Tracker.Second.WorldTransform;
+                Assert.True(new Vector2(facing.M11, facing.M13).Y > 0.99f, "facing " + facing);
+                Assert.Equal(new Vector2(1000f, 1000f), turret.AsAttachable.Origin);
             }
         }
 

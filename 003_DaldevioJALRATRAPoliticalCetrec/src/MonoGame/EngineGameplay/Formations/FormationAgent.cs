@@ -60,6 +60,16 @@ namespace Game
             _aimController = new AimController( binding );
             mover = new VehicleController( binding, binding.Context, binding.Tracker.Second, _aimController );
             mover.AddChangeHandler( new AgentStateHandler( _OnPhaseChanged ) );
+            binding.Filter.AddFrontChanged( new OrderHandler( _OnFrontChanged ) );
+        }
+
+        // The front order is the one carried out: a go-to order's goal becomes the turret's target, which it turns to face.
+        private void _OnFrontChanged( TargetSource order )
+        {
+            order.Activate();
+            var seeking = order as SeekingItem;
+            if ( seeking != null && !seeking.IsArrived() )
+                mover.SetTarget( seeking.Steering() );
         }
 
         private void _OnPhaseChanged( SceneNode source, Phase phase )
