@@ -51,6 +51,11 @@ namespace PoliticalCetrec.Tests
             items.Remove(c);
             Assert.Equal(65535, c.GetCategory());
             Assert.Equal(0, items.AllocatedCount);
+
+            var indices = new IndexPool(4);
+            Assert.Equal(4u, indices.Available);
+            indices.Acquire(); indices.Acquire(); indices.Acquire();
+            Assert.Equal(1u, indices.Available);
         }
 
         [Fact]
@@ -105,6 +110,11 @@ namespace PoliticalCetrec.Tests
             registry.Remove(hello);
             Assert.Throws<ArgumentException>(() => registry.Remove(hello));
             Assert.Throws<ArgumentException>(() => collection.Remove(new NamedEventRegistry<int>()));
+
+            var actions = new NamedActionCollection<int, string, object>();
+            foreach (var (group, id) in new[] { ("move", 1), ("fire", 2), ("move", 3) })
+                actions.AddAction(new NamedAction<int, string, object>(group, id));
+            Assert.Equal(new[] { "move 1 3", "fire 2" }, actions.Groups.Select(g => g.Key + " " + string.Join(" ", g.Value.Select(a => a.Value.Key))));
         }
 
         [Fact]
@@ -162,6 +172,10 @@ namespace PoliticalCetrec.Tests
             names.Remove2("one");
             Assert.False(names.Contains(1));
             Assert.False(names.Contains2("one"));
+            names[2] = "deux"; // a key set anew drops its old value's way back
+            Assert.False(names.Contains2("two"));
+            names["deux"] = 7;
+            Assert.False(names.Contains(2));
         }
 
         [Fact]

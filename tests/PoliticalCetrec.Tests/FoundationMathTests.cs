@@ -62,6 +62,11 @@ namespace PoliticalCetrec.Tests
             Matrix p3 = Matrix.CreatePerspectiveFieldOfView(1f, 1f, 0.5f, 100f);
             Assert.True(MatrixHelper.AreNearlyEqual(ref p1, ref p3, 1e-5f, 1e-5f));
             Assert.True(MatrixUtil.AlmostEquals(ref p2, ref p3, 1e-5f, 1e-5f));
+            foreach (Matrix p in new[] { p1, p2 }) // a point on the far plane lands at depth 1
+            {
+                Vector4 far = Vector4.Transform(new Vector4(0, 0, -100, 1), p);
+                Assert.Equal(1f, far.Z / far.W, 4);
+            }
             Matrix scaled = Matrix.CreateScale(3f);
             MatrixHelper.NormalizeRows(ref scaled);
             Matrix identity = Matrix.Identity;
@@ -153,6 +158,7 @@ namespace PoliticalCetrec.Tests
             Segment s = Segment.FromStartEnd(Vector2.Zero, new Vector2(10, 0));
             Assert.Equal(new Vector2(5, 0), s.ClosestPoint(new Vector2(5, 3)));
             Assert.Equal(2f, s.DistanceTo(new Vector2(12, 0)));
+            Assert.Equal(new Vector3(10, 0, 0), Ray3D.FromRay2D(s, 5f).Direction);
 
             var s3 = new Segment3(Vector3.Zero, new Vector3(0, 4, 0));
             Vector3 p = new Vector3(1, 2, 0);

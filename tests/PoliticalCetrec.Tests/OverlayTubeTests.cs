@@ -77,6 +77,13 @@ namespace PoliticalCetrec.Tests
                 Assert.Equal(0, LitPixels(device, tubes, target));
                 Assert.Throws<ArgumentException>(() => tubes.AddTube(points, 1f, 4));
 
+                // removing a tube moves the last tube's rings into its slots: every band of the moved tube still draws
+                ushort a = tubes.AddTube(new[] { new Vector3(0, 8, 0), new Vector3(2, 8, 0), new Vector3(4, 8, 0) }, 1f, 1);
+                ushort b = tubes.AddTube(points, 1f, 1);
+                tubes.RemoveTube(a);
+                Assert.Equal(lit, LitPixels(device, tubes, target));
+                tubes.RemoveTube(b);
+
                 // a tube that fills every ring slot uploads and draws; one more ring is refused
                 var full = new Vector3[31999 + 1];
                 for (int i = 0; i < full.Length; i++)

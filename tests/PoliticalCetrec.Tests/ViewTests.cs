@@ -77,6 +77,9 @@ namespace PoliticalCetrec.Tests
             float turnedFirst = AngleBetween(flatBefore, flatFirst), turnedAll = AngleBetween(flatBefore, flatLast);
             Assert.InRange(turnedAll, 0.99f, 1.01f);
             Assert.InRange(turnedFirst, 0.01f, 0.5f);
+            camera.TargetPitch = -0.8f; // a new pitch keeps the yaw turned to
+            pages.Update();
+            Assert.InRange(AngleBetween(flatBefore, new Vector3(camera.CameraPosition.X, 0, camera.CameraPosition.Z - 40f)), 0.99f, 1.01f);
         }
 
         static float AngleBetween(Vector3 a, Vector3 b)

@@ -261,7 +261,7 @@ namespace Geometry
 			Guard.RequireFinite(aspectInverse);
 			Guard.RequireFinite(aspectScaled);
 			Guard.RequireFinite(halfZRange);
-			aMatrix = new Matrix( aspectInverse,0,0,0, 0,aspectScaled,0,0, 0,0,halfZRange,-1, 0,0,num,1 );
+			aMatrix = new Matrix( aspectInverse,0,0,0, 0,aspectScaled,0,0, 0,0,halfZRange,-1, 0,0,num,0 );
 		}
 
 		public static void TranslationDelta( ref Vector3 aPos, ref Matrix aMat, out Vector3 outp )

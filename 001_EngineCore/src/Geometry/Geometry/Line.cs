@@ -98,7 +98,7 @@ namespace Geometry
         {
             var ray = new Ray3D();
             ray.Position = new Vector3(segment.start, z);
-            ray.Direction = new Vector3(segment.delta, z);
+            ray.Direction = new Vector3(segment.delta, 0f);
             return ray;
         }
 

@@ -20,6 +20,7 @@ namespace Geometry
                 {
                     throw new ArgumentException("Value already exists in Dictionary B");
                 }
+                if (this.Contains(key)) this.Remove(key);
                 this.secondToFirst[value] = key;
                 this.firstToSecond[key] = value;
             }
@@ -38,6 +39,7 @@ namespace Geometry
                 {
                     throw new ArgumentException("Value already exists in Dictionary A");
                 }
+                if (this.Contains2(key)) this.Remove2(key);
                 this.firstToSecond[value] = key;
                 this.secondToFirst[key] = value;
             }

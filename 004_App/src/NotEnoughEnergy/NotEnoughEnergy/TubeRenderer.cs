@@ -273,7 +273,7 @@ namespace App.Beams {
               }
 
               // create index array
-              if (lastTubeHandle.TubeVertexIndex >= lastBlock.RingCounts.Length - 1)
+              if (lastTubeHandle.TubeVertexIndex >= lastBlock.RingCounts.Length)
               {
                 int iStart = tubeId * c_VertexDeclarationSize;
                 int iStop = iStart + c_VertexDeclarationSize;

@@ -96,7 +96,7 @@ public sealed class OrbitCamera {
 			resetRotation=false;
 			rotationDirty=false;
 			Microsoft.Xna.Framework.Quaternion yawRotation;
-			yawRotation=Microsoft.Xna.Framework.Quaternion.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(0f,1f,0f),yaw);
+			yawRotation=Microsoft.Xna.Framework.Quaternion.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(0f,1f,0f),targetYaw);
 			Microsoft.Xna.Framework.Quaternion pitchRotation;
 			pitchRotation=Microsoft.Xna.Framework.Quaternion.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(1f,0f,0f),targetPitch);
 			Microsoft.Xna.Framework.Quaternion.Concatenate(ref pitchRotation,ref yawRotation, out rotation);

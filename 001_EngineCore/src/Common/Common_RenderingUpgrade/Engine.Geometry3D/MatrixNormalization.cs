@@ -116,7 +116,7 @@ namespace Geometry
                 xScale, 0, 0, 0,
                 0, yScale, 0, 0,
                 0, 0, depthScale, -1,
-                0, 0, depthOffset, 1);
+                0, 0, depthOffset, 0);
         }
 
         public static bool AreNearlyEqual(

@@ -259,7 +259,7 @@ namespace Geometry
             this.FreeStack[--this.FreeCount] = index;
         }
 
-        public uint Available => this.FreeCount;
+        public uint Available => (uint)this.FreeStack.Length - this.FreeCount;
     }
 
     public class IndexedPool<TItem> : IndexPool

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Geometry
 {
@@ -17,9 +18,9 @@ namespace Geometry
             get { return ids; }
         }
 
-        public IEnumerable<KeyValuePair<T1, IEnumerable<KeyValuePair<T1, NamedAction<A, T1, T2>>>>> Groups
+        public IEnumerable<KeyValuePair<T1, IEnumerable<KeyValuePair<A, NamedAction<A, T1, T2>>>>> Groups
         {
-            get { return (IEnumerable<KeyValuePair<T1, IEnumerable<KeyValuePair<T1, NamedAction<A, T1, T2>>>>>)(object)eventsMap; }
+            get { return eventsMap.Select(p => new KeyValuePair<T1, IEnumerable<KeyValuePair<A, NamedAction<A, T1, T2>>>>(p.Key, p.Value)); }
         }
 
         public int Count
