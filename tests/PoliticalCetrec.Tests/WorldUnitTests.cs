@@ -205,7 +205,6 @@ namespace PoliticalCetrec.Tests
                     Frames(game, 1);
                 Assert.InRange(reachedAt, 0f, 5f);
 
-                targets.Add(far);
                 seeker.Filter.Append(new SeekBehavior(seeker, far, new ObservedTargetList(seeker, far)));
                 Frames(game, 20);
                 seeker.Filter.Append(new SeekBehavior(seeker, far, new ObservedTargetList(seeker)));
