@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using App.Beams;
 using Geometry;
 using Microsoft.Xna.Framework;
 using Xunit;
 using Phase = Geometry.UpdateScheduler.UpdatePhase;
+using SceneNode = Geometry.SceneNode;
 
 namespace PoliticalCetrec.Tests
 {
@@ -26,29 +28,7 @@ namespace PoliticalCetrec.Tests
             public void Dispose() { Scene.Stop(); }
         }
 
-        /// <summary>A culling shape that is a camera frustum looking down at a point.</summary>
-        private sealed class FrustumShape : CollisionShape
-        {
-            private BoundingFrustum frustum;
-            private readonly List<ushort> members = new List<ushort>();
-
-            public BoundingFrustum Look(Vector3 target)
-            {
-                frustum = new BoundingFrustum(Matrix.CreateLookAt(target + new Vector3(0f, 50f, 0f), target, Vector3.UnitX)
-                    * Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, 1f, 1f, 1000f));
-                secondaryPoints++;
-                return frustum;
-            }
-
-            public override bool IsEnabled => true;
-            public override bool Intersects(ref BoundingSphere sphere) => frustum.Intersects(sphere);
-            public override void AttachCollidable(BoundedNode t, float distanceSquared) { }
-            public override void DetachCollidable(BoundedNode t) { }
-            public override bool Overlaps(IPhysicalBody v) => false;
-            public override void AttachInfo(IPhysicalBody v) => members.Add(v.GetLayer());
-            public override void DetachInfo(IPhysicalBody v) => members.Remove(v.GetLayer());
-            public override IEnumerable<ushort> Indices => members;
-        }
+        private sealed class Size : IEffect { public float Width => 640f; public float Height => 480f; }
 
         [Fact]
         public void FramePumpRunsQueuedBehaviorOnItsWorkerAndStops()
@@ -162,7 +142,8 @@ namespace PoliticalCetrec.Tests
         {
             using (var run = new RunningScene())
             {
-                var parent = new Actor(Matrix.CreateTranslation(10f, 0f, 0f));
+                Matrix place = Matrix.CreateTranslation(10f, 0f, 0f);
+                var parent = new Actor(place, new UnboundedBounds(null, ref place, false));
                 var child = new Actor(Matrix.CreateTranslation(0f, 0f, 5f));
                 run.Scene.AttachActor(parent, child);
                 run.Scene.AddActor(parent);
@@ -178,14 +159,23 @@ namespace PoliticalCetrec.Tests
                 run.Frame();
                 Assert.Equal(new Vector3(-20f, 0f, 5f), child.WorldTransform.Translation);
 
+                // the view's graph is the culling shape: the actor's mesh is in its draw list while the camera sees it
                 var visibility = new List<bool>();
                 parent.AddStateChanged((actor, shape, visible) => visibility.Add(visible));
-                var camera = new FrustumShape();
-                BoundingFrustum frustum = camera.Look(new Vector3(-20f, 0f, 0f));
-                run.Scene.QueueCull(camera, ref frustum);
-                frustum = camera.Look(new Vector3(500f, 0f, 500f));
-                run.Scene.QueueCull(camera, ref frustum);
-                Assert.Equal(new[] { true, false }, visibility);
+                var camera = new OrbitCamera(new PageIndex(), new FloatRange(1f, 5000f)) { Height = 50f };
+                var view = new SceneViewHost(camera, new Size());
+                var drawn = new List<int>();
+                foreach (float x in new[] { -20f, 10000f, -20f })
+                {
+                    camera.FocusPoint = new Vector3(x, 0f, 0f);
+                    view.Services.Invalidate();
+                    BoundingFrustum frustum;
+                    camera.View.GetFrustum(out frustum);
+                    run.Scene.QueueCull(view.GraphProperty, ref frustum);
+                    drawn.Add(view.Services.Count);
+                }
+                Assert.Equal(new[] { true, false, true }, visibility);
+                Assert.Equal(new[] { 1, 0, 1 }, drawn);
                 parent.RemoveSubscriber(onFrame);
             }
         }

@@ -1,6 +1,5 @@
 using System;
 using Geometry;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace App.Beams
@@ -37,9 +36,8 @@ namespace App.Beams
             this.camera = camera;
         }
 
-        public void Draw(BoundedNode mesh, ref Matrix world)
+        public void Draw(BoundedNode mesh)
         {
-            mesh.Update(ref world);
             mesh.Render(Host);
             drawn++;
         }
@@ -53,7 +51,7 @@ namespace App.Beams
     }
 
     /// <summary>
-    /// A model in the draw list, drawn at the world transform its node applied.
+    /// An actor's mesh in the draw list, drawn where its actor last placed it.
     /// </summary>
     public sealed class ModelLeaf : Leaf
     {
@@ -66,20 +64,7 @@ namespace App.Beams
 
         public override void Visit(IVisitor visitor)
         {
-            ((SceneDrawer)visitor).Draw(mesh, ref World);
-        }
-    }
-
-    /// <summary>
-    /// The drawn node of an actor's model: it follows the actor's world transform.
-    /// </summary>
-    public sealed class ActorNode : OwnerNode
-    {
-        public ActorNode(Actor actor)
-            : base(new ModelLeaf(actor.GetMesh()), new BoundingSphere(Vector3.Zero, actor.GetMesh().GetScale()), 0f)
-        {
-            Transform = actor.WorldTransform;
-            actor.AddSubscriber(a => Transform = a.WorldTransform);
+            ((SceneDrawer)visitor).Draw(mesh);
         }
     }
 }

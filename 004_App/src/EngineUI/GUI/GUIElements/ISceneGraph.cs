@@ -1,36 +1,45 @@
 using System;
 using System.Collections.Generic;
 using Geometry;
-using Microsoft.Xna.Framework;
 
 namespace App.Beams
 {
     /// <summary>
-    /// The scene graph the render worker fills: culling, the draw list's entries, the set of items in it,
-    /// and the frame stamps of the items' render data.
+    /// The scene graph the view draws, and the collision shape the scene's actors are culled against:
+    /// culling, the draw list's entries, the set of items in it, and the frame stamps of their render data.
+    /// An actor's mesh attached by the cull is an entry of the draw list; its body is a key of the set.
     /// </summary>
-    public abstract class ISceneGraph
+    public abstract class ISceneGraph : CollisionShape
     {
-        protected Tick effect;
-        protected Tick fallbackEffect;
+        private readonly Dictionary<BoundedNode, Leaf> meshes = new Dictionary<BoundedNode, Leaf>();
         private ItemCallback itemRendered;
         private ItemCallback itemProcessed;
 
         public abstract bool IsVisible { get; }
 
-        public abstract bool Intersects(ref BoundingSphere bs);
+        public override bool IsEnabled { get { return IsVisible; } }
 
         public abstract void AddEntry(Leaf entry, float weight);
+
+        public override void AttachCollidable(BoundedNode mesh, float distanceSquared)
+        {
+            meshes[mesh] = new ModelLeaf(mesh);
+            AddEntry(meshes[mesh], distanceSquared);
+        }
 
         public abstract bool Contains(KeyCombo2 item);
 
         public abstract void RemoveEntry(Leaf entry);
 
+        public override void DetachCollidable(BoundedNode mesh)
+        {
+            RemoveEntry(meshes[mesh]);
+            meshes.Remove(mesh);
+        }
+
         public abstract void AddKey(KeyCombo2 item);
 
         public abstract void RemoveKey(KeyCombo2 item);
-
-        public abstract IEnumerable<ushort> Indices { get; }
 
         public void AddItemRenderedHandler(ItemCallback handler)
         {

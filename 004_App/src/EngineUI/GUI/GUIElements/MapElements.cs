@@ -75,6 +75,29 @@ namespace App.Beams
             get { return er.Keys; }
         }
 
+        public override bool Overlaps(IPhysicalBody v)
+        {
+            return er.Contains(new BodyKey(v));
+        }
+
+        public override void AttachInfo(IPhysicalBody v)
+        {
+            er.AddKey(new BodyKey(v));
+        }
+
+        public override void DetachInfo(IPhysicalBody v)
+        {
+            er.RemoveKey(new BodyKey(v));
+        }
+
+        /// <summary>A culled body's key in the set: its index in the scene's actor index.</summary>
+        private struct BodyKey : IRenderItem
+        {
+            private readonly IPhysicalBody body;
+            public BodyKey(IPhysicalBody body) { this.body = body; }
+            public ushort GetIndex() { return body.GetLayer(); }
+        }
+
         void onItemChanged(KeyCombo2 item)
         {
             lock (mObjs)
@@ -101,14 +124,14 @@ namespace App.Beams
 
         public Tick Effect
         {
-            get { return effect; }
-            set { effect = value; }
+            get { return primaryPoints; }
+            set { primaryPoints = value; }
         }
 
         public Tick FallbackEffect
         {
-            get { return fallbackEffect; }
-            set { fallbackEffect = value; }
+            get { return secondaryPoints; }
+            set { secondaryPoints = value; }
         }
     }
 }
