@@ -215,21 +215,28 @@ namespace PoliticalCetrec.Tests
         }
 
         [Fact]
-        public void AUnitThatArrivesAtItsGoToPointRaisesMovedOnce()
+        public void UnitsSentToAPointStandThereSideBySideAndRaiseMovedOnce()
         {
             using (PoliticalCetrecGame game = RunGameHoldingItsScene())
             {
-                Binding unit = game.Spawn("Scout", new Vector3(1000f, 0f, 1000f));
+                Binding unit = game.Spawn("Scout", new Vector3(1000f, 0f, 1000f)), other = game.Spawn("Tank", new Vector3(1000f, 0f, 1004f));
                 MoveController steering = ((VehicleBinding<VehicleSettings>)unit.Sink).steering;
                 int moved = 0;
                 float arrivedAt = -1f;
-                AgentStateHandler count = (u, phase) => { moved++; arrivedAt = Vector2.Distance(unit.AsAttachable.Origin, new Vector2(1030f, 1010f)); };
+                var point = new Vector2(1030f, 1010f);
+                AgentStateHandler count = (u, phase) => { moved++; arrivedAt = Vector2.Distance(unit.AsAttachable.Origin, point); };
                 steering.AddMoved(count);
-                unit.Filter.Clear();
-                unit.Filter.Append(new SeekingItem(new IVector2Source(1030f, 1010f)));
+                foreach (Binding each in new[] { unit, other })
+                {
+                    each.Filter.Clear(); // as G orders them
+                    each.Filter.Append(new SeekingItem(new IVector2Source(point.X, point.Y)));
+                }
                 Frames(game, 500);
                 Assert.Equal(1, moved);
                 Assert.InRange(arrivedAt, 0f, 5f);
+                Assert.InRange(Vector2.Distance(unit.AsAttachable.Origin, point), 0f, 5f);
+                Assert.InRange(Vector2.Distance(other.AsAttachable.Origin, point), 0f, 5f);
+                Assert.True(Vector2.Distance(unit.AsAttachable.Origin, other.AsAttachable.Origin) > 1.9f);
 
                 steering.RemoveMoved(count);
                 unit.Filter.Append(new SeekingItem(new IVector2Source(1000f, 1000f)));
