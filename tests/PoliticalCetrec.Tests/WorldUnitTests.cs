@@ -193,7 +193,7 @@ namespace PoliticalCetrec.Tests
         {
             using (PoliticalCetrecGame game = RunGameHoldingItsScene())
             {
-                Binding seeker = game.Spawn("Scout", new Vector3(1000f, 0f, 1000f)), near = game.Spawn("Tank", new Vector3(1040f, 0f, 1000f));
+                Binding seeker = game.Spawn("Scout", new Vector3(1000f, 0f, 1000f)), near = game.Spawn("Tank", new Vector3(1020f, 0f, 1000f));
                 Binding far = game.Spawn("Tank", new Vector3(1000f, 0f, 1200f));
                 var targets = new ObservedTargetList(seeker);
                 targets.Add(far);
@@ -204,6 +204,8 @@ namespace PoliticalCetrec.Tests
                 for (int i = 0; i < 2000 && reachedAt < 0f; i++)
                     Frames(game, 1);
                 Assert.InRange(reachedAt, 0f, 5f);
+                Frames(game, 300); // it stops there, without pushing its target
+                Assert.True(Vector2.Distance(near.AsAttachable.Origin, new Vector2(1020f, 1000f)) < 1f);
 
                 seeker.Filter.Append(new SeekBehavior(seeker, far, new ObservedTargetList(seeker, far)));
                 Frames(game, 20);
@@ -237,6 +239,8 @@ namespace PoliticalCetrec.Tests
                 Assert.InRange(Vector2.Distance(unit.AsAttachable.Origin, point), 0f, 5f);
                 Assert.InRange(Vector2.Distance(other.AsAttachable.Origin, point), 0f, 5f);
                 Assert.True(Vector2.Distance(unit.AsAttachable.Origin, other.AsAttachable.Origin) > 1.9f);
+                foreach (Binding each in new[] { unit, other }) // at rest: no speed and no turn
+                    Assert.True(each.AsAttachable.GetBodyState().Velocity == Vector2.Zero && each.AsAttachable.GetBodyState().AngularVelocity == 0f);
 
                 steering.RemoveMoved(count);
                 unit.Filter.Append(new SeekingItem(new IVector2Source(1000f, 1000f)));

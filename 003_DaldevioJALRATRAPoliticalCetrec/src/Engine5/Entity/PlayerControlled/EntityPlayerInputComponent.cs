@@ -84,6 +84,7 @@ namespace Game {
 				Body reached = body.GetBody();
 				if (pathFinder.TryEvaluate(TickInterval.Zero, ref reached)) {
 					OnFinished(Phase.Done);
+					ApplyThrust(); // this tick's thrust with the flags cleared: it damps the body to rest
 					return;
 				}
 				thrust.Destination = target.GetSlot();

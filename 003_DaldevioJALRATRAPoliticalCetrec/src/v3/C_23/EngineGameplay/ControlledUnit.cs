@@ -109,11 +109,12 @@ namespace Game
             this.finished += handler;
         }
 
-        // A seek order's target: the steering takes the target's position as its goal, and the unit's body is woken.
+        // A seek order's target: the steering takes the target's position as its goal, in the form of a go-to goal (see
+        // SeekingItem), which slows the unit on arrival; the unit's body is woken.
         public void Link(Binding source, Binding target)
         {
             Body goal = new Body(target.AsAttachable.Origin, Microsoft.Xna.Framework.Vector2.Zero);
-            this.steering.SetPathFinder(new PhysicsGoal(ref goal) { Target = new ZeroBasedRange(0f, 5f) });
+            this.steering.SetPathFinder(new PhysicsGoal(ref goal) { Target = new ZeroBasedRange(0f, 5f), Layer = new ModedRange(0.97f, 1f, ModedRange.RangeMode.Inclusive), MaxSpeed = new BoundedRange(0f, 1f), MaxFacing = new FloatPair { X = 30f, Y = 0.1f } });
             source.AsAttachable.SetColliding(true);
         }
 
