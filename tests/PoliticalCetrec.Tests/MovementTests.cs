@@ -193,16 +193,19 @@ namespace PoliticalCetrec.Tests
             var thrust = new ThrustController(unit, ref engine, body, body.sharedPosition);
             var solver = new ContactSolver(unit, host.GetWorld(), body, thrust);
             Phase? completed = null;
-            solver.Completed += (node, phase) => completed = phase;
+            float reachedAt = -1f;
+            solver.Completed += (node, phase) => { completed = phase; reachedAt = Vector2.Distance(body.Origin, new Vector2(0f, 12f)); };
 
             var target = new Body(new Vector2(0f, 12f), Vector2.Zero);
             var goal = new PhysicsGoal(ref target) { Target = new ZeroBasedRange(0f, 4f) };
+            Frames(host, 1); // the woken body's handlers join at the end of a frame
             solver.SetSpatialIndex(goal);
             Assert.Null(completed);
             Assert.Equal(Vector2.Zero, body.GetBodyState().GetPosition());
 
             Frames(host, 60);
             Assert.NotNull(completed);
+            Assert.InRange(reachedAt, 0f, 4f); // the played flags moved the unit as the search simulated it
         }
 
         [Fact]

@@ -121,6 +121,9 @@ namespace Game
 
 		public readonly SteeringParams sharedPosition = new SteeringParams();
 
+		/// <summary>Raised each frame while the body collides, once the steering input is reset and before it is applied: what writes the input (a played plan's thrust controller).</summary>
+		public event SceneNode.NodeHandler Steering;
+
 		private Binding binding;
 
 		private bool colliding;
@@ -269,6 +272,11 @@ namespace Game
 			sharedPosition.Position.X = 0f;
 			sharedPosition.Position.Y = 0f;
 			sharedPosition.Speed = 0f;
+
+			if (Steering != null)
+			{
+				Steering(source);
+			}
 		}
 
 		private void ApplySteering(SceneNode source)

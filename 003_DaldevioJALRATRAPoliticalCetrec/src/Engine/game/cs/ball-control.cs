@@ -70,6 +70,8 @@ namespace Game
 			graph.SetHandler( new ScheduledCallback<SimulationGraph, TransitionBuilder, SceneNode>( OnTransition ) );
 			graph.SetFinished( new ScheduleCallback<SimulationGraph>( OnFinish ) );
 			entity.Attach( simulation );
+			// the played thrust flags become the body's steering input each frame, between its reset and its apply
+			( ( AgentCollider )renderer ).Steering += new SceneNode.NodeHandler( controller.Update );
 		}
 
 		static readonly Id<ActionGroupTag> edgeBox = Id<ActionGroupTag>.Create();
@@ -123,6 +125,7 @@ namespace Game
 
 		void OnStart( object graph )
 		{
+			( ( AgentCollider )renderer ).SetColliding( true ); // a playing plan keeps its unit's body awake
 		}
 
 		void OnTransition( object graph, Tick rule, object transition, SceneNode owner, object data )
@@ -203,7 +206,7 @@ namespace Game
 			graph.Clear();
 
 			List<ContactPair> path = search.FindPath();
-			Tick rule = context.FrameCounter;
+			Tick rule = context.FrameCounter + new TickInterval( 1L ); // the first step, set now, plays from the next frame on
 			if ( path == null )
 			{
 				Finish( Phase.Idle );
@@ -234,6 +237,8 @@ namespace Game
 				}
 			}
 
+			if ( started )
+				simulation.CreateAction( rule, TickInterval.Zero ); // the playback ends once its last step has played for its time
 			if ( graph.GetCount() > 0 )
 			{
 				graph.SetEnabled( true );
