@@ -194,16 +194,19 @@ namespace PoliticalCetrec.Tests
             var solver = new ContactSolver(unit, host.GetWorld(), body, thrust);
             Phase? completed = null;
             float reachedAt = -1f;
-            solver.Completed += (node, phase) => { completed = phase; reachedAt = Vector2.Distance(body.Origin, new Vector2(0f, 12f)); };
+            solver.Completed += (node, phase) => { completed = phase; reachedAt = Vector2.Distance(body.Origin, new Vector2(12f, 0f)); };
 
-            var target = new Body(new Vector2(0f, 12f), Vector2.Zero);
+            var target = new Body(new Vector2(12f, 0f), Vector2.Zero); // 12 ahead of the unit
             var goal = new PhysicsGoal(ref target) { Target = new ZeroBasedRange(0f, 4f) };
-            Frames(host, 1); // the woken body's handlers join at the end of a frame
+            Frames(host, 40); // the unit has come to rest: its body sleeps
+            Assert.False(body.IsCollidingNow());
             solver.SetSpatialIndex(goal);
             Assert.Null(completed);
             Assert.Equal(Vector2.Zero, body.GetBodyState().GetPosition());
 
-            Frames(host, 60);
+            Frames(host, 5); // the plan's first step, set at once, moves the woken unit
+            Assert.NotEqual(Vector2.Zero, body.GetBodyState().GetPosition());
+            Frames(host, 55);
             Assert.NotNull(completed);
             Assert.InRange(reachedAt, 0f, 4f); // the played flags moved the unit as the search simulated it
         }

@@ -241,6 +241,7 @@ namespace Game
 				simulation.CreateAction( rule, TickInterval.Zero ); // the playback ends once its last step has played for its time
 			if ( graph.GetCount() > 0 )
 			{
+				OnStart( graph ); // the first step, set now, plays on an awake body
 				graph.SetEnabled( true );
 				return;
 			}
