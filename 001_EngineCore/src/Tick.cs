@@ -119,7 +119,7 @@ namespace Geometry
 		{
 			if (!(obj is Tick))
 			{
-				throw new ArgumentException();
+				return false;
 			}
 			return this.Equals((Tick)obj);
 		}

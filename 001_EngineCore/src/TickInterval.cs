@@ -114,7 +114,7 @@ namespace Geometry
 		{
 			if (!(obj is TickInterval))
 			{
-				throw new ArgumentException();
+				return false;
 			}
 			return this.Equals((TickInterval)obj);
 		}

@@ -36,6 +36,7 @@ namespace PoliticalCetrec.Tests
             Assert.Equal(5f, VectorHelper.Distance(ref far, ref origin));
             Assert.Equal(5f, VectorDistance.Distance(Vector2.Zero, new Vector2(3, 4)));
             Assert.Equal(90f, VectorUtil.AngleBetween(new Vector2(1, 0), new Vector2(0, 2)), 3);
+            Assert.Equal(0f, VectorUtil.AngleBetween(new Vector2(1, 4), new Vector2(1, 4))); // the dot rounds above 1
 
             Vector2 a = new Vector2(1, 0);
             Assert.Equal(new Vector2(0, 1), Vector2Helpers.Perpendicular(a));
@@ -71,6 +72,11 @@ namespace PoliticalCetrec.Tests
             MatrixHelper.NormalizeRows(ref scaled);
             Matrix identity = Matrix.Identity;
             Assert.True(MatrixHelper.AreNearlyEqual(ref scaled, ref identity, 1e-6f, 1e-6f));
+            Vector3 eye = Vector3.Zero, target = -Vector3.UnitZ, up = Vector3.UnitY;
+            MatrixHelper.CreateLookAt(ref eye, ref target, ref up, out Matrix look);
+            Assert.Equal(1f, look.Determinant(), 5); // a rotation, not a mirror
+            Near(Matrix.Invert(Matrix.CreateLookAt(eye, target, up)).Up, look.Up);
+            Near(target, Vector3.TransformNormal(Vector3.UnitZ, look));
 
             var affine = new AffineTransform(0, 1, -1, 0, 5, 6);
             MatrixHelper.CreateFromXY(ref affine, out Matrix fromXY);
@@ -88,11 +94,19 @@ namespace PoliticalCetrec.Tests
             AxisAngleConverter.ToAxisAngle(ref turn, out Vector3 axis, out float angle);
             Near(Vector3.UnitY, axis);
             Assert.Equal(MathHelper.PiOver2, angle, 4);
+            Quaternion none = Quaternion.Identity;
+            AxisAngleConverter.ToAxisAngle(ref none, out axis, out angle);
+            Assert.Equal(Vector3.Zero, axis);
+            Assert.Equal(0f, angle);
 
             DQuaternion half = DQuaternion.Slerp(DQuaternion.Identity, new DQuaternion(Vector3.UnitZ, MathHelper.PiOver2), 0.5f);
             DQuaternion expected = new DQuaternion(Vector3.UnitZ, MathHelper.PiOver4);
             Assert.Equal(expected.Z, half.Z, 4);
             Assert.Equal(expected.W, half.W, 4);
+            DQuaternion tiny = new DQuaternion(Vector3.UnitZ, 0.0015f); // its negation is the same turn
+            Assert.Equal(tiny.Z, DQuaternion.Slerp(DQuaternion.Identity, tiny, 1f).Z, 6);
+            DQuaternion halfTiny = DQuaternion.Slerp(DQuaternion.Identity, new DQuaternion(-tiny.X, -tiny.Y, -tiny.Z, -tiny.W), 0.5f);
+            Assert.Equal(1f, Math.Abs(halfTiny.W), 4);
         }
 
         [Fact]
@@ -168,6 +182,9 @@ namespace PoliticalCetrec.Tests
             Vector3 above = new Vector3(1, 5, 0);
             Assert.Equal(2f, s3.SquaredDistanceTo(ref above, ref t));
             Assert.Equal(1f, t);
+            var point3 = new Segment3(Vector3.Zero, Vector3.Zero);
+            Assert.Equal(5f, point3.SquaredDistanceTo(ref p, ref t));
+            Assert.Equal(0f, t);
 
             var plane = new AxisAngle(new Vector3(0, 2, 0), 2f);
             Assert.Equal(3.0, plane.DistanceToPlane(new Vector3(0, 5, 0)), 5);
@@ -200,6 +217,8 @@ namespace PoliticalCetrec.Tests
             var outside = new PositionScale(new Vector3(2f, 0, 0), 1f);
             Assert.True(ClipSpace.IsVisible(ref identity, ref inside));
             Assert.False(ClipSpace.IsVisible(ref identity, ref outside));
+            var straddling = new PositionScale(new Vector3(1.5f, 0, 0), 1f);
+            Assert.True(ClipSpace.IsVisible(ref identity, ref straddling));
 
             var box = new AABox2(0, 0, 1);
             var near = new AABox2(1.5f, 0, 1);
@@ -369,6 +388,15 @@ namespace PoliticalCetrec.Tests
             Near(new Vector3((float)Math.Cos(1), (float)Math.Sin(1), 0), Vector3.TransformNormal(Vector3.UnitX, rope.Transform));
             rope.Damp();
             Assert.Equal(0.9f, rope.Pose.RotationAngle, 4);
+
+            Pose unturned = rope.Pose; // a push on a given pose moves along that pose's axes
+            unturned.Transform = Matrix.Identity;
+            Near(new Vector3(0.5f, 0, 0), rope.ApplyForceAt(Vector3.UnitX, new Vector3(2, 0, 0), unturned).Velocity);
+
+            var balanced = new Rope(new[] { Vector3.Zero, new Vector3(3, 0, 0) }, 1f);
+            balanced.ApplyForceAt(2 * Vector3.UnitY, new Vector3(3, 0, 0));
+            balanced.ApplyForceAt(-2 * Vector3.UnitY, new Vector3(3, 0, 0)); // pushed back: the spin is undone
+            Assert.InRange(balanced.Pose.RotationAngle, 0f, 0.001f);
         }
 
         [Fact]

@@ -84,6 +84,14 @@ namespace PoliticalCetrec.Tests
                 resource.Skeleton.Models[0].TryLocate("Top", out top);
                 Assert.Equal(0.5f, top.Transform.Translation.Y);
                 Assert.Throws<ArgumentException>(() => resource.Skeleton.TryLocate("Missing", out Locator missing));
+
+                // a root bone posed 1 up carries the body and head with it
+                Matrix[] poses = (Matrix[])resource.Skeleton.Skeleton.BindPoses.Clone();
+                poses[0] = Matrix.CreateTranslation(0f, 1f, 0f);
+                var bones = new Matrix[3];
+                Matrix root = Matrix.CreateTranslation(2f, 0f, 0f);
+                resource.Skeleton.ComputeBoneMatrices(poses, bones, ref root);
+                AssertNear(new Vector3(2f, 2.5f, 0f), bones[2].Translation);
             }
         }
 

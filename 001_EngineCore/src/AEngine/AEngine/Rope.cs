@@ -138,7 +138,7 @@ namespace Geometry
                 r *= aMag / mass;
                 
                 Vector3 result;
-                Vector3.TransformNormal(ref r, ref pose.Transform, out result);
+                Vector3.TransformNormal(ref r, ref current.Transform, out result);
                 situation.Velocity = situation.Velocity + result;
             }
             return situation;

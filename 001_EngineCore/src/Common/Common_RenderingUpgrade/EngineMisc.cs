@@ -105,9 +105,9 @@ namespace Geometry
         /// </summary>
         public static void ToAxisAngle(ref Quaternion q, out Vector3 axis, out float angle)
         {
-            angle = 2 * (float)Math.Acos(q.W); // the angle is twice.
+            angle = 2 * (float)Math.Acos(MathHelper.Clamp(q.W, -1f, 1f)); // the angle is twice.
             float sinangle = (float)Math.Sin(angle / 2);
-            axis = new Vector3(q.X / sinangle, q.Y / sinangle, q.Z / sinangle);
+            axis = sinangle == 0 ? Vector3.Zero : new Vector3(q.X / sinangle, q.Y / sinangle, q.Z / sinangle);
         }
 
         public static Quaternion FromAxisAngle(Vector3 axis, float angle)

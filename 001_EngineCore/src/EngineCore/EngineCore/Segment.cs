@@ -220,7 +220,7 @@ namespace Geometry
             Vector3.Dot(ref Direction, ref v, out t);
             float distance;
             Vector3.Dot(ref Direction, ref Direction, out distance);
-            t = t/distance;
+            t = distance == 0 ? 0 : t/distance;
 
             if (t < 0)
                 t = 0;

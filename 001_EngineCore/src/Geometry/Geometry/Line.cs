@@ -37,7 +37,7 @@ namespace Geometry
 
         public override bool Equals(object obj)
         {
-            if (obj.GetType() != typeof(Ray3D)) return false;
+            if (obj == null || obj.GetType() != typeof(Ray3D)) return false;
             var l = (Ray3D)obj;
             if (Position == l.Position)
                 return Direction == l.Direction;

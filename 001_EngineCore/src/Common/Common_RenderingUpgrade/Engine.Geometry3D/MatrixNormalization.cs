@@ -153,19 +153,19 @@ namespace Geometry
             Vector3 SightDirection = targetPoint - eyePoint;
             SightDirection.Normalize();
 
-            Vector3 front = VectorHelper.Cross(ref upVec, ref SightDirection);
-            front.Normalize();
+            Vector3 Right = VectorHelper.Cross(ref upVec, ref SightDirection);
+            Right.Normalize();
         
-            Vector3 Right = VectorHelper.Cross(ref SightDirection, ref front);
+            Vector3 Up = VectorHelper.Cross(ref SightDirection, ref Right);
 
             matOut = new Matrix(
                 Right.X,
                 Right.Y,
                 Right.Z,
                 0,
-                front.X,
-                front.Y,
-                front.Z,
+                Up.X,
+                Up.Y,
+                Up.Z,
                 0,
                 SightDirection.X,
                 SightDirection.Y,

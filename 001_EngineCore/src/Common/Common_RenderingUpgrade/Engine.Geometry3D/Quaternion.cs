@@ -73,10 +73,11 @@ namespace Daldevio.Engine.Geometry3D
 
 	        if ((float)Math.Abs(sinom) < 0.001f)
 	        {
-		        _out.W = a.W * 0.5f + b.W * 0.5f;
-		        _out.X = a.X * 0.5f + b.X * 0.5f;
-		        _out.Y = a.Y * 0.5f + b.Y * 0.5f;
-		        _out.Z = a.Z * 0.5f + b.Z * 0.5f;
+		        float scaleb = cosom < 0 ? -t : t;
+		        _out.W = a.W * (1.0f - t) + b.W * scaleb;
+		        _out.X = a.X * (1.0f - t) + b.X * scaleb;
+		        _out.Y = a.Y * (1.0f - t) + b.Y * scaleb;
+		        _out.Z = a.Z * (1.0f - t) + b.Z * scaleb;
 		        return _out;
             }
 

@@ -39,7 +39,7 @@ namespace Daldevio.Engine.Resources
  * 			*/
 
 			// Update Root Bone
-			calculatedBoneMatrices[0] = RootTransform;
+			Matrix.Multiply(ref providedBoneMatrices[0], ref RootTransform, out calculatedBoneMatrices[0]);
 
 			// Update Other Bone
 			for (int i = 1; i < Bones.Length; ++i)

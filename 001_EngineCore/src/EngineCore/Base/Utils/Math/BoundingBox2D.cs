@@ -17,9 +17,9 @@ namespace Geometry
 
             box2D.Transform(ref worldMatrix, out transformedBox2D);
 
-            if (transformedBox2D.Position.X >= k_minimumValue && transformedBox2D.Position.X <= k_maximumValue)
+            if (transformedBox2D.Position.X > k_minimumValue - transformedBox2D.Scale && transformedBox2D.Position.X < k_maximumValue + transformedBox2D.Scale)
             {
-                if (transformedBox2D.Position.Y >= k_minimumValue && transformedBox2D.Position.Y <= k_maximumValue)
+                if (transformedBox2D.Position.Y > k_minimumValue - transformedBox2D.Scale && transformedBox2D.Position.Y < k_maximumValue + transformedBox2D.Scale)
                 {
                     return true;
                 }
