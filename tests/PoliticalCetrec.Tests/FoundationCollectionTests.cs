@@ -235,6 +235,12 @@ namespace PoliticalCetrec.Tests
             graph.Clear();
             Assert.Equal(0, graph.Count);
             Assert.Equal(4, removed.Count);
+
+            graph.RemoveEdge(graph.AddEdge(8, 8));
+            graph.AddEdge(9, 9);
+            Assert.True(graph.TryRemoveEdge(9, 9));
+            Assert.False(graph.HasNode(8) || graph.HasNode(9));
+            Assert.Equal(6, removed.Count);
         }
 
         [Fact]
@@ -253,12 +259,14 @@ namespace PoliticalCetrec.Tests
             one.AddHandler(x => calls += x);
             one.Raise(10);
             var two = new TwoArgEvent<int, int>();
+            two.RemoveHandler((x, y) => calls = 0);
             two.AddHandler((x, y) => calls += x * y);
             two.Raise(10, 10);
             var three = new ThreeArgEvent<int, int, int>();
             Action<int, int, int> add = (x, y, z) => calls += x + y + z;
             three.AddHandler(add);
             three.Raise(1000, 0, 0);
+            three.RemoveHandler(add);
             three.RemoveHandler(add);
             three.Raise(1000, 0, 0);
             Assert.Equal(1111, calls);

@@ -302,6 +302,18 @@ namespace PoliticalCetrec.Tests
             Assert.Equal(start, path[0]);
             Assert.Equal(goal, path[4]);
             Assert.DoesNotContain(dear, path);
+            Assert.True(search.Seed(start, 1000, 2f));
+            Assert.Equal(5, search.FindPath().Count);
+
+            // states already expanded are not expanded again: the walk from 0 to 12 along a row takes 13 steps
+            var row = new PathSearch<int, int>(
+                n => n,
+                n => n > 0 ? new[] { n - 1, n + 1 } : new[] { n + 1 },
+                (costs, from, to) => { var next = new Coordinate(); next.X = costs.X + 1; return next; },
+                n => n == 12,
+                EqualityComparer<int>.Default);
+            Assert.True(row.Seed(0, 13, 0f));
+            Assert.Equal(13, row.FindPath().Count);
         }
 
         static IEnumerable<Point> Neighbours(Point p)

@@ -105,6 +105,7 @@ namespace PoliticalCetrec.Tests
                 Tick start = run.Scene.FrameCounter + TickInterval.One;
                 var beats = new List<ulong>();
                 periodic.CreateAction(start, new TickInterval(2L)).AddHandler((agent, data) => beats.Add(run.Scene.FrameCounter.Value));
+                periodic.CreateAction(start + new TickInterval(5L), TickInterval.Zero); // an action due later on the same schedule does not hold the periodic one back
                 periodic.SetEnabled(true);
 
                 for (int i = 0; i < 6; i++) run.Frame();

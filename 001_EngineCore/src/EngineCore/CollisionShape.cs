@@ -85,18 +85,18 @@ namespace Geometry {
         /// <summary>
         /// Invokes the changed event.
         /// </summary>
-        public void RaiseChanged() { if (changedHandlers != null) { changedHandlers(this); } }
+        public void RaiseChanged() { ConsumerCallback handlers = changedHandlers; if (handlers != null) { handlers(this); } }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddContactHandler(ProducerCallback function) { contactHandlers += function; }
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void RemoveContactHandler(ProducerCallback function) { contactHandlers -= function; }
-        protected void OnContact(IPhysicalBody v) { if (contactHandlers != null) { contactHandlers(v); } }
+        protected void OnContact(IPhysicalBody v) { ProducerCallback handlers = contactHandlers; if (handlers != null) { handlers(v); } }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddSeparationHandler(ProducerCallback function) { separationHandlers += function; }
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void RemoveSeparationHandler(ProducerCallback function) { separationHandlers -= function; }
-        protected void OnSeparation(IPhysicalBody v) { if (separationHandlers != null) { separationHandlers(v); } }
+        protected void OnSeparation(IPhysicalBody v) { ProducerCallback handlers = separationHandlers; if (handlers != null) { handlers(v); } }
     }
 }

@@ -15,6 +15,8 @@ namespace Geometry {
             handlers.Add(function);
         }
         public void RemoveHandler(Action<A, T1, T2> function) {
+            if (handlers == null)
+                return;
             handlers.Remove(function);
             if (handlers.Count == 0) {
                 handlers = null;

@@ -156,9 +156,14 @@ namespace Geometry
             this.Unlink(
                 edge.Source,
                 edge.Target);
-            this.Unlink(
-                edge.Target,
-                edge.Source);
+            if (!EqualityComparer<T>.Default.Equals(
+                    edge.Source,
+                    edge.Target))
+            {
+                this.Unlink(
+                    edge.Target,
+                    edge.Source);
+            }
 
             this.edges.Remove(
                 edge);
@@ -251,7 +256,11 @@ namespace Geometry
             neighbors.Remove(
                 target);
 
-            if (0 == neighbors.Count)
+            // a self-loop's node is looked up again below as the target, and dropped there
+            if (0 == neighbors.Count &&
+                !EqualityComparer<T>.Default.Equals(
+                    source,
+                    target))
             {
                 this.adjacency.Remove(
                     source);

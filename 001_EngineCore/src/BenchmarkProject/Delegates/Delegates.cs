@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 #region Delegates
 namespace Geometry
@@ -137,7 +138,8 @@ namespace Geometry
                         schedule.DueTime = now;
                     schedule.DueTime = schedule.DueTime + schedule.Period;
 
-                    _schedule.Enqueue(schedule);
+                    // back in due order, behind the entries due at the same time
+                    _schedule = new Queue<ScheduledEntry>(_schedule.Concat(new[] { schedule }).OrderBy(s => s.DueTime));
                 }
 
                 if (_schedule.Count > 0)

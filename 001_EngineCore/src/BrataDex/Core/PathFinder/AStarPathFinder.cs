@@ -22,7 +22,7 @@ namespace Geometry
         private SortedList<SearchNode, TKey> back;
         // every created node
         private Dictionary<SearchNode, TKey> dictB;
-        // start node by key
+        // start and expanded nodes by key
         private Dictionary<TKey, SearchNode> dictA;
 
         // result list
@@ -72,6 +72,9 @@ namespace Geometry
         public bool Seed(TNode start, int iterations_count, float startCost) {
             this.pathFound = false;
             this.pe = null;
+            this.back.Clear();
+            this.dictB.Clear();
+            this.dictA.Clear();
             Coordinate costs = default(Coordinate);
             costs.Y = startCost;
             var first = new SearchNode(start, costs);
@@ -113,10 +116,16 @@ namespace Geometry
 
                 // mark as closed (this entry has been removed from the sorted list)
                 e.SetClosed(true);
+                this.dictA[this.dictB[e]] = e;
 
                 foreach (var entry in edges)
                 {
                     var key = this.convertToKey(entry);
+
+                    // skip states already expanded
+                    SearchNode seen;
+                    if (this.dictA.TryGetValue(key, out seen) && seen.IsClosed())
+                        continue;
 
                     var costs = this.getNodeCostFunc(e.GetCost(), e.GetState(), entry);
 

@@ -153,7 +153,9 @@ namespace Geometry
         public void RunPhase(UpdatePhase phase)
         {
             Dictionary<Id<SceneNode>, SceneNode> dictionary = this.phaseDictionaries[(int)phase];
-            foreach (KeyValuePair<Id<SceneNode>, SceneNode> pair in dictionary)
+            List<KeyValuePair<Id<SceneNode>, SceneNode>> pairs;
+            lock (dictionary) { pairs = new List<KeyValuePair<Id<SceneNode>, SceneNode>>(dictionary); }
+            foreach (KeyValuePair<Id<SceneNode>, SceneNode> pair in pairs)
             {
                 pair.Value.Raise(phase);
             }

@@ -66,9 +66,10 @@ namespace Geometry
         /// <param name="sender">The event sender</param>
         public void Raise(T2 obj, Object sender)
         {
-            if (actions != null)
+            DataCallback<T2> handler = actions;
+            if (handler != null)
             {
-                actions(obj, sender);
+                handler(obj, sender);
             }
         }
     }
