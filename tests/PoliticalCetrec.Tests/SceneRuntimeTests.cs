@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using App.Beams;
 using Geometry;
@@ -194,6 +195,12 @@ namespace PoliticalCetrec.Tests
                 run.Scene.AddActor(actor);
                 run.Frame();
                 Assert.Equal(new Vector3(3f, 0f, 0f), actor.WorldTransform.Translation);
+
+                // a reset takes every actor out of the scene, as a destroy does
+                var removed = new List<Actor>();
+                run.Scene.ActorRemoved += removed.Add;
+                run.Scene.Reset();
+                Assert.Equal(new[] { actor }, removed);
             }
         }
 
@@ -216,6 +223,25 @@ namespace PoliticalCetrec.Tests
                 Assert.Equal(actors.Length, found.Count);
                 foreach (Actor actor in actors) Assert.Contains(actor, found);
             }
+        }
+
+        [Fact]
+        public void SphereIndexRootYieldsEveryNodeBelowItOnce()
+        {
+            AABox2 bounds = AABox2.FromCenterAndUniformExtents(Vector2.Zero, 100f);
+            SphereIndex<string>.Initialize(20, 10, ref bounds, 2, 1f);
+            foreach (Vector3 center in new[] { new Vector3(50f, 0f, 50f), new Vector3(25f, 0f, 25f), new Vector3(-50f, 0f, -50f) })
+            {
+                var sphere = new BoundingSphere(center, 1f);
+                SphereIndex<string>.Insert("item", ref sphere);
+            }
+            var pool = (IndexPool2)typeof(SphereIndex<string>).GetField("nodePool", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var root = (IEnumerable<ushort>)((Array)pool.GetType().GetField("items").GetValue(pool)).GetValue(SphereIndex<string>.RootId);
+
+            var nodes = new List<ushort>(root);
+            Assert.Equal(pool.AllocatedCount - 1, nodes.Count);
+            Assert.Equal(nodes.Count, new HashSet<ushort>(nodes).Count);
+            Assert.DoesNotContain(SphereIndex<string>.RootId, nodes);
         }
     }
 }

@@ -374,7 +374,7 @@ namespace Geometry {
 					}
 				}
 				
-				return new QuadNodeEnumerator(this.ParentIndex);
+				return new QuadNodeEnumerator(RootId);
 			}
 			
 			unsafe IEnumerator IEnumerable.GetEnumerator() {
@@ -384,7 +384,7 @@ namespace Geometry {
 					}
 				}
 				
-				return new QuadNodeEnumerator(this.ParentIndex);
+				return new QuadNodeEnumerator(RootId);
 			}
 		}
 		
@@ -423,7 +423,7 @@ namespace Geometry {
 
 				for (; current != NoNode; childIndex++) {
 					if (childIndex >= 4) {
-						if (SphereIndex<T>.nodePool.items[current].ParentIndex == NoNode) {
+						if (current == start) {
 							return false;
 						}
 						
@@ -431,7 +431,7 @@ namespace Geometry {
 
 						current = SphereIndex<T>.nodePool.items[current].ParentIndex;
 
-						return true;
+						continue;
 					}
 					
 					ushort child;

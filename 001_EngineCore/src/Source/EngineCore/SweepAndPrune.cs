@@ -71,15 +71,21 @@ namespace Geometry
 				ushort i = index;
 				while (true)
 				{
-					var free = endpoints.Get(i);
+					ref Endpoint free = ref endpoints.items[i];
 					i = free.Previous;
 					free.Next = 65535;
 					free.Previous = 65535;
+					if (free.ProxyIndex != 65535)
+					{
+						FreeEndpoint(free.Id);
+					}
 					if (i == 65535)
 					{
 						break;
 					}
 				}
+
+				FreeEndpoint(index);
 			}
 
 			public int CompareTo(Endpoint other)

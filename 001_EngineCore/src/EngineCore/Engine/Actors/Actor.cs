@@ -668,6 +668,10 @@ namespace Geometry
                     for (int i = 0; i < actors.Count; i++)
                     {
                         Actor actor = actors[i];
+                        if (actor.subscribers == null)
+                        {
+                            continue;
+                        }
                         List<Action<Actor>> handlers = new List<Action<Actor>>(actor.subscribers);
                         for (int j = 0; j < handlers.Count; j++)
                         {

@@ -251,9 +251,9 @@ public sealed class SceneManager : IBoundsProvider {
         }
         ReleaseLock();
 
-        if (ActorAdded != null) {
+        if (ActorRemoved != null) {
             foreach (Actor actor in actors)
-                ActorAdded(actor);
+                ActorRemoved(actor);
         }
     }
 
