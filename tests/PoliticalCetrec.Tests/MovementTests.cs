@@ -209,6 +209,11 @@ namespace PoliticalCetrec.Tests
             Frames(host, 55);
             Assert.NotNull(completed);
             Assert.InRange(reachedAt, 0f, 4f); // the played flags moved the unit as the search simulated it
+
+            completed = null;
+            solver.SetSpatialIndex(new PhysicsGoal(ref target) { MaxSpeed = new BoundedRange(0.05f, 1f) }); // a goal without a distance range
+            Frames(host, 60);
+            Assert.NotNull(completed);
         }
 
         [Fact]

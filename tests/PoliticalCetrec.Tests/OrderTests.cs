@@ -107,6 +107,26 @@ namespace PoliticalCetrec.Tests
             Assert.Same(a, queue.First());
         }
 
+        [Fact]
+        public void OrdersEnqueuedWhilePendingOnesAreTakenAreAllTaken()
+        {
+            var pending = new CommandQueue();
+            TargetSource order = Order();
+            const int count = 1000000;
+            var giver = new System.Threading.Thread(() => { for (int i = 0; i < count; i++) pending.Enqueue(order); });
+            int taken = 0;
+            giver.Start();
+            while (giver.IsAlive)
+            {
+                List<TargetSource> batch; bool cleared, dirty;
+                pending.TakePending(out batch, out cleared, out dirty);
+                taken += batch.Count;
+            }
+            List<TargetSource> rest; bool restCleared, restDirty;
+            pending.TakePending(out rest, out restCleared, out restDirty);
+            Assert.Equal(count, taken + rest.Count);
+        }
+
         // job 2: orders over targets
         [Fact]
         public void OrdersFindTheirTargetsAndSeekTheNearestOrHalt()

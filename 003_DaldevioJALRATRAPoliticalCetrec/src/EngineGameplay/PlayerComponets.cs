@@ -42,7 +42,7 @@ namespace Game
 
         internal void TakePending(out List<TargetSource> pending, out bool cleared, out bool dirty)
         {
-            lock (this.items)
+            lock (this)
             {
                 pending = this.items;
                 this.items = new List<TargetSource>();
@@ -55,7 +55,7 @@ namespace Game
 
         public void Clear()
         {
-            lock (this.items)
+            lock (this)
             {
                 this.wasCleared = true;
                 this.items.Clear();
@@ -64,13 +64,19 @@ namespace Game
 
         public void Enqueue(TargetSource item)
         {
-            this.items.Add(item);
+            lock (this)
+            {
+                this.items.Add(item);
+            }
         }
 
         public void PushFront(TargetSource item)
         {
-            this.items.Insert(0, item);
-            this.isDirty = true;
+            lock (this)
+            {
+                this.items.Insert(0, item);
+                this.isDirty = true;
+            }
         }
     }
 

@@ -331,12 +331,13 @@ namespace Game
 				if ( !near && state.Velocity.Length() < 0.1f )
 					cost += StickForce;
 			}
-			cost += distanceRange.DistanceTo( distance ) * ContactStiffness;
+			if ( distanceRange != null )
+				cost += distanceRange.DistanceTo( distance ) * ContactStiffness;
 
 			Vector2 velocity = state.Velocity;
 			float speed = velocity.Length();
-			Vector2 heading = velocity / speed;
-			Vector2 direction = offset / distance;
+			Vector2 heading = speed > 0f ? velocity / speed : Vector2.Zero;
+			Vector2 direction = distance > 0f ? offset / distance : Vector2.Zero;
 			IVector2Source slot = state.GetSlot();
 			Vector2 facing = new Vector2( slot.DirX, slot.DirY );
 			cost += System.Math.Abs( state.Angle ) * FrictionFactor;

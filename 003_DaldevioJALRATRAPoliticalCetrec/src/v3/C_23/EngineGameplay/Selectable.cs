@@ -124,7 +124,7 @@ namespace Game
                 Microsoft.Xna.Framework.Vector2 direction = offset / distance;
                 float alignment = Vector2Helpers.Dot(forward, direction);
                 float side = Vector2Helpers.Cross(forward, direction);
-                if ((alignment > 0f) && (Math.Abs(side) <= alignmentTolerance))
+                if ((distance == 0f) || ((alignment > 0f) && (Math.Abs(side) <= alignmentTolerance)))
                 {
                     this.aim.state.Mode = AimController.AimInfo.AimMode.Idle;
                 }
