@@ -78,6 +78,13 @@ namespace PoliticalCetrec.Tests
             Assert.Equal(9f, body.Origin.X, 3);
             body.SetColliding(true);
             Assert.True(body.IsCollidingNow());
+
+            int steered = 0;
+            body.Steering += node => steered++;
+            body.SetColliding(false); // put to rest and woken again before the rest's deferred reset runs
+            body.SetColliding(true);
+            Frames(host, 2);
+            Assert.Equal(1, steered); // its handlers joined once: one steering pass a frame
         }
 
         [Fact]
@@ -96,6 +103,13 @@ namespace PoliticalCetrec.Tests
             Assert.Equal(-0.25f, a.Origin.X, 4);
             Assert.Equal(1.75f, b.Origin.X, 4);
             Assert.Equal(new Vector2(0f, 1f), stranger.Origin);
+
+            var c = Spawn(host, new Vector2(50f, 50f)).AsAttachable;
+            var d = Spawn(host, new Vector2(50f, 50f)).AsAttachable; // on the very same point
+            host.GetView().Link(c);
+            host.GetView().Link(d);
+            Frames(host, 3);
+            Assert.Equal(2f, Vector2.Distance(c.Origin, d.Origin), 4);
         }
 
         [Fact]

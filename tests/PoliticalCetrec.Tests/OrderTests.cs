@@ -207,6 +207,10 @@ namespace PoliticalCetrec.Tests
             host.GetWorld().ProcessFrame(); // its broadphase pairs each sensor with the units in its range
             Assert.True(any.targets.Count() == 2 && any.targets.Contains(friend) && any.targets.Contains(stranger));
             Assert.Equal(new[] { friend }, friendly.targets);
+            var sprite = new Sprite(1f, 1f);
+            Entity loose = new Agent(ref sprite, new DefaultFilter(), default(FilterSet<Binding>)).CreateInteraction(new EntityEvents()); // not yet handed its unit
+            Assert.Null(any.TryAttach(loose, null));
+            Assert.Equal(2, any.targets.Count());
             friendly.Intensity(0f);
             Assert.Null(friendly.GetParent());
         }
@@ -226,6 +230,9 @@ namespace PoliticalCetrec.Tests
             world.Link(stranger.Entity);
             host.GetWorld().ProcessFrame(); // the layer's node joins the physics phase
             host.GetWorld().ProcessFrame(); // its broadphase pairs the body with the units it overlaps
+            Assert.Equal(new[] { friend }, body.mover);
+            var sprite = new Sprite(1f, 1f);
+            Assert.Null(body.TryAttach(new Agent(ref sprite, new DefaultFilter(), default(FilterSet<Binding>)).CreateInteraction(new EntityEvents()), null)); // a body not yet handed its unit
             Assert.Equal(new[] { friend }, body.mover);
             body.Speed = 0f;
             Assert.Null(body.LayerKey);
@@ -270,6 +277,13 @@ namespace PoliticalCetrec.Tests
             var formation = new Formation();
             formation.SetArrangement(new ListLayout());
             Assert.Throws<ArgumentException>(() => formation.SetArrangementIndex(0));
+
+            Binding[] agents = Enumerable.Range(0, 5).Select(i => Unit(new Vector2(i, 0))).ToArray();
+            var unarranged = new Formation();
+            unarranged.ReplaceAgents(agents, new AffineTransform(1, 0, 0, 1, 100, 100)); // no arrangement yet: the agents wait for one
+            unarranged.AddArrangement(new ListLayout());
+            Assert.Equal(new[] { 60f, 80f, 100f, 120f, 140f }, agents.Select(a => unarranged.GetOffset(a).M32).OrderBy(y => y));
+            unarranged.Disband();
         }
 
         // job 5: missions

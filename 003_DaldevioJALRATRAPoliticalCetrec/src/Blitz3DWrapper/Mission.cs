@@ -228,6 +228,7 @@ namespace Game
                     collider.GetContacts();
                 if
                 (
+                    binding != null &&
                     binding.IsActive()
                 )
                 {

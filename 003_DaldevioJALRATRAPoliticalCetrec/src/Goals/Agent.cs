@@ -248,9 +248,12 @@ namespace Game
 			{
 				state = AgentCollider.CollisionState.Active;
 
-				binding.AddHandler(UpdateScheduler.UpdatePhase.Input, new SceneNode.NodeHandler(ResetSteering));
-				binding.AddHandler(UpdateScheduler.UpdatePhase.Physics, new SceneNode.NodeHandler(ApplySteering));
-				binding.AddHandler(UpdateScheduler.UpdatePhase.Logic, new SceneNode.NodeHandler(OnStep));
+				if (!handlersAttached)
+				{
+					binding.AddHandler(UpdateScheduler.UpdatePhase.Input, new SceneNode.NodeHandler(ResetSteering));
+					binding.AddHandler(UpdateScheduler.UpdatePhase.Physics, new SceneNode.NodeHandler(ApplySteering));
+					binding.AddHandler(UpdateScheduler.UpdatePhase.Logic, new SceneNode.NodeHandler(OnStep));
+				}
 
 				handlersAttached = true;
 				resetScheduled = false;
@@ -403,7 +406,7 @@ namespace Game
 					var otherMass = collider.GetMass();
 					var totalMass = mass + otherMass;
 
-					var normal = offset / distance;
+					var normal = distance > 0 ? offset / distance : Microsoft.Xna.Framework.Vector2.UnitX;
 					var impulse = mass * otherMass * overlap / totalMass;
 					var share = -impulse / mass;
 					var otherShare = impulse / otherMass;

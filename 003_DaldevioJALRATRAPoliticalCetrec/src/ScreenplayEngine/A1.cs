@@ -120,7 +120,7 @@ namespace Game
             if (collider != null)
             {
                 Binding contact = collider.GetContacts();
-                if (contact.IsActive())
+                if (contact != null && contact.IsActive())
                 {
                     if (!targets.Contains(contact))
                     {

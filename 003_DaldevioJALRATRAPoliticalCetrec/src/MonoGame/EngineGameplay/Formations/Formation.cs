@@ -134,6 +134,8 @@ namespace Game
             //          |sin     cos|
             // we will rotate the center pos to point in the direction of heading
             var newHeading = newPoint - _centerSquare.GetTranslation();
+            if ( newHeading == Vector2.Zero )
+                return;
             newHeading.Normalize();
             _centerSquare.M11 = newHeading.X;
             _centerSquare.M12 = newHeading.Y;
@@ -166,7 +168,7 @@ namespace Game
         {
             _modelChoices.Add( arrangement );
             if ( _model == null )
-                _model = arrangement;
+                SetArrangement( arrangement );
             return;
         }
 
@@ -229,7 +231,7 @@ namespace Game
             {
                 agent = item;
                 if ( agent.IsActive() )
-                    _squareOffsets.Add( agent, ((Entity)agent.AsAttachable).Transform );
+                    _squareOffsets[ agent ] = ((Entity)agent.AsAttachable).Transform;
             }
             if ( _squareOffsets.Count > 0 )
                 _Activate();
@@ -243,6 +245,8 @@ namespace Game
 
         private void UpdateOffsets()
         {
+            if ( _model == null )
+                return;
             _model.Layout( _centerSquare,_squareOffsets );
             if ( _onRearranged != null )
                 _onRearranged( this );
