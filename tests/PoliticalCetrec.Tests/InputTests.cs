@@ -26,6 +26,8 @@ namespace PoliticalCetrec.Tests
             KeyCombo combo = KeyCombo.FromKeyCode(a);
             Assert.True(combo.TryAddKey(b));
             Assert.False(combo.TryAddKey(a));
+            KeyCombo full = new KeyCombo(a, b, KeyPress.FromKey(Keys.C), KeyPress.FromKey(Keys.D));
+            Assert.False(full.TryAddKey(KeyPress.FromKey(Keys.E))); // a full chord takes no fifth key
             Assert.Equal(2, combo.CountKeys());
             Assert.True(combo.HasUniqueKeys() && combo.ContainsKey(b) && !combo.ContainsKey(KeyPress.FromKey(Keys.C)));
             Assert.Throws<ArgumentException>(() => combo.SetKeys(a, a));
@@ -150,6 +152,9 @@ namespace PoliticalCetrec.Tests
             var relay = new DeferredRelay<int>(dispatcher, i => log.Add("value " + i));
             relay.Relay(7);
             Assert.Equal(new[] { "post", "queue", "relay", "value 7" }, log);
+            // queued work that queues more: the flush runs both
+            dispatcher.Queue.Enqueue(() => { log.Add("first"); dispatcher.Queue.Enqueue(() => log.Add("then")); });
+            Assert.Equal(new[] { "post", "queue", "relay", "value 7", "first", "then" }, log);
         }
     }
 }

@@ -80,6 +80,10 @@ namespace PoliticalCetrec.Tests
             camera.TargetPitch = -0.8f; // a new pitch keeps the yaw turned to
             pages.Update();
             Assert.InRange(AngleBetween(flatBefore, new Vector3(camera.CameraPosition.X, 0, camera.CameraPosition.Z - 40f)), 0.99f, 1.01f);
+            camera.RotationSmoothing = 1f; // no smoothing: the yaw turns all the way in one update
+            camera.TargetYaw = camera.Yaw + 2f;
+            pages.Update();
+            Assert.InRange(AngleBetween(flatBefore, new Vector3(camera.CameraPosition.X, 0, camera.CameraPosition.Z - 40f)), 1.99f, 2.01f);
         }
 
         static float AngleBetween(Vector3 a, Vector3 b)
@@ -314,6 +318,11 @@ namespace PoliticalCetrec.Tests
             other.Change();
             tile.SetParent(null);
             Assert.Empty(source.Set);
+            // a child added without a visual: losing the parent lets go of it too
+            tile.SetParent(source);
+            tile.AddChild(new Visual { State = null });
+            tile.SetParent(null);
+            Assert.Empty(source.Set);
         }
 
         [Fact]
@@ -343,6 +352,12 @@ namespace PoliticalCetrec.Tests
             // the owner's change reaches the parent through the tile
             OwnerNode.EndFrame();
             Assert.True(source.Configured > 0);
+            // with a second child it still reaches it once
+            tile.AddChild(new Visual());
+            source.Configured = 0;
+            owner.Transform = Matrix.CreateTranslation(20f, 4f, 0f);
+            OwnerNode.EndFrame();
+            Assert.Equal(1, source.Configured);
         }
     }
 }

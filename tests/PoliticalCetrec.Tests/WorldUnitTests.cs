@@ -6,6 +6,7 @@ using Daldevio.Engine.Resources;
 using Game;
 using Geometry;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Xunit;
 
 namespace PoliticalCetrec.Tests
@@ -109,6 +110,30 @@ namespace PoliticalCetrec.Tests
                     Assert.NotEqual((ushort)65535, actor.SpatialId);
                     Assert.NotNull(actor.GetMesh());
                 }
+            }
+        }
+
+        // The program's content with its items cut to the first one.
+        private sealed class FirstItemContent : ContentManager
+        {
+            public FirstItemContent(IServiceProvider services) : base(services, "Content") { }
+            public override T Load<T>(string assetName)
+            {
+                T asset = base.Load<T>(assetName);
+                ItemListAsset items = asset as ItemListAsset;
+                return items == null ? asset : (T)(object)new ItemListAsset { Items = new[] { items.Items[0] } };
+            }
+        }
+
+        [Fact]
+        public void StartWithASingleItemSpawnsItsUnit()
+        {
+            using (RunGame()) { } // the definitions, registered once from the whole items
+            using (var game = new PoliticalCetrecGame())
+            {
+                game.Content = new FirstItemContent(game.Services);
+                game.RunOneFrame();
+                Assert.Equal(1, game.Units.Count);
             }
         }
 

@@ -70,7 +70,7 @@ namespace App.Beams {
             }
         }
 
-        public IEnumerable<ushort> Keys { get { return _Keys; } }
+        public IEnumerable<ushort> Keys { get { lock (_Keys) { return _Keys.ToArray(); } } }
 
         public bool Intersects (ref BoundingSphere sphere) {
             return _Host.View.IsSphereVisible(ref sphere);

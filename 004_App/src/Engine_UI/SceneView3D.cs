@@ -232,6 +232,7 @@ namespace App.Beams
 
     public void RenderFrame()
     {
+        if (renderWorker == null) { return; }
         renderer.UpdatePoints(renderWorker.GetCurrentEffect(), Scheduler.GetDefaultEffect());
         Graph.FallbackEffect = Scheduler.GetDefaultEffect();
     }

@@ -33,8 +33,11 @@ namespace App.Beams
 
         public void Remove(OwnerNode node)
         {
-            lock (nodes) { nodes.Remove(node); }
-            if (inView.Remove(node) && nodeRemoved != null) { nodeRemoved(node); }
+            lock (nodes)
+            {
+                nodes.Remove(node);
+                if (inView.Remove(node) && nodeRemoved != null) { nodeRemoved(node); }
+            }
         }
 
         public void AddSignal(AutoResetEvent signal) { signals.Add(signal); }
@@ -53,17 +56,20 @@ namespace App.Beams
         {
             if (!active) { return; }
             OwnerNode[] all;
-            lock (nodes) { all = nodes.ToArray(); }
-            foreach (OwnerNode node in all)
+            lock (nodes)
             {
-                BoundingSphere bounds = node.GetBounds();
-                if (frustum.Intersects(bounds))
+                all = nodes.ToArray();
+                foreach (OwnerNode node in all)
                 {
-                    if (inView.Add(node) && nodeAdded != null) { nodeAdded(node); }
-                }
-                else if (inView.Remove(node) && nodeRemoved != null)
-                {
-                    nodeRemoved(node);
+                    BoundingSphere bounds = node.GetBounds();
+                    if (frustum.Intersects(bounds))
+                    {
+                        if (inView.Add(node) && nodeAdded != null) { nodeAdded(node); }
+                    }
+                    else if (inView.Remove(node) && nodeRemoved != null)
+                    {
+                        nodeRemoved(node);
+                    }
                 }
             }
             currentEffect = currentEffect + TickInterval.One;

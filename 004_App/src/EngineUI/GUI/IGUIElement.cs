@@ -217,7 +217,7 @@ namespace App.Beams
                     Parent.Transform.Untrack(lVisual);
                 }
             }
-            subscriberCount -= 1;
+            if (c.CurrentVisual != null) subscriberCount -= 1;
             if (subscriberCount == 0)
             {
                 children = null;

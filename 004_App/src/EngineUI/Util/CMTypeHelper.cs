@@ -162,7 +162,8 @@ namespace App.Beams
             lock (actions)
             {
                 Guard.Require(actions.Count > 0);
-                actions.ForEach(a => a());
+                for (int i = 0; i < actions.Count; i++)
+                    actions[i]();
                 actions.Clear();
                 dispatcher.Enqueue(Flush);
             }

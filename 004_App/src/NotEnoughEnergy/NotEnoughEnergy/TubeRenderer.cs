@@ -331,6 +331,7 @@ namespace App.Beams {
         dataBlock = new RingIndex(pts, width, unitFactor, tubeArrayIndex);
         indiceSink = dataBlock.RingCounts;
         indiceCount = indiceSink.Length;
+        Guard.Require((m_tubeUnitData.Count + indiceCount <= cs_MaxTubeUnits));
         giveBack = new RingSlot();
         giveBack.TubeIndex = tubeArrayIndex;
         for (int i = 0; i < indiceCount; i++) {
@@ -338,7 +339,6 @@ namespace App.Beams {
           editIndex = m_tubeUnitData.Count;
           giveBack.RingIndex = indiceSink[i] = editIndex;
 
-          Guard.Require((m_tubeUnitData.Count < cs_MaxTubeUnits));
           m_tubeUnitData.Add(giveBack);
         }
         ReleaseTube(dataBlock);

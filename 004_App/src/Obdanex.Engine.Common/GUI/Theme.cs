@@ -104,7 +104,7 @@ namespace App.Beams
 
 		public bool IsReady()
 		{
-			return view.IsStopping;
+			return !view.IsStopping;
 		}
 
 		public bool IsLoaded()

@@ -90,7 +90,7 @@ namespace App.Beams
 				return (true);
 			}
 
-			throw new InvalidOperationException();
+			return (false);
 		}
 
 		public void CopyFrom(KeyCombo c)

@@ -88,7 +88,7 @@ public sealed class OrbitCamera {
 		heightDelta=targetHeight-height;
 		Approach(ref height,targetHeight, heightDelta*rollSpeed);
 		if(!FiniteCheck.IsFinite(rotation)) {
-			rotation=default(Microsoft.Xna.Framework.Quaternion);
+			rotation=Microsoft.Xna.Framework.Quaternion.Identity;
 		}
 
 		viewMatrix=Microsoft.Xna.Framework.Matrix.Identity;
@@ -111,9 +111,9 @@ public sealed class OrbitCamera {
 		}
 
 		Guard.RequireFinite(targetRotation);
-		rotation=Microsoft.Xna.Framework.Quaternion.Slerp(rotation,targetRotation,0.1f);
+		rotation=Microsoft.Xna.Framework.Quaternion.Slerp(rotation,targetRotation,rotationSmoothing);
 		if(!FiniteCheck.IsFinite(rotation)) {
-			rotation=default(Microsoft.Xna.Framework.Quaternion);
+			rotation=Microsoft.Xna.Framework.Quaternion.Identity;
 		}
 
 		Microsoft.Xna.Framework.Matrix rotationMatrix;

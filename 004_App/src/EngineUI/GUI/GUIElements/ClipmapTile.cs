@@ -40,6 +40,7 @@ namespace App.Beams
 
         protected override void OnCountChanged()
         {
+            owner.Unregister(onOwnerChanged);
             if (subscriberCount > 0)
                 owner.Register(onOwnerChanged);
         }
