@@ -133,7 +133,7 @@ namespace PoliticalCetrec.Tests
             {
                 game.Content = new FirstItemContent(game.Services);
                 game.RunOneFrame();
-                Assert.Equal(1, game.Units.Count);
+                Assert.Single(game.Units);
             }
         }
 
