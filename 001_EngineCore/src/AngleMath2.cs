@@ -1,10 +1,12 @@
+using Microsoft.Xna.Framework;
+
 namespace Geometry
 {
 	public static class AngleMath2
 	{
 		public static float ToRadians(float degrees)
 		{
-			return degrees * 3.1415927f / 180f;
+			return degrees * MathHelper.Pi / 180f;
 		}
 
         public static void ToRadians(ref float angle)
@@ -14,7 +16,7 @@ namespace Geometry
 
 		public static float ToDegrees(float radians)
 		{
-			return radians * 180f / 3.1415927f;
+			return radians * 180f / MathHelper.Pi;
 		}
 
         public static void ToDegrees(ref float angle)
