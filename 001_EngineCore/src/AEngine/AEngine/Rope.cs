@@ -13,10 +13,10 @@ namespace Geometry
         private float friction = 0.9f;
         private float damping = 0.99f;
 
-        public Rope(ParticleData[] cargo)
+        public Rope(ParticleData[] particles)
         {
             pose.Transform = Matrix.Identity;
-            particles = cargo;
+            this.particles = particles;
             UpdateMassProperties();
         }
         public Rope(Vector3[] points, float r)
@@ -63,8 +63,8 @@ namespace Geometry
             momentOfInertia = 0;
             for (int i = 0; i < particles.Length; i++)
             {
-                Vector3 l = Vector3.Zero;
-                momentOfInertia += VectorHelper.DistanceSquared(ref particles[i].Color, ref l) * particles[i].Size;
+                Vector3 origin = Vector3.Zero;
+                momentOfInertia += VectorHelper.DistanceSquared(ref particles[i].Color, ref origin) * particles[i].Size;
             }
         }
         public void ApplyForce(Vector3 force)
@@ -77,14 +77,14 @@ namespace Geometry
             {
                 return current;
             }
-            Pose ret = current;
+            Pose updated = current;
             float length = force.Length();
             force.Normalize();
 
             force *= length / mass;
 
-            ret.Velocity = ret.Velocity + force;
-            return ret;
+            updated.Velocity = updated.Velocity + force;
+            return updated;
         }
         public void ApplyForceAt(Vector3 force, Vector3 point)
         {
@@ -96,30 +96,29 @@ namespace Geometry
             {
                 return current;
             }
-            Pose situation = current;
+            Pose updated = current;
             Vector3 r = point - centerOfMass;
 
             Vector3 torque;
             Vector3.Cross(ref r, ref force, out torque);
 
-            float ll = torque.LengthSquared();
-            if (ll != 0.0f)
+            float torqueLengthSquared = torque.LengthSquared();
+            if (torqueLengthSquared != 0.0f)
             {
-                float tm = (1 / momentOfInertia);
-                Vector3 realAngularAcceleration = Vector3.Multiply(torque, tm);                               
+                Vector3 realAngularAcceleration = Vector3.Multiply(torque, 1 / momentOfInertia);                               
                 float angle = realAngularAcceleration.Length();
 
                 Quaternion quaternionRotation = AxisAngleConverter.FromAxisAngle(Vector3.Normalize(torque), AngleMath2.ToDegrees(angle));
                     
-                if (situation.RotationAngle != 0)
+                if (updated.RotationAngle != 0)
                 {
-                    Quaternion relQ = Quaternion.CreateFromAxisAngle(situation.RotationAxis, situation.RotationAngle);
-                    Quaternion sum = Quaternion.Multiply(relQ, quaternionRotation);
-                    AxisAngleConverter.ToAxisAngle(ref sum, out situation.RotationAxis, out situation.RotationAngle);
+                    Quaternion currentRotation = Quaternion.CreateFromAxisAngle(updated.RotationAxis, updated.RotationAngle);
+                    Quaternion combined = Quaternion.Multiply(currentRotation, quaternionRotation);
+                    AxisAngleConverter.ToAxisAngle(ref combined, out updated.RotationAxis, out updated.RotationAngle);
                 }
                 else
                 {
-                    AxisAngleConverter.ToAxisAngle(ref quaternionRotation, out situation.RotationAxis, out situation.RotationAngle);
+                    AxisAngleConverter.ToAxisAngle(ref quaternionRotation, out updated.RotationAxis, out updated.RotationAngle);
                 }
             }
                        
@@ -139,9 +138,9 @@ namespace Geometry
                 
                 Vector3 result;
                 Vector3.TransformNormal(ref r, ref current.Transform, out result);
-                situation.Velocity = situation.Velocity + result;
+                updated.Velocity = updated.Velocity + result;
             }
-            return situation;
+            return updated;
         }
         public Vector3 Momentum
         {
