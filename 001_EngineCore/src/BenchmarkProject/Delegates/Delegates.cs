@@ -7,96 +7,96 @@ namespace Geometry
 {
     public class ActionQueue<A, T1, T2, T3>
     {
-        private A _spec;
-        private Tick _wait;
+        private A _key;
+        private Tick _nextDue;
         private Tick _lastSchedule;
         private QueueRegistry<A, T1, T2, T3> _registry;
         private T3 _arg; private object _udata;
 
         private ScheduleCallback<ActionQueue<A, T1, T2, T3>> _starting;
-        private ScheduleCallback<ActionQueue<A, T1, T2, T3>> _group_end;
+        private ScheduleCallback<ActionQueue<A, T1, T2, T3>> _finished;
         private ScheduledCallback<ActionQueue<A, T1, T2, T3>, NamedAction<T1, T2, T3>, T3> _handler;
 
-        private bool _entered;
-        private bool _in_group;
+        private bool _enabled;
+        private bool _registered;
         private Queue<ScheduledEntry> _schedule = new Queue<ScheduledEntry>();
 
-        public ActionQueue(A spec, QueueRegistry<A, T1, T2, T3> registry, T3 arg, object udata)
+        public ActionQueue(A key, QueueRegistry<A, T1, T2, T3> registry, T3 arg, object udata)
         {
-            Guard.ThrowIfNotOfType((object)arg); Guard.ThrowIfNotOfType((object)registry);
+            Guard.ThrowIfNotOfType(arg); Guard.ThrowIfNotOfType(registry);
 
-            _spec = spec;
+            _key = key;
             _registry = registry;
             _arg = arg; _udata = udata;
         }
 
-        public A GetKey() { return _spec; }
-        public Tick GetCurrentTime() { return _wait; }
+        public A GetKey() { return _key; }
+        public Tick GetNextDueTime() { return _nextDue; }
         public int GetCount() { if (_schedule == null) return 0; else return _schedule.Count; }
         public ScheduleCallback<ActionQueue<A, T1, T2, T3>> GetStarting() { return _starting; }
-        public void SetStarting(ScheduleCallback<ActionQueue<A, T1, T2, T3>> a) { _starting = a; }
-        public ScheduleCallback<ActionQueue<A, T1, T2, T3>> GetFinished() { return _group_end; }
-        public void SetFinished(ScheduleCallback<ActionQueue<A, T1, T2, T3>> a) { _group_end = a; }
+        public void SetStarting(ScheduleCallback<ActionQueue<A, T1, T2, T3>> callback) { _starting = callback; }
+        public ScheduleCallback<ActionQueue<A, T1, T2, T3>> GetFinished() { return _finished; }
+        public void SetFinished(ScheduleCallback<ActionQueue<A, T1, T2, T3>> callback) { _finished = callback; }
         public ScheduledCallback<ActionQueue<A, T1, T2, T3>, NamedAction<T1, T2, T3>, T3> GetHandler() { return _handler; }
-        public void SetHandler(ScheduledCallback<ActionQueue<A, T1, T2, T3>, NamedAction<T1, T2, T3>, T3> a) { _handler = a; }
-        public bool IsEnabled() { return _entered; }
+        public void SetHandler(ScheduledCallback<ActionQueue<A, T1, T2, T3>, NamedAction<T1, T2, T3>, T3> handler) { _handler = handler; }
+        public bool IsEnabled() { return _enabled; }
         public void SetEnabled(bool value)
         {
             if (value)
             {
-                if (_entered)
+                if (_enabled)
                     return;
-                _entered = true;
+                _enabled = true;
                 AddToUpdateList();
             }
             else
             {
-                if (!_entered)
+                if (!_enabled)
                     return;
-                _entered = false;
+                _enabled = false;
                 RemoveFromUpdateList();
             }
         }
         private void AddToUpdateList()
         {
-            if (_in_group)
+            if (_registered)
                 return;
             if (_schedule.Count == 0)
                 return;
 
-            _in_group = true;
+            _registered = true;
             _registry.AddQueue(this);
         }
         private void RemoveFromUpdateList()
         {
-            if (!_in_group)
+            if (!_registered)
                 return;
 
-            _in_group = false;
-            _registry.RemoveQueue(_spec);
+            _registered = false;
+            _registry.RemoveQueue(_key);
         }
         public void Reset()
         {
             SetEnabled(false);
             _schedule.Clear();
         }
-        public void Schedule(NamedAction<T1, T2, T3> a, Tick b, TickInterval e)
+        public void Schedule(NamedAction<T1, T2, T3> action, Tick dueTime, TickInterval period)
         {
-            if (b < _wait || _schedule.Count == 0)
-                _wait = b;
+            if (dueTime < _nextDue || _schedule.Count == 0)
+                _nextDue = dueTime;
 
             if (_schedule.Count > 0)
             {
-                if (b < _lastSchedule && b != Tick.Zero)
+                if (dueTime < _lastSchedule && dueTime != Tick.Zero)
                 {
                     throw new ApplicationException("Action scheduled to occur before the last scheduled action.");
                 }
             }
-            _lastSchedule = b;
+            _lastSchedule = dueTime;
 
-            _schedule.Enqueue(new ScheduledEntry(a, b, e));
+            _schedule.Enqueue(new ScheduledEntry(action, dueTime, period));
 
-            if (_entered)
+            if (_enabled)
                 AddToUpdateList();
         }
         public void Clear()
@@ -121,7 +121,7 @@ namespace Geometry
                 return false;
             }
 
-            if (now < _wait)
+            if (now < _nextDue)
                 return true;
 
             ScheduledEntry schedule = _schedule.Peek();
@@ -149,14 +149,14 @@ namespace Geometry
 
             if (schedule != null)
             {
-                _wait = schedule.DueTime;
+                _nextDue = schedule.DueTime;
                 return true;
             }
 
             if (_schedule.Count > 0)
                 return true;
-            if (_group_end != null)
-                _group_end(this);
+            if (_finished != null)
+                _finished(this);
             RemoveFromUpdateList();
             return false;
         }
