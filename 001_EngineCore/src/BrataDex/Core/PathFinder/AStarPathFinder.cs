@@ -19,11 +19,11 @@ namespace Geometry
         public delegate bool GoalTest(TNode Entry);
 
         // open nodes, sorted by total cost
-        private SortedList<SearchNode, TKey> back;
+        private SortedList<SearchNode, TKey> open;
         // every created node
-        private Dictionary<SearchNode, TKey> dictB;
+        private Dictionary<SearchNode, TKey> nodeKeys;
         // start and expanded nodes by key
-        private Dictionary<TKey, SearchNode> dictA;
+        private Dictionary<TKey, SearchNode> nodesByKey;
 
         // result list
         private List<TNode> resultList;
@@ -37,20 +37,20 @@ namespace Geometry
         // found path?
         private bool pathFound;
         // last node
-        private SearchNode pe;
+        private SearchNode lastNode;
 
-        public PathSearch(KeySelector get, NeighborSelector edges,
-                          CostFunction cost, GoalTest dest,
+        public PathSearch(KeySelector keySelector, NeighborSelector neighborSelector,
+                          CostFunction costFunction, GoalTest goalTest,
                           IEqualityComparer<TKey> comparer)
         {
             // initialize dictionaries and some when values as set by user
-            back = new SortedList<SearchNode, TKey>(new SearchNodeComparer());
-            dictB = new Dictionary<SearchNode, TKey>(new SearchNodeEqualityComparer());
-            dictA = new Dictionary<TKey, SearchNode>(comparer);
-            this.convertToKey = get;
-            this.getEdges = edges;
-            this.getNodeCostFunc = cost;
-            this.isDest = dest;
+            open = new SortedList<SearchNode, TKey>(new SearchNodeComparer());
+            nodeKeys = new Dictionary<SearchNode, TKey>(new SearchNodeEqualityComparer());
+            nodesByKey = new Dictionary<TKey, SearchNode>(comparer);
+            this.convertToKey = keySelector;
+            this.getEdges = neighborSelector;
+            this.getNodeCostFunc = costFunction;
+            this.isDest = goalTest;
             this.pathFound = false;
         }
 
@@ -59,8 +59,8 @@ namespace Geometry
             return this.resultList;
         }
 
-        public Dictionary<SearchNode, TKey> GetOpenKeys() {
-            return this.dictB;
+        public Dictionary<SearchNode, TKey> GetNodeKeys() {
+            return this.nodeKeys;
         }
 
         // is path found?
@@ -71,17 +71,17 @@ namespace Geometry
         // start path finding from the given entry with the given start cost
         public bool Seed(TNode start, int iterations_count, float startCost) {
             this.pathFound = false;
-            this.pe = null;
-            this.back.Clear();
-            this.dictB.Clear();
-            this.dictA.Clear();
+            this.lastNode = null;
+            this.open.Clear();
+            this.nodeKeys.Clear();
+            this.nodesByKey.Clear();
             Coordinate costs = default(Coordinate);
             costs.Y = startCost;
             var first = new SearchNode(start, costs);
             TKey key = this.convertToKey(start);
-            this.back.Add(first, key);
-            this.dictB.Add(first, key);
-            this.dictA.Add(key, first);
+            this.open.Add(first, key);
+            this.nodeKeys.Add(first, key);
+            this.nodesByKey.Add(key, first);
             return this.Expand(iterations_count);
         }
 
@@ -91,32 +91,32 @@ namespace Geometry
             while ((iterations_count--) > 0) // check max iterations
             {
                 // get first element (with the least cost)
-                var it = this.back.GetEnumerator();
+                var it = this.open.GetEnumerator();
 
                 if (!it.MoveNext())
                     return false; // terminate
 
-                SearchNode e = it.Current.Key;
-                this.pe = e;
+                SearchNode current = it.Current.Key;
+                this.lastNode = current;
 
                 // remove first element
-                if (!this.back.Remove(it.Current.Key))
+                if (!this.open.Remove(it.Current.Key))
                     return false; // terminate
 
                 // found dest?
-                if (this.isDest(e.GetState()))
+                if (this.isDest(current.GetState()))
                 {
                     this.pathFound = true;
-                    this.pe = e;
+                    this.lastNode = current;
                     return this.pathFound; // terminate
                 }
 
                 // get this entry edges
-                var edges = this.getEdges(e.GetState());
+                var edges = this.getEdges(current.GetState());
 
                 // mark as closed (this entry has been removed from the sorted list)
-                e.SetClosed(true);
-                this.dictA[this.dictB[e]] = e;
+                current.SetClosed(true);
+                this.nodesByKey[this.nodeKeys[current]] = current;
 
                 foreach (var entry in edges)
                 {
@@ -124,21 +124,21 @@ namespace Geometry
 
                     // skip states already expanded
                     SearchNode seen;
-                    if (this.dictA.TryGetValue(key, out seen) && seen.IsClosed())
+                    if (this.nodesByKey.TryGetValue(key, out seen) && seen.IsClosed())
                         continue;
 
-                    var costs = this.getNodeCostFunc(e.GetCost(), e.GetState(), entry);
+                    var costs = this.getNodeCostFunc(current.GetCost(), current.GetState(), entry);
 
-                    var new_entry = new SearchNode(entry, e, costs);
+                    var new_entry = new SearchNode(entry, current, costs);
 
-                    this.dictB.Add(new_entry, key);
+                    this.nodeKeys.Add(new_entry, key);
 
                     // check if no need to add to ordered list
                     if (costs.Enabled)
                         continue;
 
                     // add sorted (by total cost to reach the destination)
-                    this.back.Add(new_entry, key);
+                    this.open.Add(new_entry, key);
                 }
 
                 it.Dispose();
@@ -147,33 +147,33 @@ namespace Geometry
             return false; // unknown state
         }
 
-        // fill resultList from pe (path entry)
-        private void FindPath(SearchNode pe) {
+        // fill resultList from node (path entry)
+        private void FindPath(SearchNode node) {
             // create list
             this.resultList = new List<TNode>();
             // fill list
-            while (pe != null) {
-                this.resultList.Insert(0, pe.GetState());
-                pe = pe.GetParent();
+            while (node != null) {
+                this.resultList.Insert(0, node.GetState());
+                node = node.GetParent();
             }
         }
 
         // return found path as a linked list of entries
         public List<TNode> FindPath() {
-            if (this.pe == null)
+            if (this.lastNode == null)
                 return null; // we should have a path
 
-            while (this.pe.GetCost().Enabled)
+            while (this.lastNode.GetCost().Enabled)
             {
                 // get first element (with the least cost)
-                var it = this.back.GetEnumerator();
+                var it = this.open.GetEnumerator();
 
                 if (!it.MoveNext())
                     return null;
 
-                this.pe = it.Current.Key;
+                this.lastNode = it.Current.Key;
             }
-            this.FindPath(pe);
+            this.FindPath(lastNode);
 
             return this.resultList;
         }
