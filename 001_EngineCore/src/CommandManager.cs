@@ -84,18 +84,18 @@ namespace Geometry
 
 		public bool CollectExisting(IEnumerable<Id<ActionNode>> ids, InputEvent inputEvent, out IEnumerable<ActionNode> found)
 		{
-			List<ActionNode> list = new List<ActionNode>();
+			List<ActionNode> existing = new List<ActionNode>();
 			foreach (Id<ActionNode> current in ids)
 			{
 				ActionNode command;
 				if (commands.TryGetValue(current, out command))
 				{
-					list.Add(command);
+					existing.Add(command);
 				}
 			}
-			if (list.Count > 0)
+			if (existing.Count > 0)
 			{
-				found = list;
+				found = existing;
 				return true;
 			}
 			found = null;
