@@ -65,8 +65,7 @@ namespace Geometry
 
         public void Transform(ref Matrix matrix)
         {
-            Vector3 centerCopy = Vector3.Transform(Position, matrix); ;
-            Position = centerCopy;
+            Position = Vector3.Transform(Position, matrix);
 
             if (float.IsPositiveInfinity(Scale))
             {
