@@ -3,9 +3,6 @@ using Microsoft.Xna.Framework;
 
 namespace Daldevio.Engine.Geometry3D
 {
-    /// <summary>
-    /// A dummy replacement.
-    /// </summary>
     [Serializable()]
     public struct Quaternion
     {
@@ -16,15 +13,15 @@ namespace Daldevio.Engine.Geometry3D
         public float Y;
         public float Z;
 
-        public Quaternion(Vector3 a, float b) 
+        public Quaternion(Vector3 axis, float angle) 
         {
-            float num2 = (float)Math.Sqrt((double)((a.X * a.X) + (a.Y * a.Y) + (a.Z * a.Z)));
-            float num = 0.5f * b;
-            float num3 = ((float)Math.Sin((double)num)) / num2;
-            this.X = num3 * a.X;
-            this.Y = num3 * a.Y;
-            this.Z = num3 * a.Z;
-            this.W = (float)Math.Cos((double)num); ;
+            float axisLength = (float)Math.Sqrt((axis.X * axis.X) + (axis.Y * axis.Y) + (axis.Z * axis.Z));
+            float halfAngle = 0.5f * angle;
+            float scale = ((float)Math.Sin(halfAngle)) / axisLength;
+            this.X = scale * axis.X;
+            this.Y = scale * axis.Y;
+            this.Z = scale * axis.Z;
+            this.W = (float)Math.Cos(halfAngle);
         }
 
         public Quaternion(float x, float y, float z, float w) 
@@ -55,41 +52,41 @@ namespace Daldevio.Engine.Geometry3D
 
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
         {
-	        Quaternion _out;
-	        _out = new Quaternion();
+	        Quaternion result;
+	        result = new Quaternion();
 
 	        float cosom = a.W * b.W + a.X * b.X + a.Y * b.Y + a.Z * b.Z;
 
-	        if ((float)Math.Abs(cosom) >= 1.0f) {
-		        _out.W = a.W;
-		        _out.X = a.X;
-		        _out.Y = a.Y;
-		        _out.Z = a.Z;
-		        return _out;
+	        if (Math.Abs(cosom) >= 1.0f) {
+		        result.W = a.W;
+		        result.X = a.X;
+		        result.Y = a.Y;
+		        result.Z = a.Z;
+		        return result;
 	        }
 
 	        float omega = (float)Math.Acos(cosom);
 	        float sinom = (float)Math.Sqrt(1.0f - cosom*cosom);
 
-	        if ((float)Math.Abs(sinom) < 0.001f)
+	        if (Math.Abs(sinom) < 0.001f)
 	        {
 		        float scaleb = cosom < 0 ? -t : t;
-		        _out.W = a.W * (1.0f - t) + b.W * scaleb;
-		        _out.X = a.X * (1.0f - t) + b.X * scaleb;
-		        _out.Y = a.Y * (1.0f - t) + b.Y * scaleb;
-		        _out.Z = a.Z * (1.0f - t) + b.Z * scaleb;
-		        return _out;
+		        result.W = a.W * (1.0f - t) + b.W * scaleb;
+		        result.X = a.X * (1.0f - t) + b.X * scaleb;
+		        result.Y = a.Y * (1.0f - t) + b.Y * scaleb;
+		        result.Z = a.Z * (1.0f - t) + b.Z * scaleb;
+		        return result;
             }
 
 	        float scalep = (float)Math.Sin((1.0f - t) * omega) / sinom;
 	        float scaleq = (float)Math.Sin(t * omega) / sinom;
 
-	        _out.W = a.W * scalep + b.W * scaleq;
-	        _out.X = a.X * scalep + b.X * scaleq;
-	        _out.Y = a.Y * scalep + b.Y * scaleq;
-	        _out.Z = a.Z * scalep + b.Z * scaleq;
+	        result.W = a.W * scalep + b.W * scaleq;
+	        result.X = a.X * scalep + b.X * scaleq;
+	        result.Y = a.Y * scalep + b.Y * scaleq;
+	        result.Z = a.Z * scalep + b.Z * scaleq;
 
-	        return _out;
+	        return result;
         }
 
         public override string ToString()
