@@ -29,9 +29,9 @@ namespace Geometry
             = new ValuePool<SlotLinks>(40000);
 
         private readonly ValuePool<PackedState> states
-            = new ValuePool<PackedState>(20000);
+            = new ValuePool<PackedState>(MaxEntries);
 
-        public readonly ushort[] Lookup = new ushort[500];
+        public readonly ushort[] Lookup = new ushort[LookupSize];
 
         public IdAllocator()
         {
