@@ -9,7 +9,7 @@ namespace Geometry {
 	where T : class {
 		public const ushort RootId = 0;
 
-		const ushort NoNode = 65535;
+		const ushort NoNode = ushort.MaxValue;
 
 		const float Margin = 0.01f;
 
@@ -127,13 +127,13 @@ namespace Geometry {
 				SphereIndex<T>.itemNodes[k] = NoNode;
 			}
 
-			SphereIndex<T>.nodePool.items[0].Initialize(NoNode, 255, ref bounds);
+			SphereIndex<T>.nodePool.items[RootId].Initialize(NoNode, QuadNode.NoSlot, ref bounds);
 
 			SphereIndex<T>.Stats.Resize(queueCapacity);
 			
 			SphereIndex<T>.minNodeSize = minSize;
 			
-			Guard.Require(0 == SphereIndex<T>.nodePool.Acquire());
+			Guard.Require(RootId == SphereIndex<T>.nodePool.Acquire());
 
 			SphereIndex<T>.idPool.Acquire();
 		}
@@ -146,10 +146,10 @@ namespace Geometry {
 
 				Guard.Require(SphereIndex<T>.itemNodes[id] == NoNode);
 
-				SphereIndex<T>.nodePool.items[0].AddItem(id);
+				SphereIndex<T>.nodePool.items[RootId].AddItem(id);
 				SphereIndex<T>.itemNodes[id] = RootId;
 				
-				bool updated = SphereIndex<T>.Update(id, ref sphere);
+				SphereIndex<T>.Update(id, ref sphere);
 
 				return id;
 			}
@@ -181,9 +181,7 @@ namespace Geometry {
 				SphereIndex<T>.spheres[id] = sphere;
 				
 				while (current != NoNode) {
-					bool fits = SphereIndex<T>.FindQuadrant(ref SphereIndex<T>.nodePool.items[current], ref SphereIndex<T>.spheres[id], out quadrant);
-
-					if (fits) {
+					if (SphereIndex<T>.FindQuadrant(ref SphereIndex<T>.nodePool.items[current], ref SphereIndex<T>.spheres[id], out quadrant)) {
 						if (0 < quadrant) {
 							quadrant--;
 							
@@ -354,16 +352,14 @@ namespace Geometry {
 			}
 
 			internal unsafe void AddItem(ushort id) {
-				if (ItemCount >= 64) {
+				if (ItemCount >= ItemCapacity) {
 					throw new ApplicationException();
 				}
 
 				fixed(ushort* items = Items) {
-					ushort* slots = items;
 					byte count = ItemCount;
-					byte index = count;
 					ItemCount = (byte)(count + 1);
-					slots[index] = id;
+					items[count] = id;
 				}
 			}
 
