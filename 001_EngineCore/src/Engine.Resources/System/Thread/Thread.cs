@@ -86,8 +86,7 @@ namespace Geometry
 
 			if (timer == null)
 			{
-				TimerCallback timerDelegate = new TimerCallback(OnTimer);
-				timer = new Timer(timerDelegate, hasWorkToDoEvent, value, value);
+				timer = new Timer(new TimerCallback(OnTimer), hasWorkToDoEvent, value, value);
 				return;
 			}
 
