@@ -71,11 +71,11 @@ namespace Geometry
         private void InternalRemove(T item, int index)
         {
             this.dictionary.Remove(item);
-            var end = this.list.Count - 1;
-            var end2 = this.list[end];
-            this.list[index] = end2;
-            this.list.RemoveAt(end);
-            if (index != end) { this.dictionary[end2] = index; }
+            var lastIndex = this.list.Count - 1;
+            var lastItem = this.list[lastIndex];
+            this.list[index] = lastItem;
+            this.list.RemoveAt(lastIndex);
+            if (index != lastIndex) { this.dictionary[lastItem] = index; }
         }
     }
 
@@ -216,13 +216,13 @@ namespace Geometry
         {
             public readonly SceneNode Target;
             public readonly UpdatePhase Phase;
-            public readonly SceneNode.NodeHandler Options;
+            public readonly SceneNode.NodeHandler Handler;
 
-            public PendingEntry(SceneNode target, UpdatePhase phase, SceneNode.NodeHandler options)
+            public PendingEntry(SceneNode target, UpdatePhase phase, SceneNode.NodeHandler handler)
             {
                 this.Target = target;
                 this.Phase = phase;
-                this.Options = options;
+                this.Handler = handler;
             }
         }
 
@@ -240,28 +240,28 @@ namespace Geometry
 
     public class IndexPool
     {
-        public const uint NoIndex = 4294967295u;
-        protected uint FreeCount;
+        public const uint NoIndex = uint.MaxValue;
+        protected uint AcquiredCount;
         protected uint[] FreeStack;
 
         public IndexPool(uint length)
         {
             this.FreeStack = new uint[length];
-            this.FreeCount = length;
-            while (this.FreeCount > 0) { --this.FreeCount; this.FreeStack[this.FreeCount] = this.FreeCount; }
+            this.AcquiredCount = length;
+            while (this.AcquiredCount > 0) { --this.AcquiredCount; this.FreeStack[this.AcquiredCount] = this.AcquiredCount; }
         }
 
         public uint Acquire()
         {
-            return this.FreeStack[this.FreeCount++];
+            return this.FreeStack[this.AcquiredCount++];
         }
 
         public void Release(uint index)
         {
-            this.FreeStack[--this.FreeCount] = index;
+            this.FreeStack[--this.AcquiredCount] = index;
         }
 
-        public uint Available => (uint)this.FreeStack.Length - this.FreeCount;
+        public uint Available => (uint)this.FreeStack.Length - this.AcquiredCount;
     }
 
     public class IndexedPool<TItem> : IndexPool

@@ -71,14 +71,14 @@ namespace Geometry
         {
             int phase = (int)entry.Phase;
             if (this.handlers[phase] == null) { this.scheduler.AddListener(entry.Phase, this); }
-            this.handlers[phase] += entry.Options;
+            this.handlers[phase] += entry.Handler;
         }
 
         internal void DetachHandler(UpdateScheduler.PendingEntry entry)
         {
             int phase = (int)entry.Phase;
             if (this.handlers[phase] == null) { return; }
-            this.handlers[phase] -= entry.Options;
+            this.handlers[phase] -= entry.Handler;
             if (this.handlers[phase] == null) { this.scheduler.RemoveListener(entry.Phase, this); }
         }
 
