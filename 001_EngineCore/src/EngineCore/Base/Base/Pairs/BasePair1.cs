@@ -2,28 +2,28 @@ namespace Geometry
 {
     public class ScopedPair<A, T1, T2, T3>
     {
-        private ActionSequence<A, T1, T2> property1;
-        private T3 property2;
+        private ActionSequence<A, T1, T2> sequence;
+        private T3 value;
 
 
 
-        public ScopedPair(ActionSequence<A, T1, T2> property1,
-            T3 property2)
+        public ScopedPair(ActionSequence<A, T1, T2> sequence,
+            T3 value)
         {
-            this.property1 = property1;
-            this.property2 = property2;
+            this.sequence = sequence;
+            this.value = value;
         }
 
 
 
         public ActionSequence<A, T1, T2> Scope()
         {
-            return property1;
+            return sequence;
         }
 
         public T3 Value()
         {
-            return property2;
+            return value;
         }
     }
 }
