@@ -11,15 +11,15 @@ namespace Geometry
         #endregion
 
         #region Methods
-        public static bool IsVisible(ref Matrix worldMatrix, ref PositionScale box2D)
+        public static bool IsVisible(ref Matrix worldMatrix, ref PositionScale sphere)
         {
-            PositionScale transformedBox2D;
+            PositionScale transformed;
 
-            box2D.Transform(ref worldMatrix, out transformedBox2D);
+            sphere.Transform(ref worldMatrix, out transformed);
 
-            if (transformedBox2D.Position.X > k_minimumValue - transformedBox2D.Scale && transformedBox2D.Position.X < k_maximumValue + transformedBox2D.Scale)
+            if (transformed.Position.X > k_minimumValue - transformed.Scale && transformed.Position.X < k_maximumValue + transformed.Scale)
             {
-                if (transformedBox2D.Position.Y > k_minimumValue - transformedBox2D.Scale && transformedBox2D.Position.Y < k_maximumValue + transformedBox2D.Scale)
+                if (transformed.Position.Y > k_minimumValue - transformed.Scale && transformed.Position.Y < k_maximumValue + transformed.Scale)
                 {
                     return true;
                 }

@@ -115,10 +115,7 @@ namespace Geometry
             float cosAngle = (float)Math.Cos(angleRadians);
             float sinAngle = (float)Math.Sin(angleRadians);
 
-            Vector3 result =
-                new Vector3(v.X*cosAngle + v.Y*sinAngle, v.Y*cosAngle - v.X*sinAngle, v.Z);
-
-            v = result;
+            v = new Vector3(v.X*cosAngle + v.Y*sinAngle, v.Y*cosAngle - v.X*sinAngle, v.Z);
         }
 
         public static void Scale(ref Vector3 v, float scale)

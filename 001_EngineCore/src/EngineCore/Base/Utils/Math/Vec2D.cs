@@ -297,22 +297,22 @@ namespace Geometry
 
 		public static void CreateFromRegion(out AffineTransform transform, ref AABox2 region)
 		{
-			transform = new AffineTransform((float)region.Width, 0f, 0f, (float)region.Height,
-				(float)region.Left, (float)region.Top);
+			transform = new AffineTransform(region.Width, 0f, 0f, region.Height,
+				region.Left, region.Top);
 		}
 
 
 
 		public static void WrapTranslation(ref AffineTransform transform, AABox2 region)
 		{
-			float x = transform.M31 - (float)region.Left;
-			float y = transform.M32 - (float)region.Top;
+			float x = transform.M31 - region.Left;
+			float y = transform.M32 - region.Top;
 
-			float width = (float)region.Width;
+			float width = region.Width;
 
 			if (width <= 0f)
 			{
-				x = (float)region.Left;
+				x = region.Left;
 			}
 			else
 			{
@@ -323,14 +323,14 @@ namespace Geometry
 					x += width;
 				}
 
-				x += (float)region.Left;
+				x += region.Left;
 			}
 
-			float height = (float)region.Height;
+			float height = region.Height;
 
 			if (height <= 0f)
 			{
-				y = (float)region.Top;
+				y = region.Top;
 			}
 			else
 			{
@@ -341,7 +341,7 @@ namespace Geometry
 					y += height;
 				}
 
-				y += (float)region.Top;
+				y += region.Top;
 			}
 
 			transform.M31 = x;
