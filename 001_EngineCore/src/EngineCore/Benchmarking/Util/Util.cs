@@ -6,35 +6,35 @@ namespace Geometry
 {
     public sealed class PropertyDumper
     {
-        public static string DumpProperties(object a, string name)
+        public static string DumpProperties(object instance, string prefix)
         {
             StringBuilder sb = new StringBuilder();
-            Type t = a.GetType();
+            Type t = instance.GetType();
             foreach (PropertyInfo pi in t.GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
-                object pd;
+                object value;
                 try
                 {
-                    pd = pi.GetValue(a, null);
+                    value = pi.GetValue(instance, null);
                 }
                 catch (Exception e)
                 {
-                    pd = "(error)" + e.Message;
+                    value = "(error)" + e.Message;
                 }
-                string pvs = name + pi.Name + "=";
-                if (pd != null)
-                    pvs += pd.ToString();
-                else pvs += "(null)";
-                sb.Append(pvs);
+                string line = prefix + pi.Name + "=";
+                if (value != null)
+                    line += value.ToString();
+                else line += "(null)";
+                sb.Append(line);
             }
             return sb.ToString();
         }
 
-        public static string DumpPropertiesAsHtml(object a)
+        public static string DumpPropertiesAsHtml(object instance)
         {
-            return DumpProperties(a, "\n<BR>");
+            return DumpProperties(instance, "\n<BR>");
         }
 
-        public static void LogProperties(object a, string name) { Logger.Write(DumpProperties(a, name)); }
+        public static void LogProperties(object instance, string prefix) { Logger.Write(DumpProperties(instance, prefix)); }
     }
 }
