@@ -24,7 +24,7 @@ namespace Geometry {
         /// Initializes a new instance of the circle around the centroid of the points.
         /// </summary>
         public BoundingCircle(Vector2[] points) {
-            Guard.ThrowIfNotOfType((object)points, "Point array must be non-null.");
+            Guard.ThrowIfNotOfType(points, "Point array must be non-null.");
             Guard.Require(points.Length > 0, "Point array must have at least one element.");
 
             // First, find "centerish" point
@@ -35,9 +35,9 @@ namespace Geometry {
                 center.Y += points[i].Y;
             }
 
-            float count = 1.0f / points.Length;
-            center.X *= count;
-            center.Y *= count;
+            float inverseCount = 1.0f / points.Length;
+            center.X *= inverseCount;
+            center.Y *= inverseCount;
 
             // Now, find max distance from there
             float maxDistanceSquared = 0.0f;

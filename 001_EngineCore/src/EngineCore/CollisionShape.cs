@@ -31,27 +31,27 @@ namespace Geometry {
         /// <summary>
         /// Attaches a node to the shape.
         /// </summary>
-        public abstract void AttachCollidable(BoundedNode t, float distanceSquared);
+        public abstract void AttachCollidable(BoundedNode node, float distanceSquared);
 
         /// <summary>
         /// Detaches a node from the shape.
         /// </summary>
-        public abstract void DetachCollidable(BoundedNode t);
+        public abstract void DetachCollidable(BoundedNode node);
 
         /// <summary>
         /// Tests whether the body overlaps the shape.
         /// </summary>
-        public abstract bool Overlaps(IPhysicalBody v);
+        public abstract bool Overlaps(IPhysicalBody body);
 
         /// <summary>
         /// Attaches a body to the shape.
         /// </summary>
-        public abstract void AttachInfo(IPhysicalBody v);
+        public abstract void AttachInfo(IPhysicalBody body);
 
         /// <summary>
         /// Detaches a body from the shape.
         /// </summary>
-        public abstract void DetachInfo(IPhysicalBody v);
+        public abstract void DetachInfo(IPhysicalBody body);
 
 
         /// <summary>
@@ -91,12 +91,12 @@ namespace Geometry {
         public void AddContactHandler(ProducerCallback function) { contactHandlers += function; }
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void RemoveContactHandler(ProducerCallback function) { contactHandlers -= function; }
-        protected void OnContact(IPhysicalBody v) { ProducerCallback handlers = contactHandlers; if (handlers != null) { handlers(v); } }
+        protected void OnContact(IPhysicalBody body) { ProducerCallback handlers = contactHandlers; if (handlers != null) { handlers(body); } }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddSeparationHandler(ProducerCallback function) { separationHandlers += function; }
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void RemoveSeparationHandler(ProducerCallback function) { separationHandlers -= function; }
-        protected void OnSeparation(IPhysicalBody v) { ProducerCallback handlers = separationHandlers; if (handlers != null) { handlers(v); } }
+        protected void OnSeparation(IPhysicalBody body) { ProducerCallback handlers = separationHandlers; if (handlers != null) { handlers(body); } }
     }
 }
