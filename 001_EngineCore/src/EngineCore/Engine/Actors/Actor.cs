@@ -38,7 +38,7 @@ namespace Geometry
         private ProducerCallback producerChanged;
         private readonly ConsumerCallback detachHandler;
         private BoundsFactory meshFactory;
-        public ushort SpatialId = 65535;
+        public ushort SpatialId = ushort.MaxValue;
         private bool updatePending;
         private int updateDepth;
         private DeferredActionQueue.Callback updateCallback;
@@ -298,7 +298,7 @@ namespace Geometry
 
         public void Register()
         {
-            Guard.Require(SpatialId == 65535);
+            Guard.Require(SpatialId == ushort.MaxValue);
             SpatialId = SphereIndex<Actor>.Insert(this, ref worldSphere);
             UpdateBounds();
         }
@@ -307,7 +307,7 @@ namespace Geometry
         {
             lock (SphereIndex<Actor>.SyncRoot)
             {
-                if (SpatialId != 65535)
+                if (SpatialId != ushort.MaxValue)
                 {
                     if (updatePending)
                     {
@@ -315,7 +315,7 @@ namespace Geometry
                         updatePending = false;
                     }
                     SphereIndex<Actor>.Remove(SpatialId);
-                    SpatialId = 65535;
+                    SpatialId = ushort.MaxValue;
                 }
             }
         }
@@ -336,7 +336,7 @@ namespace Geometry
                 return;
             }
 
-            if (SpatialId != 65535)
+            if (SpatialId != ushort.MaxValue)
             {
                 if (updateCallback == null)
                 {
@@ -431,7 +431,7 @@ namespace Geometry
                 }
             }
 
-            if (SpatialId != 65535)
+            if (SpatialId != ushort.MaxValue)
             {
                 SphereIndex<Actor>.Update(SpatialId, ref worldSphere);
             }
@@ -496,7 +496,7 @@ namespace Geometry
             Tick tick = shape.GetSecondaryPoints;
             if (!boundsSettled || !shape.IsEnabled || tick > lastTick)
             {
-                if (double.IsInfinity((double)cachedSphere.Radius))
+                if (double.IsInfinity(cachedSphere.Radius))
                 {
                     isVisible = true;
                 }
