@@ -1,15 +1,15 @@
 using System;
 namespace Geometry {
 	public sealed class EntityLink:Edge<Entity> {
-		public System.Action<Entity> Linked;
-		public System.Action<Entity> Unlinked;
+		public System.Action<Entity> SourceHandler;
+		public System.Action<Entity> TargetHandler;
 		internal EntityLink(Entity source,Entity target):base(source,target){}
 		internal void Notify() {
-			if(Linked!=null){
-				Linked(Target);
+			if(SourceHandler!=null){
+				SourceHandler(Target);
 			}
-			if(Unlinked!=null){
-				Unlinked(Source);
+			if(TargetHandler!=null){
+				TargetHandler(Source);
 			}
 		}
 	}

@@ -19,10 +19,10 @@ namespace Geometry {
 			if(layer!=null){
 				return layer.slot;
 			}
-			return 65535;
+			return IndexPool2.InvalidIndex;
 		}
 		internal static EntityLinks FromSlot(ushort slot){
-			if(slot==65535){
+			if(slot==IndexPool2.InvalidIndex){
 				return null;
 			}
 			return Pool .items [slot];
@@ -56,8 +56,8 @@ namespace Geometry {
 					System.Action<Entity> secondHandler=second.GetCollisionHandler (first,firstHandler);
 					if(firstHandler!=null||secondHandler!=null){
 						EntityLink link=new EntityLink(first,second);
-						link.Linked=first.GetCollisionHandler (second,null);
-						link.Unlinked=second.GetCollisionHandler (first,link.Linked);
+						link.SourceHandler=first.GetCollisionHandler (second,null);
+						link.TargetHandler=second.GetCollisionHandler (first,link.SourceHandler);
 						this.links.AddEdge(link);
 					}
 				}

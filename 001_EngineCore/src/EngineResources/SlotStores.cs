@@ -45,10 +45,10 @@ namespace Geometry {
 			ushort slot = item.GetCategory();
 			items [slot] = default (T);
 			this.Release(slot);
-			item.SetCategory(65535);
+			item.SetCategory(InvalidIndex);
 		}
 		internal void Remove(ushort slot){
-			items [slot].SetCategory(65535);
+			items [slot].SetCategory(InvalidIndex);
 			items [slot] = default (T);
 			this.Release(slot);
 		}

@@ -120,11 +120,11 @@ namespace Geometry
             return null;
         }
 
-        private ushort category = ushort.MaxValue;
+        private ushort poolSlot = ushort.MaxValue;
 
-        public ushort GetCategory() => this.category;
+        public ushort GetCategory() => this.poolSlot;
 
-        public void SetCategory(ushort value) => this.category = value;
+        public void SetCategory(ushort value) => this.poolSlot = value;
 
         protected Entity()
         {

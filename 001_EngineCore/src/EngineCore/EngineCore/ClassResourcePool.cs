@@ -54,12 +54,12 @@ namespace Geometry
             UInt16 index = resource.GetCategory();
             items[index] = default(T);
             Release(index);
-            resource.SetCategory(65535);
+            resource.SetCategory(InvalidIndex);
         }
 
         internal void Remove(UInt16 entry)
         {
-            items[entry].SetCategory(65535);
+            items[entry].SetCategory(InvalidIndex);
             items[entry] = default(T);
             Release(entry);
         }

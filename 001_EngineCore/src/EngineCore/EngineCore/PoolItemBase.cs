@@ -5,10 +5,10 @@ namespace Geometry
     /// </summary>
     public abstract class PoolItemBase : ICategory
     {
-        private ushort category = ushort.MaxValue;
+        private ushort poolSlot = ushort.MaxValue;
 
-        public ushort GetCategory() => this.category;
+        public ushort GetCategory() => this.poolSlot;
 
-        public void SetCategory(ushort value) => this.category = value;
+        public void SetCategory(ushort value) => this.poolSlot = value;
     }
 }

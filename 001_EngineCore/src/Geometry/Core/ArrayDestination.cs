@@ -32,29 +32,29 @@ namespace Geometry
 
         public ushort Acquire()
         {
-            ushort queue = freeIndices[freeCount++];
-            slotByIndex[queue] = allocatedCount;
-            SlotIndices[allocatedCount] = queue;
+            ushort index = freeIndices[freeCount++];
+            slotByIndex[index] = allocatedCount;
+            SlotIndices[allocatedCount] = index;
             allocatedCount++;
-            return queue;
+            return index;
         }
 
-        public void Release(ushort queue)
+        public void Release(ushort index)
         {
-            freeIndices[--freeCount] = queue;
+            freeIndices[--freeCount] = index;
             
             if (--allocatedCount == 0)
             {
                 SlotIndices[0] = InvalidIndex;
-                slotByIndex[queue] = InvalidIndex;
+                slotByIndex[index] = InvalidIndex;
                 return;
             }
 
-            ushort active = slotByIndex[queue];
-            slotByIndex[queue] = InvalidIndex;
-            ushort x = SlotIndices[allocatedCount];
-            slotByIndex[x] = active;
-            SlotIndices[active] = x;
+            ushort denseSlot = slotByIndex[index];
+            slotByIndex[index] = InvalidIndex;
+            ushort lastIndex = SlotIndices[allocatedCount];
+            slotByIndex[lastIndex] = denseSlot;
+            SlotIndices[denseSlot] = lastIndex;
             SlotIndices[allocatedCount] = InvalidIndex;
         }
     }
