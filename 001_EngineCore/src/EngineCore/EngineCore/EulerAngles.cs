@@ -123,13 +123,13 @@ namespace Geometry
             if (test > 0.499f)
             {
                 heading = 2 * (float)Math.Atan2(quaternion.X, quaternion.W);
-                pitch = (float)MathHelper.PiOver2;
+                pitch = MathHelper.PiOver2;
                 bank = 0;
             }
             else if (test < -0.499f)
             {
                 heading = -2 * (float)Math.Atan2(quaternion.X, quaternion.W);
-                pitch = -(float)MathHelper.PiOver2;
+                pitch = -MathHelper.PiOver2;
                 bank = 0;
             }
             else
@@ -143,8 +143,7 @@ namespace Geometry
                 bank = (float)Math.Atan2(2 * quaternion.X * quaternion.W - 2 * quaternion.Y * quaternion.Z,
                     1 - 2 * sqrx - 2 * sqrz);
             }
-            var result = new EulerAngles(bank, heading, pitch);
-            return result;
+            return new EulerAngles(bank, heading, pitch);
         }
 
         /// <summary>

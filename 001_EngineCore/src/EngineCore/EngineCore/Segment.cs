@@ -140,14 +140,14 @@ namespace Geometry
                 intersection = Origin;
                 return true;
             }
-            float ddo;
-            Vector3.Dot(ref plane.Axis, ref Direction, out ddo);
-            if (ddo == 0)
+            float directionDot;
+            Vector3.Dot(ref plane.Axis, ref Direction, out directionDot);
+            if (directionDot == 0)
             {
                 intersection = new Vector3(float.NaN, float.NaN, float.NaN);
                 return false;
             }
-            var t = dot / ddo;
+            var t = dot / directionDot;
             if (t < 0)
             {
                 intersection = new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
@@ -185,14 +185,14 @@ namespace Geometry
                 return true;
             }
 
-            float ddo;
-            Vector3.Dot(ref plane.Normal, ref Direction, out ddo);
-            if (ddo == 0)
+            float directionDot;
+            Vector3.Dot(ref plane.Normal, ref Direction, out directionDot);
+            if (directionDot == 0)
             {
                 intersection = new Vector3(float.NaN, float.NaN, float.NaN);
                 return false;
             }
-            var t = dot / ddo;
+            var t = dot / directionDot;
             if (t < 0)
             {
                 intersection = new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);

@@ -17,8 +17,7 @@ namespace Geometry
             if (id >= int.MaxValue)
                 throw new System.ApplicationException("Id limit reached for Id<" + typeof(T).ToString() + ">");
 
-            Id<T> retId = new Id<T>(id);
-            return retId;
+            return new Id<T>(id);
         }
 
         public override int GetHashCode() { return Value.GetHashCode(); }

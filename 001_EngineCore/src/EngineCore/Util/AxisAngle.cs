@@ -9,7 +9,7 @@ namespace Geometry
 	public struct AxisAngle
 	{
 		public Vector3 Axis;
-		public float Angle;
+		public float Distance;
 
 		/// <summary>
 		/// A normal vector, when specified in the constructure it is automatically normalized
@@ -19,7 +19,7 @@ namespace Geometry
 		public AxisAngle( Vector3 normal, float distance )
 		{
 			Axis = normal;
-			Angle = distance;
+			Distance = distance;
 			if ( normal.LengthSquared() != 1.0f )
 			{
 				Axis.Normalize();
@@ -35,7 +35,7 @@ namespace Geometry
 		public AxisAngle( float aNormalX, float aNormalY, float aNormalZ, float aDistance )
 		{
 			Axis = new Vector3(aNormalX,aNormalY,aNormalZ);
-			Angle = aDistance;
+			Distance = aDistance;
 			if ( Axis.LengthSquared() != 1.0f )
 			{
 				Axis.Normalize();
@@ -52,28 +52,28 @@ namespace Geometry
 			{
 				return false;
 			}
-			AxisAngle o = (AxisAngle)obj;
-			return Axis == o.Axis && Angle == o.Angle;
+			AxisAngle other = (AxisAngle)obj;
+			return Axis == other.Axis && Distance == other.Distance;
 		}
 
 		public override int GetHashCode()
 		{
 			// HashCode calculated from Normal and Distance values...
-			return (Axis.X + Math.PI * Axis.Y + Math.E * Axis.Z + Angle/Math.PI).GetHashCode();
+			return (Axis.X + Math.PI * Axis.Y + Math.E * Axis.Z + Distance/Math.PI).GetHashCode();
 		}
 
 		public static bool operator ==( AxisAngle a, AxisAngle b )
 		{
 			if ( a.Axis == b.Axis )
 			{
-				return a.Angle == b.Angle;
+				return a.Distance == b.Distance;
 			}
 			return false;
 		}
 
 		public static bool operator !=( AxisAngle a, AxisAngle b )
 		{
-			return !(a.Axis == b.Axis && a.Angle == b.Angle);
+			return !(a.Axis == b.Axis && a.Distance == b.Distance);
 		}
 
 		/// <summary>
@@ -81,7 +81,7 @@ namespace Geometry
 		/// </summary>
 		public Vector3 ToScaledAxis()
 		{
-			return new Vector3(Axis.X*Angle,Axis.Y*Angle,Axis.Z*Angle);
+			return new Vector3(Axis.X*Distance,Axis.Y*Distance,Axis.Z*Distance);
 		}
 
 		/// <summary>
@@ -89,7 +89,7 @@ namespace Geometry
 		/// </summary>
 		public Vector3 ToScaledAxisCopy()
 		{
-			return new Vector3(Axis.X*Angle,Axis.Y*Angle,Axis.Z*Angle);
+			return new Vector3(Axis.X*Distance,Axis.Y*Distance,Axis.Z*Distance);
 		}
 
 		/// <summary>
@@ -99,36 +99,36 @@ namespace Geometry
 		{
 			float dot;
 			Vector3.Dot( ref Axis, ref aPoint, out dot );
-			return dot-Angle;
+			return dot-Distance;
 		}
 		/// <summary>
 		/// Returns the absolute distance between the point and the plane
 		/// </summary>
-		public double AbsoluteAngle( Vector3 aPoint )
+		public double AbsoluteDistance( Vector3 aPoint )
 		{
 			float dot;
 			Vector3.Dot(ref Axis,ref aPoint, out dot);
-			return Math.Abs(dot-Angle);
+			return Math.Abs(dot-Distance);
 		}
 
-		public void Orthogonalize( ref Vector3 aPoint, out Vector3 cp )
+		public void Orthogonalize( ref Vector3 aPoint, out Vector3 projected )
 		{
-			Vector3 denormalized = aPoint - Axis * Angle;
+			Vector3 denormalized = aPoint - Axis * Distance;
 			float dot;
 			Vector3.Dot(ref Axis, ref denormalized, out dot);
-			cp = aPoint - Axis*dot;
+			projected = aPoint - Axis*dot;
 		}
 
-		public void Orthogonalize( Vector3 aPoint, out Vector3 cp )
+		public void Orthogonalize( Vector3 aPoint, out Vector3 projected )
 		{
-			this.Orthogonalize(ref aPoint, out cp);
+			this.Orthogonalize(ref aPoint, out projected);
 		}
 		
 		public Vector3 Orthogonalize( Vector3 aPoint )
 		{
-			Vector3 outp;
-			this.Orthogonalize(ref aPoint, out outp);
-			return outp;
+			Vector3 projected;
+			this.Orthogonalize(ref aPoint, out projected);
+			return projected;
 		}
 	}
 }

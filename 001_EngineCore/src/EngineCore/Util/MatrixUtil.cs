@@ -12,7 +12,7 @@ namespace Geometry
 		/// </summary>
 		/// <param name="aMatrix">The matrix to test.</param>
 		/// <returns>True if the matrix is usable, false otherwise</returns>
-		public static bool IsFinite( ref Matrix aMatrix )
+		public static bool IsUsable( ref Matrix aMatrix )
 		{
 			if ( aMatrix.M11 == 0 && aMatrix.M12 == 0 && aMatrix.M13 == 0 )
 			{
@@ -140,15 +140,15 @@ namespace Geometry
 		
 		public static void CreateFromEulerAngles( float pitch, float yaw, float roll, out Matrix outp )
 		{
-			float sp = (float)Math.Cos(pitch);
-			float sy = (float)Math.Cos(yaw);
-			float sr = (float)Math.Cos(roll);
-			float op = (float)Math.Sin(pitch);
-			float oy = (float)Math.Sin(yaw);
-			float or = (float)Math.Sin(roll);
-			outp = new Matrix( sr*sy+or*op*oy, or*sp, sr*-oy+or*op*sy, 0,
-			                   -or*sy+sr*op*oy, sr*sp, or*oy+sr*op*sy, 0,
-			                   sp*oy, -op, sp*sy, 0,
+			float cosPitch = (float)Math.Cos(pitch);
+			float cosYaw = (float)Math.Cos(yaw);
+			float cosRoll = (float)Math.Cos(roll);
+			float sinPitch = (float)Math.Sin(pitch);
+			float sinYaw = (float)Math.Sin(yaw);
+			float sinRoll = (float)Math.Sin(roll);
+			outp = new Matrix( cosRoll*cosYaw+sinRoll*sinPitch*sinYaw, sinRoll*cosPitch, cosRoll*-sinYaw+sinRoll*sinPitch*cosYaw, 0,
+			                   -sinRoll*cosYaw+cosRoll*sinPitch*sinYaw, cosRoll*cosPitch, sinRoll*sinYaw+cosRoll*sinPitch*cosYaw, 0,
+			                   cosPitch*sinYaw, -sinPitch, cosPitch*cosYaw, 0,
 			                   0,0,0,1);
 		}
 
@@ -160,14 +160,14 @@ namespace Geometry
 		/// <summary>
 		/// Turns the specified spherical vector into a matrix by packing it in the translation part of a matrix
 		/// </summary>
-		/// <param name="sphericalVec">the vector to pack</param>
+		/// <param name="plane">the vector to pack</param>
 		/// <param name="outp">The inputted matrix (contains the sperical vector in the translation component)</param>
-		public static void CreateFromAxisAngle( ref AxisAngle sphericalVec, out Matrix outp )
+		public static void CreateFromAxisAngle( ref AxisAngle plane, out Matrix outp )
 		{
-			MatrixUtil.CreateFromVector( ref sphericalVec.Axis, out outp );
-			outp.M41 = sphericalVec.Axis.X*sphericalVec.Angle;
-			outp.M42 = sphericalVec.Axis.Y*sphericalVec.Angle;
-			outp.M43 = sphericalVec.Axis.Z*sphericalVec.Angle;
+			MatrixUtil.CreateFromVector( ref plane.Axis, out outp );
+			outp.M41 = plane.Axis.X*plane.Distance;
+			outp.M42 = plane.Axis.Y*plane.Distance;
+			outp.M43 = plane.Axis.Z*plane.Distance;
 		}
 		public static void CreateLookAt( ref Vector3 aFrom, ref Vector3 aTo, ref Vector3 aUp, out Matrix outp )
 		{
@@ -232,8 +232,8 @@ namespace Geometry
 		{
 			float height = aWidth/aAspect;
 			float halfZRange = 1.0f/(aNearRange-aFarRange);
-			float num = aNearRange*halfZRange;
-			aMatrix = new Matrix( 2.0f/aWidth,0,0,0, 0,2.0f/height,0,0, 0,0,halfZRange,0, 0,0,num,1 );
+			float zOffset = aNearRange*halfZRange;
+			aMatrix = new Matrix( 2.0f/aWidth,0,0,0, 0,2.0f/height,0,0, 0,0,halfZRange,0, 0,0,zOffset,1 );
 		}
 
 		/// <summary>
@@ -257,11 +257,11 @@ namespace Geometry
 			{
 				halfZRange = -1;
 			}
-			float num = aNear*halfZRange;
+			float zOffset = aNear*halfZRange;
 			Guard.RequireFinite(aspectInverse);
 			Guard.RequireFinite(aspectScaled);
 			Guard.RequireFinite(halfZRange);
-			aMatrix = new Matrix( aspectInverse,0,0,0, 0,aspectScaled,0,0, 0,0,halfZRange,-1, 0,0,num,0 );
+			aMatrix = new Matrix( aspectInverse,0,0,0, 0,aspectScaled,0,0, 0,0,halfZRange,-1, 0,0,zOffset,0 );
 		}
 
 		public static void TranslationDelta( ref Vector3 aPos, ref Matrix aMat, out Vector3 outp )
@@ -277,11 +277,11 @@ namespace Geometry
 		/// <summary>
 		/// Checks whether the specified matrix is nearly identical with a specified threshold (use this for simulation calculations!)
 		/// </summary>
-		public static bool AlmostEquals( ref Matrix aMat, ref Matrix loc, float thr, float posThr )
+		public static bool AlmostEquals( ref Matrix aMat, ref Matrix other, float thr, float posThr )
 		{
 			float diff;
 			float mPosThr = -posThr;
-			diff = aMat.M41-loc.M41;
+			diff = aMat.M41-other.M41;
 			if ( diff < mPosThr )
 			{
 				return false;
@@ -290,7 +290,7 @@ namespace Geometry
 			{
 				return false;
 			}
-			diff = aMat.M42-loc.M42;
+			diff = aMat.M42-other.M42;
 			if ( diff < mPosThr )
 			{
 				return false;
@@ -299,7 +299,7 @@ namespace Geometry
 			{
 				return false;
 			}
-			diff = aMat.M43-loc.M43;
+			diff = aMat.M43-other.M43;
 			if ( diff < mPosThr )
 			{
 				return false;
@@ -309,7 +309,7 @@ namespace Geometry
 				return false;
 			}
 			float mThr = -thr;
-			diff = aMat.M11-loc.M11;
+			diff = aMat.M11-other.M11;
 			if ( diff < mThr )
 			{
 				return false;
@@ -318,7 +318,7 @@ namespace Geometry
 			{
 				return false;
 			}
-			diff = aMat.M12-loc.M12;
+			diff = aMat.M12-other.M12;
 			if ( diff < mThr )
 			{
 				return false;
@@ -327,7 +327,7 @@ namespace Geometry
 			{
 				return false;
 			}
-			diff = aMat.M13-loc.M13;
+			diff = aMat.M13-other.M13;
 			if ( diff < mThr )
 			{
 				return false;
@@ -336,7 +336,7 @@ namespace Geometry
 			{
 				return false;
 			}
-			diff = aMat.M21-loc.M21;
+			diff = aMat.M21-other.M21;
 			if ( diff < mThr )
 			{
 				return false;
@@ -345,7 +345,7 @@ namespace Geometry
 			{
 				return false;
 			}
-			diff = aMat.M22-loc.M22;
+			diff = aMat.M22-other.M22;
 			if ( diff < mThr )
 			{
 				return false;
@@ -354,7 +354,7 @@ namespace Geometry
 			{
 				return false;
 			}
-			diff = aMat.M23-loc.M23;
+			diff = aMat.M23-other.M23;
 			if ( diff < mThr )
 			{
 				return false;
@@ -363,7 +363,7 @@ namespace Geometry
 			{
 				return false;
 			}
-			diff = aMat.M31-loc.M31;
+			diff = aMat.M31-other.M31;
 			if ( diff < mThr )
 			{
 				return false;
@@ -372,7 +372,7 @@ namespace Geometry
 			{
 				return false;
 			}
-			diff = aMat.M32-loc.M32;
+			diff = aMat.M32-other.M32;
 			if ( diff < mThr )
 			{
 				return false;
@@ -381,7 +381,7 @@ namespace Geometry
 			{
 				return false;
 			}
-			diff = aMat.M33-loc.M33;
+			diff = aMat.M33-other.M33;
 			if ( diff < mThr )
 			{
 				return false;

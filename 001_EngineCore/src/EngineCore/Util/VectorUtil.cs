@@ -18,7 +18,7 @@ namespace Geometry
 			float dot;
 			Vector2.Dot( ref aFirst, ref aSecond, out dot );
 			float angleInRadian = (float)Math.Acos(MathHelper.Clamp(dot, -1.0f, 1.0f));
-			return angleInRadian*180.0f/3.1415927f;
+			return angleInRadian*180.0f/MathHelper.Pi;
 		}
 
 		/// <summary>

@@ -25,9 +25,7 @@ namespace Geometry
             float y = sinFirst * cosSecond * cosThird + cosFirst * sinSecond * sinThird;
             float z = cosFirst * sinSecond * cosThird - sinFirst * cosSecond * sinThird;
 
-            var result = new Quaternion(x, y, z, w);
-
-            return result;
+            return new Quaternion(x, y, z, w);
         }
     }
 }

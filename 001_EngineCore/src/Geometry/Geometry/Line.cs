@@ -38,9 +38,9 @@ namespace Geometry
         public override bool Equals(object obj)
         {
             if (obj == null || obj.GetType() != typeof(Ray3D)) return false;
-            var l = (Ray3D)obj;
-            if (Position == l.Position)
-                return Direction == l.Direction;
+            var other = (Ray3D)obj;
+            if (Position == other.Position)
+                return Direction == other.Direction;
             return false;
         }
 
@@ -113,81 +113,81 @@ namespace Geometry
             }
         }
 
-        public bool IntersectPlane(ref AxisAngle p, out Vector3 ip)
+        public bool IntersectPlane(ref AxisAngle plane, out Vector3 intersection)
         {
-            var direction = p.ToScaledAxisCopy();
-            var project = direction - Position;
+            var planePoint = plane.ToScaledAxisCopy();
+            var toPlane = planePoint - Position;
 
             float divP;
-            Vector3.Dot(ref p.Axis, ref project, out divP);
+            Vector3.Dot(ref plane.Axis, ref toPlane, out divP);
             if (divP == 0)
             {
-                ip = Position;
+                intersection = Position;
                 
                 return true;
             }
 
             float divD;
-            Vector3.Dot(ref p.Axis, ref Direction, out divD);
+            Vector3.Dot(ref plane.Axis, ref Direction, out divD);
             if (divD == 0)
             {
-                ip = new Vector3(float.NaN, float.NaN, float.NaN);
+                intersection = new Vector3(float.NaN, float.NaN, float.NaN);
                 
                 return false;
             }
 
-            var res = divP / divD;
-            ip = Position + Direction * res;
+            var t = divP / divD;
+            intersection = Position + Direction * t;
             
             return true;
         }
 
-        public bool IntersectPlane(ref Plane p, out Vector3 ip)
+        public bool IntersectPlane(ref Plane plane, out Vector3 intersection)
         {
-            var direction = p.Normal * -p.D;
-            var project = direction - Position;
+            var planePoint = plane.Normal * -plane.D;
+            var toPlane = planePoint - Position;
 
             float divP;
-            Vector3.Dot(ref p.Normal, ref project, out divP);
+            Vector3.Dot(ref plane.Normal, ref toPlane, out divP);
             if (divP == 0)
             {
-                ip = Position;
+                intersection = Position;
                 
                 return true;
             }
 
             float divD;
-            Vector3.Dot(ref p.Normal, ref Direction, out divD);
+            Vector3.Dot(ref plane.Normal, ref Direction, out divD);
             if (divD == 0)
             {
-                ip = new Vector3(float.NaN, float.NaN, float.NaN);
+                intersection = new Vector3(float.NaN, float.NaN, float.NaN);
                 
                 return false;
             }
 
-            var res = divP / divD;
-            ip = Position + Direction * res;
+            var t = divP / divD;
+            intersection = Position + Direction * t;
             
             return true;
         }
 
         public float GetSquaredDistance(ref Vector3 point, ref float distance)
         {
-            var direction = point - Position;
-            Vector3.Dot(ref Direction, ref direction, out distance);
+            var toPoint = point - Position;
+            Vector3.Dot(ref Direction, ref toPoint, out distance);
 
             var projected = Position + (distance * Direction);
             var difference = point - projected;
-            float diff;
-            Vector3.Dot(ref difference, ref difference, out diff);
-            return diff;
+            float squaredDistance;
+            Vector3.Dot(ref difference, ref difference, out squaredDistance);
+            return squaredDistance;
         }
 
         public void GetClosestPoint(ref Vector3 point, out Vector3 projected)
         {
-            var direction = point - Position;
+            var toPoint = point - Position;
             float distance;
-            Vector3.Dot(ref Direction, ref direction, out distance);
+            Vector3.Dot(ref Direction, ref toPoint, out distance);
             projected = Position + (distance * Direction);
         }
     }

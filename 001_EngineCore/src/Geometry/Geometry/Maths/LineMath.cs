@@ -5,37 +5,37 @@ namespace Geometry
 {
     public static class CollisionTests
     {
-        public static bool IntersectsCircle(Segment a, BoundingCircle b)
+        public static bool IntersectsCircle(Segment segment, BoundingCircle circle)
         {
-            Vector2 d = a.ClosestPoint(b.center);
-            float distance = VectorDistance.DistanceSquared(d, b.center);
-            return distance <= b.RadiusSquared;
+            Vector2 closest = segment.ClosestPoint(circle.center);
+            float distance = VectorDistance.DistanceSquared(closest, circle.center);
+            return distance <= circle.RadiusSquared;
         }
 
-        public static bool IntersectsCircle(AABox2 a, BoundingCircle b)
+        public static bool IntersectsCircle(AABox2 box, BoundingCircle circle)
         {
-            if (a.Left - b.radius > b.center.X || a.Right + b.radius < b.center.X)
+            if (box.Left - circle.radius > circle.center.X || box.Right + circle.radius < circle.center.X)
                 return false;
 
-            if (a.Bottom + b.radius < b.center.Y || a.Top - b.radius > b.center.Y)
+            if (box.Bottom + circle.radius < circle.center.Y || box.Top - circle.radius > circle.center.Y)
                 return false;
 
-            Vector2 d = a.Center - b.center;
-            var aX = Math.Abs(d.X);
-            var aY = Math.Abs(d.Y);
+            Vector2 offset = box.Center - circle.center;
+            var absX = Math.Abs(offset.X);
+            var absY = Math.Abs(offset.Y);
 
-            if (aX < a.Extents.X)
-                if (aY < a.Extents.Y)
+            if (absX < box.Extents.X)
+                if (absY < box.Extents.Y)
                     return true;
 
-            if (aX < b.radius)
-                if (aX * aX + aY * aY < b.RadiusSquared)
+            if (absX < circle.radius)
+                if (absX * absX + absY * absY < circle.RadiusSquared)
                     return true;
 
-            if (IntersectsCircle(a.LeftEdgeFromTop, b)) return true;
-            if (IntersectsCircle(a.RightEdgeFromBottom, b)) return true;
-            if (IntersectsCircle(a.BottomEdgeFromLeft, b)) return true;
-            return IntersectsCircle(a.TopEdgeFromRight, b);
+            if (IntersectsCircle(box.LeftEdgeFromTop, circle)) return true;
+            if (IntersectsCircle(box.RightEdgeFromBottom, circle)) return true;
+            if (IntersectsCircle(box.BottomEdgeFromLeft, circle)) return true;
+            return IntersectsCircle(box.TopEdgeFromRight, circle);
         }
     }
 }

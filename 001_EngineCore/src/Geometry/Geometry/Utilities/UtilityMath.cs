@@ -112,20 +112,20 @@ namespace Geometry
             return index > length ? length : index;
         }
 
-        public static int Clamp(int index, int min, int max)
+        public static int Clamp(int value, int min, int max)
         {
-            if (index < min)
+            if (value < min)
                 return min;
 
-            return index > max ? max : index;
+            return value > max ? max : value;
         }
 
-        public static float Clamp(float index, float min, float max)
+        public static float Clamp(float value, float min, float max)
         {
-            if (index < min)
+            if (value < min)
                 return min;
 
-            return index > max ? max : index;
+            return value > max ? max : value;
         }
         
         /// <summary>

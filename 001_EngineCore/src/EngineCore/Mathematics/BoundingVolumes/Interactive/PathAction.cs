@@ -9,18 +9,18 @@ namespace Geometry
 
         public static Segment FromStartEnd(Vector2 start, Vector2 end)
         {
-            Segment act = new Segment();
-            act.start = start;
-            act.delta = end - start;
-            return act;
+            Segment segment = new Segment();
+            segment.start = start;
+            segment.delta = end - start;
+            return segment;
         }
 
-        public static Segment FromStartDelta(Vector2 start, Vector2 end)
+        public static Segment FromStartDelta(Vector2 start, Vector2 delta)
         {
-            Segment act = new Segment();
-            act.start = start;
-            act.delta = end;
-            return act;
+            Segment segment = new Segment();
+            segment.start = start;
+            segment.delta = delta;
+            return segment;
         }
 
         public Vector2 EndPoint
@@ -37,8 +37,8 @@ namespace Geometry
                 return start;
             }
 
-            Vector2 tmp = point - start;
-            float factor = Vector2Helpers.Dot(tmp, delta);
+            Vector2 toPoint = point - start;
+            float factor = Vector2Helpers.Dot(toPoint, delta);
             float iFactor = factor / divisor;
 
             if (iFactor < 0)
