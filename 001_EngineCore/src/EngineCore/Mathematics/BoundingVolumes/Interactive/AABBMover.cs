@@ -6,18 +6,18 @@ namespace Geometry
 {
     public class QuadTreeNode<A, T1> : MultiLevelIndex<AABox2, AABox2, A, T1>
     {
-        public QuadTreeNode(AABox2 pos, float speed, MultiLevelIndex<AABox2, AABox2, A, T1>.ContainerResolver resolve, MultiLevelIndex<AABox2, AABox2, A, T1>.KeySelector inRangeMove) :
-            base(new QuadSplit(speed), pos, resolve, inRangeMove)
+        public QuadTreeNode(AABox2 bounds, float minSize, MultiLevelIndex<AABox2, AABox2, A, T1>.ContainerResolver containerResolver, MultiLevelIndex<AABox2, AABox2, A, T1>.KeySelector keySelector) :
+            base(new QuadSplit(minSize), bounds, containerResolver, keySelector)
         {
         }
 
         public sealed class QuadSplit : MultiLevelIndex<AABox2, AABox2, A, T1>.ILevelStrategy
         {
-            private float speed;
+            private float minSize;
 
-            public QuadSplit(float speed)
+            public QuadSplit(float minSize)
             {
-                this.speed = speed;
+                this.minSize = minSize;
             }
 
             public int ChildCount
@@ -25,49 +25,49 @@ namespace Geometry
                 get { return 4; }
             }
 
-            public bool TryFind(MultiLevelIndex<AABox2, AABox2, A, T1>.Node a, AABox2 b, out int collisionCase)
+            public bool TryFind(MultiLevelIndex<AABox2, AABox2, A, T1>.Node node, AABox2 box, out int childSlot)
             {
-                if (a.RootKey.Extents.X > speed || a.RootKey.Extents.Y > speed)
+                if (node.RootKey.Extents.X > minSize || node.RootKey.Extents.Y > minSize)
                 {
-                    if (b.Right < a.RootKey.Center.X)
+                    if (box.Right < node.RootKey.Center.X)
                     {
-                        if (b.Left > a.RootKey.Left)
+                        if (box.Left > node.RootKey.Left)
                         {
-                            if (b.Top > a.RootKey.Center.Y)
+                            if (box.Top > node.RootKey.Center.Y)
                             {
-                                if (b.Bottom < a.RootKey.Bottom)
+                                if (box.Bottom < node.RootKey.Bottom)
                                 {
-                                    collisionCase = 1;
+                                    childSlot = 1;
                                     return true;
                                 }
                             }
-                            else if (b.Bottom < a.RootKey.Center.Y)
+                            else if (box.Bottom < node.RootKey.Center.Y)
                             {
-                                if (b.Top > a.RootKey.Top)
+                                if (box.Top > node.RootKey.Top)
                                 {
-                                    collisionCase = 2;
+                                    childSlot = 2;
                                     return true;
                                 }
                             }
                         }
                     }
-                    else if (b.Left > a.RootKey.Center.X)
+                    else if (box.Left > node.RootKey.Center.X)
                     {
-                        if (b.Right < a.RootKey.Right)
+                        if (box.Right < node.RootKey.Right)
                         {
-                            if (b.Top > a.RootKey.Center.Y)
+                            if (box.Top > node.RootKey.Center.Y)
                             {
-                                if (b.Bottom < a.RootKey.Bottom)
+                                if (box.Bottom < node.RootKey.Bottom)
                                 {
-                                    collisionCase = 3;
+                                    childSlot = 3;
                                     return true;
                                 }
                             }
-                            else if (b.Bottom < a.RootKey.Center.Y)
+                            else if (box.Bottom < node.RootKey.Center.Y)
                             {
-                                if (b.Top > a.RootKey.Top)
+                                if (box.Top > node.RootKey.Top)
                                 {
-                                    collisionCase = 4;
+                                    childSlot = 4;
                                     return true;
                                 }
                             }
@@ -75,41 +75,41 @@ namespace Geometry
                     }
                 }
 
-                if (a.RootKey.Contains(b))
+                if (node.RootKey.Contains(box))
                 {
-                    collisionCase = 0;
+                    childSlot = 0;
                     return true;
                 }
 
-                collisionCase = -1;
+                childSlot = -1;
                 return false;
             }
 
-            private static AABox2 expandedAABB(MultiLevelIndex<AABox2, AABox2, A, T1>.Node a, float px, float py)
+            private static AABox2 ChildBounds(MultiLevelIndex<AABox2, AABox2, A, T1>.Node node, float signX, float signY)
             {
                 AABox2 aabb = new AABox2();
-                Vector2 v = a.RootKey.Extents;
-                v.X *= 0.5f * px;
-                v.Y *= 0.5f * py;
-                aabb.Center = a.RootKey.Center + v;
+                Vector2 v = node.RootKey.Extents;
+                v.X *= 0.5f * signX;
+                v.Y *= 0.5f * signY;
+                aabb.Center = node.RootKey.Center + v;
                 v.X = Math.Abs(v.X);
                 v.Y = Math.Abs(v.Y);
                 aabb.Extents = v;
                 return aabb;
             }
 
-            public MultiLevelIndex<AABox2, AABox2, A, T1>.Node CreateChild(MultiLevelIndex<AABox2, AABox2, A, T1>.Node a, int num)
+            public MultiLevelIndex<AABox2, AABox2, A, T1>.Node CreateChild(MultiLevelIndex<AABox2, AABox2, A, T1>.Node node, int childIndex)
             {
-                switch (num)
+                switch (childIndex)
                 {
                     case 0:
-                        return new MultiLevelIndex<AABox2, AABox2, A, T1>.Node(a, num, QuadSplit.expandedAABB(a, -1f, 1f));
+                        return new MultiLevelIndex<AABox2, AABox2, A, T1>.Node(node, childIndex, QuadSplit.ChildBounds(node, -1f, 1f));
                     case 1:
-                        return new MultiLevelIndex<AABox2, AABox2, A, T1>.Node(a, num, QuadSplit.expandedAABB(a, -1f, -1f));
+                        return new MultiLevelIndex<AABox2, AABox2, A, T1>.Node(node, childIndex, QuadSplit.ChildBounds(node, -1f, -1f));
                     case 2:
-                        return new MultiLevelIndex<AABox2, AABox2, A, T1>.Node(a, num, QuadSplit.expandedAABB(a, 1f, 1f));
+                        return new MultiLevelIndex<AABox2, AABox2, A, T1>.Node(node, childIndex, QuadSplit.ChildBounds(node, 1f, 1f));
                     case 3:
-                        return new MultiLevelIndex<AABox2, AABox2, A, T1>.Node(a, num, QuadSplit.expandedAABB(a, 1f, -1f));
+                        return new MultiLevelIndex<AABox2, AABox2, A, T1>.Node(node, childIndex, QuadSplit.ChildBounds(node, 1f, -1f));
                     default:
                         throw new Exception();
                 }

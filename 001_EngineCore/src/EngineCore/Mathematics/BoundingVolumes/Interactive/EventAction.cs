@@ -11,7 +11,7 @@ namespace Geometry
     /// <typeparam name="T2">Suscriber type (interactive object)</typeparam>
     public class NamedAction<A, T1, T2>
     {
-        private readonly A ID;
+        private readonly A key;
         private readonly T1 eventType;
 
         /// <summary>
@@ -19,23 +19,23 @@ namespace Geometry
         /// </summary>
         private DataCallback<T2> actions;
 
-        public NamedAction(T1 eventType, A ID)
+        public NamedAction(T1 eventType, A key)
         {
             this.eventType = eventType;
-            this.ID = ID;
+            this.key = key;
         }
 
 
-        public NamedAction(T1 eventType, A ID, DataCallback<T2> action)
+        public NamedAction(T1 eventType, A key, DataCallback<T2> action)
         {
             this.eventType = eventType;
-            this.ID = ID;
+            this.key = key;
             actions += action;
         }
 
         public A Key
         {
-            get { return ID; }
+            get { return key; }
         }
 
         public T1 Group
@@ -62,14 +62,14 @@ namespace Geometry
         /// <summary>
         /// Fires the event
         /// </summary>
-        /// <param name="obj">The suscriber</param>
+        /// <param name="subscriber">The suscriber</param>
         /// <param name="sender">The event sender</param>
-        public void Raise(T2 obj, Object sender)
+        public void Raise(T2 subscriber, Object sender)
         {
             DataCallback<T2> handler = actions;
             if (handler != null)
             {
-                handler(obj, sender);
+                handler(subscriber, sender);
             }
         }
     }

@@ -28,46 +28,46 @@ namespace Geometry
             get { return ids.Count; }
         }
 
-        public void AddAction(NamedAction<A,T1,T2> temp)
+        public void AddAction(NamedAction<A,T1,T2> action)
         {
-            if (ids.ContainsKey(temp.Key))
+            if (ids.ContainsKey(action.Key))
             {
                 throw new ArgumentException("Action Id already exists in this named action collection.");
             }
-            ids.Add(temp.Key, temp);
-            GroupBucket dic;
-            if (!eventsMap.TryGetValue(temp.Group, out dic))
+            ids.Add(action.Key, action);
+            GroupBucket bucket;
+            if (!eventsMap.TryGetValue(action.Group, out bucket))
             {
-                dic = new GroupBucket();
-                eventsMap.Add(temp.Group, dic);
+                bucket = new GroupBucket();
+                eventsMap.Add(action.Group, bucket);
             }
-            dic.AddAction(temp);
+            bucket.AddAction(action);
         }
 
         public NamedAction<A, T1, T2> FindAction( A id)
         {
-            NamedAction<A, T1, T2> tmp;
-            if (ids.TryGetValue(id, out tmp))
+            NamedAction<A, T1, T2> action;
+            if (ids.TryGetValue(id, out action))
             {
-                return tmp;
+                return action;
             }
             return null;
         }
 
-        public void RemoveAction( NamedAction<A, T1, T2> temp)
+        public void RemoveAction( NamedAction<A, T1, T2> action)
         {
-            ids.Remove(temp.Key);
-            GroupBucket d = eventsMap[temp.Group];
-            d.RemoveAction(temp);
-            if (d.Count == 0)
+            ids.Remove(action.Key);
+            GroupBucket bucket = eventsMap[action.Group];
+            bucket.RemoveAction(action);
+            if (bucket.Count == 0)
             {
-                eventsMap.Remove(temp.Group);
+                eventsMap.Remove(action.Group);
             }
         }
 
-        public void Publish(A key, T2 library, Object sender)
+        public void Publish(A key, T2 subscriber, Object sender)
         {
-            ids[key].Raise(library, sender);
+            ids[key].Raise(subscriber, sender);
         }
 
 
@@ -79,14 +79,14 @@ namespace Geometry
             }
 
             int count = 1;
-            GroupBucket[] tmp;
+            GroupBucket[] buckets;
             int j = 0;
             if (names == null)
             {
-                tmp = new GroupBucket[eventsMap.Count];
+                buckets = new GroupBucket[eventsMap.Count];
                 foreach (KeyValuePair<T1, NamedActionCollection<A, T1, T2>.GroupBucket> pair in eventsMap)
                 {
-                    tmp[j++] = pair.Value;
+                    buckets[j++] = pair.Value;
                     count *= (1 + pair.Value.Count);
                 }
             }
@@ -101,17 +101,17 @@ namespace Geometry
                     }
                     j++;
                 }
-                tmp = new GroupBucket[i];
+                buckets = new GroupBucket[i];
                 i = 0;
                 j = 0;
                 while (j < names.Length)
                 {
-                    T1 tmpName = names[j];
-                    if (eventsMap.ContainsKey(tmpName))
+                    T1 name = names[j];
+                    if (eventsMap.ContainsKey(name))
                     {
-                        GroupBucket dic = eventsMap[tmpName];
-                        tmp[i++] = dic;
-                        count *= (1 + dic.Count);
+                        GroupBucket bucket = eventsMap[name];
+                        buckets[i++] = bucket;
+                        count *= (1 + bucket.Count);
                     }
                     j++;
                 }
@@ -126,29 +126,29 @@ namespace Geometry
 
             while (m < count)
             {
-                result[m++] = new NamedAction<A, T1, T2>[tmp.Length];
+                result[m++] = new NamedAction<A, T1, T2>[buckets.Length];
             }
-            for (int x = 0; x < tmp.Length; x++)
+            for (int x = 0; x < buckets.Length; x++)
             {
-                Dictionary<A, NamedAction<A, T1, T2>>.Enumerator enumerator = tmp[x].GetEnumerator();
+                Dictionary<A, NamedAction<A, T1, T2>>.Enumerator enumerator = buckets[x].GetEnumerator();
 
                 int skipCounter = 1;
 
-                if (x + 1 < tmp.Length)
+                if (x + 1 < buckets.Length)
                 {
-                    for (int i = x + 1; i < tmp.Length; i++)
+                    for (int i = x + 1; i < buckets.Length; i++)
                     {
-                        skipCounter *= (tmp[i].Count + 1);
+                        skipCounter *= (buckets[i].Count + 1);
                     }
                 }
 
                 int skip = skipCounter;
                 int pos = 0;
-                NamedAction<A, T1, T2> tmpAction = null;
+                NamedAction<A, T1, T2> action = null;
                 while (pos < count)
                 {
 
-                    result[pos][x] = tmpAction;
+                    result[pos][x] = action;
 
                     if (--skip <= 0)
                     {
@@ -156,12 +156,12 @@ namespace Geometry
                         skip = skipCounter;
                         if (enumerator.MoveNext())
                         {
-                            tmpAction = enumerator.Current.Value;
+                            action = enumerator.Current.Value;
                         }
                         else
                         {
-                            enumerator = tmp[x].GetEnumerator();
-                            tmpAction = null;
+                            enumerator = buckets[x].GetEnumerator();
+                            action = null;
                         }
 
                     }
@@ -178,14 +178,14 @@ namespace Geometry
 
         private sealed class GroupBucket : Dictionary<A, NamedAction<A, T1, T2>>
         {
-            public void AddAction(NamedAction<A, T1, T2> t)
+            public void AddAction(NamedAction<A, T1, T2> action)
             {
-                base.Add(t.Key, t);
+                base.Add(action.Key, action);
             }
 
-            public void RemoveAction(NamedAction<A, T1, T2> t)
+            public void RemoveAction(NamedAction<A, T1, T2> action)
             {
-                base.Remove(t.Key);
+                base.Remove(action.Key);
             }
         }
     }
