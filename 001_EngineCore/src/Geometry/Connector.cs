@@ -4,22 +4,22 @@ namespace Geometry
     {
         public Connector(int size)
         {
-            this.identifier
+            this.queue
                  = new DeferredActionQueue(size);
         }
 
-        private DeferredActionQueue identifier;
+        private DeferredActionQueue queue;
 
-        private Tick channel;
+        private Tick tick;
 
-        public DeferredActionQueue Identifier
+        public DeferredActionQueue Queue
             =>
-            this.identifier;
+            this.queue;
 
-        public Tick Channel
+        public Tick Tick
         {
-            get => this.channel;
-            set => this.channel = value;
+            get => this.tick;
+            set => this.tick = value;
         }
     }
 }

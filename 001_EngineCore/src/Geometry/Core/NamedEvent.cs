@@ -14,33 +14,33 @@ namespace Geometry
     {
         private Dictionary<A, NamedEvent<A>> events = new Dictionary<A, NamedEvent<A>>();
 
-        public void Add(NamedEvent<A> e)
+        public void Add(NamedEvent<A> namedEvent)
         {
-            if (events.ContainsKey(e.Event))
+            if (events.ContainsKey(namedEvent.EventId))
                 throw new ArgumentException("The specified event ID is already in use. Configure a named event with multiple handlers if support for multiple responses to an event is required.");
             
-            events[e.Event] = e;
+            events[namedEvent.EventId] = namedEvent;
         }
 
-        public void Remove(NamedEvent<A> e)
+        public void Remove(NamedEvent<A> namedEvent)
         {
-            NamedEvent<A> NamedEvent;
+            NamedEvent<A> registered;
 
-            if (!events.TryGetValue(e.Event, out NamedEvent))
+            if (!events.TryGetValue(namedEvent.EventId, out registered))
                 throw new ArgumentException("The specified event id was not found within this collection.");
 
-            if (!ReferenceEquals(NamedEvent, e))
+            if (!ReferenceEquals(registered, namedEvent))
                 throw new ArgumentException("The specified event does not match the event with the same Id found in this collection.");
 
-            events.Remove(e.Event);
+            events.Remove(namedEvent.EventId);
         }
 
         public void Raise(A eventId, object sender, EventArgs e)
         {
-            NamedEvent<A> NamedEvent;
+            NamedEvent<A> namedEvent;
             
-            if (events.TryGetValue(eventId, out NamedEvent))
-                NamedEvent.RaiseEvent(sender, e);
+            if (events.TryGetValue(eventId, out namedEvent))
+                namedEvent.RaiseEvent(sender, e);
         }
     }
 
@@ -49,23 +49,23 @@ namespace Geometry
     /// </summary>
     public class NamedEventCollection<EventType>
     {
-        private List<NamedEventRegistry<EventType>> collections = new List<NamedEventRegistry<EventType>>();
+        private List<NamedEventRegistry<EventType>> registries = new List<NamedEventRegistry<EventType>>();
 
         public void Raise(EventType eventId, object sender, EventArgs e)
         {
-            for (int i = 0; i < collections.Count; i++)
-                collections[i].Raise(eventId, sender, e);
+            for (int i = 0; i < registries.Count; i++)
+                registries[i].Raise(eventId, sender, e);
             
         }
 
-        public void Add(NamedEventRegistry<EventType> c)
+        public void Add(NamedEventRegistry<EventType> registry)
         {
-            collections.Add(c);
+            registries.Add(registry);
         }
 
-        public void Remove(NamedEventRegistry<EventType> c)
+        public void Remove(NamedEventRegistry<EventType> registry)
         {
-            if (!collections.Remove(c))
+            if (!registries.Remove(registry))
                 throw new ArgumentException("The specified NamedEventCollection does not exist in this container.");
         }
     }

@@ -7,13 +7,13 @@ namespace Geometry
     /// </summary>
     public sealed class NamedEvent<A>
     {
-        public readonly A Event;
+        public readonly A EventId;
 
         public event EventHandler Handlers;
 
         public NamedEvent(A eventId)
         {
-            Event = eventId;
+            EventId = eventId;
         }
 
         public void RaiseEvent(object sender, EventArgs e)
