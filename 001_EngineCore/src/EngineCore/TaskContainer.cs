@@ -11,11 +11,11 @@ namespace Geometry {
         /// Creates a worker task.
         /// </summary>
         /// <param name="name">The name of the task.</param>
-        /// <param name="generate">The callback the task runs.</param>
-        public WorkerThread AddTask(string name, ParametersCallback generate, object obj, int numObjects, Priority priority) {
-            var q = new WorkerThread(this, name, generate, obj, numObjects, priority);
-            workers.Add(q);
-            return q;
+        /// <param name="callback">The callback the task runs.</param>
+        public WorkerThread AddTask(string name, ParametersCallback callback, object tag, int period, Priority priority) {
+            var worker = new WorkerThread(this, name, callback, tag, period, priority);
+            workers.Add(worker);
+            return worker;
         }
 
         /// <summary>
@@ -24,10 +24,10 @@ namespace Geometry {
         /// <param name="numThreads">The number of threads the manager will use.</param>
         /// <param name="name">The name of all the threads.</param>
         /// <param name="action">The event each thread will delegate to.</param>
-        public WorkerThreadGroup AddWorkerGroup(int numThreads, string name, ParametersHandler action, object obj, int numObjects, int flags) {
-            WorkerThreadGroup q = new WorkerThreadGroup(numThreads, this, name, action, obj, numObjects, flags);
-            workers.Add(q);
-            return q;
+        public WorkerThreadGroup AddWorkerGroup(int numThreads, string name, ParametersHandler action, object arg, int period, int flags) {
+            WorkerThreadGroup group = new WorkerThreadGroup(numThreads, this, name, action, arg, period, flags);
+            workers.Add(group);
+            return group;
         }
 
         /// <summary>

@@ -27,8 +27,8 @@ namespace Geometry {
         /// <param name="container">The owning task container.</param>
         /// <param name="name">The name of each thread.</param>
         /// <param name="action">The handler each thread invokes with its own arguments.</param>
-        public WorkerThreadGroup(int numThreads, TaskContainer container, string name, ParametersHandler action, object obj, int numObjects, int flags)
-            : base(container, name, numObjects) {
+        public WorkerThreadGroup(int numThreads, TaskContainer container, string name, ParametersHandler action, object arg, int period, int flags)
+            : base(container, name, period) {
 
             // Arrays
             handler = action;
@@ -36,7 +36,7 @@ namespace Geometry {
             events = new AutoResetEvent[numThreads];
 
             // Task/thread ID
-            int objID = 0;
+            int bitIndex = 0;
             int threadID = 0;
 
             // Start threads
@@ -44,14 +44,14 @@ namespace Geometry {
 
                 // Find flag
                 int flag;
-                for (; (flags & (1 << objID)) == 0; ++objID) ;
-                flag = 1 << objID;
-                ++objID;
+                for (; (flags & (1 << bitIndex)) == 0; ++bitIndex) ;
+                flag = 1 << bitIndex;
+                ++bitIndex;
 
                 // Create AutoResetEvent
                 events[threadID] = new AutoResetEvent(false);
 
-                var context = new IndexedEventArgs(this, obj, threadID, flag);
+                var context = new IndexedEventArgs(this, arg, threadID, flag);
                 threads[threadID] = new Thread(new ThreadStart(() => ProcessWork(context)));
                 threads[threadID].Start();
 
@@ -71,7 +71,7 @@ namespace Geometry {
             get { return priority; }
         }
 
-        public void SetPriority2(ThreadPriority value) {
+        public void SetThreadPriority(ThreadPriority value) {
             priority = value;
             for (int i = 0; i < threads.Length; ++i) {
                 var thread = threads[i];
@@ -82,7 +82,7 @@ namespace Geometry {
         }
     
         public override void SetPriority(ThreadPriority value) {
-            SetPriority2(value);
+            SetThreadPriority(value);
         }
         public void SignalThread(int thread) {
             WaitForWork(events[thread]);
