@@ -14,11 +14,9 @@ namespace Geometry
 
 		public bool IsCompatibleWith(FilterSet<T> other)
 		{
-			BitMask<T> ownBits = this.Bits;
-			if (ownBits.Matches(other.Include, other.Exclude))
+			if (this.Bits.Matches(other.Include, other.Exclude))
 			{
-				BitMask<T> otherBits = other.Bits;
-				return otherBits.Matches(this.Include, this.Exclude);
+				return other.Bits.Matches(this.Include, this.Exclude);
 			}
 			return false;
 		}

@@ -39,8 +39,7 @@ namespace Geometry
         {
             Dictionary<T, Edge<T>> neighbors = this.adjacency[
                 node];
-            Dictionary<T, Edge<T>>.KeyCollection keys = neighbors.Keys;
-            return keys;
+            return neighbors.Keys;
         }
 
         /// <summary>The edges from the specified node.</summary>
@@ -48,8 +47,7 @@ namespace Geometry
         {
             Dictionary<T, Edge<T>> neighbors = this.adjacency[
                 node];
-            Dictionary<T, Edge<T>>.ValueCollection values = neighbors.Values;
-            return values;
+            return neighbors.Values;
         }
 
         /// <summary>Returns true if the specified edge exists.</summary>

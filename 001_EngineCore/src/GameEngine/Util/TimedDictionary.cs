@@ -41,8 +41,7 @@ namespace Geometry
 
         public IEnumerable<TValue> GetValues()
         {
-            var collection = items.Values;
-            return collection;
+            return items.Values;
         }
 
         public virtual TValue this[TKey key]
