@@ -17,9 +17,9 @@ namespace Geometry
         /// <summary>
         /// Initializes a new instance of ObjectPool2
         /// </summary>
-        /// <param name="segmentSize">The size of each additional segment the pool allocates when growing.  Must be greater than zero.</param>
-        public ObjectPool2(UInt16 segmentSize)
-            : base(segmentSize)
+        /// <param name="capacity">The number of resources the pool can hold.</param>
+        public ObjectPool2(UInt16 capacity)
+            : base(capacity)
         {
         }
 
