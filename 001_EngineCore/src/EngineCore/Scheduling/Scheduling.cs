@@ -110,8 +110,7 @@ namespace Geometry
 
         public void AddCollection(ICollection<ActionStep<Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode>> steps)
         {
-            ScheduledActionCollection collection = new ScheduledActionCollection(steps);
-            base.AddSequence(collection);
+            base.AddSequence(new ScheduledActionCollection(steps));
         }
     }
 }

@@ -30,9 +30,9 @@ namespace Geometry
 			
 			if ( channel.Rotation != null )
 			{
-				int count = (int)time%channel.Rotation.Length; 
+				int frame = (int)time%channel.Rotation.Length; 
 				Matrix rotation;
-				Matrix.CreateFromQuaternion( ref channel.Rotation[count], out rotation );
+				Matrix.CreateFromQuaternion( ref channel.Rotation[frame], out rotation );
 				Matrix.Multiply( ref originalMatrix, ref rotation, out ResultMatrix );
 			}
 			else
@@ -43,16 +43,16 @@ namespace Geometry
 			//is there an offset present?
 			if ( channel.Translation != null )
 			{
-				int count = (int)time%channel.Translation.Length; 
-				ResultMatrix.Translation = channel.Translation[count];
+				int frame = (int)time%channel.Translation.Length; 
+				ResultMatrix.Translation = channel.Translation[frame];
 			}
 			
 			if ( channel.Scaling != null )
 			{
-				int count = (int)time%channel.Scaling.Length; 
+				int frame = (int)time%channel.Scaling.Length; 
 				Matrix scale;
 				Matrix temp = ResultMatrix;
-				Matrix.CreateScale(ref channel.Scaling[count],out scale );
+				Matrix.CreateScale(ref channel.Scaling[frame],out scale );
 				Matrix.Multiply(ref scale,ref temp,out ResultMatrix );
 			}
 		}
