@@ -47,14 +47,13 @@ namespace Geometry
 
 		public static Tick operator ++(Tick a)
 		{
-			a.ticks = (a.ticks += 1uL);
+			a.ticks += 1uL;
 			return a;
 		}
 
 		public static TickInterval operator -(Tick a, Tick b)
 		{
-			TickInterval result = new TickInterval((long)(a.Value - b.Value));
-			return result;
+			return new TickInterval((long)(a.Value - b.Value));
 		}
 
 		public static bool operator ==(Tick a, Tick b)

@@ -17,7 +17,7 @@ namespace Geometry
 
 		public TickInterval(ulong value)
 		{
-			Guard.Require(value <= 9223372036854775807uL);
+			Guard.Require(value <= long.MaxValue);
 			this.ticks = (long)value;
 		}
 
@@ -25,14 +25,14 @@ namespace Geometry
 		{
             double r = TickInterval.random.NextDouble();
             long capacity = max - min;
-            long randCap = (long)((double)capacity * r);
+            long randCap = (long)(capacity * r);
             return new TickInterval(min + randCap);
 		}
 
 		public static TickInterval RandomUpTo(long max)
 		{
             double r = TickInterval.random.NextDouble();
-            long randCap = (long)((double)max * r);
+            long randCap = (long)(max * r);
             return new TickInterval(randCap);
 		}
 
@@ -141,18 +141,18 @@ namespace Geometry
 
 		public static implicit operator float(TickInterval a)
 		{
-			return (float)a.ticks;
+			return a.ticks;
 		}
 
 		public static implicit operator double(TickInterval a)
 		{
-			return (double)a.ticks;
+			return a.ticks;
 		}
 
 		public static implicit operator TickInterval(uint value)
 		{
 			TickInterval result;
-			result.ticks = (long)((ulong)value);
+			result.ticks = value;
 			return result;
 		}
 	}

@@ -14,14 +14,14 @@ namespace Geometry
 
         public static readonly AffineTransform Identity = new AffineTransform(1, 0, 0, 1, 0, 0);
 
-        public AffineTransform(float a, float b, float e, float i, float j, float k)
+        public AffineTransform(float m11, float m12, float m21, float m22, float m31, float m32)
         {
-            this.M11 = a;
-            this.M12 = b;
-            this.M21 = e;
-            this.M22 = i;
-            this.M31 = j;
-            this.M32 = k;
+            this.M11 = m11;
+            this.M12 = m12;
+            this.M21 = m21;
+            this.M22 = m22;
+            this.M31 = m31;
+            this.M32 = m32;
         }
 
         public Vector2 GetTranslation()
@@ -29,25 +29,25 @@ namespace Geometry
             return new Vector2(this.M31, this.M32);
         }
 
-        internal void TransformPoint(ref Vector2 a, out Vector2 b)
+        internal void TransformPoint(ref Vector2 point, out Vector2 result)
         {
-            b = new Vector2(a.X * this.M11 + a.Y * this.M21 + this.M31, a.X * this.M12 + a.Y * this.M22 + this.M32);
+            result = new Vector2(point.X * this.M11 + point.Y * this.M21 + this.M31, point.X * this.M12 + point.Y * this.M22 + this.M32);
         }
 
-        public void TransformVector(ref Vector2 a, out Vector2 b)
+        public void TransformVector(ref Vector2 vector, out Vector2 result)
         {
-            b = new Vector2(a.X * this.M11 + a.Y * this.M21, a.X * this.M12 + a.Y * this.M22);
+            result = new Vector2(vector.X * this.M11 + vector.Y * this.M21, vector.X * this.M12 + vector.Y * this.M22);
         }
 
-        internal void Translate(float a, float b)
+        internal void Translate(float x, float y)
         {
-            this.M31 += a;
-            this.M32 += b;
+            this.M31 += x;
+            this.M32 += y;
         }
-        internal void Translate(ref Vector2 a)
+        internal void Translate(ref Vector2 offset)
         {
-            this.M31 += a.X;
-            this.M32 += a.Y;
+            this.M31 += offset.X;
+            this.M32 += offset.Y;
         }
 
         public static bool operator !=(AffineTransform a, AffineTransform b)
@@ -57,26 +57,26 @@ namespace Geometry
 
         public void Rotate(float theta)
         {
-            float num = (float)Math.Cos((double)theta);
-            float num2 = (float)Math.Sin((double)theta);
-            AffineTransform cat0 = this;
-            this.M11 = cat0.M11 * num + cat0.M12 * -num2;
-            this.M12 = cat0.M11 * num2 + cat0.M12 * num;
-            this.M21 = cat0.M21 * num + cat0.M22 * -num2;
-            this.M22 = cat0.M21 * num2 + cat0.M22 * num;
-            this.M31 = cat0.M31 * num + cat0.M32 * -num2;
-            this.M32 = cat0.M31 * num2 + cat0.M32 * num;
+            float cos = (float)Math.Cos(theta);
+            float sin = (float)Math.Sin(theta);
+            AffineTransform original = this;
+            this.M11 = original.M11 * cos + original.M12 * -sin;
+            this.M12 = original.M11 * sin + original.M12 * cos;
+            this.M21 = original.M21 * cos + original.M22 * -sin;
+            this.M22 = original.M21 * sin + original.M22 * cos;
+            this.M31 = original.M31 * cos + original.M32 * -sin;
+            this.M32 = original.M31 * sin + original.M32 * cos;
         }
 
         public void PreRotate(float theta)
         {
-            float num = (float)Math.Cos((double)theta);
-            float num2 = (float)Math.Sin((double)theta);
-            AffineTransform cat = this;
-            this.M11 = num * cat.M11 + num2 * cat.M21;
-            this.M12 = num * cat.M12 + num2 * cat.M22;
-            this.M21 = -num2 * cat.M11 + num * cat.M21;
-            this.M22 = -num2 * cat.M12 + num * cat.M22;
+            float cos = (float)Math.Cos(theta);
+            float sin = (float)Math.Sin(theta);
+            AffineTransform original = this;
+            this.M11 = cos * original.M11 + sin * original.M21;
+            this.M12 = cos * original.M12 + sin * original.M22;
+            this.M21 = -sin * original.M11 + cos * original.M21;
+            this.M22 = -sin * original.M12 + cos * original.M22;
         }
 
         public static bool operator ==(AffineTransform a, AffineTransform b)
@@ -88,25 +88,25 @@ namespace Geometry
             return false;
         }
 
-        public bool Equals2(AffineTransform a)
+        public bool Equals(AffineTransform other)
         {
-            if (this.M11 == a.M11 && this.M12 == a.M12 && this.M21 == a.M21 && this.M22 == a.M22 && this.M31 == a.M31)
+            if (this.M11 == other.M11 && this.M12 == other.M12 && this.M21 == other.M21 && this.M22 == other.M22 && this.M31 == other.M31)
             {
-                return this.M32 == a.M32;
+                return this.M32 == other.M32;
             }
             return false;
         }
 
-        public override bool Equals(object o)
+        public override bool Equals(object obj)
         {
-            if (!(o is AffineTransform))
+            if (!(obj is AffineTransform))
             {
                 return false;
             }
-            AffineTransform mat = (AffineTransform)o;
-            if (this.M11 == mat.M11 && this.M12 == mat.M12 && this.M21 == mat.M21 && this.M22 == mat.M22 && this.M31 == mat.M31)
+            AffineTransform other = (AffineTransform)obj;
+            if (this.M11 == other.M11 && this.M12 == other.M12 && this.M21 == other.M21 && this.M22 == other.M22 && this.M31 == other.M31)
             {
-                return this.M32 == mat.M32;
+                return this.M32 == other.M32;
             }
             return false;
         }
@@ -122,8 +122,7 @@ namespace Geometry
 
         public static AffineTransform Multiply(AffineTransform left, AffineTransform right)
         {
-            AffineTransform cat = new AffineTransform(left.M11 * right.M11 + left.M12 * right.M21, left.M11 * right.M12 + left.M12 * right.M22, left.M21 * right.M11 + left.M22 * right.M21, left.M21 * right.M12 + left.M22 * right.M22, left.M31 * right.M11 + left.M32 * right.M21 + right.M31, left.M31 * right.M12 + left.M32 * right.M22 + right.M32);
-            return cat;
+            return new AffineTransform(left.M11 * right.M11 + left.M12 * right.M21, left.M11 * right.M12 + left.M12 * right.M22, left.M21 * right.M11 + left.M22 * right.M21, left.M21 * right.M12 + left.M22 * right.M22, left.M31 * right.M11 + left.M32 * right.M21 + right.M31, left.M31 * right.M12 + left.M32 * right.M22 + right.M32);
         }
 
         public override string ToString()
