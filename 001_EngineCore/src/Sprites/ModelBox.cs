@@ -54,10 +54,10 @@ namespace Geometry
 			Extents = new Vector2( 0, 0 );
 		}
 		
-		public		AABox2( BoundingCircle b )
+		public		AABox2( BoundingCircle circle )
 		{
-			Center = b.center;
-			Extents = new Vector2( b.radius, b.radius );
+			Center = circle.center;
+			Extents = new Vector2( circle.radius, circle.radius );
 		}
 
 		public override string ToString()
@@ -118,26 +118,26 @@ namespace Geometry
 			}
 		}
 		
-		public static AABox2 FromCenterAndUniformExtents( Vector2 p1, float s1 )
+		public static AABox2 FromCenterAndUniformExtents( Vector2 center, float extent )
 		{
 			var ret = new AABox2();
-			ret.Center = p1;
-			ret.Extents = new Vector2( s1, s1 );
+			ret.Center = center;
+			ret.Extents = new Vector2( extent, extent );
 			return ret;
 		}
 
-		public static AABox2 FromCenterAndExtents( Vector2 p1, Vector2 p2 )
+		public static AABox2 FromCenterAndExtents( Vector2 center, Vector2 extents )
 		{
 			var ret = new AABox2();
-			ret.Center = p1;
-			ret.Extents = p2;
+			ret.Center = center;
+			ret.Extents = extents;
 			return ret;
 		}
 		
 		public static AABox2 FromMinMax( Vector2 LT, Vector2 RB )
 		{
-			var sub = RB - LT;
-			var half = sub*0.5f;
+			var size = RB - LT;
+			var half = size*0.5f;
 			
 			var ret = new AABox2();
 			
@@ -147,28 +147,28 @@ namespace Geometry
 			return ret;
 		}
 		
-		public		bool	Contains( AABox2 b )
+		public		bool	Contains( AABox2 other )
 		{
-			return Left <= b.Left 
-				&& Right >= b.Right
-				&& Bottom >= b.Bottom
-				&& Top <= b.Top;
+			return Left <= other.Left 
+				&& Right >= other.Right
+				&& Bottom >= other.Bottom
+				&& Top <= other.Top;
 		}
 
-		public		bool	Contains( Vector2 p )
+		public		bool	Contains( Vector2 point )
 		{
-			return Left <= p.X 
-				&& Right >= p.X
-				&& Bottom >= p.Y
-				&& Top <= p.Y;
+			return Left <= point.X 
+				&& Right >= point.X
+				&& Bottom >= point.Y
+				&& Top <= point.Y;
 		}
 		
-		public		bool	ContainsWithMargin( BoundingCircle b )
+		public		bool	ContainsWithMargin( BoundingCircle circle )
 		{
-			return Left + b.radius <= b.center.X
-				&& Right - b.radius >= b.center.X
-				&& Bottom - b.radius >= b.center.Y
-				&& Top + b.radius <= b.center.Y;
+			return Left + circle.radius <= circle.center.X
+				&& Right - circle.radius >= circle.center.X
+				&& Bottom - circle.radius >= circle.center.Y
+				&& Top + circle.radius <= circle.center.Y;
 		}
 
 		public		bool	ContainsCircle( float px, float py, float r )
@@ -179,10 +179,10 @@ namespace Geometry
 				&& Top + r <= py;
 		}
 
-		public		bool	Overlaps( ref AABox2 p )
+		public		bool	Overlaps( ref AABox2 other )
 		{
-			if( Left < p.Right && Right > p.Left
-			   && Top < p.Bottom && Bottom > p.Top
+			if( Left < other.Right && Right > other.Left
+			   && Top < other.Bottom && Bottom > other.Top
 			   )
 			{
 				return true;
@@ -190,10 +190,10 @@ namespace Geometry
 			return false;
 		}
 		
-		public		bool	OverlapsWithMargin( ref AABox2 p, double s )
+		public		bool	OverlapsWithMargin( ref AABox2 other, double margin )
 		{
-			if( Left < p.Right+s && Right > p.Left-s
-				&& Top <  p.Bottom+s && Bottom > p.Top-s
+			if( Left < other.Right+margin && Right > other.Left-margin
+				&& Top <  other.Bottom+margin && Bottom > other.Top-margin
 				)
 			{
 				return true;
@@ -227,17 +227,17 @@ namespace Geometry
 		}
 		
 		// Return A Box divide into four by given center.
-		public		AABox2[] SplitIntoQuadrants( Vector2 p )
+		public		AABox2[] SplitIntoQuadrants( Vector2 center )
 		{
 			var min = Left;
 			var max = Right;
-			var fh = Bottom;
-			var fl = Top;
+			var bottom = Bottom;
+			var top = Top;
 			var dst = new AABox2[ 4 ];
-			dst[0] = AABox2.FromMinMax( new Vector2( min, p.Y ), new Vector2( p.X, fl ) );
-			dst[1] = AABox2.FromMinMax( new Vector2( p.X, p.Y ), new Vector2( max, fl ) );
-			dst[2] = AABox2.FromMinMax( new Vector2( min, fh ), new Vector2( p.X, p.Y ) );
-			dst[3] = AABox2.FromMinMax( new Vector2( p.X, fh ), new Vector2( max, p.Y ) );
+			dst[0] = AABox2.FromMinMax( new Vector2( min, center.Y ), new Vector2( center.X, top ) );
+			dst[1] = AABox2.FromMinMax( new Vector2( center.X, center.Y ), new Vector2( max, top ) );
+			dst[2] = AABox2.FromMinMax( new Vector2( min, bottom ), new Vector2( center.X, center.Y ) );
+			dst[3] = AABox2.FromMinMax( new Vector2( center.X, bottom ), new Vector2( max, center.Y ) );
 			
 			return dst;
 		}
@@ -246,11 +246,11 @@ namespace Geometry
 		{
 			var min = Left;
 			var max = Right;
-			var fh = Bottom;
-			var fl = Top;
+			var bottom = Bottom;
+			var top = Top;
 			var dst = new AABox2[ 2 ];
-			dst[0] = AABox2.FromMinMax( new Vector2( min, fh ), new Vector2( x, fl ) );
-			dst[1] = AABox2.FromMinMax( new Vector2( x, fh ), new Vector2( max, fl ) );
+			dst[0] = AABox2.FromMinMax( new Vector2( min, bottom ), new Vector2( x, top ) );
+			dst[1] = AABox2.FromMinMax( new Vector2( x, bottom ), new Vector2( max, top ) );
 			return dst;
 		}
 		
@@ -258,11 +258,11 @@ namespace Geometry
 		{
 			var min = Left;
 			var max = Right;
-			var fh = Bottom;
-			var fl = Top;
+			var bottom = Bottom;
+			var top = Top;
 			var dst = new AABox2[ 2 ];
-			dst[0] = AABox2.FromMinMax( new Vector2( min, y ), new Vector2( max, fl ) );
-			dst[1] = AABox2.FromMinMax( new Vector2( min, fh ), new Vector2( max, y ) );
+			dst[0] = AABox2.FromMinMax( new Vector2( min, y ), new Vector2( max, top ) );
+			dst[1] = AABox2.FromMinMax( new Vector2( min, bottom ), new Vector2( max, y ) );
 			return dst;
 		}
 #region アクセサ

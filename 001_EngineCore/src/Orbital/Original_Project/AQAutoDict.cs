@@ -55,26 +55,26 @@ namespace Geometry
             return this.secondToFirst.ContainsKey(key);
         }
 
-        public bool TryGetValue(TFirst key, out TSecond b)
+        public bool TryGetValue(TFirst key, out TSecond value)
         {
-            return this.firstToSecond.TryGetValue(key, out b);
+            return this.firstToSecond.TryGetValue(key, out value);
         }
 
-        public bool TryGetValue2(TSecond key, out TFirst b)
+        public bool TryGetFirst(TSecond key, out TFirst value)
         {
-            return this.secondToFirst.TryGetValue(key, out b);
+            return this.secondToFirst.TryGetValue(key, out value);
         }
 
         public void Remove(TFirst key)
         {
             this.secondToFirst.Remove(this.firstToSecond[key]);
-            bool flag = this.firstToSecond.Remove(key);
+            this.firstToSecond.Remove(key);
         }
 
         public void Remove2(TSecond key)
         {
-            bool flag = this.firstToSecond.Remove(this.secondToFirst[key]);
-            bool flag2 = this.secondToFirst.Remove(key);
+            this.firstToSecond.Remove(this.secondToFirst[key]);
+            this.secondToFirst.Remove(key);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Geometry
 		/// <summary>
 		/// x,yのどちらかがNaNならfalseを返す
 		/// </summary>
-		public static bool IsNaN( ref Vector2 a )
+		public static bool IsNotNaN( ref Vector2 a )
 		{
 			return !Single.IsNaN( a.X ) && !Single.IsNaN( a.Y );
 		}
@@ -135,15 +135,15 @@ namespace Geometry
 			r.Y = y;
 		}
 		
-		public static Vector2 RayCircleIntersection(ref Vector2 Orign, float Speed, ref Vector2 Target, ref Vector2 TargetSpeed)
+		public static Vector2 RayCircleIntersection(ref Vector2 origin, float speed, ref Vector2 target, ref Vector2 targetSpeed)
 		{
-			float a = Speed * Speed - TargetSpeed.LengthSquared();
-			float b = -2.0f * Dot(TargetSpeed, (Target - Orign));
-			float c = -(Target -Orign).LengthSquared();
+			float a = speed * speed - targetSpeed.LengthSquared();
+			float b = -2.0f * Dot(targetSpeed, (target - origin));
+			float c = -(target -origin).LengthSquared();
 
-			float t = (-b + (float)Math.Sqrt((double)(b * b - 4.0f * a * c))) / (2.0f * a);
+			float t = (-b + (float)Math.Sqrt(b * b - 4.0f * a * c)) / (2.0f * a);
 
-			return Target + (t * TargetSpeed);
+			return target + (t * targetSpeed);
 		}
 	}
 }
