@@ -9,8 +9,8 @@ namespace Geometry
         public interface ILevelStrategy
         {
             int ChildCount { get; }
-            bool TryFind(Node p0, T1 p1, out int p2);
-            Node CreateChild(Node p0, int p1);
+            bool TryFind(Node node, T1 container, out int slot);
+            Node CreateChild(Node parent, int index);
         }
         public delegate bool ContainerResolver(T3 entry, out T1 container);
         public delegate T2 KeySelector(T3 entry);
@@ -195,8 +195,8 @@ namespace Geometry
         {
             while (node != null)
             {
-                int num;
-                if (!strategy.TryFind(node, this.container, out num))
+                int slot;
+                if (!strategy.TryFind(node, this.container, out slot))
                 {
                     if (node.parent != null)
                     {
@@ -204,17 +204,17 @@ namespace Geometry
                         continue;
                     }
                 }
-                else if (num > 0)
+                else if (slot > 0)
                 {
-                    num--;
+                    slot--;
                     if (node.children == null)
                         node.children = new Node[strategy.ChildCount];
-                    if (node.children[num] == null)
+                    if (node.children[slot] == null)
                     {
                         node.childCount++;
-                        node.children[num] = strategy.CreateChild(node, num);
+                        node.children[slot] = strategy.CreateChild(node, slot);
                     }
-                    node = node.children[num];
+                    node = node.children[slot];
                     continue;
                 }
                 if (previous != null && object.Equals(previous, node))
@@ -241,8 +241,7 @@ namespace Geometry
             {
                 throw new Exception();
             }
-            MultiLevelIndex<TRoot, T1, T2, T3>.EntryRef value = new MultiLevelIndex<TRoot, T1, T2, T3>.EntryRef(item, located);
-            refs.Add(key, value);
+            refs.Add(key, new MultiLevelIndex<TRoot, T1, T2, T3>.EntryRef(item, located));
             ClearCurrent();
         }
         public void Replace(T3 item)
@@ -266,14 +265,14 @@ namespace Geometry
         }
         public void Remove(T3 item)
         {
-            T2 t = keySelector(item);
+            T2 itemKey = keySelector(item);
             MultiLevelIndex<TRoot, T1, T2, T3>.EntryRef entryRef;
-            if (!refs.TryGetValue(t, out entryRef))
+            if (!refs.TryGetValue(itemKey, out entryRef))
             {
                 throw new Exception();
             }
-            refs.Remove(t);
-            entryRef.GetLeaf().RemoveEntry(t);
+            refs.Remove(itemKey);
+            entryRef.GetLeaf().RemoveEntry(itemKey);
         }
     }
 }
