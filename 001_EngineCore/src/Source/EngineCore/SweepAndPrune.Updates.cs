@@ -2,7 +2,7 @@ using System;
 
 namespace Geometry
 {
-	// The other half of SweepAndPrune. Each axis is a list of endpoints running from its head sentinel (-inf)
+	// The pending updates of SweepAndPrune. Each axis is a list of endpoints running from its head sentinel (-inf)
 	// through Previous up to its tail sentinel (+inf), kept sorted by Endpoint.CompareTo.
 	// ScratchE/F hold the new endpoints of a batch of adds.
 	public sealed partial class SweepAndPrune
@@ -58,29 +58,29 @@ namespace Geometry
 			}
 		}
 
-		readonly ProxyEnds OverlapTest = new ProxyEnds();
+		readonly ProxyEnds proxyEnds = new ProxyEnds();
 
 		private unsafe void ProcessPendingRemoval()
 		{
 			lock (syncRoot)
 			{
-				fixed (ushort* pendingRemovals = buffers.PendingRemovals, added = buffers.Added, overlaps = buffers.Overlaps)
+				fixed (ushort* pendingRemovals = buffers.PendingRemovals, added = buffers.Added, destroyed = buffers.Destroyed)
 				{
 					var id = pendingRemovals[--pendingRemovalCount];
 					var entity = entities.Get(id);
 					// Linked again since it was queued (here or in another layer): its category and Data are no longer this proxy's.
-					var relinked = entity.GetCategory() != id || entity.Data.Value2 == 0;
+					var relinked = entity.GetCategory() != id || entity.Data.RemovalSlot == 0;
 					if (!Dequeue(added, ref addedCount, id))
 					{
 						ReleasePairs(id);
-						foreach (var end in new[] { OverlapTest.MinX[id], OverlapTest.MaxX[id], OverlapTest.MinY[id], OverlapTest.MaxY[id] })
+						foreach (var end in new[] { proxyEnds.MinX[id], proxyEnds.MaxX[id], proxyEnds.MinY[id], proxyEnds.MaxY[id] })
 						{
 							Endpoint.Unlink(end);
 							Endpoint.FreeEndpoint(end);
 						}
 					}
 
-					Dequeue(overlaps, ref overlapCount, id);
+					Dequeue(destroyed, ref destroyedCount, id);
 					entity.Destroyed -= destroyedHandler;
 					lock (entities)
 					{
@@ -117,13 +117,13 @@ namespace Geometry
 			lock (syncRoot)
 			{
 				// Destroyed entities leave their pairs and take no further part.
-				fixed (ushort* overlaps = buffers.Overlaps)
+				fixed (ushort* destroyed = buffers.Destroyed)
 				{
-					while (overlapCount > 0)
+					while (destroyedCount > 0)
 					{
-						var id = overlaps[--overlapCount];
+						var id = destroyed[--destroyedCount];
 						var entity = entities.Get(id);
-						entity.Data.Value0 = 0;
+						entity.Data.DestroyedSlot = 0;
 						entity.Data.IsSet = false;
 						ReleasePairs(id);
 					}
@@ -140,10 +140,10 @@ namespace Geometry
 						}
 
 						var shape = entity.Shape;
-						nodes[OverlapTest.MinX[i]].Position = shape.Left;
-						nodes[OverlapTest.MaxX[i]].Position = shape.Right;
-						nodes[OverlapTest.MinY[i]].Position = shape.Top;
-						nodes[OverlapTest.MaxY[i]].Position = shape.Bottom;
+						nodes[proxyEnds.MinX[i]].Position = shape.Left;
+						nodes[proxyEnds.MaxX[i]].Position = shape.Right;
+						nodes[proxyEnds.MinY[i]].Position = shape.Top;
+						nodes[proxyEnds.MaxY[i]].Position = shape.Bottom;
 					}
 				}
 
@@ -165,11 +165,11 @@ namespace Geometry
 						var id = added[addedCount + i];
 						var entity = entities.Get(id);
 						var shape = entity.Shape;
-						entity.Data.Value1 = 0;
-						xs[2 * i] = OverlapTest.MinX[id] = Endpoint.CreateEndpoint(id, shape.Left, true);
-						xs[2 * i + 1] = OverlapTest.MaxX[id] = Endpoint.CreateEndpoint(id, shape.Right, false);
-						ys[2 * i] = OverlapTest.MinY[id] = Endpoint.CreateEndpoint(id, shape.Top, true);
-						ys[2 * i + 1] = OverlapTest.MaxY[id] = Endpoint.CreateEndpoint(id, shape.Bottom, false);
+						entity.Data.AddedSlot = 0;
+						xs[2 * i] = proxyEnds.MinX[id] = Endpoint.CreateEndpoint(id, shape.Left, true);
+						xs[2 * i + 1] = proxyEnds.MaxX[id] = Endpoint.CreateEndpoint(id, shape.Right, false);
+						ys[2 * i] = proxyEnds.MinY[id] = Endpoint.CreateEndpoint(id, shape.Top, true);
+						ys[2 * i + 1] = proxyEnds.MaxY[id] = Endpoint.CreateEndpoint(id, shape.Bottom, false);
 					}
 
 					Endpoint.InsertionSortByPosition(xs, (ushort)(2 * count));

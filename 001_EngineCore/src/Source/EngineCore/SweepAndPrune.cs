@@ -17,7 +17,7 @@ namespace Geometry
 			public bool IsMin;
 			internal static unsafe void LinkBefore(ushort index, Endpoint *target)
 			{
-				fixed (Endpoint* node = &endpoints.items[(int)index])
+				fixed (Endpoint* node = &endpoints.items[index])
 				{
 					node->Previous = target->Id;
 					node->Next = target->Next;
@@ -28,7 +28,7 @@ namespace Geometry
 
 			internal static unsafe void LinkAfter(ushort index, Endpoint *target)
 			{
-				fixed (Endpoint* node = &endpoints.items[(int)index])
+				fixed (Endpoint* node = &endpoints.items[index])
 				{
 					node->Previous = target->Previous;
 					node->Next = target->Id;
@@ -39,16 +39,16 @@ namespace Geometry
 
 			internal static unsafe void Unlink(ushort index)
 			{
-				fixed (Endpoint* node = &endpoints.items[(int)index])
+				fixed (Endpoint* node = &endpoints.items[index])
 				{
-					fixed (Endpoint* previous = &endpoints.items[(int)node->Previous])
+					fixed (Endpoint* previous = &endpoints.items[node->Previous])
 					{
-						fixed (Endpoint* next = &endpoints.items[(int)node->Next])
+						fixed (Endpoint* next = &endpoints.items[node->Next])
 						{
 							previous->Next = node->Next;
 							next->Previous = node->Previous;
-							node->Next = 65535;
-							node->Previous = 65535;
+							node->Next = NullIndex;
+							node->Previous = NullIndex;
 						}
 					}
 				}
@@ -73,13 +73,13 @@ namespace Geometry
 				{
 					ref Endpoint free = ref endpoints.items[i];
 					i = free.Previous;
-					free.Next = 65535;
-					free.Previous = 65535;
-					if (free.ProxyIndex != 65535)
+					free.Next = NullIndex;
+					free.Previous = NullIndex;
+					if (free.ProxyIndex != NullIndex)
 					{
 						FreeEndpoint(free.Id);
 					}
-					if (i == 65535)
+					if (i == NullIndex)
 					{
 						break;
 					}
@@ -116,30 +116,29 @@ namespace Geometry
 					return -1;
 				}
 
-				int hashCode = this.GetHashCode();
-				return hashCode.CompareTo(other.GetHashCode());
+				return this.GetHashCode().CompareTo(other.GetHashCode());
 			}
 
 			internal static unsafe ushort CreateEndpoint(ushort proxyIndex, float position, bool isMin)
 			{
 				var id = endpoints.Acquire();
-				fixed (Endpoint* node = &endpoints.items[(int)id])
+				fixed (Endpoint* node = &endpoints.items[id])
 				{
 					node->Id = id;
 					node->ProxyIndex = proxyIndex;
 					node->Position = position;
 					node->IsMin = isMin;
-					node->Previous = 65535;
-					node->Next = 65535;
+					node->Previous = NullIndex;
+					node->Next = NullIndex;
 				}
 				return id;
 			}
 
 			internal static unsafe void FreeEndpoint(ushort index)
 			{
-				fixed (Endpoint* node = &endpoints.items[(int)index])
+				fixed (Endpoint* node = &endpoints.items[index])
 				{
-					node->ProxyIndex = 65535;
+					node->ProxyIndex = NullIndex;
 				}
 
 				endpoints.Release(index);
@@ -168,7 +167,7 @@ namespace Geometry
 
 		private unsafe struct Buffers
 		{
-			public fixed ushort Overlaps[500];
+			public fixed ushort Destroyed[500];
 			public fixed ushort Added[500];
 			public fixed ushort PendingRemovals[500];
 			public fixed ushort ScratchA[500];
@@ -188,7 +187,7 @@ namespace Geometry
 		static ValuePool<Endpoint> endpoints = new ValuePool<Endpoint>(2500);// 2500 is the expected node count in the broadphase.
 
 		ushort pendingAdds;
-		ushort overlapCount;
+		ushort destroyedCount;
 		ushort addedCount;
 		ushort pendingRemovalCount;
 
@@ -202,10 +201,10 @@ namespace Geometry
 		ObjectPool2<Entity> entities = new ObjectPool2<Entity>(MaxEntities);
 		readonly IdAllocator<SweepAndPrune> pairs = new IdAllocator<SweepAndPrune>();
 
-		readonly ushort minX = Endpoint.CreateEndpoint(65535, float.NegativeInfinity, true);
-		readonly ushort maxX = Endpoint.CreateEndpoint(65535, float.PositiveInfinity, false);
-		readonly ushort minY = Endpoint.CreateEndpoint(65535, float.NegativeInfinity, true);
-		readonly ushort maxY = Endpoint.CreateEndpoint(65535, float.PositiveInfinity, false);
+		readonly ushort minX = Endpoint.CreateEndpoint(NullIndex, float.NegativeInfinity, true);
+		readonly ushort maxX = Endpoint.CreateEndpoint(NullIndex, float.PositiveInfinity, false);
+		readonly ushort minY = Endpoint.CreateEndpoint(NullIndex, float.NegativeInfinity, true);
+		readonly ushort maxY = Endpoint.CreateEndpoint(NullIndex, float.PositiveInfinity, false);
 
 		public unsafe SweepAndPrune()
 		{
@@ -228,9 +227,9 @@ namespace Geometry
 			get { return pendingAdds; }
 		}
 
-		public int OverlapCount
+		public int DestroyedCount
 		{
-			get { return overlapCount; }
+			get { return destroyedCount; }
 		}
 
 		public int RemovedCount
@@ -312,25 +311,25 @@ namespace Geometry
 		{
 			lock (syncRoot)
 			{
-				if (entity.Data.Value0 != 0)
+				if (entity.Data.DestroyedSlot != 0)
 				{
 					return;
 				}
 
-				fixed (ushort* overlaps = buffers.Overlaps)
+				fixed (ushort* destroyed = buffers.Destroyed)
 				{
-					overlaps[overlapCount++] = entity.GetCategory();
+					destroyed[destroyedCount++] = entity.GetCategory();
 				}
-				entity.Data.Value0 = overlapCount;
+				entity.Data.DestroyedSlot = destroyedCount;
 			}
 		}
 
-		unsafe public void AddProxy(Entity entityA)
+		unsafe public void AddProxy(Entity entity)
 		{
 			var id = ushort.MaxValue;
 			lock (entities)
 			{
-				id = entities.Add3(entityA);
+				id = entities.Add3(entity);
 			}
 			lock (syncRoot)
 			{
@@ -338,30 +337,30 @@ namespace Geometry
 				{
 					added[addedCount++] = id;
 				}
-				entityA.Destroyed += destroyedHandler;
-				entityA.Data.IsSet = false;
-				entityA.Data.Value1 = addedCount;
-				entityA.Data.Value0 = 0;
-				entityA.Data.Value2 = 0;
+				entity.Destroyed += destroyedHandler;
+				entity.Data.IsSet = false;
+				entity.Data.AddedSlot = addedCount;
+				entity.Data.DestroyedSlot = 0;
+				entity.Data.RemovalSlot = 0;
 			}
 		}
 
-		unsafe public void QueueProxyRemoval(Entity entityA)
+		unsafe public void QueueProxyRemoval(Entity entity)
 		{
 			lock (syncRoot)
 			{
 				fixed (ushort* pendingRemovals = buffers.PendingRemovals)
 				{
-					pendingRemovals[pendingRemovalCount++] = entityA.GetCategory();
+					pendingRemovals[pendingRemovalCount++] = entity.GetCategory();
 				}
-				entityA.Data.Value2 = pendingRemovalCount;
+				entity.Data.RemovalSlot = pendingRemovalCount;
 			}
 		}
 
 		private void TryAddPair(ushort firstId, ushort secondId)
 		{
 			// Is this pair already exists in the list of overlapping pairs.
-			if (OverlapTest.Overlaps(firstId, secondId) &&
+			if (proxyEnds.Overlaps(firstId, secondId) &&
 				firstId != secondId &&
 				!pairs.IsAllocated(firstId, secondId))
 			{
@@ -371,8 +370,6 @@ namespace Geometry
 
 		internal void ForEachOverlap(Action<bool, Entity, Entity> callback)
 		{
-			_ = buffers;
-
 			for (var i = 0; i < 499; ++i)
 			{
 				var current = entities.items[i];
@@ -384,7 +381,7 @@ namespace Geometry
 				if (current.Data.IsSet)
 				{
 					ushort firstId = current.GetCategory();
-					for (var j = i + 1; j < 500; ++j)
+					for (var j = i + 1; j < MaxEntities; ++j)
 					{
 						var other = entities.items[j];
 						if (other == null)
@@ -396,7 +393,7 @@ namespace Geometry
 						{
 							ushort secondId = other.GetCategory();
 
-							var overlaps = OverlapTest.Overlaps(firstId, secondId);
+							var overlaps = proxyEnds.Overlaps(firstId, secondId);
 							Guard.Require(overlaps == pairs.IsAllocated(firstId, secondId));
 
 							if (callback != null)
@@ -440,12 +437,12 @@ namespace Geometry
 
 				entity.Destroyed -= destroyedHandler;
 				entity.Data.IsSet = false;
-				entity.Data.Value0 = 0;
-				entity.Data.Value1 = 0;
-				entity.Data.Value2 = 0;
+				entity.Data.DestroyedSlot = 0;
+				entity.Data.AddedSlot = 0;
+				entity.Data.RemovalSlot = 0;
 			}
 
-			overlapCount = 0;
+			destroyedCount = 0;
 			Endpoint.ReleaseChain(minX);
 			Endpoint.ReleaseChain(minY);
 			Endpoint.ReleaseChain(maxX);

@@ -10,9 +10,9 @@ namespace Geometry
 
     public struct GridCell
     {
-        public ushort Value0;
-        public ushort Value1;
-        public ushort Value2;
+        public ushort DestroyedSlot;
+        public ushort AddedSlot;
+        public ushort RemovalSlot;
         public bool IsSet;
     }
 
