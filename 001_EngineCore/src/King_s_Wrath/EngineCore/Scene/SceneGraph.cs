@@ -31,7 +31,7 @@ public sealed class SceneManager : IBoundsProvider {
     private static List<Thread> threadList = new List<Thread>();
 
     WorkerThread        updateThread;
-    bool                stopRequested = false, pauseMethod = false,
+    bool                stopRequested = false, isPaused = false,
     isUpdateRunning = false;
 
     BoundingFrustum currentViewFrustrum;
@@ -71,17 +71,17 @@ public sealed class SceneManager : IBoundsProvider {
         SphereIndex<Actor>.Initialize(1000, MAX_UPDATE, ref bounds, 2, 16f);
     }
 
-    private void RegisterDynamicActor(SceneNode a) {
-        dynamicActorTable[a.SelfHandle] = a;
+    private void RegisterDynamicActor(SceneNode node) {
+        dynamicActorTable[node.SelfHandle] = node;
     }
 
-    private void RemoveDynamicActor(SceneNode a) {
-        dynamicActorTable.Remove(a.SelfHandle);
+    private void RemoveDynamicActor(SceneNode node) {
+        dynamicActorTable.Remove(node.SelfHandle);
     }
 
     private SceneNode RetrieveDynamicActorByDynamicActorID(
-        Id<SceneNode> a) {
-        return dynamicActorTable[a];
+        Id<SceneNode> id) {
+        return dynamicActorTable[id];
     }
 
     public Tick FrameCounter {
@@ -97,8 +97,8 @@ public sealed class SceneManager : IBoundsProvider {
     }
 
     public bool IsPaused {
-        get { return pauseMethod; }
-        set { pauseMethod = value; }
+        get { return isPaused; }
+        set { isPaused = value; }
     }
 
     public bool IsRunning {
@@ -181,7 +181,7 @@ public sealed class SceneManager : IBoundsProvider {
                     break;// Stop updating.
                 }
 
-                if (pauseMethod) {
+                if (isPaused) {
                     continue; // Update no further.
                 }
 
@@ -298,12 +298,12 @@ public sealed class SceneManager : IBoundsProvider {
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Render);
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Ui);
 
-        int passedBehaviorNodeCount;
+        int pendingCount;
 
         lock (pendingActions)
-            passedBehaviorNodeCount = pendingActions.Count;
+            pendingCount = pendingActions.Count;
 
-        while (passedBehaviorNodeCount > 0) {
+        while (pendingCount > 0) {
 
             lock (pendingActions) {
                 int neededCapacity = pendBehavior.Count +
@@ -322,7 +322,7 @@ public sealed class SceneManager : IBoundsProvider {
             pendBehavior.Clear();
 
             lock (pendingActions)
-                passedBehaviorNodeCount = pendingActions.Count;
+                pendingCount = pendingActions.Count;
         }
 
         scheduler.Flush();
@@ -371,8 +371,8 @@ public sealed class SceneManager : IBoundsProvider {
         Array.Sort(passCullableIndex, 0, passCullableCount);
 
         int childCount = 0;
-        foreach (ushort ind in shape.Indices) {
-            childIndex[childCount++] = ind;
+        foreach (ushort index in shape.Indices) {
+            childIndex[childCount++] = index;
         }
         Array.Sort(childIndex, 0, childCount);
 
@@ -381,48 +381,48 @@ public sealed class SceneManager : IBoundsProvider {
 
         // Process shape members no longer in view
         for (int j = 0; j < childCount; j++) {
-            var add = childIndex[j];
+            var memberIndex = childIndex[j];
             while (i < passCullableCount) {
-                if (passCullableIndex[i] < add)
+                if (passCullableIndex[i] < memberIndex)
                     i++;
                 else
                     break;
             }
             if (i < passCullableCount) {
-                if (passCullableIndex[i] == add)
+                if (passCullableIndex[i] == memberIndex)
                     continue;
             }
 
-            var addNode = SphereIndex<Actor>.GetItem(add);
-            addNode.Detach(shape);
+            var member = SphereIndex<Actor>.GetItem(memberIndex);
+            member.Detach(shape);
 
-            if (addNode.GetKeepRegistered())
+            if (member.GetKeepRegistered())
                 continue;
 
-            if (addNode.GetActiveCount() == 0u)
+            if (member.GetActiveCount() == 0u)
             {
-                cullIndex[cullCount++] = addNode.SpatialId;
+                cullIndex[cullCount++] = member.SpatialId;
             }
         }
 
         // Process actors in view
 
         for (int j = 0; j < passCullableCount; j++) {
-            var rem = passCullableIndex[j];
-            var remNode = SphereIndex<Actor>.GetItem(rem);
-            remNode.Detach(shape);
+            var visibleIndex = passCullableIndex[j];
+            var visibleActor = SphereIndex<Actor>.GetItem(visibleIndex);
+            visibleActor.Detach(shape);
 
-            if (!remNode.GetKeepRegistered() && remNode.GetActiveCount() == 0u)
+            if (!visibleActor.GetKeepRegistered() && visibleActor.GetActiveCount() == 0u)
             {
-                cullIndex[cullCount++] = rem;
+                cullIndex[cullCount++] = visibleIndex;
             }
         }
 
         for (int j = 0; j < cullCount; j++) {
             searchIndex = cullIndex[j];
-            Actor node;
-            if (SphereIndex<Actor>.TryGetItem(searchIndex, out node)) {
-                node.Unregister();
+            Actor actor;
+            if (SphereIndex<Actor>.TryGetItem(searchIndex, out actor)) {
+                actor.Unregister();
             }
 
         }
