@@ -11,11 +11,11 @@ namespace Daldevio.Engine.Resources
         public ActionsResource() { }
         public ActionResource this[string name] {
             get {
-                for (int a000 = 0; a000 < ActionList.Length; a000++)
+                for (int i = 0; i < ActionList.Length; i++)
                 {
-                    ActionResource temp = ActionList[a000];
-                    if (temp.Name.CompareTo(name) == 0)
-                        return temp;
+                    ActionResource action = ActionList[i];
+                    if (action.Name.CompareTo(name) == 0)
+                        return action;
                 }
                 return null;    
             }

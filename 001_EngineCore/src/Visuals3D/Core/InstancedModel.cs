@@ -56,39 +56,38 @@ namespace Daldevio.Engine.Visuals3D
 
         public InstancedModel()
         {
-            drawInstance = _DrawInstance;
+            drawInstance = DrawQueuedInstances;
         }
 
         public BoundedNode CreateBounds(ref Matrix worldTransform)
         {
-            var t = new InstancedModelAdapter(this);
-            return new UnboundedBounds(t, ref worldTransform, true);
+            return new UnboundedBounds(new InstancedModelAdapter(this), ref worldTransform, true);
         }
 
-        public void AddInstance(GraphicsHost args, ref Matrix worldTransform)
+        public void AddInstance(GraphicsHost host, ref Matrix worldTransform)
         {
             if (!inQueue)
             {
                 inQueue = true;
-                args.Changed += drawInstance;
+                host.Changed += drawInstance;
             }
             
             TransformQueue.Add(worldTransform);
         }
 
-        void _DrawInstance(GraphicsHost args)
+        void DrawQueuedInstances(GraphicsHost host)
         {
             if (TransformQueue.Count == 0)
             {
                 inQueue = false;
-                args.Changed -= drawInstance;
+                host.Changed -= drawInstance;
 
                 return;
             }
             
             for (int i = 0; i < meshes.Count; i++)
             {
-                meshes[i].DrawInstances(args, TransformQueue);
+                meshes[i].DrawInstances(host, TransformQueue);
             }
             
             TransformQueue.Clear();
@@ -98,7 +97,7 @@ namespace Daldevio.Engine.Visuals3D
         {
             for (var i = 0; i < meshes.Count; i++)
             {
-                meshes[i].Draw(graphicsDevice);
+                meshes[i].Initialize(graphicsDevice);
             }
         }
     }

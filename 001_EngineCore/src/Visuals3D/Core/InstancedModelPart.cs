@@ -32,7 +32,7 @@ namespace Daldevio.Engine.Visuals3D
         /// <summary>
         /// Readies the part on the device: its vertex and index buffers and its effect.
         /// </summary>
-        public void Draw(GraphicsDevice device)
+        public void Initialize(GraphicsDevice device)
         {
             var vertices = new VertexPositionNormalTexture[positions.Length];
             for (int i = 0; i < vertices.Length; i++)

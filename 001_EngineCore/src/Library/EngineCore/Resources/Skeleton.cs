@@ -30,7 +30,7 @@ namespace Daldevio.Engine.Resources
 		{
 		}
 
-		public void ComputeBoneMatrices(Matrix[] providedBoneMatrices, Matrix[] calculatedBoneMatrices, ref Matrix RootTransform)
+		public void ComputeBoneMatrices(Matrix[] providedBoneMatrices, Matrix[] calculatedBoneMatrices, ref Matrix rootTransform)
 		{
 			/*
  * 				boneTransform[i] = bonelocalTransform[i] * (bonelocalTransform[parentIndex[i]] * (... (bonelocalTransform[0] * rootTransform)))
@@ -39,7 +39,7 @@ namespace Daldevio.Engine.Resources
  * 			*/
 
 			// Update Root Bone
-			Matrix.Multiply(ref providedBoneMatrices[0], ref RootTransform, out calculatedBoneMatrices[0]);
+			Matrix.Multiply(ref providedBoneMatrices[0], ref rootTransform, out calculatedBoneMatrices[0]);
 
 			// Update Other Bone
 			for (int i = 1; i < Bones.Length; ++i)
@@ -87,15 +87,15 @@ namespace Daldevio.Engine.Resources
 		public int BoneCount{ get { return Skeleton.Bones.Length; } }
 		
 
-		public void ComputeBoneMatrices(Matrix[] providedBoneMatrices, Matrix[] calculatedBoneMatrices, ref Matrix RootTransform)
+		public void ComputeBoneMatrices(Matrix[] providedBoneMatrices, Matrix[] calculatedBoneMatrices, ref Matrix rootTransform)
 		{
-			Skeleton.ComputeBoneMatrices(providedBoneMatrices, calculatedBoneMatrices, ref RootTransform);
+			Skeleton.ComputeBoneMatrices(providedBoneMatrices, calculatedBoneMatrices, ref rootTransform);
 		}
 
 
 		// model draw calls
 
-		public void RenderInstances(GraphicsHost manager, bool[] visibility, Matrix[] calculatedBoneMatrices)
+		public void RenderInstances(GraphicsHost host, bool[] visibility, Matrix[] calculatedBoneMatrices)
 		{
 			if (visibility != null)
 			{
@@ -104,18 +104,18 @@ namespace Daldevio.Engine.Resources
 					if (visibility[BoneAssets[i].BoneIndex] == false)
 						continue;
 
-					int j = BoneAssets[i].ModelIndex;
-					if (j >= 0)
-						Models[j].AddInstance(manager, ref calculatedBoneMatrices[BoneAssets[i].BoneIndex]);
+					int modelIndex = BoneAssets[i].ModelIndex;
+					if (modelIndex >= 0)
+						Models[modelIndex].AddInstance(host, ref calculatedBoneMatrices[BoneAssets[i].BoneIndex]);
 				}
 			}
 			else
 			{
 				for (int i = 0; i < BoneAssets.Length; ++i)
 				{
-					int j = BoneAssets[i].ModelIndex;
-					if (j >= 0)
-						Models[j].AddInstance(manager, ref calculatedBoneMatrices[BoneAssets[i].BoneIndex]);
+					int modelIndex = BoneAssets[i].ModelIndex;
+					if (modelIndex >= 0)
+						Models[modelIndex].AddInstance(host, ref calculatedBoneMatrices[BoneAssets[i].BoneIndex]);
 				}
 			}
 		}
@@ -130,22 +130,21 @@ namespace Daldevio.Engine.Resources
 
 		public BoundedNode CreateBounds(ref Matrix rootTransform)
 		{
-			SkeletonInstance Content = new SkeletonInstance(this);
-			return new ObservableBounds(Content, ref rootTransform, true);
+			return new ObservableBounds(new SkeletonInstance(this), ref rootTransform, true);
 		}
 
-		public void TryLocate(string Name, out Locator Locator)
+		public void TryLocate(string name, out Locator locator)
 		{
 			for (int i = 0; i < Skeleton.Locators.Length; ++i)
 			{
-				if (Skeleton.Locators[i].Name.CompareTo(Name) == 0)
+				if (Skeleton.Locators[i].Name.CompareTo(name) == 0)
 				{
-					Locator = Skeleton.Locators[i];
+					locator = Skeleton.Locators[i];
 					return;
 				}
 			}
 
-			throw new ArgumentException("Locator '" + Name + "' not found");
+			throw new ArgumentException("Locator '" + name + "' not found");
 		}
 	}
 }

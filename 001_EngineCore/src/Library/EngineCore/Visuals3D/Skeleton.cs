@@ -44,12 +44,12 @@ namespace Geometry
 		/// Calculates the bone matrices from the bone transforms stored in providedBoneMatrices.
 		/// A bone matrix recursively sums all the transforms from its parent bone's transform in up the hierarchy to the root
 		/// </summary>
-		public void UpdateBounds(ref Matrix RootTransform)
+		public void UpdateBounds(ref Matrix rootTransform)
 		{
-			Resource.ComputeBoneMatrices(providedBoneMatrices, calculatedBoneMatrices, ref RootTransform);
+			Resource.ComputeBoneMatrices(providedBoneMatrices, calculatedBoneMatrices, ref rootTransform);
 			
 			// bounding sphere
-			bool running = false;
+			bool hasBounds = false;
 			for (int i = 0; i < Resource.BoneAssets.Length; ++i)
 			{
 				int assetIndex = Resource.BoneAssets[i].ModelIndex;
@@ -66,23 +66,23 @@ namespace Geometry
 					float radiusMax = instancedModel.Bounds.Radius;
 					Vector3 localRadius = new Vector3(radiusMax, radiusMax, radiusMax);
 
-					Vector3 wliRadius;
-					Vector3.TransformNormal(ref localRadius, ref calculatedBoneMatrices[Resource.BoneAssets[i].BoneIndex], out wliRadius);
+					Vector3 worldRadius;
+					Vector3.TransformNormal(ref localRadius, ref calculatedBoneMatrices[Resource.BoneAssets[i].BoneIndex], out worldRadius);
 
 					// bounding sphere
-					if (!running)
+					if (!hasBounds)
 					{
-						Bounds = new BoundingSphere(localCenter, wliRadius.Length());
-						running = true;
+						Bounds = new BoundingSphere(localCenter, worldRadius.Length());
+						hasBounds = true;
 					}
 					else
 						Bounds = BoundingSphere.CreateMerged(Bounds,
-							new BoundingSphere(localCenter, wliRadius.Length()));
+							new BoundingSphere(localCenter, worldRadius.Length()));
 				}
 			}
 		}
 
-		public void ApplyTransform(GraphicsHost host, ref Matrix RootTransform)
+		public void ApplyTransform(GraphicsHost host, ref Matrix rootTransform)
 		{
 			throw new ApplicationException();
 		}
@@ -94,8 +94,7 @@ namespace Geometry
 		
 		public BoundedNode CreateNode(ref Matrix rootTransform)
 		{
-			SkeletonInstance Content = new SkeletonInstance(Resource);
-			return new ObservableBounds(Content, ref rootTransform, true);
+			return new ObservableBounds(new SkeletonInstance(Resource), ref rootTransform, true);
 		}
 		
 		public void LoadContent(GraphicsDevice graphicsDevice)
@@ -152,10 +151,10 @@ namespace Geometry
 
 		// joint animation helper
 		
-		internal void ApplyBoolChannel(BoolChannelResource Trigger, float time)
+		internal void ApplyBoolChannel(BoolChannelResource channel, float time)
 		{
-			int index = ((int)time) % Trigger.KeyList.Length;
-			this.SetBoneEnabled(Trigger.BoneIndex, Trigger.KeyList[index]);
+			int index = ((int)time) % channel.KeyList.Length;
+			this.SetBoneEnabled(channel.BoneIndex, channel.KeyList[index]);
 		}
 		
 

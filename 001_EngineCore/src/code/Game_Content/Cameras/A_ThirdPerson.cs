@@ -22,9 +22,8 @@ namespace Geometry
         public override void Update(ref Matrix transform)
         {
             Action<SkeletonInstance> handler = changed;
-            SkeletonInstance target = skeleton;
             if (null != handler)
-                handler(target);
+                handler(skeleton);
 
             skeleton.UpdateBounds(ref transform);
             bounds = skeleton.Bounds;
