@@ -41,7 +41,7 @@ namespace Geometry
 
         public float Progress()
         {
-            return (float)this.frame / this.action.Duration;
+            return this.frame / this.action.Duration;
         }
 
         public void Progress(float value)
@@ -213,22 +213,22 @@ namespace Geometry
 
         public T PeekNewest(int index)
         {
-            int num = (this.head - index - 1) % this.items.Length;
-			if(num < 0)
+            int slot = (this.head - index - 1) % this.items.Length;
+			if(slot < 0)
 			{
-				num += this.items.Length;
+				slot += this.items.Length;
 			}
-            return this.items[num];
+            return this.items[slot];
         }
 
         public T PeekOldest(int index)
         {
-            int num = (this.head - this.count + index) % this.items.Length;
-            if (num < 0)
+            int slot = (this.head - this.count + index) % this.items.Length;
+            if (slot < 0)
             {
-                num += this.items.Length;
+                slot += this.items.Length;
             }
-            return this.items[num];
+            return this.items[slot];
         }
 
         public void Push(T item)

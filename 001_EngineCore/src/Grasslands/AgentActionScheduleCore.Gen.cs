@@ -27,12 +27,12 @@ namespace Geometry
 
     public sealed class AgentActionSchedule:ActionQueue<Id<AgentActionSchedule>, Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode>
     {
-        public AgentActionSchedule(Id<AgentActionSchedule> id, ScheduleFactory a, SceneNode b, object c) : base(id, a, b, c)
+        public AgentActionSchedule(Id<AgentActionSchedule> id, ScheduleFactory factory, SceneNode node, object data) : base(id, factory, node, data)
         {
         }
 
         // Redefinition of constructor if automatic Id assignment is used
-        public AgentActionSchedule(ref Id<AgentActionSchedule> id, ScheduleFactory a, SceneNode b, object c) : base(Id<AgentActionSchedule>.Create(), a, b, c) 
+        public AgentActionSchedule(ref Id<AgentActionSchedule> id, ScheduleFactory factory, SceneNode node, object data) : base(Id<AgentActionSchedule>.Create(), factory, node, data) 
         {
             if (id.HasValue)
             {
@@ -42,13 +42,13 @@ namespace Geometry
             id = GetKey();
         }
 
-        public AgentActionSchedule(ScheduleFactory a, SceneNode b, object c)
-            : base(Id<AgentActionSchedule>.Create(), a, b, c)
+        public AgentActionSchedule(ScheduleFactory factory, SceneNode node, object data)
+            : base(Id<AgentActionSchedule>.Create(), factory, node, data)
         {
         }
         
-        public AgentActionSchedule(ScheduleFactory a, SceneNode b)
-            : base(Id<AgentActionSchedule>.Create(), a, b, null)
+        public AgentActionSchedule(ScheduleFactory factory, SceneNode node)
+            : base(Id<AgentActionSchedule>.Create(), factory, node, null)
         {
         }
         
@@ -68,7 +68,7 @@ namespace Geometry
            
         }
 
-        public AgentActionSchedule CreateSchedule(Id<AgentActionSchedule> id, SceneNode a, object o)
+        public AgentActionSchedule CreateSchedule(Id<AgentActionSchedule> id, SceneNode node, object data)
         {
             throw new System.ApplicationException("This function is redundant. Call AgentActionSchedule() constructor directly, using the collection as a parameter.");
         }

@@ -13,10 +13,10 @@ public class ProxyEntity : Entity , IDisposable
         destroyedHandler = (sender) => OnTargetDestroyed(sender);
     }
 
-    public ProxyEntity(Entity a)
+    public ProxyEntity(Entity target)
     {
         destroyedHandler = (sender) => OnTargetDestroyed(sender);
-        AttachTarget(a);
+        AttachTarget(target);
     }
 
     public Entity Target()
@@ -24,22 +24,22 @@ public class ProxyEntity : Entity , IDisposable
         return target;
     }
 
-    public void AttachTarget(Entity a)
+    public void AttachTarget(Entity entity)
     {
         Guard.ThrowIfNotNull(LayerKey);
         Guard.ThrowIfNotNull(target);
-        target = a;
+        target = entity;
         target.Destroyed += destroyedHandler;
         target.LayerKeyChanged += OnTargetLayerKeyChanged;
-        var p = target.LayerKey;
-        if (p != null) p.Link(this);
+        var links = target.LayerKey;
+        if (links != null) links.Link(this);
     }
 
-    private void OnTargetLayerKeyChanged(Entity a, EntityLinks b)
+    private void OnTargetLayerKeyChanged(Entity entity, EntityLinks links)
     {
         Guard.ThrowIfNotOfType(target);
         if (LayerKey != null) LayerKey.Unlink(this);
-        if (b != null) b.Link(this);
+        if (links != null) links.Link(this);
     }
 
     public void Detach()
@@ -63,7 +63,7 @@ public class ProxyEntity : Entity , IDisposable
         GC.SuppressFinalize(this);
     }
 
-    private void OnTargetDestroyed(Entity a)
+    private void OnTargetDestroyed(Entity entity)
     {
         OnDestroyed();
     }

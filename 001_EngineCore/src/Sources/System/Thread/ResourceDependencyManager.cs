@@ -3,22 +3,22 @@ using System;
 
 namespace Geometry
 {
-	public class SourceEventArgs<ResourceDependency>
+	public class SourceEventArgs<TSource>
 	{
 		Object arg;
-		ResourceDependency resource;
-		int id;
+		TSource source;
+		int index;
 		
-		public SourceEventArgs(ResourceDependency resource, Object arg, int cntInstancing)
+		public SourceEventArgs(TSource source, Object arg, int index)
 		{
-			this.resource = resource;
+			this.source = source;
 			this.arg = arg;
-			this.id = cntInstancing;
+			this.index = index;
 		}
 		
-		public ResourceDependency Source()
+		public TSource Source()
 		{
-			return resource;
+			return source;
 		}
 		
 		public object Tag()
@@ -28,7 +28,7 @@ namespace Geometry
 		
 		public int Index()
 		{
-			return id;
+			return index;
 		}
 	}
 
