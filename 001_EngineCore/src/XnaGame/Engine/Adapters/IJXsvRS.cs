@@ -8,7 +8,7 @@ namespace Geometry
         public Vector4 Scale = new Vector4(0f, 0f, 0f, 0f);
     }
 
-    public sealed class RenderState2
+    public sealed class DrawState
     {
         public Matrix World;
         public Matrix View;

@@ -6,11 +6,11 @@ namespace Geometry
 {
     public sealed class GraphicsHost
     {
-        private RenderState2 state = new RenderState2();
+        private DrawState state = new DrawState();
         public GraphicsDevice Device;
         private Action<GraphicsHost> changed;
 
-        public RenderState2 State => state;
+        public DrawState State => state;
 
         public event Action<GraphicsHost> Changed
         {

@@ -14,7 +14,7 @@ namespace Geometry
             actionQueue = new DeferredActionQueue(capacity);
         }
 
-        public DeferredActionQueue ReadHandle()
+        public DeferredActionQueue GetActionQueue()
         {
             return actionQueue;
         }
