@@ -178,7 +178,7 @@ namespace Geometry
 			public fixed ushort ScratchF[500];
 		}
 
-		public const ushort NullIndex = 65535;
+		public const ushort NullIndex = ushort.MaxValue;
 		private const int MaxEntities = 500;
 		private const int QueueCapacity = 128;
 		public const float MinimumExtent = 0.0f;
