@@ -425,7 +425,7 @@ namespace Game
             state = Binding.BindingState.Attached;
             GlobalEvents.RaiseUpdated(this);
             Registry.RaiseDestroyed(this);
-            GlobalEvents.RaiseDrawn(this);
+            GlobalEvents.RaiseActivated(this);
         }
 
         public void Dispose()
@@ -499,7 +499,7 @@ namespace Game
                     this);
                 Registry.RaiseUpdated(
                     this);
-                GlobalEvents.RaiseFaulted(
+                GlobalEvents.RaiseReleased(
                     this);
             }
             state = Binding.BindingState.Closing;

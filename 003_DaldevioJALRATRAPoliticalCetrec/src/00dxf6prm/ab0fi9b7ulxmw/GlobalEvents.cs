@@ -13,9 +13,9 @@ public static class GlobalEvents
 	private static UnitCallback loaded;
 	private static UnitCallback unloaded;
 	private static UnitCallback updated;
-	private static UnitCallback drawn;
+	private static UnitCallback activated;
 	private static UnitCallback resized;
-	private static UnitCallback faulted;
+	private static UnitCallback released;
 	private static UnitCallback disposed;
 
 	[MethodImpl(MethodImplOptions.Synchronized)]
@@ -52,15 +52,15 @@ public static class GlobalEvents
 		if(updated != null) { updated(binding); }
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	public static void AddDrawn(UnitCallback handler) {
-		drawn += handler;
+	public static void AddActivated(UnitCallback handler) {
+		activated += handler;
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	public static void RemoveDrawn(UnitCallback handler) {
-		drawn -= handler;
+	public static void RemoveActivated(UnitCallback handler) {
+		activated -= handler;
 	}
-	public static void RaiseDrawn(Binding binding) {
-		if(drawn != null) { drawn(binding); }
+	public static void RaiseActivated(Binding binding) {
+		if(activated != null) { activated(binding); }
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	public static void AddResized(UnitCallback handler) {
@@ -74,15 +74,15 @@ public static class GlobalEvents
 		if(resized != null) { resized(binding); }
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	public static void AddFaulted(UnitCallback handler) {
-		faulted += handler;
+	public static void AddReleased(UnitCallback handler) {
+		released += handler;
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	public static void RemoveFaulted(UnitCallback handler) {
-		faulted -= handler;
+	public static void RemoveReleased(UnitCallback handler) {
+		released -= handler;
 	}
-	public static void RaiseFaulted(Binding binding) {
-		if(faulted != null) { faulted(binding); }
+	public static void RaiseReleased(Binding binding) {
+		if(released != null) { released(binding); }
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	public static void AddDisposed(UnitCallback handler) {
@@ -237,8 +237,7 @@ public sealed class ContentModel : IDescribable, ITarget
 		return new ModelInstanceTransform(this,events);
 	}
 	public void Locate(string name,out Locator locator) {
-		var model = Model;
-		model.TryLocate(name,out locator);
+		Model.TryLocate(name,out locator);
 	}
 }
 
@@ -268,11 +267,10 @@ public sealed class ModelInstanceTransform : IUnitPair
 	private BoundedNode CreateWorldTransform() {
 		var instance = model.Factory();
 		var identity = Matrix.Identity;
-		var worldTransform = instance.CreateBounds(ref identity);
-		return worldTransform;
+		return instance.CreateBounds(ref identity);
 	}
 	private void OnUpdated(Binding binding) {
-		var removed = binding.GetProperties().Remove(Actor.SharedIds);
+		binding.GetProperties().Remove(Actor.SharedIds);
 		binding.Context.DestroyActor(transform);
 	}
 	private void OnCreated(Binding binding) {
@@ -301,7 +299,7 @@ public abstract class LayoutStrategy
 			var local = new AffineTransform(1.0f,0.0f,0.0f,1.0f,x,offset);
 			var placed = AffineTransform.Multiply(local,origin);
 			count--;
-			slots[(entries[start + count].Key)] = placed;
+			slots[entries[start + count].Key] = placed;
 		}
 	}
 }
