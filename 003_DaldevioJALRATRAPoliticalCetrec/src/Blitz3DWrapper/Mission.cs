@@ -259,11 +259,11 @@ namespace Game
         {
             owner.Registry.AddUpdatedListener(
                 new UnitCallback(
-                    HandleOwnerEvent));
+                    OnOwnerReleased));
             Target = target;
         }
 
-        private void HandleOwnerEvent(
+        private void OnOwnerReleased(
             Binding binding)
         {
             if
@@ -274,12 +274,12 @@ namespace Game
             {
                 target.Registry.RemoveUpdatedListener(
                     new UnitCallback(
-                        HandleTargetEvent));
+                        OnTargetReleased));
             }
             target = null;
         }
 
-        private void HandleTargetEvent(
+        private void OnTargetReleased(
             Binding binding)
         {
             target = null;
@@ -308,7 +308,7 @@ namespace Game
                 {
                     target.Registry.RemoveUpdatedListener(
                         new UnitCallback(
-                            HandleTargetEvent));
+                            OnTargetReleased));
                 }
                 target = value;
                 if
@@ -319,7 +319,7 @@ namespace Game
                 {
                     target.Registry.AddUpdatedListener(
                         new UnitCallback(
-                            HandleTargetEvent));
+                            OnTargetReleased));
                 }
             }
         }
@@ -334,7 +334,7 @@ namespace Game
             {
                 target.Registry.RemoveUpdatedListener(
                     new UnitCallback(
-                        HandleTargetEvent));
+                        OnTargetReleased));
             }
             target = null;
         }
@@ -350,7 +350,7 @@ namespace Game
             Disposed
         }
 
-        public bool BreakOnUpdate;
+        public bool BreakOnRelease;
 
         private Binding.BindingState state;
 
@@ -358,49 +358,49 @@ namespace Game
 
         private Binding parent;
 
-        private ICombatant listener;
+        private ICombatant template;
 
-        private EntityEvents registry;
+        private EntityEvents events;
 
-        private IUnitPair tracker;
+        private IUnitPair model;
 
-        private IThrustHost sink;
+        private IThrustHost thrustHost;
 
-        private IUnitHandle clock;
+        private IUnitHandle health;
 
-        private ItemSequence filter;
+        private ItemSequence orders;
 
         private Entity entity;
 
-        private Cargo onEnter;
+        private Cargo cargo;
 
         private Cargo onExit;
 
-        private Role sequence;
+        private Role role;
         public Binding(
             SimulationHost scope,
             Binding parent,
-            ICombatant listener,
-            EntityEvents registry,
-            IUnitPair tracker,
-            IThrustHost sink,
-            IUnitHandle clock,
-            ItemSequence filter,
+            ICombatant template,
+            EntityEvents events,
+            IUnitPair model,
+            IThrustHost thrustHost,
+            IUnitHandle health,
+            ItemSequence orders,
             Entity entity,
-            Cargo onEnter)
+            Cargo cargo)
             : base(scope.GetWorld().Bounds())
         {
             this.parent = parent;
             state = Binding.BindingState.Created;
             this.scope = scope;
-            this.listener = listener;
-            this.registry = registry;
-            this.tracker = tracker;
-            this.sink = sink;
-            this.clock = clock;
-            this.filter = filter;
+            this.template = template;
+            this.events = events;
+            this.model = model;
+            this.thrustHost = thrustHost;
+            this.health = health;
+            this.orders = orders;
             this.entity = entity;
-            this.onEnter = onEnter;
+            this.cargo = cargo;
         }
 
         public bool IsActive()
@@ -453,7 +453,7 @@ namespace Game
         {
             if
             (
-                BreakOnUpdate)
+                BreakOnRelease)
             {
                 System.Diagnostics.Debugger.Break();
             }
@@ -486,7 +486,7 @@ namespace Game
         {
             if
             (
-                BreakOnUpdate)
+                BreakOnRelease)
             {
                 System.Diagnostics.Debugger.Break();
             }
@@ -504,10 +504,10 @@ namespace Game
             }
             state = Binding.BindingState.Closing;
             base.Release();
-            listener.Join(this);
+            template.Join(this);
         }
 
-        internal void MarkAttached()
+        internal void MarkCreated()
         {
             state = Binding.BindingState.Created;
         }
@@ -540,7 +540,7 @@ namespace Game
         {
             get
             {
-                return listener;
+                return template;
             }
         }
 
@@ -548,7 +548,7 @@ namespace Game
         {
             get
             {
-                return registry;
+                return events;
             }
         }
 
@@ -556,7 +556,7 @@ namespace Game
         {
             get
             {
-                return tracker;
+                return model;
             }
         }
 
@@ -564,7 +564,7 @@ namespace Game
         {
             get
             {
-                return sink;
+                return thrustHost;
             }
         }
 
@@ -572,7 +572,7 @@ namespace Game
         {
             get
             {
-                return clock;
+                return health;
             }
         }
 
@@ -580,7 +580,7 @@ namespace Game
         {
             get
             {
-                return filter;
+                return orders;
             }
         }
 
@@ -601,7 +601,7 @@ namespace Game
             }
         }
 
-        public TargetSelectorBase AsEmitter
+        public TargetSelectorBase AsSensor
         {
             get
             {
@@ -610,11 +610,11 @@ namespace Game
             }
         }
 
-        public Cargo OnEnter
+        public Cargo Cargo
         {
             get
             {
-                return onEnter;
+                return cargo;
             }
             set
             {
@@ -634,11 +634,11 @@ namespace Game
         {
             get
             {
-                return sequence;
+                return role;
             }
             set
             {
-                sequence = value;
+                role = value;
             }
         }
 

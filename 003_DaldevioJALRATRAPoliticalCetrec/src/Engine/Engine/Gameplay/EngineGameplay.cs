@@ -244,7 +244,7 @@ namespace Game
             {
                 binding = Entities[0];
                 Entities.RemoveAt(0);
-                binding.MarkAttached();
+                binding.MarkCreated();
             }
             else
             {
