@@ -13,8 +13,7 @@ namespace Game
         {
             for (int i = 0; i < NumUnitComponentTypes; i++)
             {
-                Dictionary<string, IDescribable> types = new Dictionary<string, IDescribable>();
-                UnitComponentTypes[i] = types;
+                UnitComponentTypes[i] = new Dictionary<string, IDescribable>();
             }
         }
 
@@ -41,19 +40,19 @@ namespace Game
             }
         }
 
-        public static ITarget GetSprite(string name)
+        public static ITarget GetModel(string name)
         {
-            return (ITarget)UnitComponentTypes[1][name];
+            return (ITarget)UnitComponentTypes[(int)AbilityKind.Ice][name];
         }
 
-        public static ICaster GetSound(string name)
+        public static ICaster GetVehicle(string name)
         {
-            return (ICaster)UnitComponentTypes[2][name];
+            return (ICaster)UnitComponentTypes[(int)AbilityKind.Lightning][name];
         }
 
-        public static IDamageable GetAnimation(string name)
+        public static IDamageable GetHealth(string name)
         {
-            return (IDamageable)UnitComponentTypes[6][name];
+            return (IDamageable)UnitComponentTypes[(int)AbilityKind.Wind][name];
         }
 
         public static FilterSet<Binding> GetTemplate(string name)
@@ -61,31 +60,31 @@ namespace Game
             return templates[name];
         }
 
-        public static IItemSource GetScript(string name)
+        public static IItemSource GetAttacks(string name)
         {
-            return (IItemSource)UnitComponentTypes[9][name];
+            return (IItemSource)UnitComponentTypes[(int)AbilityKind.Arcane][name];
         }
 
-        public static MoverFactory GetParticle(string name)
+        public static MoverFactory GetMover(string name)
         {
-            return (MoverFactory)UnitComponentTypes[10][name];
+            return (MoverFactory)UnitComponentTypes[(int)AbilityKind.Magic][name];
         }
 
-        public static Interaction GetShader(string name)
+        public static Interaction GetBody(string name)
         {
-            return (Interaction)UnitComponentTypes[11][name];
+            return (Interaction)UnitComponentTypes[(int)AbilityKind.Heal][name];
         }
 
         public static SpatialScene BuildUnitDefinition(string name)
         {
             SpatialScene scene = new SpatialScene();
             ItemDefinition item = itemDefinitions[name];
-            scene.Owner = item.SpriteKey != null ? GetSprite(item.SpriteKey) : null;
-            scene.Damage = item.AnimationKey != null ? GetAnimation(item.AnimationKey) : null;
-            scene.SetFilter(item.ParticleKey != null ? GetParticle(item.ParticleKey) : null);
-            scene.NarrowPhase = item.SoundKey != null ? GetSound(item.SoundKey) : null;
-            scene.Motion = item.ShaderKey != null ? GetShader(item.ShaderKey) : null;
-            scene.Cooldown = item.ScriptKey != null ? GetScript(item.ScriptKey) : null;
+            scene.Model = item.SpriteKey != null ? GetModel(item.SpriteKey) : null;
+            scene.Damage = item.AnimationKey != null ? GetHealth(item.AnimationKey) : null;
+            scene.SetFilter(item.ParticleKey != null ? GetMover(item.ParticleKey) : null);
+            scene.NarrowPhase = item.SoundKey != null ? GetVehicle(item.SoundKey) : null;
+            scene.Motion = item.ShaderKey != null ? GetBody(item.ShaderKey) : null;
+            scene.Attacks = item.ScriptKey != null ? GetAttacks(item.ScriptKey) : null;
             return scene;
         }
     }

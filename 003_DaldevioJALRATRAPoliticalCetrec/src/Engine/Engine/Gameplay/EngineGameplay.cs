@@ -15,19 +15,19 @@ namespace Game
         public List<Binding> Entities;
         private string name;
         private string description;
-        private ITarget owner;
-        private ICaster narrowPhase;
+        private ITarget model;
+        private ICaster vehicle;
         private Footprint squad;
-        private CargoSpace condition;
+        private CargoSpace cargoSpace;
         private IDamageable damage;
         private FrameSet primaryWeapon;
         private IUnitSource activeEffects;
-        private IItemSource cooldown;
-        private MoverFactory filter;
+        private IItemSource attacks;
+        private MoverFactory mover;
         private Interaction motion;
-        private IRenderable areaTest;
+        private IRenderable renderer;
         private EntityFactory distanceTest;
-        private PathFinder filterSet;
+        private PathFinder pathFinder;
         private readonly SceneManager.DeferredAction resetHandler;
         private UnitCallback added;
         private UnitCallback removed;
@@ -63,15 +63,15 @@ namespace Game
             }
         }
         [RenderProperty]
-        public ITarget Owner
+        public ITarget Model
         {
             get
             {
-                return owner;
+                return model;
             }
             set
             {
-                owner = value;
+                model = value;
             }
         }
         [RenderProperty]
@@ -79,11 +79,11 @@ namespace Game
         {
             get
             {
-                return narrowPhase;
+                return vehicle;
             }
             set
             {
-                narrowPhase = value;
+                vehicle = value;
             }
         }
         [RenderProperty]
@@ -99,15 +99,15 @@ namespace Game
             }
         }
         [RenderProperty]
-        public CargoSpace Condition
+        public CargoSpace CargoSpace
         {
             get
             {
-                return condition;
+                return cargoSpace;
             }
             set
             {
-                condition = value;
+                cargoSpace = value;
             }
         }
         [RenderProperty]
@@ -147,27 +147,27 @@ namespace Game
             }
         }
         [RenderProperty]
-        public IItemSource Cooldown
+        public IItemSource Attacks
         {
             get
             {
-                return cooldown;
+                return attacks;
             }
             set
             {
-                cooldown = value;
+                attacks = value;
             }
         }
-        public MoverFactory CurrentClock
+        public MoverFactory Mover
         {
             get
             {
-                return filter;
+                return mover;
             }
         }
         public void SetFilter(MoverFactory value)
         {
-            filter = value;
+            mover = value;
         }
         [RenderProperty]
         public Interaction Motion
@@ -182,15 +182,15 @@ namespace Game
             }
         }
         [RenderProperty]
-        public IRenderable AreaTest
+        public IRenderable Renderer
         {
             get
             {
-                return areaTest;
+                return renderer;
             }
             set
             {
-                areaTest = value;
+                renderer = value;
             }
         }
         [RenderProperty]
@@ -206,15 +206,15 @@ namespace Game
             }
         }
         [RenderProperty]
-        public PathFinder FilterSet
+        public PathFinder PathFinder
         {
             get
             {
-                return filterSet;
+                return pathFinder;
             }
             set
             {
-                filterSet = value;
+                pathFinder = value;
             }
         }
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -249,12 +249,12 @@ namespace Game
             else
             {
                 EntityEvents events = new EntityEvents();
-                IUnitPair pair = ((owner == null) ? null : owner.Match(events));
-                IThrustHost thrustHost = ((narrowPhase == null) ? null : narrowPhase.Cast(events));
+                IUnitPair pair = ((model == null) ? null : model.Match(events));
+                IThrustHost thrustHost = ((vehicle == null) ? null : vehicle.Cast(events));
                 IUnitHandle handle = ((damage == null) ? null : damage.Resolve(events));
                 Entity entity = ((motion == null) ? null : motion.CreateInteraction(events));
-                Cargo cargo = ((condition == null) ? null : condition.CreateCargo());
-                ItemSequence sequence = ((filter == null) ? null : filter.CreateMover(events));
+                Cargo cargo = ((cargoSpace == null) ? null : cargoSpace.CreateCargo());
+                ItemSequence sequence = ((mover == null) ? null : mover.CreateMover(events));
                 binding = new Binding(host, parent, this, events, pair, thrustHost, handle, sequence, entity, cargo);
                 binding.Registry.RaiseCreated(binding);
                 GlobalEvents.RaiseLoaded(binding);
@@ -283,44 +283,44 @@ namespace Game
     {
         public static bool TryFindNearest(Binding origin, Binding candidate, FloatRange range, ref Binding nearest, ref float nearestDistance)
         {
-            Vector2 vector = ((Entity)origin.AsAttachable).Origin;
-            Vector2 value = ((Entity)candidate.AsAttachable).Origin;
-            Vector2 vector2 = value - vector;
-            float num = vector2.Length();
-            if (!range.Contains(num))
+            Vector2 originPosition = origin.AsAttachable.Origin;
+            Vector2 candidatePosition = candidate.AsAttachable.Origin;
+            Vector2 offset = candidatePosition - originPosition;
+            float distance = offset.Length();
+            if (!range.Contains(distance))
             {
                 return false;
             }
-            if (num > nearestDistance)
+            if (distance > nearestDistance)
             {
                 return false;
             }
             nearest = candidate;
-            nearestDistance = num;
+            nearestDistance = distance;
             return true;
         }
         public static bool TryFindNearestWithin(Binding origin, Binding candidate, float minAlignment, float maxDistance, ref Binding nearest, ref float nearestDistance)
         {
-            Vector2 vector = origin.Entity.Origin;
-            Vector2 value = candidate.Entity.Origin;
-            Vector2 value2 = value - vector;
-            float num = value2.Length();
-            if (num > maxDistance)
+            Vector2 originPosition = origin.Entity.Origin;
+            Vector2 candidatePosition = candidate.Entity.Origin;
+            Vector2 direction = candidatePosition - originPosition;
+            float distance = direction.Length();
+            if (distance > maxDistance)
             {
                 return false;
             }
-            if (num > nearestDistance && nearest.Sequence == null)
+            if (distance > nearestDistance && nearest.Sequence == null)
             {
                 return false;
             }
-            value2 /= num;
+            direction /= distance;
             AffineTransform facing = origin.Entity.Transform;
-            Vector2 value3 = new Vector2(facing.M11, facing.M12);
-            float num2 = Vector2Helpers.Dot(value3, value2);
-            if (num2 > minAlignment)
+            Vector2 forward = new Vector2(facing.M11, facing.M12);
+            float alignment = Vector2Helpers.Dot(forward, direction);
+            if (alignment > minAlignment)
             {
                 nearest = candidate;
-                nearestDistance = num;
+                nearestDistance = distance;
                 return true;
             }
             return false;
@@ -328,11 +328,11 @@ namespace Game
     }
     public sealed class Layer : IDescribable, IItemSource
     {
-        public readonly List<IAttack> Items2;
+        public readonly List<IAttack> Attacks;
         private readonly string name;
         public Layer(string label)
         {
-            Items2 = new List<IAttack>();
+            Attacks = new List<IAttack>();
             name = label;
         }
         public AbilityKind Category()
@@ -345,7 +345,7 @@ namespace Game
         }
         public IEnumerable<IAttack> Items()
         {
-            return Items2;
+            return Attacks;
         }
     }
     public sealed class EntityCollection
@@ -377,13 +377,13 @@ namespace Game
             this.width = width;
             this.height = height;
             count = width * height;
-            values = new float[(long)count];
+            values = new float[count];
         }
         public void Clear()
         {
-            for (uint num = 0; num < count; num++)
+            for (uint i = 0; i < count; i++)
             {
-                values[(int)num] = 0f;
+                values[(int)i] = 0f;
             }
         }
     }

@@ -4,14 +4,14 @@ namespace Game
 	{
 		string Name { get; }
 		string Description { get; }
-		ITarget Owner { get; }
+		ITarget Model { get; }
 		Footprint Squad { get; }
-		CargoSpace Condition { get; }
+		CargoSpace CargoSpace { get; }
 		IDamageable Damage { get; }
 		FrameSet PrimaryWeapon { get; }
 		IUnitSource ActiveEffects { get; }
-		IItemSource Cooldown { get; }
-		MoverFactory CurrentClock { get; }
+		IItemSource Attacks { get; }
+		MoverFactory Mover { get; }
 		Interaction Motion { get; }
 		void Join(Binding binding);
 	}
