@@ -152,30 +152,30 @@ namespace Game
             this.Engine = engine;
             this.body = body;
             this.Input = input;
-            entity.AddAction(new ScheduledAction(Pilot, ActivateEvent, new DataCallback<SceneNode>(this.OnActivate)));
-            entity.AddAction(new ScheduledAction(Pilot, DeactivateEvent, new DataCallback<SceneNode>(this.OnDeactivate)));
+            entity.AddAction(new ScheduledAction(BrakeInput, ActivateEvent, new DataCallback<SceneNode>(this.OnBrakePressed)));
+            entity.AddAction(new ScheduledAction(BrakeInput, BrakeReleased, new DataCallback<SceneNode>(this.OnBrakeReleased)));
             entity.AddAction(new ScheduledAction(ForwardInput, ForwardPressed, new DataCallback<SceneNode>(this.OnForwardPressed)));
             entity.AddAction(new ScheduledAction(ForwardInput, ForwardReleased, new DataCallback<SceneNode>(this.OnForwardReleased)));
             entity.AddAction(new ScheduledAction(ForwardInput, ReversePressed, new DataCallback<SceneNode>(this.OnReversePressed)));
-            entity.AddAction(new ScheduledAction(StrafeInput, LeftPressed, new DataCallback<SceneNode>(this.OnLeftPressed)));
-            entity.AddAction(new ScheduledAction(StrafeInput, StrafeReleased, new DataCallback<SceneNode>(this.OnStrafeReleased)));
-            entity.AddAction(new ScheduledAction(StrafeInput, RightPressed, new DataCallback<SceneNode>(this.OnRightPressed)));
-            entity.AddAction(new ScheduledAction(RotateInput, SeekPressed, new DataCallback<SceneNode>(this.OnSeekPressed)));
-            entity.AddAction(new ScheduledAction(RotateInput, SeekReleased, new DataCallback<SceneNode>(this.OnSeekReleased)));
+            entity.AddAction(new ScheduledAction(TurnInput, LeftPressed, new DataCallback<SceneNode>(this.OnLeftPressed)));
+            entity.AddAction(new ScheduledAction(TurnInput, TurnReleased, new DataCallback<SceneNode>(this.OnTurnReleased)));
+            entity.AddAction(new ScheduledAction(TurnInput, RightPressed, new DataCallback<SceneNode>(this.OnRightPressed)));
+            entity.AddAction(new ScheduledAction(SeekInput, SeekPressed, new DataCallback<SceneNode>(this.OnSeekPressed)));
+            entity.AddAction(new ScheduledAction(SeekInput, SeekReleased, new DataCallback<SceneNode>(this.OnSeekReleased)));
         }
 
-        public static readonly Id<ActionGroupTag> StrafeInput = Id<ActionGroupTag>.Create();
+        public static readonly Id<ActionGroupTag> TurnInput = Id<ActionGroupTag>.Create();
         public static readonly Id<ActionGroupTag> ForwardInput = Id<ActionGroupTag>.Create();
-        public static readonly Id<ActionGroupTag> RotateInput = Id<ActionGroupTag>.Create();
-        public static readonly Id<ActionGroupTag> Pilot = Id<ActionGroupTag>.Create();
+        public static readonly Id<ActionGroupTag> SeekInput = Id<ActionGroupTag>.Create();
+        public static readonly Id<ActionGroupTag> BrakeInput = Id<ActionGroupTag>.Create();
         public static readonly Id<ScheduledAction> ActivateEvent = Id<ScheduledAction>.Create();
-        public static readonly Id<ScheduledAction> DeactivateEvent = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> BrakeReleased = Id<ScheduledAction>.Create();
         public static readonly Id<ScheduledAction> ForwardPressed = Id<ScheduledAction>.Create();
         public static readonly Id<ScheduledAction> ReversePressed = Id<ScheduledAction>.Create();
         public static readonly Id<ScheduledAction> ForwardReleased = Id<ScheduledAction>.Create();
         public static readonly Id<ScheduledAction> LeftPressed = Id<ScheduledAction>.Create();
         public static readonly Id<ScheduledAction> RightPressed = Id<ScheduledAction>.Create();
-        public static readonly Id<ScheduledAction> StrafeReleased = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> TurnReleased = Id<ScheduledAction>.Create();
         public static readonly Id<ScheduledAction> SeekPressed = Id<ScheduledAction>.Create();
         public static readonly Id<ScheduledAction> SeekReleased = Id<ScheduledAction>.Create();
         public static readonly Id<ActionMarker> Unset = Id<ActionMarker>.Create();
@@ -184,12 +184,12 @@ namespace Game
             this.Flags.Forward = this.Flags.Reverse = this.Flags.Left = this.Flags.Right = this.Flags.Active = false;
         }
 
-        private void OnActivate(SceneNode entity, object data)
+        private void OnBrakePressed(SceneNode entity, object data)
         {
             this.Flags.Active = true;
         }
 
-        private void OnDeactivate(SceneNode entity, object data)
+        private void OnBrakeReleased(SceneNode entity, object data)
         {
             this.Flags.Active = false;
         }
@@ -224,7 +224,7 @@ namespace Game
             this.Flags.Left = false;
         }
 
-        private void OnStrafeReleased(SceneNode entity, object data)
+        private void OnTurnReleased(SceneNode entity, object data)
         {
             this.Flags.Left = false;
             this.Flags.Right = false;
@@ -245,11 +245,11 @@ namespace Game
             Logger.Write("ThrustController: " + message);
         }
 
-        public void ComputeThrust(ref Microsoft.Xna.Framework.Vector2 position, ref Microsoft.Xna.Framework.Vector2 velocity, ref float speed)
+        public void ComputeThrust(ref Microsoft.Xna.Framework.Vector2 force, ref Microsoft.Xna.Framework.Vector2 impulse, ref float torque)
         {
             float power = this.body.GetPower();
             float turnScale = 50f;
-            float strafePower = power;
+            float thrustPower = power;
             bool seeking = false;
             if (this.Flags.Active)
             {
@@ -257,7 +257,7 @@ namespace Game
                 this.body.VelocityDamping = 0.95f;
                 Microsoft.Xna.Framework.Vector2 current = this.body.GetBody().Velocity;
                 float brake = power * 0.0001f;
-                velocity = -current * brake;
+                impulse = -current * brake;
                 return;
             }
 
@@ -281,8 +281,8 @@ namespace Game
 
                     Microsoft.Xna.Framework.Vector2 direction = offset / distance;
                     float pull = distance * power * 0.0001f;
-                    velocity.X = velocity.X + (direction.X * pull);
-                    velocity.Y = velocity.Y + (direction.Y * pull);
+                    impulse.X = impulse.X + (direction.X * pull);
+                    impulse.Y = impulse.Y + (direction.Y * pull);
                 }
             }
 
@@ -311,7 +311,7 @@ namespace Game
                 {
                     if (aligned)
                     {
-                        position.X = position.X + (this.Engine.Weight * strafePower);
+                        force.X = force.X + (this.Engine.Weight * thrustPower);
                     }
                 }
 
@@ -319,19 +319,19 @@ namespace Game
                 {
                     if (aligned)
                     {
-                        position.X = position.X - (this.Engine.Weight * strafePower);
+                        force.X = force.X - (this.Engine.Weight * thrustPower);
                     }
                 }
             }
 
             if (this.Flags.Right)
             {
-                speed = speed - (this.Engine.Depth * turnScale);
+                torque = torque - (this.Engine.Depth * turnScale);
             }
 
             if (this.Flags.Left)
             {
-                speed = speed + (this.Engine.Depth * turnScale);
+                torque = torque + (this.Engine.Depth * turnScale);
             }
         }
 

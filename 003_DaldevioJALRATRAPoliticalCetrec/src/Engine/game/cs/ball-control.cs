@@ -29,7 +29,7 @@ namespace Game
 		UnboundedRange angleRange;           ///< accepted angle
 		FloatPair limits;                    ///< near distance (X) and speed limit (Y)
 		SceneNode entity;                    ///< controlled entity
-		IRenderer renderer;                  ///< body simulation
+		IRenderer rigidBody;                 ///< body simulation
 		ThrustController controller;         ///< thrust input state
 		SceneManager context;                ///< game context
 		ScheduledActionSet entries;          ///< registered control transitions
@@ -46,20 +46,20 @@ namespace Game
 		 *
 		 * \exfmt ArgumentException Thrown if entity or context is null.
 		 */
-		public ContactSolver( SceneNode entity, SceneManager context, IRenderer renderer, ThrustController controller )
+		public ContactSolver( SceneNode entity, SceneManager context, IRenderer rigidBody, ThrustController controller )
 		{
 			if ( entity == null || context == null )
 				throw new System.ArgumentException();
 
 			this.context = context;
 			this.entity = entity;
-			this.renderer = renderer;
+			this.rigidBody = rigidBody;
 			this.controller = controller;
 			_ = ( Actor )entity.GetProperties()[ Actor.SharedIds ];
 
 			entries = new ScheduledActionSet();
 			RegisterThrustTransitions();
-			RegisterStrafeTransitions();
+			RegisterTurnTransitions();
 			RegisterSeekTransitions();
 
 			ScheduleFactory area = context.GetComponentBucket( SceneManager.ActorGroup.Static );
@@ -71,7 +71,7 @@ namespace Game
 			graph.SetFinished( new ScheduleCallback<SimulationGraph>( OnFinish ) );
 			entity.Attach( simulation );
 			// the played thrust flags become the body's steering input each frame, between its reset and its apply
-			( ( AgentCollider )renderer ).Steering += new SceneNode.NodeHandler( controller.Update );
+			( ( AgentCollider )rigidBody ).Steering += new SceneNode.NodeHandler( controller.Update );
 		}
 
 		static readonly Id<ActionGroupTag> edgeBox = Id<ActionGroupTag>.Create();
@@ -108,12 +108,12 @@ namespace Game
 			}
 		}
 
-		void RegisterStrafeTransitions()
+		void RegisterTurnTransitions()
 		{
 			for ( uint ticks = 5u; ticks <= 6u; ticks += 5u )
 			{
 				AddTransition( ThrustController.LeftPressed, null, ticks );
-				AddTransition( ThrustController.StrafeReleased, null, ticks );
+				AddTransition( ThrustController.TurnReleased, null, ticks );
 			}
 		}
 
@@ -125,7 +125,7 @@ namespace Game
 
 		void OnStart( object graph )
 		{
-			( ( AgentCollider )renderer ).SetColliding( true ); // a playing plan keeps its unit's body awake
+			( ( AgentCollider )rigidBody ).SetColliding( true ); // a playing plan keeps its unit's body awake
 		}
 
 		void OnTransition( object graph, Tick rule, object transition, SceneNode owner, object data )
@@ -140,9 +140,8 @@ namespace Game
 			if ( Completed != null )
 			{
 				Phase phase = Phase.Active;
-				TickInterval filter = default( TickInterval );
-				Body body = renderer.GetBody();
-				if ( !goal.TryEvaluate( filter, ref body ) )
+				Body body = rigidBody.GetBody();
+				if ( !goal.TryEvaluate( default( TickInterval ), ref body ) )
 					phase = Phase.Done;
 				( ( SimulationGraph )simulation ).SetEnabled( false );
 				Completed.Invoke( entity, phase );
@@ -152,13 +151,13 @@ namespace Game
 		bool IsGoal( ContactPair pair )
 		{
 			Body body = ( ( ContactNode )pair ).Value().GetState();
-			return goal.TryEvaluate( ( ( ContactNode )pair ).Value().GetBody(), ref body );
+			return goal.TryEvaluate( ( ( ContactNode )pair ).Value().GetElapsed(), ref body );
 		}
 
 		/** Sets the goal to solve for and starts a new search. */
-		public void SetSpatialIndex( IBattleRecord index )
+		public void SetSpatialIndex( IBattleRecord newGoal )
 		{
-			goal = index;
+			goal = newGoal;
 			goal.Snapshot( out distanceRange, out speedRange, out facingRange, out angleRange, out limits );
 			if ( limits != null )
 				controller.Gain = limits.X;
@@ -170,7 +169,7 @@ namespace Game
 		/** Sets a goal that keeps the distance to the bound object between min and max. */
 		public void AddContact( Binding binding, float min, float max )
 		{
-			_ = ( ( Entity )binding.AsAttachable ).Origin;
+			_ = binding.AsAttachable.Origin;
 			IVector2Source source = binding.AsAttachable.GetBodyState().Slot;
 			Body body = default( Body );
 			body.Slot.Center = source.Center;
@@ -197,11 +196,11 @@ namespace Game
 			ContactOrderComparer comparer = new ContactOrderComparer();
 			PathSearch<ContactOrder, ContactPair> search = new PathSearch<ContactOrder, ContactPair>( ContactPair.Wrap, Expand, Score, IsGoal, comparer );
 
-			Body savedBody = renderer.GetBody();
+			Body savedBody = rigidBody.GetBody();
 			ThrustController.ThrustFlags savedFlags = controller.Flags;
-			ContactPair start = new ContactPair( null, new ContactState( default( TickInterval ), renderer.GetBody(), controller.Flags, default( Vector2 ) ) );
+			ContactPair start = new ContactPair( null, new ContactState( default( TickInterval ), rigidBody.GetBody(), controller.Flags, default( Vector2 ) ) );
 			search.Seed( start, MaxIterations, 1e+09f );
-			renderer.SetBody( savedBody );
+			rigidBody.SetBody( savedBody );
 			controller.Flags = savedFlags;
 			graph.Clear();
 
@@ -270,14 +269,14 @@ namespace Game
 		IEnumerable<ContactPair> Expand( ContactPair pair )
 		{
 			Body target;
-			goal.Evaluate( ( ( ContactNode )pair ).Value().GetBody(), out target );
+			goal.Evaluate( ( ( ContactNode )pair ).Value().GetElapsed(), out target );
 			controller.Destination = target.GetSlot();
 
 			ContactPair[] successors = new ContactPair[ ( ( EntryCollection )entries ).GetLength() ];
 			for ( int index = 0; index < ( ( EntryCollection )entries ).GetLength(); index++ )
 			{
-				renderer.SetBody( ( ( ContactNode )pair ).Value().GetState() );
-				controller.Flags = ( ( ContactNode )pair ).Value().GetOwner();
+				rigidBody.SetBody( ( ( ContactNode )pair ).Value().GetState() );
+				controller.Flags = ( ( ContactNode )pair ).Value().GetFlags();
 				ScheduledActionCollection group = ( ScheduledActionCollection )( ( EntryCollection )entries )[ index ];
 				ulong elapsed = 0ul;
 
@@ -290,21 +289,20 @@ namespace Game
 					{
 						elapsed += ticks;
 						Vector2 thrust = default( Vector2 );
-						Vector2 lateral = default( Vector2 );
+						Vector2 impulse = default( Vector2 );
 						float torque = 0f;
-						controller.ComputeThrust( ref thrust, ref lateral, ref torque );
-						Vector2 force = thrust;
+						controller.ComputeThrust( ref thrust, ref impulse, ref torque );
 						while ( ticks-- > 0ul )
 						{
-							renderer.ApplyForce( force, default( Vector2 ) );
-							renderer.ApplyTorque( torque );
-							renderer.ApplyInput( controller.Input.Velocity );
-							renderer.Step();
+							rigidBody.ApplyForce( thrust, default( Vector2 ) );
+							rigidBody.ApplyTorque( torque );
+							rigidBody.ApplyInput( controller.Input.Velocity );
+							rigidBody.Step();
 						}
 					}
 				}
 
-				successors[ index ] = new ContactPair( group, new ContactState( new TickInterval( elapsed ), renderer.GetBody(), controller.Flags, default( Vector2 ) ) );
+				successors[ index ] = new ContactPair( group, new ContactState( new TickInterval( elapsed ), rigidBody.GetBody(), controller.Flags, default( Vector2 ) ) );
 			}
 
 			return successors;
@@ -318,7 +316,7 @@ namespace Game
 			Body state = ( ( ContactNode )to ).Value().GetState();
 			Vector2 start = state.GetSlot().GetPosition();
 			Body target;
-			goal.Evaluate( ( ( ContactNode )to ).Value().GetBody(), out target );
+			goal.Evaluate( ( ( ContactNode )to ).Value().GetElapsed(), out target );
 			Vector2 targetPosition = target.GetPosition();
 
 			float cost = 0f;
@@ -399,18 +397,18 @@ namespace Game
 		{
 			TickInterval elapsed;
 			Body state;
-			ThrustController.ThrustFlags owner;
+			ThrustController.ThrustFlags flags;
 			Vector2 offset;
 
-			public ContactState( TickInterval elapsed, Body state, ThrustController.ThrustFlags owner, Vector2 offset )
+			public ContactState( TickInterval elapsed, Body state, ThrustController.ThrustFlags flags, Vector2 offset )
 			{
 				this.elapsed = elapsed;
 				this.state = state;
-				this.owner = owner;
+				this.flags = flags;
 				this.offset = offset;
 			}
 
-			public TickInterval GetBody()
+			public TickInterval GetElapsed()
 			{
 				return elapsed;
 			}
@@ -420,9 +418,9 @@ namespace Game
 				return state;
 			}
 
-			public ThrustController.ThrustFlags GetOwner()
+			public ThrustController.ThrustFlags GetFlags()
 			{
-				return owner;
+				return flags;
 			}
 
 			public Vector2 GetOffset()
@@ -434,25 +432,25 @@ namespace Game
 		/** Orders search states by angle, slot and velocity. */
 		public sealed class ContactOrder : IComparable<ContactOrder>
 		{
-			public ContactState Pair;
+			public ContactState State;
 
 			public ContactOrder( ContactPair pair )
 			{
-				Pair = ( ( ContactNode )pair ).Value();
+				State = ( ( ContactNode )pair ).Value();
 			}
 
-			public int CompareTo( ContactOrder Other )
+			public int CompareTo( ContactOrder other )
 			{
-				if ( Pair.GetState().Angle > Other.Pair.GetState().Angle )
+				if ( State.GetState().Angle > other.State.GetState().Angle )
 					return 1;
-				if ( Pair.GetState().Angle < Other.Pair.GetState().Angle )
+				if ( State.GetState().Angle < other.State.GetState().Angle )
 					return -1;
 
-				int result = Pair.GetState().GetSlot().GetHashCode().CompareTo( Other.Pair.GetState().GetSlot().GetHashCode() );
+				int result = State.GetState().GetSlot().GetHashCode().CompareTo( other.State.GetState().GetSlot().GetHashCode() );
 				if ( result != 0 )
 					return result;
 
-				if ( ( Pair.GetState().Velocity - Other.Pair.GetState().Velocity ).LengthSquared() > 0f )
+				if ( ( State.GetState().Velocity - other.State.GetState().Velocity ).LengthSquared() > 0f )
 					return 1;
 				return 0;
 			}
@@ -471,7 +469,7 @@ namespace Game
 
 			public int GetHashCode( ContactOrder a )
 			{
-				Body state = a.Pair.GetState();
+				Body state = a.State.GetState();
 				return state.Angle.GetHashCode() ^ state.GetSlot().GetHashCode();
 			}
 		}
@@ -484,8 +482,7 @@ namespace Game
 
 			public static ContactOrder Wrap( ContactPair pair )
 			{
-				ContactOrder order = new ContactOrder( pair );
-				return order;
+				return new ContactOrder( pair );
 			}
 		}
 	}
