@@ -6,12 +6,12 @@ namespace Game {
 		private IRenderer body;
 		private ThrustController thrust;
 		private AgentStateHandler moved;
-		private IBattleRecord pathFinder;
-		private IBattleRecord previousPathFinder;
-		private ZeroBasedRange speedRange;
-		private BoundedRange boundedRange;
-		private ModedRange modedRange;
-		private UnboundedRange unboundedRange;
+		private IBattleRecord goal;
+		private IBattleRecord previousGoal;
+		private ZeroBasedRange distanceRange;
+		private BoundedRange speedRange;
+		private ModedRange facingRange;
+		private UnboundedRange angleRange;
 		private FloatPair arrivalRange;
 		private bool listening;
 		public FloatRange ForwardAcceleration = new FloatRange(0f, 0.002f);
@@ -31,14 +31,14 @@ namespace Game {
 			moved = (AgentStateHandler) global::System.Delegate.Remove(moved, handler);
 		}
 		public void Stop() {
-			if (pathFinder != null) {
+			if (goal != null) {
 				SetPathFinder(null);
 			}
 		}
-		public void SetPathFinder(IBattleRecord finder) {
-			pathFinder = finder;
-			if (pathFinder != null) {
-				pathFinder.Snapshot(out speedRange, out boundedRange, out modedRange, out unboundedRange, out arrivalRange);
+		public void SetPathFinder(IBattleRecord newGoal) {
+			goal = newGoal;
+			if (goal != null) {
+				goal.Snapshot(out distanceRange, out speedRange, out facingRange, out angleRange, out arrivalRange);
 				if (arrivalRange != null) {
 					thrust.Gain = arrivalRange.X;
 				}
@@ -77,12 +77,12 @@ namespace Game {
 			}
 		}
 		private void OnUpdate(SceneNode entity) {
-			if (pathFinder != null) {
+			if (goal != null) {
 				thrust.Flags.Active = false;
 				Body target;
-				pathFinder.Evaluate(TickInterval.Zero, out target);
+				goal.Evaluate(TickInterval.Zero, out target);
 				Body reached = body.GetBody();
-				if (pathFinder.TryEvaluate(TickInterval.Zero, ref reached)) {
+				if (goal.TryEvaluate(TickInterval.Zero, ref reached)) {
 					OnFinished(Phase.Done);
 					ApplyThrust(); // this tick's thrust with the flags cleared: it damps the body to rest
 					return;
@@ -100,9 +100,8 @@ namespace Game {
 				if (arrivalRange != null && distance < arrivalRange.X) {
 					thrust.Flags.Seeking = true;
 					direction = target.GetFacing();
-					if (speedRange != null) {
-						FloatRange.RangePosition zone = speedRange.GetPosition(distance);
-						switch (zone) {
+					if (distanceRange != null) {
+						switch (distanceRange.GetPosition(distance)) {
 							case FloatRange.RangePosition.Above: {
 								thrust.Flags.Forward = true;
 								thrust.Flags.Reverse = false;
@@ -131,8 +130,8 @@ namespace Game {
 					thrust.Flags.Seeking = false;
 					direction = offset;
 					direction /= distance;
-					if (speedRange != null) {
-						switch (speedRange.GetPosition(distance)) {
+					if (distanceRange != null) {
+						switch (distanceRange.GetPosition(distance)) {
 							case FloatRange.RangePosition.Above: {
 								thrust.Flags.Forward = true;
 								thrust.Flags.Reverse = false;
@@ -180,8 +179,7 @@ namespace Game {
 			global::Microsoft.Xna.Framework.Vector2 impulse = default(global::Microsoft.Xna.Framework.Vector2);
 			float torque = 0f;
 			thrust.ComputeThrust(ref force, ref impulse, ref torque);
-			global::Microsoft.Xna.Framework.Vector2 applied = force;
-			body.ApplyForce(applied, default(global::Microsoft.Xna.Framework.Vector2));
+			body.ApplyForce(force, default(global::Microsoft.Xna.Framework.Vector2));
 			body.ApplyTorque(torque);
 			body.ApplyImpulse(impulse);
 		}

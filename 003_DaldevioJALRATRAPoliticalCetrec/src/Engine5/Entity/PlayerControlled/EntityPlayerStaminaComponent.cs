@@ -10,7 +10,7 @@ namespace Game {
 			health = settings.Health;
 			events.AddDestroyedListener(new UnitCallback(Bind));
 		}
-		public Binding Controller {
+		public Binding Unit {
 			get {
 				return binding;
 			}

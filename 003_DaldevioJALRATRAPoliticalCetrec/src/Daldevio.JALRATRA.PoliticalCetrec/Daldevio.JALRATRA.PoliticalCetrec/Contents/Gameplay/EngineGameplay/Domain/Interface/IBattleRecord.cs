@@ -5,8 +5,8 @@ namespace Game
 {
 	public interface IBattleRecord : IEquatable<IBattleRecord>
 	{
-		void Snapshot(out ZeroBasedRange zeroBased, out BoundedRange bounded, out ModedRange moded, out UnboundedRange unbounded, out FloatPair pair);
-		void Evaluate(TickInterval filter, out Body body);
-		bool TryEvaluate(TickInterval filter, ref Body body);
+		void Snapshot(out ZeroBasedRange distanceRange, out BoundedRange speedRange, out ModedRange facingRange, out UnboundedRange angleRange, out FloatPair limits);
+		void Evaluate(TickInterval elapsed, out Body body);
+		bool TryEvaluate(TickInterval elapsed, ref Body body);
 	}
 }

@@ -3,7 +3,7 @@ namespace Game
 	public interface IUnitHandle
 	{
 		IDamageable Damage { get; }
-		Binding Controller { get; }
+		Binding Unit { get; }
 		event DamageHandler Damaged;
 		event DestroyedHandler Destroyed;
 		bool IsAlive { get; }
