@@ -9,16 +9,16 @@ namespace Game
     {
         private IHost<Binding> pending;
         private float duration;
-        private FloatRange vertexOutStart;
+        private FloatRange damageRange;
         private float timeOut;
 
         public static event Action<Binding, Binding, Projectile> Hit = delegate { };
 
-        public Projectile(IHost<Binding> pending, float duration, FloatRange vertexOutStart, float timeOut)
+        public Projectile(IHost<Binding> pending, float duration, FloatRange damageRange, float timeOut)
         {
             this.pending = pending;
             this.duration = duration;
-            this.vertexOutStart = vertexOutStart;
+            this.damageRange = damageRange;
             this.timeOut = timeOut;
         }
 
@@ -36,7 +36,7 @@ namespace Game
         {
             RaiseHit(source, target, this);
             GlobalEvents.ResourceHooks.RaiseRestoring(source, target, this, ref locator);
-            target.Clock.Restore(this.vertexOutStart.Lerp((float)SimulationHost.GetRandom().NextDouble()));
+            target.Clock.Restore(this.damageRange.Lerp((float)SimulationHost.GetRandom().NextDouble()));
         }
     }
 }

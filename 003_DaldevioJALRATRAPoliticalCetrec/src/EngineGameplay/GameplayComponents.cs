@@ -104,10 +104,10 @@ namespace Game
             {
                 rotationAngle = -rotationSpeed;
             }
-            Matrix tmp;
-            Matrix.CreateRotationY(rotationAngle, out tmp);
-            Matrix mTmp = matrix;
-            Matrix.Multiply(ref tmp, ref mTmp, out matrix);
+            Matrix rotation;
+            Matrix.CreateRotationY(rotationAngle, out rotation);
+            Matrix current = matrix;
+            Matrix.Multiply(ref rotation, ref current, out matrix);
         }
     }
 }

@@ -96,7 +96,7 @@ namespace Game
 
         public void Attach(ItemSequence sequence)
         {
-            Guard.ThrowIfNotNull((object)this.sequence);
+            Guard.ThrowIfNotNull(this.sequence);
             this.sequence = sequence;
             this.sequence.AddFrontChanged(this.frontChanged);
             this.sequence.AddItemAdded(this.itemAdded);
@@ -105,7 +105,7 @@ namespace Game
 
         public void Detach()
         {
-            Guard.ThrowIfNotOfType((object)this.sequence);
+            Guard.ThrowIfNotOfType(this.sequence);
             this.sequence.RemoveFrontChanged(this.frontChanged);
             this.sequence.RemoveItemAdded(this.itemAdded);
             this.sequence.RemoveItemRemoved(this.itemRemoved);
