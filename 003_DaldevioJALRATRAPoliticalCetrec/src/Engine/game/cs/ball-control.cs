@@ -95,7 +95,7 @@ namespace Game
 		{
 			ScheduledAction transition = entity.Find( key );
 			if ( transition != null )
-				( ( EntryCollection )entries ).AddSequence( new ScheduledActionCollection( new ScheduledActionItem( transition, entity, data, ( TickInterval )ticks ) ) );
+				( ( EntryCollection )entries ).AddSequence( new ScheduledActionCollection( new ScheduledActionItem( transition, entity, data, ticks ) ) );
 		}
 
 		void RegisterThrustTransitions()
