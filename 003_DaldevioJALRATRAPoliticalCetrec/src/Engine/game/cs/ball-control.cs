@@ -44,7 +44,7 @@ namespace Game
 		/**
 		 * Constructs a new solver and registers its control transitions.
 		 *
-		 * \exfmt ArgumentException Thrown if entity or context is null.
+		 * \exception ArgumentException Thrown if entity or context is null.
 		 */
 		public ContactSolver( SceneNode entity, SceneManager context, IRenderer rigidBody, ThrustController controller )
 		{
