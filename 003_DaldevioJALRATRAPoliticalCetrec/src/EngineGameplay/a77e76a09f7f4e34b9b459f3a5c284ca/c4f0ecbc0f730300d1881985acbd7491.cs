@@ -10,9 +10,8 @@ namespace Game
         public SeekBehavior(Binding seeker, Binding anchor, ObservedTargetList targets)
             : base(targets)
         {
-            MoveAction = WorldLocationChanged;
+            MoveAction = LinkToTarget;
             attachment = new Attachment(anchor, seeker);
-            return;
         }
         public Binding GetTarget() => attachment.Target;
         protected override void OnActivate()
@@ -22,22 +21,20 @@ namespace Game
                 RaiseTriggered();
                 return;
             }
-            Binding Nearest = NearestTarget();
-            if (Nearest != null)
+            Binding nearest = NearestTarget();
+            if (nearest != null)
             {
-                Vector2 Location = Nearest.AsAttachable.Origin;
-                MoveAction(Target(), Nearest);
+                Vector2 location = nearest.AsAttachable.Origin;
+                MoveAction(Target(), nearest);
             }
             else
             {
                 Target().Sink.Unlink(Target(), attachment.Target);
             }
-            return;
         }
-        private static void WorldLocationChanged(Binding InBody, Binding InParentBody)
+        private static void LinkToTarget(Binding unit, Binding target)
         {
-            InBody.Sink.Link(InBody, InParentBody);
-            return;
+            unit.Sink.Link(unit, target);
         }
     }
 }

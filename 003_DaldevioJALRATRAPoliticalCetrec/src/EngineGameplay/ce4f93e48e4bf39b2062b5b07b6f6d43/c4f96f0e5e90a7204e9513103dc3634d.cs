@@ -23,7 +23,7 @@ namespace Game
             {
                 if (handlers == null)
                     return;
-                bool removed = handlers.Remove(handler);
+                handlers.Remove(handler);
                 if (handlers.Count == 0)
                     handlers = null;
             }

@@ -5,26 +5,26 @@ namespace Game
 {
     public sealed class LinkRegistry : IDisposable
     {
-        private SceneNode actionSource;
+        private SceneNode node;
         private ClassSlotStore<EntityLink> links = new ClassSlotStore<EntityLink>(1000);
 
         public LinkRegistry(SceneManager engine)
         {
-            this.actionSource = new SceneNode(engine.Bounds());
-            this.actionSource.AddHandler(UpdateScheduler.UpdatePhase.Logic, this.CallbackPost);
+            this.node = new SceneNode(engine.Bounds());
+            this.node.AddHandler(UpdateScheduler.UpdatePhase.Logic, this.ReleaseBrokenLinks);
         }
 
         public void Dispose()
         {
-            this.actionSource.RemoveHandler(UpdateScheduler.UpdatePhase.Logic, this.CallbackPost);
+            this.node.RemoveHandler(UpdateScheduler.UpdatePhase.Logic, this.ReleaseBrokenLinks);
         }
 
-        private void CallbackPost(SceneNode source)
+        private void ReleaseBrokenLinks(SceneNode source)
         {
             for (int i = 0; i < this.links.AllocatedCount; i++)
             {
                 ushort slot = this.links.SlotIndices[i];
-                EntityLink link = this.links.items[(int)slot];
+                EntityLink link = this.links.items[slot];
                 if (!link.IsLinked())
                 {
                     this.links.Release(slot);
