@@ -248,10 +248,10 @@ namespace Game {
       }
     }
 
-    public void Accept(ICollection<Binding> visitor) {
+    public void Accept(ICollection<Binding> targets) {
       lock (SyncRoot()) {
         foreach (TargetSource item in items) {
-          item.CollectTargets(visitor);
+          item.CollectTargets(targets);
         }
       }
     }

@@ -12,9 +12,9 @@ namespace Game {
       chain = targets;
     }
 
-    public override void CollectTargets(ICollection<Binding> visitor) {
+    public override void CollectTargets(ICollection<Binding> targets) {
       lock (Owner().SyncRoot()) {
-        chain.CopyTo(visitor);
+        chain.CopyTo(targets);
       }
     }
 

@@ -8,20 +8,20 @@ namespace Game
 {
     public class TargetTracker : TargetSelectorBase
     {
-        private Binding target;
+        private Binding owner;
 
         public readonly ObservedTargetList targets;
 
         public TargetTracker(Binding binding)
         {
-            target = binding;
+            owner = binding;
             targets = new ObservedTargetList(binding);
             SetFilter(new DefaultFilter());
         }
 
-        protected Binding Target()
+        protected Binding Owner()
         {
-            return target;
+            return owner;
         }
 
         public float Intensity()
@@ -44,7 +44,7 @@ namespace Game
             {
                 if (GetParent() == null)
                 {
-                    Attach(target.Entity);
+                    Attach(owner.Entity);
                 }
             }
         }
@@ -61,7 +61,7 @@ namespace Game
                 return null;
             }
             Binding contact = collider.GetContacts();
-            if (contact.Equals(Target()))
+            if (contact.Equals(Owner()))
             {
                 return null;
             }
@@ -96,7 +96,7 @@ namespace Game
             Role role = candidate.Sequence;
             if (role != null)
             {
-                if (!Target().Sequence.GetPrivileges().IsBefore(role.GetPrivileges()))
+                if (!Owner().Sequence.GetPrivileges().IsBefore(role.GetPrivileges()))
                 {
                     return null;
                 }
@@ -152,8 +152,8 @@ namespace Game
 
     sealed class TimerState
     {
-        bool running;  //Bool Running
-        TimeSpan remaining;  //TimeSpan Remaining
+        bool running;
+        TimeSpan remaining;
         string title;
         string name;
         bool visible;

@@ -81,7 +81,7 @@ namespace Game
 
         public void Remove(Binding item)
         {
-            bool removed = items.Remove(item);
+            items.Remove(item);
             item.Registry.RemoveUpdatedListener(removedCallback);
             if (items.Count == 0)
             {
@@ -140,13 +140,13 @@ namespace Game
             return items.GetEnumerator();
         }
 
-        public void CopyTo(ICollection<Binding> visitor)
+        public void CopyTo(ICollection<Binding> targets)
         {
             if (items != null)
             {
                 for (int index = 0; index < items.Count; index++)
                 {
-                    visitor.Add(items[index]);
+                    targets.Add(items[index]);
                 }
             }
         }

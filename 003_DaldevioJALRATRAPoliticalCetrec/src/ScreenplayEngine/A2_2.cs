@@ -38,7 +38,7 @@ namespace Game
             return owner.Owner();
         }
 
-        public virtual void CollectTargets(ICollection<Binding> visitor)
+        public virtual void CollectTargets(ICollection<Binding> targets)
         {
 
         }

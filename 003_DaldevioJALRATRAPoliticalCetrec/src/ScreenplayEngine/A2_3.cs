@@ -16,11 +16,11 @@ namespace Game
             targetList = list;
         }
 
-        public override void CollectTargets(ICollection<Binding> visitor)
+        public override void CollectTargets(ICollection<Binding> targets)
         {
             lock (targetList)
             {
-                targetList.CopyTo(visitor);
+                targetList.CopyTo(targets);
             }
         }
 
@@ -49,11 +49,11 @@ namespace Game
                 nearest = targetList.First();
                 nearestDistance = double.PositiveInfinity;
                 Binding self = Owner().Owner();
-                Entity selfEntity = (Entity)self.AsAttachable;
+                Entity selfEntity = self.AsAttachable;
                 Vector2 selfPosition = selfEntity.Origin;
                 foreach (Binding candidate in targetList)
                 {
-                    Entity candidateEntity = (Entity)candidate.AsAttachable;
+                    Entity candidateEntity = candidate.AsAttachable;
                     Vector2 candidatePosition = candidateEntity.Origin;
                     float distance = (candidatePosition - selfPosition).LengthSquared();
                     if (nearest.Sequence != null)
