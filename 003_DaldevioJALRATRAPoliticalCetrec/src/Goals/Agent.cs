@@ -19,7 +19,7 @@ namespace Game
 
 		private DefaultFilter physicsBody;
 
-		protected FilterSet<Binding> observable;
+		protected FilterSet<Binding> contacts;
 
 		private float linearDamping = 0.00025f;
 
@@ -34,7 +34,7 @@ namespace Game
 		{
 			Sprite = sprite;
 			physicsBody = body;
-			observable = contacts;
+			this.contacts = contacts;
 		}
 
 		public AbilityKind Category()
@@ -84,7 +84,7 @@ namespace Game
 		[Microsoft.Xna.Framework.Content.ContentSerializerIgnoreAttribute]
 		public FilterSet<Binding> Contacts
 		{
-			get { return observable; }
+			get { return contacts; }
 		}
 
 		override public Entity CreateInteraction(EntityEvents events)
@@ -103,7 +103,7 @@ namespace Game
 
 		public void LoadContent()
 		{
-			observable = UnitFactory.GetTemplate(AssetName);
+			contacts = UnitFactory.GetTemplate(AssetName);
 		}
 	}
 
@@ -214,16 +214,16 @@ namespace Game
 
 		public unsafe void SyncTransform()
 		{
-			fixed (Microsoft.Xna.Framework.Matrix* viewMatrix = &bodyState.Frame)
+			fixed (Microsoft.Xna.Framework.Matrix* frame = &bodyState.Frame)
 			{
-				fixed (Microsoft.Xna.Framework.Matrix* projectionMatrix = &binding.Tracker.Second.WorldTransform)
+				fixed (Microsoft.Xna.Framework.Matrix* world = &binding.Tracker.Second.WorldTransform)
 				{
-					viewMatrix->M11 = projectionMatrix->M11;
-					viewMatrix->M13 = projectionMatrix->M13;
-					viewMatrix->M31 = projectionMatrix->M31;
-					viewMatrix->M33 = projectionMatrix->M33;
-					viewMatrix->M41 = projectionMatrix->M41;
-					viewMatrix->M43 = projectionMatrix->M43;
+					frame->M11 = world->M11;
+					frame->M13 = world->M13;
+					frame->M31 = world->M31;
+					frame->M33 = world->M33;
+					frame->M41 = world->M41;
+					frame->M43 = world->M43;
 				}
 			}
 

@@ -7,7 +7,7 @@ namespace Game
 		public ZeroBasedRange Target;
 		public BoundedRange MaxSpeed;
 		public ModedRange Layer;
-		public UnboundedRange MaxDistance;
+		public UnboundedRange MaxAngularSpeed;
 		public FloatPair MaxFacing;
 		public Body body;
 
@@ -16,28 +16,28 @@ namespace Game
 			body = source;
 		}
 
-		public void Snapshot(out ZeroBasedRange target, out BoundedRange maxSpeed, out ModedRange layer, out UnboundedRange maxDistance, out FloatPair maxFacing)
+		public void Snapshot(out ZeroBasedRange target, out BoundedRange maxSpeed, out ModedRange layer, out UnboundedRange maxAngularSpeed, out FloatPair maxFacing)
 		{
 			target = Target;
 			maxSpeed = MaxSpeed;
 			layer = Layer;
-			maxDistance = MaxDistance;
+			maxAngularSpeed = MaxAngularSpeed;
 			maxFacing = MaxFacing;
 		}
 
-		public void Evaluate(TickInterval filter, out Body result)
+		public void Evaluate(TickInterval time, out Body result)
 		{
 			result = body;
 		}
 
-		public bool TryEvaluate(TickInterval filter, ref Body other)
+		public bool TryEvaluate(TickInterval time, ref Body other)
 		{
 			return TryEvaluate(ref other);
 		}
 
 		public bool TryEvaluate(ref Body other)
 		{
-			if ((object)Target != null)
+			if (Target != null)
 			{
 				var anchor = other.GetPosition();
 				var distanceSquared = Vector2Helpers.DistanceSquared(anchor, body.GetPosition());
@@ -48,7 +48,7 @@ namespace Game
 				}
 			}
 
-			if ((object)MaxSpeed != null)
+			if (MaxSpeed != null)
 			{
 				var speed = other.Velocity.Length();
 
@@ -58,15 +58,15 @@ namespace Game
 				}
 			}
 
-			if ((object)MaxDistance != null)
+			if (MaxAngularSpeed != null)
 			{
-				if (!MaxDistance.Contains(other.AngularVelocity))
+				if (!MaxAngularSpeed.Contains(other.AngularVelocity))
 				{
 					return false;
 				}
 			}
 
-			if ((object)Layer != null)
+			if (Layer != null)
 			{
 				Microsoft.Xna.Framework.Vector2 direction;
 
@@ -80,9 +80,9 @@ namespace Game
 					direction = body.GetFacing();
 				}
 
-				var angle = Vector2Helpers.Dot(other.GetFacing(), direction);
+				var alignment = Vector2Helpers.Dot(other.GetFacing(), direction);
 
-				if (!Layer.Contains(angle))
+				if (!Layer.Contains(alignment))
 				{
 					return false;
 				}
@@ -100,7 +100,7 @@ namespace Game
 				return false;
 			}
 
-			if ((object)Target != (object)goal.Target)
+			if (Target != goal.Target)
 			{
 				return false;
 			}
