@@ -23,7 +23,7 @@ namespace Game
         public delegate void FormationHandler( Formation formation );
 
         private UnitCallback _onAgentRemoved;
-        private AffineTransform _centerSquare;
+        private AffineTransform _leader;
 
         private event FormationHandler _onRearranged;
 
@@ -34,8 +34,8 @@ namespace Game
 
         private LayoutStrategy _model;
         private int _modelIndex;
-        private bool _resolving;
-        private Dictionary<Binding,AffineTransform> _squareOffsets = new Dictionary<Binding,AffineTransform>();
+        private bool _active;
+        private Dictionary<Binding,AffineTransform> _agentOffsets = new Dictionary<Binding,AffineTransform>();
         private readonly List<LayoutStrategy> _modelChoices = new List<LayoutStrategy>();
 
         public Formation()
@@ -85,12 +85,11 @@ namespace Game
             // if we want to explicitly set a new model, first validate that the given
             // model is not the same as the current model. if it is, just exit the method
             // that way we only act on setting of a model that is actually a change.
-            var validate = new { model = arrangement };
-            if ( _model == validate.model )
+            if ( _model == arrangement )
                 return;
 
-            _modelIndex = _modelChoices.FindIndex( t => t.Equals( validate.model ) );
-            _model = validate.model;
+            _modelIndex = _modelChoices.FindIndex( t => t.Equals( arrangement ) );
+            _model = arrangement;
             UpdateOffsets();
         }
 
@@ -115,12 +114,12 @@ namespace Game
 
         public AffineTransform GetLeader()
         {
-            return _centerSquare;
+            return _leader;
         }
 
         public void SetLeader( AffineTransform leader )
         {
-            _centerSquare = leader;
+            _leader = leader;
             UpdateOffsets();
         }
 
@@ -133,35 +132,35 @@ namespace Game
             //      R = |            |
             //          |sin     cos|
             // we will rotate the center pos to point in the direction of heading
-            var newHeading = newPoint - _centerSquare.GetTranslation();
+            var newHeading = newPoint - _leader.GetTranslation();
             if ( newHeading == Vector2.Zero )
                 return;
             newHeading.Normalize();
-            _centerSquare.M11 = newHeading.X;
-            _centerSquare.M12 = newHeading.Y;
-            _centerSquare.M21 = -newHeading.Y;
-            _centerSquare.M22 = newHeading.X;
+            _leader.M11 = newHeading.X;
+            _leader.M12 = newHeading.Y;
+            _leader.M21 = -newHeading.Y;
+            _leader.M22 = newHeading.X;
             UpdateOffsets();
         }
 
         public int GetAgentCount()
         {
-            return _squareOffsets.Count;
+            return _agentOffsets.Count;
         }
 
         public IEnumerable<KeyValuePair<Binding,AffineTransform>> GetAgentOffsets()
         {
-            return _squareOffsets;
+            return _agentOffsets;
         }
 
         public IEnumerable<Binding> GetAgents()
         {
-            return _squareOffsets.Keys;
+            return _agentOffsets.Keys;
         }
 
         public AffineTransform GetOffset( Binding agent )
         {
-            return _squareOffsets[ agent ];
+            return _agentOffsets[ agent ];
         }
 
         public void AddArrangement( LayoutStrategy arrangement )
@@ -169,7 +168,6 @@ namespace Game
             _modelChoices.Add( arrangement );
             if ( _model == null )
                 SetArrangement( arrangement );
-            return;
         }
 
         public void Disband()
@@ -179,37 +177,36 @@ namespace Game
 
         public bool IsActive()
         {
-            return _resolving;
+            return _active;
         }
 
         public void ReplaceAgents( IEnumerable<Binding> agents, AffineTransform leader )
         {
-            _centerSquare = leader;
-            _squareOffsets.Clear();
+            _leader = leader;
+            _agentOffsets.Clear();
             AddAgents( agents );
         }
 
         public void Deactivate()
         {
-            if ( _resolving )
+            if ( _active )
             {
                 GlobalEvents.RemoveDisposed( _onAgentRemoved );
                 GlobalEvents.RemoveResized( _onAgentRemoved );
-                _resolving = false;
+                _active = false;
                 if ( _onDeactivated != null )
                     _onDeactivated( this );
             }
-            _squareOffsets.Clear();
-            return;
+            _agentOffsets.Clear();
         }
 
         private void _Activate()
         {
-            if ( !_resolving )
+            if ( !_active )
             {
                 GlobalEvents.AddResized( _onAgentRemoved );
                 GlobalEvents.AddDisposed( _onAgentRemoved );
-                _resolving = true;
+                _active = true;
                 if ( _onActivated != null )
                     _onActivated( this );
             }
@@ -217,37 +214,35 @@ namespace Game
 
         private void _OnAgentRemoved( Binding agent )
         {
-            if ( _squareOffsets.ContainsKey( agent ) )
+            if ( _agentOffsets.ContainsKey( agent ) )
             {
-                _squareOffsets.Remove( agent );
+                _agentOffsets.Remove( agent );
                 UpdateOffsets();
             }
         }
 
         public void AddAgents( IEnumerable<Binding> agents )
         {
-            Binding agent;
-            foreach ( var item in agents )
+            foreach ( var agent in agents )
             {
-                agent = item;
                 if ( agent.IsActive() )
-                    _squareOffsets[ agent ] = ((Entity)agent.AsAttachable).Transform;
+                    _agentOffsets[ agent ] = agent.AsAttachable.Transform;
             }
-            if ( _squareOffsets.Count > 0 )
+            if ( _agentOffsets.Count > 0 )
                 _Activate();
             UpdateOffsets();
         }
 
         public AffineTransform GetAgentOffset( Binding agent )
         {
-            return _squareOffsets[ agent ];
+            return _agentOffsets[ agent ];
         }
 
         private void UpdateOffsets()
         {
             if ( _model == null )
                 return;
-            _model.Layout( _centerSquare,_squareOffsets );
+            _model.Layout( _leader,_agentOffsets );
             if ( _onRearranged != null )
                 _onRearranged( this );
         }

@@ -7,7 +7,7 @@ namespace Game
     public sealed class FormationAgent<TAgent> : IDisposable
     {
         public readonly TAgent agent;
-        public FriendlyTargetTracker speedController;
+        public FriendlyTargetTracker sensor;
         public AffineTransform unit;
         private Phase _phase;
         private AimController _aimController;
@@ -30,28 +30,28 @@ namespace Game
 
         public void Dispose()
         {
-            speedController.Dispose();
+            sensor.Dispose();
             GC.SuppressFinalize( this );
         }
 
         private void _OnDestroyed( Binding binding )
         {
-            speedController.Intensity( 300f );
+            sensor.Intensity( 300f );
         }
 
         private void _OnUpdated( Binding binding )
         {
-            speedController.Intensity( 0f );
+            sensor.Intensity( 0f );
         }
 
         private void _OnCreated( Binding binding )
         {
-            speedController = new FriendlyTargetTracker( binding );
-            var node = new AgentActionSchedule( binding.Context.GetComponentBucket( SceneManager.ActorGroup.Static ), (SceneNode)binding );
+            sensor = new FriendlyTargetTracker( binding );
+            var node = new AgentActionSchedule( binding.Context.GetComponentBucket( SceneManager.ActorGroup.Static ), binding );
             var transition = new ScheduledAction();
-            ((NamedAction<Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode>)transition).AddHandler( new DataCallback<SceneNode>( _OnTransition ) );
+            transition.AddHandler( new DataCallback<SceneNode>( _OnTransition ) );
             var connector = (ActionQueue<Id<AgentActionSchedule>, Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode>)node;
-            connector.Schedule( (NamedAction<Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode>)transition, Tick.Zero, new TickInterval( 10L ) );
+            connector.Schedule( transition, Tick.Zero, new TickInterval( 10L ) );
             connector.SetEnabled( true );
             binding.Attach( node );
             AgentCollider collider = binding.AsAttachable;
@@ -79,7 +79,7 @@ namespace Game
 
         private void _OnTransition( SceneNode source, object state )
         {
-            var binding = (Binding)(object)source;
+            var binding = (Binding)source;
             binding.Filter.Clear();
             if ( _phase != default( Phase ) )
                 _phase = Phase.Idle;
