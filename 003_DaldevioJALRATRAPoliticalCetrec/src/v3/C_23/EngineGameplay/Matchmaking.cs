@@ -50,9 +50,9 @@ namespace Game
                 return result;
             }
             this.units.Add(unit);
-            Footprint occupancy = unit.Listener.Squad;
-            this.usedWidth += occupancy.width;
-            this.usedDepth += occupancy.depth;
+            Footprint footprint = unit.Listener.Squad;
+            this.usedWidth += footprint.width;
+            this.usedDepth += footprint.depth;
             return Tile.Loaded;
         }
 

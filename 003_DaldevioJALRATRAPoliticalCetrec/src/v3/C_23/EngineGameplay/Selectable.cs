@@ -11,10 +11,10 @@ namespace Game
         private AgentStateHandler changeHandler;
         private IBattleRecord target;
         private IBattleRecord lastTarget;
-        private ZeroBasedRange zeroBasedRange;
-        private BoundedRange boundedRange;
-        private ModedRange modedRange;
-        private UnboundedRange unboundedRange;
+        private ZeroBasedRange distanceRange;
+        private BoundedRange speedRange;
+        private ModedRange alignmentRange;
+        private UnboundedRange angularSpeedRange;
         private FloatPair smoothingPair;
         private float projectileSpeed;
         private bool tracking;
@@ -55,7 +55,7 @@ namespace Game
             this.target = record;
             if (this.target != null)
             {
-                this.target.Snapshot(out this.zeroBasedRange, out this.boundedRange, out this.modedRange, out this.unboundedRange, out this.smoothingPair);
+                this.target.Snapshot(out this.distanceRange, out this.speedRange, out this.alignmentRange, out this.angularSpeedRange, out this.smoothingPair);
                 if (this.smoothingPair != null)
                 {
                     this.aim.smoothing = this.smoothingPair.X;
