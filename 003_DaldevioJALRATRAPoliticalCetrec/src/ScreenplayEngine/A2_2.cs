@@ -33,7 +33,7 @@ namespace Game
             return owner;
         }
 
-        public Binding Target()
+        public Binding Unit()
         {
             return owner.Owner();
         }

@@ -25,11 +25,11 @@ namespace Game
             if (nearest != null)
             {
                 Vector2 location = nearest.AsAttachable.Origin;
-                MoveAction(Target(), nearest);
+                MoveAction(Unit(), nearest);
             }
             else
             {
-                Target().Sink.Unlink(Target(), attachment.Target);
+                Unit().Sink.Unlink(Unit(), attachment.Target);
             }
         }
         private static void LinkToTarget(Binding unit, Binding target)

@@ -73,7 +73,7 @@ namespace Game
             if (seeking != null && !seeking.IsArrived())
             {
                 this.steering.SetPathFinder(seeking.Steering());
-                order.Target().AsAttachable.SetColliding(true);
+                order.Unit().AsAttachable.SetColliding(true);
             }
         }
 
