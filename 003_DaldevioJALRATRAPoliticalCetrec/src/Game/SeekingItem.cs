@@ -7,7 +7,7 @@ namespace Game {
     private PhysicsGoal
         steering;
     private IVector2Source
-        source;
+        destination;
     private bool arrived;
     private ZeroBasedRange
         nearRange = new ZeroBasedRange() {
@@ -21,24 +21,24 @@ namespace Game {
         };
 
     public SeekingItem(IVector2Source target) {
-      source = target;
+      destination = target;
     }
 
     public IBattleRecord Steering() {
       return steering;
     }
 
-    public IVector2Source Body() {
-      return source;
+    public IVector2Source Destination() {
+      return destination;
     }
 
     public Vector2 Size() {
-      return new Vector2(source.X,
-          source.Y);
+      return new Vector2(destination.X,
+          destination.Y);
     }
 
     public Vector2 Position() {
-      return source.GetPosition();
+      return destination.GetPosition();
     }
 
     public bool IsArrived() {
@@ -58,7 +58,7 @@ namespace Game {
     }
 
     private void CreateSteering() {
-      var position = source.GetPosition();
+      var position = destination.GetPosition();
       SeekingItem previous = Owner() == null ?
           null
           : (Owner().Second() as SeekingItem);
