@@ -33,12 +33,12 @@ namespace Game
             return owner;
         }
 
-        public Binding Target()
+        public Binding Unit()
         {
             return owner.Owner();
         }
 
-        public virtual void CollectTargets(ICollection<Binding> visitor)
+        public virtual void CollectTargets(ICollection<Binding> targets)
         {
 
         }
