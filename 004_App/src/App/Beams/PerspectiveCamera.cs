@@ -185,10 +185,10 @@ namespace App.Beams
             /// <param name="perspective">变换矩阵</param>
             private void CreateProjectionMatrix(out Matrix perspective)
             {
-                float cx = (float)Viewport.Width / 2;
-                float cy = (float)Viewport.Height / 2;
-                float x = (float)Viewport.X + cx;
-                float y = (float)Viewport.Y + cy;
+                float cx = Viewport.Width / 2;
+                float cy = Viewport.Height / 2;
+                float x = Viewport.X + cx;
+                float y = Viewport.Y + cy;
 
                 // 方式一：  通过自己的计算方式进行设置
                 perspective = new Matrix(cx, 0, 0, 0,
@@ -253,49 +253,49 @@ namespace App.Beams
             /// <returns>投影坐标</returns>
             public Vector2 ProjectToScreen(Vector3 location)
             {
-                Vector3 onv = ToScreen(location);
-                return new Vector2(onv.X, onv.Y);
+                Vector3 screen = ToScreen(location);
+                return new Vector2(screen.X, screen.Y);
             }
 
         /// <summary>
         /// 结构体转换到屏幕坐标
         /// </summary>
-        /// <param name="emitter">深度点</param>
-        /// <param name="location">屏幕坐标</param>
+        /// <param name="point">深度点</param>
+        /// <param name="screenPoint">屏幕坐标</param>
         public void ProjectToScreen(
-            ref PositionScale emitter, out PositionScale location)
+            ref PositionScale point, out PositionScale screenPoint)
             {
                 // 数值拷贝，不会影响不同的对象不会互相影响
-                location = emitter;
+                screenPoint = point;
 
-                ProjectToScreen(ref location);
+                ProjectToScreen(ref screenPoint);
             }
 
             /// <summary>
             /// 转换到屏幕坐标
             /// </summary>
-            /// <param name="emitter">深度点</param>
-            public void ProjectToScreen(ref PositionScale emitter)
+            /// <param name="point">深度点</param>
+            public void ProjectToScreen(ref PositionScale point)
             {
             // 位置
-            Microsoft.Xna.Framework.Vector3 location = emitter.Position;
+            Microsoft.Xna.Framework.Vector3 location = point.Position;
 
             // 大小
-            Single depth = emitter.Scale;
+            Single size = point.Scale;
 
             // 转换到屏幕坐标
-            emitter.Position = ToScreen(location);
+            point.Position = ToScreen(location);
 
-                if (Single.IsPositiveInfinity(depth))
+                if (Single.IsPositiveInfinity(size))
                 {
-                    emitter.Scale = Single.PositiveInfinity;
+                    point.Scale = Single.PositiveInfinity;
                     return;
                 }
 
                 Vector3 cameraLoc = location - Position;
                 Single viewLength = cameraLoc.Length();
 
-                emitter.Scale = depth / (viewLength * FieldOfView) * (float)Viewport.Width;
+                point.Scale = size / (viewLength * FieldOfView) * Viewport.Width;
             }
 
             /// <summary>
@@ -307,7 +307,7 @@ namespace App.Beams
             {
                 // 移动矩阵
                 Microsoft.Xna.Framework.Matrix transMat;
-                Microsoft.Xna.Framework.Matrix.CreateTranslation(screenCoords.X, screenCoords.Y *(float)Viewport.Height /(float) Viewport.Width /*width*/, 0f, out transMat);
+                Microsoft.Xna.Framework.Matrix.CreateTranslation(screenCoords.X, screenCoords.Y *Viewport.Height / Viewport.Width /*width*/, 0f, out transMat);
                 Microsoft.Xna.Framework.Matrix rayMatrix;
                 Microsoft.Xna.Framework.Matrix.Multiply(ref transMat, ref inverseViewMatrix, out rayMatrix);
 
