@@ -6,17 +6,17 @@ using Geometry;
 
 namespace App.Beams {
     public sealed class ChunkStreamer {
-        public KeyPress MinChunk;
-        public KeyPress MaxChunk;
-        public KeyPress PreviousChunk;
-        public KeyPress NextChunk;
+        public KeyPress FirstKey;
+        public KeyPress SecondKey;
+        public KeyPress ThirdKey;
+        public KeyPress FourthKey;
 
         private bool _IsComplete;
         private KeyPress _LastPressed;
-        private KeyCombo _Root;
+        private KeyCombo _CurrentCombo;
         private int _NumActiveCombos;
-        private InputHandler _ChunkSource;
-        private CommandManager _Index;
+        private InputHandler _Input;
+        private CommandManager _Commands;
         private bool _IsTracking = false;
         private List<KeyPress> _PressedKeys = new List<KeyPress>();
         private readonly KeyCombo[] _ActiveCombos = new KeyCombo[3];
@@ -29,31 +29,31 @@ namespace App.Beams {
             }
         }
 
-        public KeyCombo Root {
+        public KeyCombo CurrentCombo {
             get {
-                return _Root;
+                return _CurrentCombo;
             }
         }
 
-        public InputHandler ChunkSource {
+        public InputHandler Input {
             get {
-                return _ChunkSource;
+                return _Input;
             }
             set {
                 if (_IsTracking)
                     PauseHandling();
-                _ChunkSource = value;
+                _Input = value;
                 if (_IsTracking)
                     ResumeHandling();
             }
         }
 
-        public CommandManager Index {
+        public CommandManager Commands {
             get {
-                return _Index;
+                return _Commands;
             }
             set {
-                _Index = value;
+                _Commands = value;
             }
         }
 
@@ -73,28 +73,28 @@ namespace App.Beams {
             }
         }
 
-        private void UpdateRoot () {
-            _Root.Update();
+        private void UpdateCurrentCombo () {
+            _CurrentCombo.ReleaseAll();
             int numKeys = _PressedKeys.Count;
             if ((numKeys == 0) || (numKeys > 4)) {
                 KeyPress empty = default(KeyPress);
-                MinChunk = empty;
-                MaxChunk = empty;
-                PreviousChunk = empty;
-                NextChunk = empty;
+                FirstKey = empty;
+                SecondKey = empty;
+                ThirdKey = empty;
+                FourthKey = empty;
                 _IsComplete = false;
                 return;
             }
 
             numKeys = 0;
             foreach (var key in _PressedKeys) {
-                _Root.SetKeyAt(numKeys++, key);
+                _CurrentCombo.SetKeyAt(numKeys++, key);
             }
-            MinChunk = _Root.GetFirstKey();
-            MaxChunk = _Root.GetSecondKey();
-            PreviousChunk = _Root.GetThirdKey();
-            NextChunk = _Root.GetFourthKey();
-            _IsComplete = _Root.HasUniqueKeys();
+            FirstKey = _CurrentCombo.GetFirstKey();
+            SecondKey = _CurrentCombo.GetSecondKey();
+            ThirdKey = _CurrentCombo.GetThirdKey();
+            FourthKey = _CurrentCombo.GetFourthKey();
+            _IsComplete = _CurrentCombo.HasUniqueKeys();
         }
 
         public void BindCommand (KeyCombo combo, Id<ActionNode> command) {
@@ -123,21 +123,21 @@ namespace App.Beams {
         }
 
         private void ResumeHandling () {
-            ChunkSource.AddGestureRecognizedHandler(new ChangedEventHandler(handleKeyDown));
-            ChunkSource.AddGestureEndedHandler(new ChangedEventHandler(handleKeyUp));
+            Input.AddGestureRecognizedHandler(new ChangedEventHandler(handleKeyDown));
+            Input.AddGestureEndedHandler(new ChangedEventHandler(handleKeyUp));
         }
 
         private void PauseHandling () {
-            ChunkSource.RemoveGestureRecognizedHandler(new ChangedEventHandler(handleKeyDown));
-            ChunkSource.RemoveGestureEndedHandler(new ChangedEventHandler(handleKeyUp));
+            Input.RemoveGestureRecognizedHandler(new ChangedEventHandler(handleKeyDown));
+            Input.RemoveGestureEndedHandler(new ChangedEventHandler(handleKeyUp));
         }
 
-        public bool TryFindChunks (KeyCombo combo, ActivationState action, KeyLocation location, out IEnumerable<ActionNode> values) {
+        public bool TryFindCommands (KeyCombo combo, ActivationState action, KeyLocation location, out IEnumerable<ActionNode> values) {
             ItemSet<Id<ActionNode>> commands;
             if (_CommandsByCombo.TryGetValue(combo, out commands)) {
                 _LastId++;
                 InputEvent query = new InputEvent(action, location.GetLocation(), _LastId);
-                return _Index.CollectExisting(commands, query, out values);
+                return _Commands.CollectExisting(commands, query, out values);
             }
 
             values = null;
@@ -151,7 +151,7 @@ namespace App.Beams {
                 foreach (var command in commands) {
                     _LastId++;
                     InputEvent query = new InputEvent(action, location.GetLocation(), _LastId);
-                    result |= _Index.ApplyFilter(command, query);
+                    result |= _Commands.ApplyFilter(command, query);
                 }
                 return result;
             }
@@ -169,14 +169,14 @@ namespace App.Beams {
             }
             _PressedKeys.Add(key);
             _LastPressed = key;
-            UpdateRoot();
+            UpdateCurrentCombo();
             TryActivate(KeyCombo.FromKeyCode(key), ActivationState.Inactive, location);
-            if (!_Root.GetSecondKey().IsDown()) {
+            if (!_CurrentCombo.GetSecondKey().IsDown()) {
                 return;
             }
             Guard.Require(_NumActiveCombos < 3);
-            if (TryActivate(_Root, ActivationState.Inactive, location)) {
-                _ActiveCombos[_NumActiveCombos] = _Root;
+            if (TryActivate(_CurrentCombo, ActivationState.Inactive, location)) {
+                _ActiveCombos[_NumActiveCombos] = _CurrentCombo;
                 _NumActiveCombos++;
             }
         }
@@ -191,28 +191,28 @@ namespace App.Beams {
                 return;
             }
             _PressedKeys.Remove(key);
-            if (key.IsSameKey(_LastPressed) && _Root.HasUniqueKeys()) {
-                if (!TryActivate(_Root, ActivationState.Finished, location)) {
+            if (key.IsSameKey(_LastPressed) && _CurrentCombo.HasUniqueKeys()) {
+                if (!TryActivate(_CurrentCombo, ActivationState.Finished, location)) {
                     TryActivate(KeyCombo.FromKeyCode(key), ActivationState.Finished, location);
                 }
             }
 
             TryActivate(KeyCombo.FromKeyCode(key), ActivationState.Active, location);
-            if (_Root.CountKeys() > 1) {
+            if (_CurrentCombo.CountKeys() > 1) {
                 for (int i = _NumActiveCombos - 1; i >= 0; i--) {
                     if (_ActiveCombos[i].ContainsKey(key)) {
                         TryActivate(_ActiveCombos[i], ActivationState.Active, location);
-                        _ActiveCombos[i].Update();
+                        _ActiveCombos[i].ReleaseAll();
                         _NumActiveCombos--;
                         _ActiveCombos[i] = _ActiveCombos[_NumActiveCombos];
                     }
                 }
             }
-            UpdateRoot();
+            UpdateCurrentCombo();
         }
 
         public void UnloadAll () {
-            Microsoft.Xna.Framework.Vector2 position = _ChunkSource.CursorPosition();
+            Microsoft.Xna.Framework.Vector2 position = _Input.CursorPosition();
 
             foreach (var key in _PressedKeys.ToArray()) {
                 ProcessKeyUp(new KeyLocation(key, position));

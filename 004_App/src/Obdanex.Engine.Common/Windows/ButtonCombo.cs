@@ -202,7 +202,7 @@ namespace App.Beams
 			this.SetKeys(a, default(KeyPress), default(KeyPress), default(KeyPress));
 		}
 
-		public void Update()
+		public void ReleaseAll()
 		{
 			this.buttonA.Release();
 			this.buttonB.Release();
@@ -216,7 +216,7 @@ namespace App.Beams
 		/// <summary>
 		/// Determines if there are no keys on this combo.
 		/// </summary>
-		public bool HasOnlyFourthKey()
+		public bool IsEmpty()
 		{
 			return (this.buttonA.IsDown() == false && this.buttonB.IsDown() == false &&
 					this.buttonC.IsDown() == false && this.buttonD.IsDown() == false);

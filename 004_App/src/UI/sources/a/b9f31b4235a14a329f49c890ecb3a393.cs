@@ -28,8 +28,8 @@ namespace App.Beams
 		{
 			sink = new CommandManager();
 			processor = new ChunkStreamer();
-			processor.Index = sink;
-			processor.ChunkSource = input;
+			processor.Commands = sink;
+			processor.Input = input;
 			processor.IsTracking = true;
 		}
 
