@@ -66,7 +66,7 @@ namespace App.Beams {
         public void RemoveKey (IRenderItem item) {
             ushort index = item.GetIndex();
             lock (_Keys) {
-                bool err = _Keys.Remove(index);
+                _Keys.Remove(index);
             }
         }
 

@@ -32,8 +32,8 @@ namespace App.Beams
 
         protected void RaiseItemChanged()
         {
-            ItemCallback s = subscribers;
-            if (s != null) { s(this); }
+            ItemCallback handler = subscribers;
+            if (handler != null) { handler(this); }
         }
 
         /// <summary>Puts the item into the graph or takes it out, as the graph's culling sees it.</summary>

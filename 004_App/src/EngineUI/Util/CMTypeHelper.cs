@@ -9,7 +9,7 @@ namespace App.Beams
     {
         protected Action<T> handler;
         private ActionDispatcher dispatcher;
-        private ItemSet<T> _list = new ItemSet<T>();
+        private ItemSet<T> pending = new ItemSet<T>();
         public DeferredRelay(ActionDispatcher dispatcher, Action<T> handler)
         {
             Guard.ThrowIfNotOfType(dispatcher);
@@ -19,37 +19,37 @@ namespace App.Beams
         }
         public void Dispose()
         {
-            Guard.ThrowIfNotOfType(_list);
-            lock (_list)
+            Guard.ThrowIfNotOfType(pending);
+            lock (pending)
             {
-                Guard.Require(_list.Count == 0);
-                _list = null;
+                Guard.Require(pending.Count == 0);
+                pending = null;
             }
-            dispatcher.Enqueue(Flush);
+            dispatcher.Cancel(Flush);
             dispatcher = null;
             handler = null;
         }
 
-        public void Relay(T e)
+        public void Relay(T item)
         {
-            lock (_list)
+            lock (pending)
             {
-                _list.Add(e);
-                if (_list.Count == 1)
+                pending.Add(item);
+                if (pending.Count == 1)
                     dispatcher.Post(Flush);
             }
         }
 
         internal void Flush()
         {
-            lock (_list)
+            lock (pending)
             {
-                Guard.Require(_list.Count > 0);
-                var vLen = _list.ToArray();
-                _list.Clear();
-                dispatcher.Enqueue(Flush);
-                for (int i = 0; i < vLen.Length; i++)
-                    handler(vLen[i]);
+                Guard.Require(pending.Count > 0);
+                var items = pending.ToArray();
+                pending.Clear();
+                dispatcher.Cancel(Flush);
+                for (int i = 0; i < items.Length; i++)
+                    handler(items[i]);
             }
         }
     }
@@ -76,7 +76,7 @@ namespace App.Beams
             }
         }
 
-        public void Enqueue(Action action)
+        public void Cancel(Action action)
         {
             lock (pending)
             {
@@ -143,7 +143,7 @@ namespace App.Beams
                 Guard.Require(actions.Count == 0);
                 actions = null;
             }
-            dispatcher.Enqueue(Flush);
+            dispatcher.Cancel(Flush);
             dispatcher = null;
         }
 
@@ -165,7 +165,7 @@ namespace App.Beams
                 for (int i = 0; i < actions.Count; i++)
                     actions[i]();
                 actions.Clear();
-                dispatcher.Enqueue(Flush);
+                dispatcher.Cancel(Flush);
             }
         }
     }
