@@ -48,7 +48,7 @@ namespace App.Beams
         services = new CommandMap(camera);
 
         Graph = new SceneProxy(services);
-        Graph.AddItemRenderedHandler(new ItemCallback(threadFinished));
+        Graph.AddItemRenderedHandler(new ItemCallback(onItemRendered));
         Graph.AddItemProcessedHandler(new ItemCallback(onItemProcessed));
     }
     #endregion Entry Point
@@ -57,28 +57,28 @@ namespace App.Beams
 
     public bool IsRendering { get { return renderer.GetCursorHidden(); } }
     public RenderSettings Renderer { get { return renderer; } }
-    public Scheduler RenderWorkerProperty() { return renderWorker; }
+    public Scheduler GetRenderWorker() { return renderWorker; }
     public void SetRenderWorker(Scheduler worker) { renderWorker = worker; }
-    public Tick RenderQueueProperty() { return Graph.Effect; }
-    public void SetRenderQueue(Tick queue) { Graph.Effect = queue; }
+    public Tick GetFrameStamp() { return Graph.FrameStamp; }
+    public void SetFrameStamp(Tick stamp) { Graph.FrameStamp = stamp; }
     public CommandMap Services { get { return services; } }
     public ISceneGraph GraphProperty { get { return Graph; } }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-    public void AddItemRendered(ItemCallback d) { itemRendered = (ItemCallback)Delegate.Combine(itemRendered, d); }
+    public void AddItemRendered(ItemCallback handler) { itemRendered = (ItemCallback)Delegate.Combine(itemRendered, handler); }
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-    public void RemoveItemRendered(ItemCallback d) { itemRendered = (ItemCallback)Delegate.Remove(itemRendered, d); }
+    public void RemoveItemRendered(ItemCallback handler) { itemRendered = (ItemCallback)Delegate.Remove(itemRendered, handler); }
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-    public void AddItemProcessed(ItemCallback d) { itemProcessed = (ItemCallback)Delegate.Combine(itemProcessed, d); }
+    public void AddItemProcessed(ItemCallback handler) { itemProcessed = (ItemCallback)Delegate.Combine(itemProcessed, handler); }
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-    public void RemoveItemProcessed(ItemCallback d) { itemProcessed = (ItemCallback)Delegate.Remove(itemProcessed, d); }
+    public void RemoveItemProcessed(ItemCallback handler) { itemProcessed = (ItemCallback)Delegate.Remove(itemProcessed, handler); }
 #endregion Camera & Projection Functions
 
 #region Backgroun Worker Thread
 
     private void onItemProcessed(KeyCombo2 c) { if (itemProcessed != null) { itemProcessed(c); } }
 
-    private void threadFinished(KeyCombo2 c) { if (itemRendered != null) { itemRendered(c); } }
+    private void onItemRendered(KeyCombo2 c) { if (itemRendered != null) { itemRendered(c); } }
 
     public void Start()
     {
@@ -123,7 +123,7 @@ namespace App.Beams
 
     private void cameraChanged(OrbitCamera camera)
     {
-        Graph.FallbackEffect = Scheduler.GetDefaultEffect();
+        Graph.WorkerStamp = Scheduler.GetLatestStamp();
         if (renderWorker == null) { return; }
         BoundingFrustum frustum;
         services.Host.View.GetFrustum(out frustum);
@@ -172,7 +172,7 @@ namespace App.Beams
     {
         bool wasVisible = Graph.IsVisible;
         Graph.SetVisible(false);
-        Graph.FallbackEffect = Scheduler.GetDefaultEffect();
+        Graph.WorkerStamp = Scheduler.GetLatestStamp();
 
         lock (backgroundDrawables)
         {
@@ -233,8 +233,8 @@ namespace App.Beams
     public void RenderFrame()
     {
         if (renderWorker == null) { return; }
-        renderer.UpdatePoints(renderWorker.GetCurrentEffect(), Scheduler.GetDefaultEffect());
-        Graph.FallbackEffect = Scheduler.GetDefaultEffect();
+        renderer.UpdatePoints(renderWorker.GetCurrentEffect(), Scheduler.GetLatestStamp());
+        Graph.WorkerStamp = Scheduler.GetLatestStamp();
     }
 
     public bool IsEnabled { get { return true; } }
@@ -247,13 +247,13 @@ namespace App.Beams
         services.Invalidate();
         drainQueues();
         Graph.Flush();
-        Graph.Effect = Graph.Effect + TickInterval.One;
-        SetRenderQueue(Graph.Effect);
+        Graph.FrameStamp = Graph.FrameStamp + TickInterval.One;
+        SetFrameStamp(Graph.FrameStamp);
         OwnerNode.EndFrame();
     }
 
     public Vector2 ProjectToScreen(Vector3 target) { return services.Host.View.ProjectToScreen(target); }
-    public Vector2 ProjectNodeToScreen(OwnerNode d) { Vector3 target = d.Transform.Translation; return services.Host.View.ProjectToScreen(target); }
+    public Vector2 ProjectNodeToScreen(OwnerNode node) { return services.Host.View.ProjectToScreen(node.Transform.Translation); }
     #endregion Private Functions
     }
 }

@@ -11,8 +11,8 @@ namespace App.Beams
     /// </summary>
     public class Scheduler
     {
-        private static Tick defaultEffect;
-        private Tick currentEffect;
+        private static Tick latestStamp;
+        private Tick stamp;
         private bool active = true;
         private readonly List<OwnerNode> nodes = new List<OwnerNode>();
         private readonly HashSet<OwnerNode> inView = new HashSet<OwnerNode>();
@@ -21,9 +21,9 @@ namespace App.Beams
         private OwnerChangedHandler nodeRemoved;
 
         /// <summary>The stamp of the latest update of any worker.</summary>
-        public static Tick GetDefaultEffect() { return defaultEffect; }
+        public static Tick GetLatestStamp() { return latestStamp; }
 
-        public Tick GetCurrentEffect() { return currentEffect; }
+        public Tick GetCurrentEffect() { return stamp; }
 
         public bool GetActive() { return active; }
 
@@ -72,8 +72,8 @@ namespace App.Beams
                     }
                 }
             }
-            currentEffect = currentEffect + TickInterval.One;
-            defaultEffect = currentEffect;
+            stamp = stamp + TickInterval.One;
+            latestStamp = stamp;
             foreach (AutoResetEvent signal in signals) { signal.Set(); }
         }
     }

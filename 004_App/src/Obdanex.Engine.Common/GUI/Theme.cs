@@ -27,9 +27,9 @@ namespace App.Beams
 		public int RenderInterval = 14;
 		private bool smoothing = true;
 
-		public RenderSettings(SceneView3D c)
+		public RenderSettings(SceneView3D view)
 		{
-			this.view = c;
+			this.view = view;
 		}
 
 		public bool GetVsync()
@@ -94,12 +94,12 @@ namespace App.Beams
 
 		public bool GetActive()
 		{
-			return view.RenderWorkerProperty().GetActive();
+			return view.GetRenderWorker().GetActive();
 		}
 
 		public void SetActive(bool b)
 		{
-			view.RenderWorkerProperty().SetActive(b);
+			view.GetRenderWorker().SetActive(b);
 		}
 
 		public bool IsReady()
@@ -122,14 +122,14 @@ namespace App.Beams
 			return RenderInterval;
 		}
 
-		public void SetRenderInterval(int i)
+		public void SetRenderInterval(int interval)
 		{
-			if (i < 0)
+			if (interval < 0)
 			{
 				throw new ArgumentException("RenderInterval must be >= 0 milliseconds.");
 			}
 
-			RenderInterval = i;
+			RenderInterval = interval;
 		}
 
 		public int GetFrameRate()
@@ -139,7 +139,7 @@ namespace App.Beams
 
 		public Tick GetBackingPoint()
 		{
-			return view.RenderQueueProperty();
+			return view.GetFrameStamp();
 		}
 
 		public Tick GetPreviousPoint()
@@ -252,7 +252,7 @@ namespace App.Beams
 			previousPoint = currentPoint;
 			currentPoint = point;
 			segmentCount = (uint)Math.Ceiling((double)(currentPoint - previousPoint));
-			segmentWeight = 1f / (float)Math.Max(segmentCount, 1u);
+			segmentWeight = 1f / Math.Max(segmentCount, 1u);
 		}
 	}
 }

@@ -6,24 +6,24 @@ namespace App.Beams
 {
     public sealed class SceneProxy : ISceneGraph
     {
-        private CommandMap er;
+        private CommandMap drawList;
         private readonly ItemCallback itemCallback;
         private Matrix lastTransformMatrix = Matrix.Identity;
         private bool needReDraw = true;
-        private readonly List<KeyCombo2> mObjs = new List<KeyCombo2>();
-        public SceneProxy(CommandMap er)
+        private readonly List<KeyCombo2> changedItems = new List<KeyCombo2>();
+        public SceneProxy(CommandMap drawList)
         {
-            this.er = er;
-            this.er.Changed += new CanvasCallback(onPasrentLocationChanged);
+            this.drawList = drawList;
+            this.drawList.Changed += new CanvasCallback(onHostViewChanged);
             itemCallback = new ItemCallback(onItemChanged);
         }
-        private void onPasrentLocationChanged(CommandMap er)
+        private void onHostViewChanged(CommandMap drawList)
         {
-            var parentLoc = er.Host.ViewMatrix;
-            needReDraw = !MatrixHelper.AreNearlyEqual(ref parentLoc, ref lastTransformMatrix, 1e-3f, 1e-2f);
+            var hostView = drawList.Host.ViewMatrix;
+            needReDraw = !MatrixHelper.AreNearlyEqual(ref hostView, ref lastTransformMatrix, 1e-3f, 1e-2f);
             if (needReDraw)
             {
-                lastTransformMatrix = parentLoc;
+                lastTransformMatrix = hostView;
             }
         }
 
@@ -32,62 +32,62 @@ namespace App.Beams
         {
             get { return needReDraw; }
         }
-        public void SetVisible(bool e)
+        public void SetVisible(bool visible)
         {
-            needReDraw = e;
+            needReDraw = visible;
         }
-        public override bool Intersects(ref BoundingSphere bs)
+        public override bool Intersects(ref BoundingSphere sphere)
         {
-            return er.Intersects(ref bs);
+            return drawList.Intersects(ref sphere);
         }
 
         public override void AddEntry(Leaf entry, float weight)
         {
-            er.AddEntry(entry, weight);
+            drawList.AddEntry(entry, weight);
         }
 
         public override bool Contains(KeyCombo2 item)
         {
-            return er.Contains(item);
+            return drawList.Contains(item);
         }
 
         public override void RemoveEntry(Leaf entry)
         {
-            er.RemoveEntry(entry);
+            drawList.RemoveEntry(entry);
         }
 
         public override void AddKey(KeyCombo2 item)
         {
-            er.AddKey(item);
+            drawList.AddKey(item);
             item.Subscribe(itemCallback);
             base.OnKeyAdded(item);
         }
 
         public override void RemoveKey(KeyCombo2 item)
         {
-            er.RemoveKey(item);
+            drawList.RemoveKey(item);
             item.Unsubscribe(itemCallback);
             base.OnKeyRemoved(item);
         }
 
         public override IEnumerable<ushort> Indices
         {
-            get { return er.Keys; }
+            get { return drawList.Keys; }
         }
 
-        public override bool Overlaps(IPhysicalBody v)
+        public override bool Overlaps(IPhysicalBody body)
         {
-            return er.Contains(new BodyKey(v));
+            return drawList.Contains(new BodyKey(body));
         }
 
-        public override void AttachInfo(IPhysicalBody v)
+        public override void AttachInfo(IPhysicalBody body)
         {
-            er.AddKey(new BodyKey(v));
+            drawList.AddKey(new BodyKey(body));
         }
 
-        public override void DetachInfo(IPhysicalBody v)
+        public override void DetachInfo(IPhysicalBody body)
         {
-            er.RemoveKey(new BodyKey(v));
+            drawList.RemoveKey(new BodyKey(body));
         }
 
         /// <summary>A culled body's key in the set: its index in the scene's actor index.</summary>
@@ -100,21 +100,21 @@ namespace App.Beams
 
         void onItemChanged(KeyCombo2 item)
         {
-            lock (mObjs)
+            lock (changedItems)
             {
-                mObjs.Add(item);
+                changedItems.Add(item);
             }
         }
 
         public void Flush()
         {
             KeyCombo2[] items;
-            lock (mObjs)
+            lock (changedItems)
             {
-                if (mObjs.Count == 0)
+                if (changedItems.Count == 0)
                     return;
-                items = mObjs.ToArray();
-                mObjs.Clear();
+                items = changedItems.ToArray();
+                changedItems.Clear();
             }
             for (int i = 0; i < items.Length; i++)
             {
@@ -122,13 +122,13 @@ namespace App.Beams
             }
         }
 
-        public Tick Effect
+        public Tick FrameStamp
         {
             get { return primaryPoints; }
             set { primaryPoints = value; }
         }
 
-        public Tick FallbackEffect
+        public Tick WorkerStamp
         {
             get { return secondaryPoints; }
             set { secondaryPoints = value; }
