@@ -55,7 +55,7 @@ namespace App.Beams
             }
         }
 
-        protected void RaiseStateChanged(ref AffineTransform c)
+        protected void RaiseStateChanged(ref AffineTransform transform)
         {
             if (mc_stateChanged == null)
             {
@@ -63,7 +63,7 @@ namespace App.Beams
             }
             else
             {
-                mc_stateChanged(ref c);
+                mc_stateChanged(ref transform);
             }
         }
 
@@ -181,7 +181,7 @@ namespace App.Beams
             }
         }
 
-        protected void AttachChild(IVisualItem c, InputState newVisual, InputState oldVisual, bool removed)
+        protected void AttachChild(IVisualItem child, InputState newVisual, InputState oldVisual, bool removed)
         {
             UiDispatchedSet lSet = Parent == null ? null : Parent.Transform;
             if (oldVisual != null && lSet != null)
@@ -190,7 +190,7 @@ namespace App.Beams
             }
             if (removed)
             {
-                RemoveChild(c);
+                RemoveChild(child);
                 return;
             }
             if (newVisual != null)
@@ -205,19 +205,19 @@ namespace App.Beams
             }
         }
 
-        private void DetachChild(IVisualItem c)
+        private void DetachChild(IVisualItem child)
         {
-            c.RemoveVisualChangedHandler(mc_visualChangedHandler);
-            c.RemoveChangeListener(this);
+            child.RemoveVisualChangedHandler(mc_visualChangedHandler);
+            child.RemoveChangeListener(this);
             if (Parent != null)
             {
-                InputState lVisual = c.CurrentVisual;
+                InputState lVisual = child.CurrentVisual;
                 if (lVisual != null)
                 {
                     Parent.Transform.Untrack(lVisual);
                 }
             }
-            if (c.CurrentVisual != null) subscriberCount -= 1;
+            if (child.CurrentVisual != null) subscriberCount -= 1;
             if (subscriberCount == 0)
             {
                 children = null;
@@ -226,7 +226,7 @@ namespace App.Beams
 
         #endregion
 
-        protected void HandleOwnerChanged(OwnerNode c)
+        protected void HandleOwnerChanged(OwnerNode node)
         {
             if (Parent != null)
             {
