@@ -4,22 +4,22 @@ using Microsoft.Xna.Framework;
 
 namespace App.Beams {
     public sealed class RingIndex {
-        public float MinY;
-        public float MaxY;
+        public float Width;
+        public float TextureOffset;
         public Vector3[] Vertices;
-        public int[] RingCounts;
+        public int[] RingIds;
         public ushort HostIndex;
 
-        public RingIndex (Vector3[] vertices, float MinY, float MaxY, ushort hostIndex) {
-            this.MaxY = MaxY;
+        public RingIndex (Vector3[] vertices, float width, float textureOffset, ushort hostIndex) {
+            this.TextureOffset = textureOffset;
             Vertices = vertices;
-            this.MinY = MinY;
-            RingCounts = new int[Vertices.Length - 1];
+            this.Width = width;
+            RingIds = new int[Vertices.Length - 1];
             this.HostIndex = hostIndex;
         }
 
         public override string ToString () {
-            return "HostIndex:" + HostIndex.ToString() + " RingCount:" + RingCounts.Length.ToString();
+            return "HostIndex:" + HostIndex.ToString() + " RingCount:" + RingIds.Length.ToString();
         }
     }
 }

@@ -12,11 +12,11 @@ namespace App.Beams {
     private const int cs_MaxTubes = 1000;
     private const int cs_MaxTubeUnits = 31999;
     private const int cs_ResolutionRingVertexDataCount = 13;
-    private const int cs_ResolutionRingIndicesCount = 24;
+    private const int cs_TrianglesPerRing = 24;
     private const int cs_RingVertices = cs_MaxTubeUnits * cs_ResolutionRingVertexDataCount;
-    private const int cs_RingIndices = cs_MaxTubeUnits * cs_ResolutionRingIndicesCount;
-    private const int cs_IndexDataCount = cs_MaxTubeUnits * c_VertexDeclarationSize;
-    private const int c_VertexDeclarationSize = 72;
+    private const int cs_MaxTriangles = cs_MaxTubeUnits * cs_TrianglesPerRing;
+    private const int cs_IndexDataCount = cs_MaxTubeUnits * cs_IndicesPerRing;
+    private const int cs_IndicesPerRing = 72;
     
     BasicEffect m_sceneEffect;
     EffectParameter m_viewParam, m_projectionParam, m_viewportParam, m_currentTimeParam;
@@ -51,13 +51,13 @@ namespace App.Beams {
     List<RingSlot> m_tubeUnitData = new List<RingSlot>();
     public float tubeRadius = 1.0f;
 
-    public TubeRenderer(PerspectiveCamera camera, GraphicsDevice gDevice, Texture2D tex, int RingDivision, float radius) {
+    public TubeRenderer(PerspectiveCamera camera, GraphicsDevice gDevice, Texture2D tex, int ringDivisions, float radius) {
       m_camera = camera;
       m_gDevice = gDevice;
-      m_RingDivisions = RingDivision;
+      m_RingDivisions = ringDivisions;
       m_texture = tex;
       tubeRadius = radius;
-      Guard.Require(cs_RingIndices <= (gDevice.GraphicsProfile == GraphicsProfile.HiDef ? 1048575 : 65535));
+      Guard.Require(cs_MaxTriangles <= (gDevice.GraphicsProfile == GraphicsProfile.HiDef ? 1048575 : 65535));
 
       int verticesSize = cs_RingVertices;
       m_verticesData = new VertexPositionNormalTexture[verticesSize];
@@ -83,7 +83,7 @@ namespace App.Beams {
       m_indices = new int[(6 * ck_Resolution) * cs_MaxTubeUnits];
 
       m_sinu = new float[ck_Resolution + 1];
-      float newCoordUnit = (float)1.0 / (m_RingDivisions * (float)cs_ResolutionRingVertexDataCount);
+      float newCoordUnit = 1f / (m_RingDivisions * (float)cs_ResolutionRingVertexDataCount);
       for (int s = 0; s < ck_Resolution + 1; s++) {
         m_sinu[s] = newCoordUnit * s;
       }
@@ -154,129 +154,129 @@ namespace App.Beams {
           0, 0,
           cs_ResolutionRingVertexDataCount * (tubeUnitsDataCount + 1),
           0/*start indice*/,
-          tubeUnitsDataCount * cs_ResolutionRingIndicesCount
+          tubeUnitsDataCount * cs_TrianglesPerRing
         );
       }
     }
 
-    void SetBasicRasterState(GraphicsDevice state) {
-      state.BlendState = BlendState.Opaque;
-      state.DepthStencilState = DepthStencilState.Default;
+    void SetBasicRasterState(GraphicsDevice device) {
+      device.BlendState = BlendState.Opaque;
+      device.DepthStencilState = DepthStencilState.Default;
     }
 
     private void FillVertexBufferSubData() {
-      int bufferId;
+      int endRingId;
       DynamicIndexBuffer indexBuffer;
       DynamicVertexBuffer vertexBuffer;
       List<int> verticesToUpdate;
-      BitArray verticesDone;
+      BitArray needsUpdate;
       if (m_currentIndexBufferId == 1) {
         indexBuffer = m_indexBuffer[0];
         vertexBuffer = m_vertexBuffer[0];
         verticesToUpdate = m_verticesToUpdate[0];
-        verticesDone = m_verticesNeedUpdateData[0];
+        needsUpdate = m_verticesNeedUpdateData[0];
         m_currentIndexBufferId = 0;
       }
       else {
         indexBuffer = m_indexBuffer[1];
         vertexBuffer = m_vertexBuffer[1];
         verticesToUpdate = m_verticesToUpdate[1];
-        verticesDone = m_verticesNeedUpdateData[1];
+        needsUpdate = m_verticesNeedUpdateData[1];
         m_currentIndexBufferId = 1;
       }
-      int tubeUnitsN = m_tubeUnitData.Count;
+      int ringCount = m_tubeUnitData.Count;
       for (int i = 0; i < verticesToUpdate.Count; i++) {
         int ringId = verticesToUpdate[i];
-        if (!verticesDone.Get(ringId)) continue;
-        verticesDone.Set(ringId, false);
+        if (!needsUpdate.Get(ringId)) continue;
+        needsUpdate.Set(ringId, false);
         // upload following dirty rings together with this one in a single SetData call
-        bufferId = ringId + 1;
-        while (bufferId < tubeUnitsN) {
-          if (!verticesDone.Get(bufferId)) break;
-          verticesDone.Set(bufferId, false);
-          ++bufferId;
+        endRingId = ringId + 1;
+        while (endRingId < ringCount) {
+          if (!needsUpdate.Get(endRingId)) break;
+          needsUpdate.Set(endRingId, false);
+          ++endRingId;
         }
         vertexBuffer.SetData(cs_ResolutionRingVertexDataCount * ringId * vertexSize /*vertexOffset*/,
-          m_verticesData, cs_ResolutionRingVertexDataCount * ringId /*offsetInVertices*/, cs_ResolutionRingVertexDataCount * (bufferId - ringId) /*vertexCount*/,
+          m_verticesData, cs_ResolutionRingVertexDataCount * ringId /*offsetInVertices*/, cs_ResolutionRingVertexDataCount * (endRingId - ringId) /*vertexCount*/,
           vertexSize, SetDataOptions.NoOverwrite);
-        indexBuffer.SetData(c_VertexDeclarationSize * ringId * sizeof(int), m_indices, c_VertexDeclarationSize * ringId, c_VertexDeclarationSize * (bufferId - ringId), SetDataOptions.NoOverwrite);
+        indexBuffer.SetData(cs_IndicesPerRing * ringId * sizeof(int), m_indices, cs_IndicesPerRing * ringId, cs_IndicesPerRing * (endRingId - ringId), SetDataOptions.NoOverwrite);
       }
       verticesToUpdate.Clear();
     }
 
-    void CreateNewTubeRing(int ringIndex, int bufferIndex) {
+    void CreateNewTubeRing(int ringIndex, int nextRingIndex) {
       int startVertexDataMark = ringIndex * cs_ResolutionRingVertexDataCount;
-      int otherVertexDataMark = bufferIndex * cs_ResolutionRingVertexDataCount;
+      int nextVertexDataMark = nextRingIndex * cs_ResolutionRingVertexDataCount;
       // update indice array
-      int startIndiceDataMark = ringIndex * c_VertexDeclarationSize;
+      int startIndiceDataMark = ringIndex * cs_IndicesPerRing;
       int vertex = 0;
-      int vertex2 = 0;
+      int nextVertex = 0;
       int i = 0;
 
       for (int s = 0; s < ck_Resolution; s++) {
         vertex = startVertexDataMark + s;
-        vertex2 = otherVertexDataMark + s;
+        nextVertex = nextVertexDataMark + s;
         i = 6 * s + startIndiceDataMark;
 
         m_indices[i] = vertex;
-        m_indices[i + 1] = vertex2;
+        m_indices[i + 1] = nextVertex;
         m_indices[i + 2] = vertex + 1;
         m_indices[i + 3] = vertex + 1;
-        m_indices[i + 4] = vertex2;
-        m_indices[i + 5] = vertex2 + 1;
+        m_indices[i + 4] = nextVertex;
+        m_indices[i + 5] = nextVertex + 1;
       }
     }
 
-    public void ReleaseTube(ushort id) {
+    public void RebuildTube(ushort id) {
 
       lock (m_lock) {
        RingIndex block = m_tubes.Get(id);
-       ReleaseTube(block);
+       BuildRings(block);
       }
     }
 
     public void RemoveTube(ushort id) {
       lock (m_lock) {
         RingIndex block = m_tubes.Get(id);
-        int[] IndiceSink = block.RingCounts;
+        int[] ringIds = block.RingIds;
         List<int> iV1UpdateVector = m_verticesToUpdate[0];
         List<int> iV2UpdateVector = m_verticesToUpdate[1];
         BitArray iV1WorkArray = m_verticesNeedUpdateData[0];
         BitArray iV2WorkArray = m_verticesNeedUpdateData[1];
-        int sinksCount = IndiceSink.Length;
-        RingSlot lastTubeHandle;
-        int lastTubeId;
-        for (int i = 0; i < sinksCount; i++)
+        int ringCount = ringIds.Length;
+        RingSlot lastRing;
+        int lastRingId;
+        for (int i = 0; i < ringCount; i++)
         {
-          int tubeId = IndiceSink[i];
-          Guard.Require(tubeId < cs_MaxTubeUnits);
-          lastTubeId = m_tubeUnitData.Count - 1;
-          if (tubeId != lastTubeId)
+          int ringId = ringIds[i];
+          Guard.Require(ringId < cs_MaxTubeUnits);
+          lastRingId = m_tubeUnitData.Count - 1;
+          if (ringId != lastRingId)
           {
-            lastTubeHandle = m_tubeUnitData[lastTubeId];
-            RingIndex lastBlock = m_tubes.Get(lastTubeHandle.TubeIndex);
-            lastBlock.RingCounts[lastTubeHandle.TubeVertexIndex - 1] = tubeId;
-            if (lastTubeHandle.TubeIndex != id)
+            lastRing = m_tubeUnitData[lastRingId];
+            RingIndex lastBlock = m_tubes.Get(lastRing.TubeIndex);
+            lastBlock.RingIds[lastRing.TubeVertexIndex - 1] = ringId;
+            if (lastRing.TubeIndex != id)
             {
               #region set renderrings, new ring in vertex buffer for update
-              iV1WorkArray.Set(tubeId, true);
-              iV2WorkArray.Set(tubeId, true);
-              iV1UpdateVector.Add(tubeId);
-              iV2UpdateVector.Add(tubeId);
+              iV1WorkArray.Set(ringId, true);
+              iV2WorkArray.Set(ringId, true);
+              iV1UpdateVector.Add(ringId);
+              iV2UpdateVector.Add(ringId);
 
-              int vdMarkStart = tubeId * cs_ResolutionRingVertexDataCount;
+              int vdMarkStart = ringId * cs_ResolutionRingVertexDataCount;
               int vdMarkStop = vdMarkStart + cs_ResolutionRingVertexDataCount;
-              int lastRingMarkStart = lastTubeHandle.RingIndex * cs_ResolutionRingVertexDataCount;
+              int lastRingMarkStart = lastRing.RingIndex * cs_ResolutionRingVertexDataCount;
               for (int vdMark = vdMarkStart; vdMark < vdMarkStop; vdMark++)
               {
                 m_verticesData[vdMark] = m_verticesData[lastRingMarkStart++];
               }
 
               // create index array
-              if (lastTubeHandle.TubeVertexIndex >= lastBlock.RingCounts.Length)
+              if (lastRing.TubeVertexIndex >= lastBlock.RingIds.Length)
               {
-                int iStart = tubeId * c_VertexDeclarationSize;
-                int iStop = iStart + c_VertexDeclarationSize;
+                int iStart = ringId * cs_IndicesPerRing;
+                int iStop = iStart + cs_IndicesPerRing;
                 while (iStart < iStop)
                 {
                   m_indices[iStart] = 0;
@@ -285,29 +285,29 @@ namespace App.Beams {
               }
               else
               {
-                int tubeId2 = lastBlock.RingCounts[(int)lastTubeHandle.TubeVertexIndex];
-                CreateNewTubeRing(tubeId, tubeId2);
+                int nextRingId = lastBlock.RingIds[lastRing.TubeVertexIndex];
+                CreateNewTubeRing(ringId, nextRingId);
               }
-              if (lastTubeHandle.TubeVertexIndex > 1)
+              if (lastRing.TubeVertexIndex > 1)
               {
-                int previousRingIdx = lastBlock.RingCounts[(int)lastTubeHandle.TubeVertexIndex - 2];
+                int previousRingIdx = lastBlock.RingIds[lastRing.TubeVertexIndex - 2];
                 Guard.Require(previousRingIdx < cs_MaxTubeUnits);
                 iV1UpdateVector.Add(previousRingIdx);
                 iV1WorkArray.Set(previousRingIdx, true);
                 iV2UpdateVector.Add(previousRingIdx);
                 iV2WorkArray.Set(previousRingIdx, true);
-                CreateNewTubeRing(previousRingIdx, tubeId);
+                CreateNewTubeRing(previousRingIdx, ringId);
               }
               #endregion
             }
 
-            lastTubeHandle.RingIndex = tubeId;
-            m_tubeUnitData[tubeId] = lastTubeHandle;
-            m_tubeUnitData.RemoveAt(lastTubeId);
+            lastRing.RingIndex = ringId;
+            m_tubeUnitData[ringId] = lastRing;
+            m_tubeUnitData.RemoveAt(lastRingId);
           }
           else
           {
-            m_tubeUnitData.RemoveAt(tubeId);
+            m_tubeUnitData.RemoveAt(ringId);
           }
         }
         m_tubes.Release(id);
@@ -317,32 +317,30 @@ namespace App.Beams {
 
     public ushort AddTube(Vector3[] pts, float width, int type) {
       ushort tubeArrayIndex;
-      RingSlot giveBack;
-      RingIndex dataBlock;
-      int[] indiceSink;
-      int indiceCount;
-      int editIndex;
+      RingSlot slot;
+      RingIndex tube;
+      int[] ringIds;
+      int ringCount;
 
       lock (m_lock) {
         tubeArrayIndex = m_tubes.Acquire();
         Guard.Require(type < m_RingDivisions);
         float unitFactor = ((float)type) / m_RingDivisions;
 		
-        dataBlock = new RingIndex(pts, width, unitFactor, tubeArrayIndex);
-        indiceSink = dataBlock.RingCounts;
-        indiceCount = indiceSink.Length;
-        Guard.Require((m_tubeUnitData.Count + indiceCount <= cs_MaxTubeUnits));
-        giveBack = new RingSlot();
-        giveBack.TubeIndex = tubeArrayIndex;
-        for (int i = 0; i < indiceCount; i++) {
-          giveBack.TubeVertexIndex = (ushort)(i + 1);
-          editIndex = m_tubeUnitData.Count;
-          giveBack.RingIndex = indiceSink[i] = editIndex;
+        tube = new RingIndex(pts, width, unitFactor, tubeArrayIndex);
+        ringIds = tube.RingIds;
+        ringCount = ringIds.Length;
+        Guard.Require((m_tubeUnitData.Count + ringCount <= cs_MaxTubeUnits));
+        slot = new RingSlot();
+        slot.TubeIndex = tubeArrayIndex;
+        for (int i = 0; i < ringCount; i++) {
+          slot.TubeVertexIndex = (ushort)(i + 1);
+          slot.RingIndex = ringIds[i] = m_tubeUnitData.Count;
 
-          m_tubeUnitData.Add(giveBack);
+          m_tubeUnitData.Add(slot);
         }
-        ReleaseTube(dataBlock);
-        m_tubes.items[tubeArrayIndex] = dataBlock;
+        BuildRings(tube);
+        m_tubes.items[tubeArrayIndex] = tube;
       }
       return tubeArrayIndex;
     }
