@@ -190,9 +190,9 @@ public sealed class OrbitCamera {
 
 	private float rotationSmoothing = 0.1f;
 
-	private float yaw = 0.62831855f;
+	private float yaw = DefaultAngle;
 
-	private float targetYaw = 0.62831855f;
+	private float targetYaw = DefaultAngle;
 
 	private Microsoft.Xna.Framework.Vector3 focusPoint = new Microsoft.Xna.Framework.Vector3(0f,0f,0f);
 

@@ -32,7 +32,7 @@ namespace App.Beams
 		}
 
 		/// <summary>The frame the index is at: the stamp a page is attached with.</summary>
-		public Tick GetRoot()
+		public Tick GetFrame()
 		{
 			return frame;
 		}

@@ -19,11 +19,11 @@ namespace App.Beams
 		{
 			get
 			{
-				return ((PageHandle<Id<PageMap>, Id<EventDispatcher>, Id<PageKey>, InputTracker>)Map).IsEnabled;
+				return Map.IsEnabled;
 			}
 			set
 			{
-				PageHandle<Id<PageMap>, Id<EventDispatcher>, Id<PageKey>, InputTracker> handle = (PageHandle<Id<PageMap>, Id<EventDispatcher>, Id<PageKey>, InputTracker>)Map;
+				PageHandle<Id<PageMap>, Id<EventDispatcher>, Id<PageKey>, InputTracker> handle = Map;
 				if (handle.IsEnabled == value)
 				{
 					return;
@@ -31,7 +31,7 @@ namespace App.Beams
 				handle.IsEnabled = value;
 				if (value)
 				{
-					handle.Attach((IEventSource<Id<EventDispatcher>, Id<PageKey>, InputTracker>)Host.Dispatcher, Host.Index.GetRoot(), Host.Owner);
+					handle.Attach(Host.Dispatcher, Host.Index.GetFrame(), Host.Owner);
 				}
 				else
 				{

@@ -17,7 +17,7 @@ namespace App.Beams
 		{
 			Index = index;
 			Dispatcher = new EventDispatcher(EmptyKey, Pending);
-			((IEventSource<Id<EventDispatcher>, Id<PageKey>, InputTracker>)Dispatcher).Subscribe(new PageEventCallback<InputTracker>(OnDispatched));
+			Dispatcher.Subscribe(new PageEventCallback<InputTracker>(OnDispatched));
 			Owner = owner;
 		}
 
