@@ -27,11 +27,11 @@ namespace Geometry
 
 		public void Register(ActionNode command)
 		{
-			if (commands.ContainsKey(command.Parent()))
+			if (commands.ContainsKey(command.Id()))
 			{
 				throw new ArgumentException("Command has the same id as an existing command in this manager.");
 			}
-			commands[command.Parent()] = command;
+			commands[command.Id()] = command;
 		}
 
 		public void AddChild(Id<ActionNode> parentId, ActionNode command)

@@ -255,21 +255,21 @@ namespace Geometry
 
     public class ActionNode
     {
-        private Id<ActionNode> parent;
+        private Id<ActionNode> id;
         private string name;
         private Id<ClipData> clip;
 
-        protected ActionNode(Id<ActionNode> parent, string name, Id<ClipData> clip)
+        protected ActionNode(Id<ActionNode> id, string name, Id<ClipData> clip)
         {
-            parent.ThrowIfEmpty();
-            this.parent = parent;
+            id.ThrowIfEmpty();
+            this.id = id;
             this.name = name;
             this.clip = clip;
         }
 
-        public Id<ActionNode> Parent()
+        public Id<ActionNode> Id()
         {
-            return this.parent;
+            return this.id;
         }
 
         public string Name()
@@ -287,7 +287,7 @@ namespace Geometry
     {
         internal List<ActionNode> children;
 
-        public ActionGroup(Id<ActionNode> parent, string name, Id<ClipData> clip) : base(parent, name, clip)
+        public ActionGroup(Id<ActionNode> id, string name, Id<ClipData> clip) : base(id, name, clip)
         {
             this.children = new List<ActionNode>();
         }
@@ -341,7 +341,7 @@ namespace Geometry
 
         private bool active;
 
-        public ConditionalTrigger(Id<ActionNode> parent, string name, Id<ClipData> clip, ActorEventCallback onStart, ActorEventCallback onStop, ActorEventCallback onTrigger, FloatProvider progressSource) : base(parent, name, clip)
+        public ConditionalTrigger(Id<ActionNode> id, string name, Id<ClipData> clip, ActorEventCallback onStart, ActorEventCallback onStop, ActorEventCallback onTrigger, FloatProvider progressSource) : base(id, name, clip)
         {
             if(onStart != null)
             {
@@ -358,19 +358,19 @@ namespace Geometry
             this.ProgressSource = progressSource;
         }
 
-        public ConditionalTrigger(Id<ActionNode> parent, string name, Id<ClipData> clip, ActorEventCallback onStart, ActorEventCallback onStop, FloatProvider progressSource) : this(parent, name, clip, onStart, onStop, null, progressSource)
+        public ConditionalTrigger(Id<ActionNode> id, string name, Id<ClipData> clip, ActorEventCallback onStart, ActorEventCallback onStop, FloatProvider progressSource) : this(id, name, clip, onStart, onStop, null, progressSource)
         {
         }
 
-        public ConditionalTrigger(Id<ActionNode> parent, string name, Id<ClipData> clip, ActorEventCallback onStart, ActorEventCallback onStop) : this(parent, name, clip, onStart, onStop, null, null)
+        public ConditionalTrigger(Id<ActionNode> id, string name, Id<ClipData> clip, ActorEventCallback onStart, ActorEventCallback onStop) : this(id, name, clip, onStart, onStop, null, null)
         {
         }
 
-        public ConditionalTrigger(Id<ActionNode> parent, string name, Id<ClipData> clip, ActorEventCallback onTrigger, FloatProvider progressSource) : this(parent, name, clip, null, null, onTrigger, progressSource)
+        public ConditionalTrigger(Id<ActionNode> id, string name, Id<ClipData> clip, ActorEventCallback onTrigger, FloatProvider progressSource) : this(id, name, clip, null, null, onTrigger, progressSource)
         {
         }
 
-        public ConditionalTrigger(Id<ActionNode> parent, string name, Id<ClipData> clip, ActorEventCallback onTrigger) : this(parent, name, clip, null, null, onTrigger, null)
+        public ConditionalTrigger(Id<ActionNode> id, string name, Id<ClipData> clip, ActorEventCallback onTrigger) : this(id, name, clip, null, null, onTrigger, null)
         {
         }
 

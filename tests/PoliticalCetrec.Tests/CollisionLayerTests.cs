@@ -177,7 +177,7 @@ namespace PoliticalCetrec.Tests
             for (var step = 0; step < 10; ++step)
             {
                 broadPhase.ProcessPendingUpdates();
-                Assert.True(broadPhase.OverlapsAllAxes());
+                Assert.True(broadPhase.IsSorted());
                 var overlapping = 0;
                 for (var i = 0; i < boxes.Length; ++i)
                 {

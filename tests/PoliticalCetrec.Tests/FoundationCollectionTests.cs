@@ -16,8 +16,8 @@ namespace PoliticalCetrec.Tests
             var pool = new ObjectPool2<PoolItem>(4);
             var a = new PoolItem();
             var b = new PoolItem();
-            ushort slotA = pool.Add3(a);
-            ushort slotB = pool.Add3(b);
+            ushort slotA = pool.Add(a);
+            ushort slotB = pool.Add(b);
             Assert.Equal(slotA, a.GetCategory());
             Assert.Same(b, pool.Get(slotB));
             Assert.Equal(2, pool.AllocatedCount);
@@ -27,7 +27,7 @@ namespace PoliticalCetrec.Tests
             Assert.Null(pool.items[slotA]);
             Assert.Equal(1, pool.AllocatedCount);
             Assert.Equal(slotB, pool.SlotIndices[0]); // the dense index keeps the live slots first
-            Assert.Equal(slotA, pool.Add3(new PoolItem()));
+            Assert.Equal(slotA, pool.Add(new PoolItem()));
 
             var values = new ValuePool<int>(2);
             int seven = 7;
@@ -46,7 +46,7 @@ namespace PoliticalCetrec.Tests
 
             var items = new SlotItemStore<PoolItem>(2);
             var c = new PoolItem();
-            ushort slotC = items.Add2(c);
+            ushort slotC = items.Add(c);
             Assert.Equal(slotC, c.GetCategory());
             items.Remove(c);
             Assert.Equal(65535, c.GetCategory());
@@ -141,7 +141,7 @@ namespace PoliticalCetrec.Tests
             queue.Enqueue(1, () => order.Add(1));
             queue.Enqueue(0, () => order.Add(0));
             queue.Enqueue(1, dropped);
-            queue.Remove3(1, dropped);
+            queue.Remove(1, dropped);
 
             queue.RunAll();
             queue.RunAll();
@@ -169,11 +169,11 @@ namespace PoliticalCetrec.Tests
             Assert.Equal("two", names[2]);
             Assert.Equal(1, names["one"]);
             Assert.Throws<ArgumentException>(() => names[3] = "one");
-            names.Remove2("one");
+            names.RemoveSecond("one");
             Assert.False(names.Contains(1));
-            Assert.False(names.Contains2("one"));
+            Assert.False(names.ContainsSecond("one"));
             names[2] = "deux"; // a key set anew drops its old value's way back
-            Assert.False(names.Contains2("two"));
+            Assert.False(names.ContainsSecond("two"));
             names["deux"] = 7;
             Assert.False(names.Contains(2));
         }
@@ -313,8 +313,8 @@ namespace PoliticalCetrec.Tests
             Assert.False(container.IsComplete);
 
             Volatile.Write(ref stop, true);
-            container.StartAll();
-            container.ResetAll();
+            container.AbortAll();
+            container.WaitAllStopped();
             Assert.True(container.IsComplete);
             Assert.Equal(2, runs);
         }

@@ -162,7 +162,7 @@ namespace PoliticalCetrec.Tests
         public void InterceptMeetsARecedingTarget()
         {
             Vector2 shooter = Vector2.Zero, target = new Vector2(10, 0), targetSpeed = new Vector2(1, 0);
-            Near(new Vector2(20, 0), Vector2Helpers.RayCircleIntersection(ref shooter, 2f, ref target, ref targetSpeed));
+            Near(new Vector2(20, 0), Vector2Helpers.PredictIntercept(ref shooter, 2f, ref target, ref targetSpeed));
         }
 
         // Job 2: geometric primitives.

@@ -88,11 +88,11 @@ namespace PoliticalCetrec.Tests
             Hold(input, Keys.Z);
             factory.Processor.UnloadAll();
             Assert.Equal(new[] { "start", "stop" }, log);
-            factory.Processor.UnbindCommand(KeyCombo.FromXnaKeys(Keys.Z), zoom.Parent());
+            factory.Processor.UnbindCommand(KeyCombo.FromXnaKeys(Keys.Z), zoom.Id());
             Hold(input);
             Hold(input, Keys.Z);
             Assert.Equal(2, log.Count);
-            Assert.Throws<ArgumentException>(() => factory.Processor.UnbindCommand(KeyCombo.FromXnaKeys(Keys.Z), zoom.Parent()));
+            Assert.Throws<ArgumentException>(() => factory.Processor.UnbindCommand(KeyCombo.FromXnaKeys(Keys.Z), zoom.Id()));
         }
 
         // job 3: the command tree and its triggers
@@ -105,12 +105,12 @@ namespace PoliticalCetrec.Tests
             float progress = 0.5f;
             var log = new List<string>();
             var move = new ConditionalTrigger(Id<ActionNode>.Create(), "move", Id<ClipData>.Empty, e => log.Add("start"), e => log.Add("stop"), e => log.Add("fire"), () => progress);
-            manager.AddChild(group.Parent(), move);
+            manager.AddChild(group.Id(), move);
             ActionNode found;
-            Assert.True(manager.TryGetCommand(move.Parent(), out found) && found == move);
+            Assert.True(manager.TryGetCommand(move.Id(), out found) && found == move);
             Assert.Contains(move, group);
             var at = new Vector2(1, 2);
-            Assert.False(manager.ApplyFilter(move.Parent(), new InputEvent(ActivationState.Inactive, at, Tick.Zero)));
+            Assert.False(manager.ApplyFilter(move.Id(), new InputEvent(ActivationState.Inactive, at, Tick.Zero)));
             progress = 1f;
             Assert.True(move.Execute(new InputEvent(ActivationState.Inactive, at, Tick.Zero)) && move.IsActive());
             Assert.True(move.Execute(new InputEvent(ActivationState.Active, at, Tick.Zero)) && !move.IsActive());

@@ -24,7 +24,7 @@ namespace PoliticalCetrec.Tests
 
             public RunningScene() { Scene.AddWaitHandle(frameDone); Scene.Start(); }
 
-            public void Frame() { Scene.JoinWorker(); Assert.True(frameDone.WaitOne(5000), "frame did not end"); }
+            public void Frame() { Scene.QueueFrame(); Assert.True(frameDone.WaitOne(5000), "frame did not end"); }
 
             public void Dispose() { Scene.Stop(); }
         }
@@ -71,10 +71,10 @@ namespace PoliticalCetrec.Tests
                 Assert.Equal(new[] { Phase.Input, Phase.Physics, Phase.Logic, Phase.Animation, Phase.Render, Phase.Ui }, seen);
 
                 var other = new SceneNode(run.Scene.Bounds());
-                int logic = 0, damaged = 0;
+                int logic = 0, physics = 0;
                 SceneNode.NodeHandler onLogic = sender => logic++;
                 other.AddHandler(Phase.Logic, onLogic);
-                other.Damaged += sender => damaged++;
+                other.PhysicsUpdate += sender => physics++;
                 run.Frame();
                 run.Frame();
                 other.RemoveHandler(Phase.Logic, onLogic);
@@ -83,7 +83,7 @@ namespace PoliticalCetrec.Tests
                 run.Frame();
                 run.Frame();
                 Assert.Equal(2, logic);
-                Assert.Equal(3, damaged);
+                Assert.Equal(3, physics);
             }
         }
 
@@ -135,7 +135,7 @@ namespace PoliticalCetrec.Tests
             set.AddSequence(sequence);
             set[0][1].Execute();
 
-            Assert.Equal(new TickInterval(5L), sequence.GetFlags());
+            Assert.Equal(new TickInterval(5L), sequence.GetInterval());
             Assert.Same(node, raisedWith);
         }
 

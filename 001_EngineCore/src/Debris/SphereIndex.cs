@@ -28,7 +28,7 @@ namespace Geometry {
 
 		static ushort[] itemNodes;
 
-		public static readonly DeferredActionQueue Stats;
+		public static readonly DeferredActionQueue PendingUpdates;
 
 		static FixedBuffers buffers;
 
@@ -39,7 +39,7 @@ namespace Geometry {
 
 			SphereIndex<T>.buffers = default(SphereIndex<T>.FixedBuffers);
 			
-			SphereIndex<T>.Stats = new DeferredActionQueue();
+			SphereIndex<T>.PendingUpdates = new DeferredActionQueue();
 		}
 
 		[SpecialName]
@@ -129,7 +129,7 @@ namespace Geometry {
 
 			SphereIndex<T>.nodePool.items[RootId].Initialize(NoNode, QuadNode.NoSlot, ref bounds);
 
-			SphereIndex<T>.Stats.Resize(queueCapacity);
+			SphereIndex<T>.PendingUpdates.Resize(queueCapacity);
 			
 			SphereIndex<T>.minNodeSize = minSize;
 			

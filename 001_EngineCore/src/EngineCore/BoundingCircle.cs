@@ -24,7 +24,7 @@ namespace Geometry {
         /// Initializes a new instance of the circle around the centroid of the points.
         /// </summary>
         public BoundingCircle(Vector2[] points) {
-            Guard.ThrowIfNotOfType(points, "Point array must be non-null.");
+            Guard.ThrowIfNull(points, "Point array must be non-null.");
             Guard.Require(points.Length > 0, "Point array must have at least one element.");
 
             // First, find "centerish" point

@@ -10,7 +10,7 @@ namespace Geometry {
 			this.node=new SceneNode (scheduler);
 			this.broadPhase=new SweepAndPrune();
 			this.links=new RelationGraph<Entity>();
-			this.node.Damaged+=new SceneNode .NodeHandler(this.OnNodeDamaged);
+			this.node.PhysicsUpdate+=new SceneNode .NodeHandler(this.OnPhysicsUpdate);
 			this.broadPhase.PairAdded+=new System.Action<Entity,Entity>(this.OnPairAdded);
 			this.broadPhase.PairRemoved+=new System.Action<Entity,Entity>(this.OnPairRemoved);
 			this.slot=Pool .Add(this);
@@ -33,7 +33,7 @@ namespace Geometry {
 		private void OnPairAdded(Entity first,Entity second){
 			this.TryLink(first,second);
 		}
-		private void OnNodeDamaged(SceneNode sender){
+		private void OnPhysicsUpdate(SceneNode sender){
 			this.broadPhase.ProcessPendingUpdates();
 			this.NotifyLinks();
 		}

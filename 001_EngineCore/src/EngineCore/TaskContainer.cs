@@ -31,9 +31,9 @@ namespace Geometry {
         }
 
         /// <summary>
-        /// Tells the queue to have all the tasks start doing their thing.
+        /// Aborts every task.
         /// </summary>
-        public void StartAll() {
+        public void AbortAll() {
             for (int i = 0; i < workers.Count; ++i)
                 workers[i].Abort();
         }
@@ -41,7 +41,7 @@ namespace Geometry {
         /// <summary>
         /// Pauses execution until all tasks have finished.
         /// </summary>
-        public void ResetAll() {
+        public void WaitAllStopped() {
             for (int i = 0; i < workers.Count; ++i)
                 workers[i].WaitStop();
         }

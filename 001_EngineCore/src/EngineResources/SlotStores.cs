@@ -35,7 +35,7 @@ namespace Geometry {
 namespace Geometry {
 	public sealed class SlotItemStore <T>:IndexedPool2<T> where T : ICategory{
 		public SlotItemStore(ushort capacity): base(capacity){}
-		public ushort Add2(T item){
+		public new ushort Add(T item){
 			ushort slot = Acquire();
 			items [slot] = item;
 			item.SetCategory(slot);

@@ -105,7 +105,7 @@ namespace Game
 
         public void Detach()
         {
-            Guard.ThrowIfNotOfType(this.sequence);
+            Guard.ThrowIfNull(this.sequence);
             this.sequence.RemoveFrontChanged(this.frontChanged);
             this.sequence.RemoveItemAdded(this.itemAdded);
             this.sequence.RemoveItemRemoved(this.itemRemoved);

@@ -23,7 +23,7 @@ namespace Geometry
 
         public ActionQueue(A key, QueueRegistry<A, T1, T2, T3> registry, T3 arg, object udata)
         {
-            Guard.ThrowIfNotOfType(arg); Guard.ThrowIfNotOfType(registry);
+            Guard.ThrowIfNull(arg); Guard.ThrowIfNull(registry);
 
             _key = key;
             _registry = registry;

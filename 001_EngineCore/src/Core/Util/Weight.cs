@@ -24,6 +24,6 @@ namespace Geometry
 
         public void Execute() => action.Raise(actionData, context);
 
-        public TickInterval GetFlags() => interval;
+        public TickInterval GetInterval() => interval;
     }
 }

@@ -15,20 +15,20 @@ namespace Geometry
             foreach (var step in collection)
             {
                 steps[index++] = step;
-                interval = interval + step.GetFlags();
+                interval = interval + step.GetInterval();
             }
         }
 
         public ActionSequence(ActionStep<TSource, TArgs, TData> step)
         {
             steps = new ActionStep<TSource, TArgs, TData>[] { step };
-            interval = step.GetFlags();
+            interval = step.GetInterval();
         }
 
         public ActionStep<TSource, TArgs, TData> this[int index] => steps[index];
 
         public int GetLength() => steps.Length;
 
-        public TickInterval GetFlags() => interval;
+        public TickInterval GetInterval() => interval;
     }
 }

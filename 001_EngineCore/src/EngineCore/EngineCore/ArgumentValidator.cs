@@ -51,7 +51,7 @@ namespace Geometry
         /// </summary>
         /// <param name="value">The value to test.</param>
         /// <param name="parameterName">The name of the tested parameter.</param>
-        public static void ThrowIfNotOfType(object value, string parameterName)
+        public static void ThrowIfNull(object value, string parameterName)
         {
             if (value == null)
                 Throw(new ArgumentNullException(parameterName));
@@ -61,7 +61,7 @@ namespace Geometry
         /// Complains when the specified value is null.
         /// </summary>
         /// <param name="value">The value to test.</param>
-        public static void ThrowIfNotOfType(object value)
+        public static void ThrowIfNull(object value)
         {
             if (value == null)
                 Throw(new ArgumentNullException());

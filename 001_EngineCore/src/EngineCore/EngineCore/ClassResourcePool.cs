@@ -33,7 +33,7 @@ namespace Geometry
         /// </summary>
         /// <param name="resource">The resource to add to the pool.</param>
         /// <returns>The stored index of the resource.</returns>
-        public UInt16 Add3(T resource)
+        public new UInt16 Add(T resource)
         {
             UInt16 index = Acquire();
             items[index] = resource;

@@ -39,7 +39,7 @@ namespace Geometry
                 {
                     throw new ArgumentException("Value already exists in Dictionary A");
                 }
-                if (this.Contains2(key)) this.Remove2(key);
+                if (this.ContainsSecond(key)) this.RemoveSecond(key);
                 this.firstToSecond[value] = key;
                 this.secondToFirst[key] = value;
             }
@@ -50,7 +50,7 @@ namespace Geometry
             return this.firstToSecond.ContainsKey(key);
         }
 
-        public bool Contains2(TSecond key)
+        public bool ContainsSecond(TSecond key)
         {
             return this.secondToFirst.ContainsKey(key);
         }
@@ -71,7 +71,7 @@ namespace Geometry
             this.firstToSecond.Remove(key);
         }
 
-        public void Remove2(TSecond key)
+        public void RemoveSecond(TSecond key)
         {
             this.firstToSecond.Remove(this.secondToFirst[key]);
             this.secondToFirst.Remove(key);

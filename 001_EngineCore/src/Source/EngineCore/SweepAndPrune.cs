@@ -329,7 +329,7 @@ namespace Geometry
 			var id = ushort.MaxValue;
 			lock (entities)
 			{
-				id = entities.Add3(entity);
+				id = entities.Add(entity);
 			}
 			lock (syncRoot)
 			{
@@ -456,7 +456,7 @@ namespace Geometry
 			GC.SuppressFinalize(this);
 		}
 
-		public bool OverlapsAllAxes()
+		public bool IsSorted()
 		{
 			if (Endpoint.IsOrderedFromHead(minX) &&
 				Endpoint.IsOrderedFromHead(minY) &&

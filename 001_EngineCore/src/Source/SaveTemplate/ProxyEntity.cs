@@ -37,14 +37,14 @@ public class ProxyEntity : Entity , IDisposable
 
     private void OnTargetLayerKeyChanged(Entity entity, EntityLinks links)
     {
-        Guard.ThrowIfNotOfType(target);
+        Guard.ThrowIfNull(target);
         if (LayerKey != null) LayerKey.Unlink(this);
         if (links != null) links.Link(this);
     }
 
     public void Detach()
     {
-        Guard.ThrowIfNotOfType(target);
+        Guard.ThrowIfNull(target);
         target.Destroyed -= destroyedHandler;
         target.LayerKeyChanged -= OnTargetLayerKeyChanged;
         target = null;

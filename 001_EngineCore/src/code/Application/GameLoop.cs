@@ -7,11 +7,11 @@ namespace Geometry
     public interface IPhysicalBody
     {
         void Attach(CollisionShape shape);
-        void Detach(CollisionShape shape);
-        void Reset();
+        void UpdateVisibility(CollisionShape shape);
+        void RaiseBoundsChanged();
         void Remove(CollisionShape shape);
 
-        ushort GetLayer();
+        ushort GetSpatialId();
 
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         void AddProducerChanged(ProducerCallback handler);

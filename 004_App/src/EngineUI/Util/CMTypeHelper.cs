@@ -12,14 +12,14 @@ namespace App.Beams
         private ItemSet<T> pending = new ItemSet<T>();
         public DeferredRelay(ActionDispatcher dispatcher, Action<T> handler)
         {
-            Guard.ThrowIfNotOfType(dispatcher);
-            Guard.ThrowIfNotOfType(handler);
+            Guard.ThrowIfNull(dispatcher);
+            Guard.ThrowIfNull(handler);
             this.handler = handler;
             this.dispatcher = dispatcher;
         }
         public void Dispose()
         {
-            Guard.ThrowIfNotOfType(pending);
+            Guard.ThrowIfNull(pending);
             lock (pending)
             {
                 Guard.Require(pending.Count == 0);
@@ -131,13 +131,13 @@ namespace App.Beams
         private List<Action> actions = new List<Action>();
         public ActionQueue(ActionDispatcher dispatcher)
         {
-            Guard.ThrowIfNotOfType(dispatcher);
+            Guard.ThrowIfNull(dispatcher);
             this.dispatcher = dispatcher;
         }
 
         public void Dispose()
         {
-            Guard.ThrowIfNotOfType(actions);
+            Guard.ThrowIfNull(actions);
             lock (actions)
             {
                 Guard.Require(actions.Count == 0);

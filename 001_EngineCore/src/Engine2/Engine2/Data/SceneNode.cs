@@ -37,7 +37,7 @@ namespace Geometry
         /// <summary>
         /// Raised once a frame, in the physics phase, while the node is attached.
         /// </summary>
-        public event NodeHandler Damaged
+        public event NodeHandler PhysicsUpdate
         {
             add { AddHandler(UpdateScheduler.UpdatePhase.Physics, value); }
             remove { RemoveHandler(UpdateScheduler.UpdatePhase.Physics, value); }

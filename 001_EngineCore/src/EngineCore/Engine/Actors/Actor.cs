@@ -36,7 +36,7 @@ namespace Geometry
         private ActorVisibilityHandler stateChanged;
         private ActorCallback boundsChanged;
         private ProducerCallback producerChanged;
-        private readonly ConsumerCallback detachHandler;
+        private readonly ConsumerCallback visibilityHandler;
         private BoundsFactory meshFactory;
         public ushort SpatialId = ushort.MaxValue;
         private bool updatePending;
@@ -53,13 +53,13 @@ namespace Geometry
 
         public Actor(Matrix transform)
         {
-            detachHandler = new ConsumerCallback(Detach);
+            visibilityHandler = new ConsumerCallback(UpdateVisibility);
             LocalTransform = transform;
         }
 
         public Actor(Matrix transform, BoundedNode mesh)
         {
-            detachHandler = new ConsumerCallback(Detach);
+            visibilityHandler = new ConsumerCallback(UpdateVisibility);
             this.mesh = mesh;
             LocalTransform = transform;
             RefreshRadius();
@@ -67,7 +67,7 @@ namespace Geometry
 
         public Actor(BoundedNode mesh)
         {
-            detachHandler = new ConsumerCallback(Detach);
+            visibilityHandler = new ConsumerCallback(UpdateVisibility);
             this.mesh = mesh;
             LocalTransform = Matrix.Identity;
             RefreshRadius();
@@ -75,14 +75,14 @@ namespace Geometry
 
         public Actor(ref Matrix transform, BoundsFactory meshFactory)
         {
-            detachHandler = new ConsumerCallback(Detach);
+            visibilityHandler = new ConsumerCallback(UpdateVisibility);
             LocalTransform = transform;
             this.meshFactory = meshFactory;
         }
 
         public Actor(BoundsFactory meshFactory)
         {
-            detachHandler = new ConsumerCallback(Detach);
+            visibilityHandler = new ConsumerCallback(UpdateVisibility);
             LocalTransform = Matrix.Identity;
             this.meshFactory = meshFactory;
         }
@@ -311,7 +311,7 @@ namespace Geometry
                 {
                     if (updatePending)
                     {
-                        SphereIndex<Actor>.Stats.Remove3(updateDepth, updateCallback);
+                        SphereIndex<Actor>.PendingUpdates.Remove(updateDepth, updateCallback);
                         updatePending = false;
                     }
                     SphereIndex<Actor>.Remove(SpatialId);
@@ -343,7 +343,7 @@ namespace Geometry
                     updateCallback = new DeferredActionQueue.Callback(CalculateAndSetValues);
                 }
                 updateDepth = CountParents();
-                SphereIndex<Actor>.Stats.Enqueue(updateDepth, updateCallback);
+                SphereIndex<Actor>.PendingUpdates.Enqueue(updateDepth, updateCallback);
                 updatePending = true;
                 return;
             }
@@ -465,7 +465,7 @@ namespace Geometry
         /// <summary>
         /// Reports a change of the bounds once.
         /// </summary>
-        public void Reset()
+        public void RaiseBoundsChanged()
         {
             if (!boundsSettled && boundsChanged != null)
             {
@@ -477,7 +477,7 @@ namespace Geometry
         /// <summary>
         /// Checks the actor against the shape and attaches or removes it.
         /// </summary>
-        public void Detach(CollisionShape shape)
+        public void UpdateVisibility(CollisionShape shape)
         {
             if (mesh == null && meshFactory != null)
             {
@@ -507,7 +507,7 @@ namespace Geometry
                 lastTick = tick;
             }
 
-            Reset();
+            RaiseBoundsChanged();
 
             if (GetKeepRegistered() && isVisible)
             {
@@ -516,14 +516,14 @@ namespace Geometry
                 {
                     for (int i = 0; i < children.Count; i++)
                     {
-                        children[i].Detach(shape);
+                        children[i].UpdateVisibility(shape);
                     }
                 }
                 if (bodies != null)
                 {
                     for (int i = 0; i < bodies.Count; i++)
                     {
-                        bodies[i].Detach(shape);
+                        bodies[i].UpdateVisibility(shape);
                     }
                 }
             }
@@ -545,7 +545,7 @@ namespace Geometry
             return isActive;
         }
 
-        public ushort GetLayer()
+        public ushort GetSpatialId()
         {
             return SpatialId;
         }
@@ -567,7 +567,7 @@ namespace Geometry
             {
                 stateChanged(this, shape, true);
             }
-            shape.AddChangedHandler(detachHandler);
+            shape.AddChangedHandler(visibilityHandler);
             if (mesh != null)
             {
                 UpdateMesh();
@@ -591,7 +591,7 @@ namespace Geometry
             {
                 stateChanged(this, shape, false);
             }
-            shape.RemoveChangedHandler(new ConsumerCallback(Detach));
+            shape.RemoveChangedHandler(new ConsumerCallback(UpdateVisibility));
             ActiveCount--;
             if (mesh != null)
             {

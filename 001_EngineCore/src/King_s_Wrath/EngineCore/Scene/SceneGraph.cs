@@ -159,14 +159,14 @@ public sealed class SceneManager : IBoundsProvider {
         stopRequested = true;
 
         // Stop the thread.
-        worker.StartAll();
+        worker.AbortAll();
     }
 
     public bool HasPendingWork {
         get { return !worker.IsComplete; }
     }
 
-    public void JoinWorker() {
+    public void QueueFrame() {
         updateThread.QueueWork();
     }
 
@@ -220,13 +220,13 @@ public sealed class SceneManager : IBoundsProvider {
     }
 
     private void UpdateActorBounds(SceneManager owner, Actor actor) {
-        Guard.ThrowIfNotOfType(owner);
-        Guard.ThrowIfNotOfType(actor);
+        Guard.ThrowIfNull(owner);
+        Guard.ThrowIfNull(actor);
         actor.UpdateSpatialBounds();
     }
 
     public void DestroyActor(Actor actor) {
-        Guard.ThrowIfNotOfType(actor);
+        Guard.ThrowIfNull(actor);
         AcquireLock();
         actor.SetKeepRegistered(false);
         if (actor.GetActiveCount() == 0u)
@@ -258,7 +258,7 @@ public sealed class SceneManager : IBoundsProvider {
     }
 
     public void AddActor(Actor actor) {
-        Guard.ThrowIfNotOfType(actor);
+        Guard.ThrowIfNull(actor);
         actor.SetKeepRegistered(true);
         AcquireLock();
         actor.Register();
@@ -269,15 +269,15 @@ public sealed class SceneManager : IBoundsProvider {
     }
 
     public void AttachActor(Actor parent, Actor child) {
-        Guard.ThrowIfNotOfType(parent);
-        Guard.ThrowIfNotOfType(child);
+        Guard.ThrowIfNull(parent);
+        Guard.ThrowIfNull(child);
         AcquireLock();
         parent.AddChild(child);
         ReleaseLock();
     }
 
     public void ResetActor(Actor actor) {
-        Guard.ThrowIfNotOfType(actor);
+        Guard.ThrowIfNull(actor);
         AcquireLock();
         actor.Detach();
         ReleaseLock();
@@ -292,7 +292,7 @@ public sealed class SceneManager : IBoundsProvider {
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Input);
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Physics);
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Logic);
-        SphereIndex<Actor>.Stats.RunAll();
+        SphereIndex<Actor>.PendingUpdates.RunAll();
         Actor.NotifyAllSubscribers();
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Animation);
         scheduler.RunPhase(UpdateScheduler.UpdatePhase.Render);
@@ -355,7 +355,7 @@ public sealed class SceneManager : IBoundsProvider {
     public void QueueCull(CollisionShape shape) {
         AcquireLock();
         foreach (Actor actor in SphereIndex<Actor>.Items()) {
-            actor.Detach(shape);
+            actor.UpdateVisibility(shape);
         }
         ReleaseLock();
     }
@@ -394,7 +394,7 @@ public sealed class SceneManager : IBoundsProvider {
             }
 
             var member = SphereIndex<Actor>.GetItem(memberIndex);
-            member.Detach(shape);
+            member.UpdateVisibility(shape);
 
             if (member.GetKeepRegistered())
                 continue;
@@ -410,7 +410,7 @@ public sealed class SceneManager : IBoundsProvider {
         for (int j = 0; j < passCullableCount; j++) {
             var visibleIndex = passCullableIndex[j];
             var visibleActor = SphereIndex<Actor>.GetItem(visibleIndex);
-            visibleActor.Detach(shape);
+            visibleActor.UpdateVisibility(shape);
 
             if (!visibleActor.GetKeepRegistered() && visibleActor.GetActiveCount() == 0u)
             {

@@ -135,7 +135,7 @@ namespace Geometry
 			r.Y = y;
 		}
 		
-		public static Vector2 RayCircleIntersection(ref Vector2 origin, float speed, ref Vector2 target, ref Vector2 targetSpeed)
+		public static Vector2 PredictIntercept(ref Vector2 origin, float speed, ref Vector2 target, ref Vector2 targetSpeed)
 		{
 			float a = speed * speed - targetSpeed.LengthSquared();
 			float b = -2.0f * Dot(targetSpeed, (target - origin));

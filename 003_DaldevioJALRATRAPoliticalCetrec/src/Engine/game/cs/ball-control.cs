@@ -225,14 +225,14 @@ namespace Game
 					if ( !started )
 					{
 						step.Execute();
-						if ( step.GetFlags() != TickInterval.Zero )
+						if ( step.GetInterval() != TickInterval.Zero )
 							started = true;
 					}
 					else
 					{
 						graph.Schedule( step.GetAction(), rule, TickInterval.Zero );
 					}
-					rule = rule + step.GetFlags();
+					rule = rule + step.GetInterval();
 				}
 			}
 
@@ -284,7 +284,7 @@ namespace Game
 				{
 					EntryStepView step = ( ScheduledActionItem )( ( EntryGroupView )group )[ i ];
 					step.Execute();
-					ulong ticks = ( ulong )( long )step.GetFlags();
+					ulong ticks = ( ulong )( long )step.GetInterval();
 					if ( ticks > 0ul )
 					{
 						elapsed += ticks;
@@ -311,7 +311,7 @@ namespace Game
 		Coordinate Score( Coordinate score, ContactPair from, ContactPair to )
 		{
 			Coordinate result = score;
-			result.X = result.X + ( float )( ( ContactNode )to ).Scope().GetFlags();
+			result.X = result.X + ( float )( ( ContactNode )to ).Scope().GetInterval();
 
 			Body state = ( ( ContactNode )to ).Value().GetState();
 			Vector2 start = state.GetSlot().GetPosition();

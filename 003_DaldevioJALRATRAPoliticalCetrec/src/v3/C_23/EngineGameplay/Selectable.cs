@@ -116,7 +116,7 @@ namespace Game
                 Microsoft.Xna.Framework.Vector2 aimPoint = body.GetPosition();
                 if (this.projectileSpeed > 0f)
                 {
-                    aimPoint = Vector2Helpers.RayCircleIntersection(ref origin, this.projectileSpeed, ref aimPoint, ref body.Velocity);
+                    aimPoint = Vector2Helpers.PredictIntercept(ref origin, this.projectileSpeed, ref aimPoint, ref body.Velocity);
                 }
                 Microsoft.Xna.Framework.Vector2 offset = aimPoint - origin;
                 float distance = offset.Length();

@@ -95,7 +95,7 @@ namespace App.Beams
         {
             private readonly IPhysicalBody body;
             public BodyKey(IPhysicalBody body) { this.body = body; }
-            public ushort GetIndex() { return body.GetLayer(); }
+            public ushort GetIndex() { return body.GetSpatialId(); }
         }
 
         void onItemChanged(KeyCombo2 item)

@@ -59,7 +59,7 @@ namespace Geometry
 			}
 		}
 
-        public void Remove3(int priority, Callback action)
+        public void Remove(int priority, Callback action)
         {
             lock (m_actions)
             {
