@@ -20,8 +20,8 @@ namespace PoliticalCetrec.Tests
             public Hull(Dimensions engine) : base(10L, ref engine) { }
         }
 
-        // A unit as the world makes it: its body from an Agent, its transform pair, then Removed (transform ready)
-        // and Destroyed (attached) raised on its events, which wakes the body.
+        // A unit as the world makes it: its body from an Agent, its transform pair, then ModelPlaced
+        // and Activated raised on its events, which wakes the body.
         static Binding Spawn(SimulationHost host, Vector2 at, Action<EntityEvents> wire = null, int group = 1)
         {
             var sprite = new Sprite(1f, 100f);
@@ -34,8 +34,8 @@ namespace PoliticalCetrec.Tests
             var unit = new Binding(host, null, null, events, pair, null, null, new ItemSequence(events), body, null);
             unit.GetProperties()[Actor.SharedIds] = pair.Second;
             events.RaiseCreated(unit);
-            events.RaiseRemoved(unit);
-            events.RaiseDestroyed(unit);
+            events.RaiseModelPlaced(unit);
+            events.RaiseActivated(unit);
             return unit;
         }
 
@@ -56,18 +56,18 @@ namespace PoliticalCetrec.Tests
         {
             using var host = new SimulationHost();
             var unit = Spawn(host, new Vector2(5f, 0f));
-            var body = unit.AsAttachable;
+            var body = unit.Collider;
             Frames(host, 1);
             Assert.True(body.IsCollidingNow());
 
             body.VelocityDamping = 0.5f;
-            body.SpeedDamping = 0f;
+            body.AngularDamping = 0f;
             body.ApplyForce(new Vector2(2f, 0f), Vector2.Zero);
             body.ApplyTorque(0.25f);
             Frames(host, 1);
             Assert.Equal(7f, body.Origin.X, 4);
             Assert.Equal(0.25f, body.GetBodyState().Angle, 4);
-            Assert.Equal(7f, unit.Tracker.Second.LocalTransform.M41, 4);
+            Assert.Equal(7f, unit.Model.Second.LocalTransform.M41, 4);
             Frames(host, 1);
             Assert.Equal(8f, body.Origin.X, 4);
             Assert.Equal(0.25f, body.GetBodyState().Angle, 4);
@@ -91,9 +91,9 @@ namespace PoliticalCetrec.Tests
         public void OverlappingBodiesArePushedApartByTheirOverlap()
         {
             using var host = new SimulationHost();
-            var a = Spawn(host, new Vector2(0f, 0f)).AsAttachable;
-            var b = Spawn(host, new Vector2(1.5f, 0f)).AsAttachable;
-            var stranger = Spawn(host, new Vector2(0f, 1f), group: 2).AsAttachable;
+            var a = Spawn(host, new Vector2(0f, 0f)).Collider;
+            var b = Spawn(host, new Vector2(1.5f, 0f)).Collider;
+            var stranger = Spawn(host, new Vector2(0f, 1f), group: 2).Collider;
             host.GetView().Link(stranger);
 
             host.GetView().Link(a);
@@ -104,8 +104,8 @@ namespace PoliticalCetrec.Tests
             Assert.Equal(1.75f, b.Origin.X, 4);
             Assert.Equal(new Vector2(0f, 1f), stranger.Origin);
 
-            var c = Spawn(host, new Vector2(50f, 50f)).AsAttachable;
-            var d = Spawn(host, new Vector2(50f, 50f)).AsAttachable; // on the very same point
+            var c = Spawn(host, new Vector2(50f, 50f)).Collider;
+            var d = Spawn(host, new Vector2(50f, 50f)).Collider; // on the very same point
             host.GetView().Link(c);
             host.GetView().Link(d);
             Frames(host, 3);
@@ -117,9 +117,9 @@ namespace PoliticalCetrec.Tests
         {
             using var host = new SimulationHost();
             var unit = Spawn(host, Vector2.Zero);
-            var body = unit.AsAttachable;
+            var body = unit.Collider;
             var engine = new Dimensions { Weight = 2f, Depth = 0.5f };
-            var thrust = new ThrustController(unit, ref engine, body, body.sharedPosition);
+            var thrust = new ThrustController(unit, ref engine, body, body.steering);
             thrust.Destination = new IVector2Source(10f, 0f);
             Vector2 force = default, impulse = default;
             float torque = 0f;
@@ -138,7 +138,7 @@ namespace PoliticalCetrec.Tests
             Assert.Equal(0.1f, impulse.X, 5);
             Assert.Equal(0.95f, body.VelocityDamping);
 
-            unit.Find(ThrustController.ActivateEvent).Raise(unit, null);
+            unit.Find(ThrustController.BrakePressed).Raise(unit, null);
             body.SetBody(new Body(Vector2.Zero, Vector2.Zero) { Velocity = new Vector2(0f, 50f) });
             impulse = default;
             thrust.ComputeThrust(ref force, ref impulse, ref torque);
@@ -171,15 +171,15 @@ namespace PoliticalCetrec.Tests
         {
             using var host = new SimulationHost();
             var unit = Spawn(host, Vector2.Zero);
-            var body = unit.AsAttachable;
+            var body = unit.Collider;
             var engine = new Dimensions { Weight = 0.01f, Depth = 0.001f };
-            var thrust = new ThrustController(unit, ref engine, body, body.sharedPosition);
+            var thrust = new ThrustController(unit, ref engine, body, body.steering);
             var steering = new MoveController(unit, host.GetWorld(), body, thrust);
             var goal = GoalAt(new Vector2(40f, 30f), 5f);
 
             int moved = 0;
             steering.AddMoved((node, phase) => moved++);
-            steering.SetPathFinder(goal);
+            steering.SetGoal(goal);
             int frames = 0;
             var state = body.GetBodyState();
             while (!goal.TryEvaluate(ref state) && frames++ < 600)
@@ -194,7 +194,7 @@ namespace PoliticalCetrec.Tests
             Assert.Equal(Vector2.Zero, body.GetBodyState().Velocity);
             steering.Stop();
             Frames(host, 2); // listening again from the next frame: it brakes
-            Assert.True(thrust.Flags.Active);
+            Assert.True(thrust.Flags.Brake);
         }
 
         [Fact]
@@ -202,9 +202,9 @@ namespace PoliticalCetrec.Tests
         {
             using var host = new SimulationHost();
             var unit = Spawn(host, Vector2.Zero);
-            var body = unit.AsAttachable;
+            var body = unit.Collider;
             var engine = new Dimensions { Weight = 0.01f, Depth = 0.00628f };
-            var thrust = new ThrustController(unit, ref engine, body, body.sharedPosition);
+            var thrust = new ThrustController(unit, ref engine, body, body.steering);
             var solver = new ContactSolver(unit, host.GetWorld(), body, thrust);
             Phase? completed = null;
             float reachedAt = -1f;
@@ -214,7 +214,7 @@ namespace PoliticalCetrec.Tests
             var goal = new PhysicsGoal(ref target) { Target = new ZeroBasedRange(0f, 4f) };
             Frames(host, 40); // the unit has come to rest: its body sleeps
             Assert.False(body.IsCollidingNow());
-            solver.SetSpatialIndex(goal);
+            solver.SetGoal(goal);
             Assert.Null(completed);
             Assert.Equal(Vector2.Zero, body.GetBodyState().GetPosition());
 
@@ -225,7 +225,7 @@ namespace PoliticalCetrec.Tests
             Assert.InRange(reachedAt, 0f, 4f); // the played flags moved the unit as the search simulated it
 
             completed = null;
-            solver.SetSpatialIndex(new PhysicsGoal(ref target) { MaxSpeed = new BoundedRange(0.05f, 1f) }); // a goal without a distance range
+            solver.SetGoal(new PhysicsGoal(ref target) { MaxSpeed = new BoundedRange(0.05f, 1f) }); // a goal without a distance range
             Frames(host, 60);
             Assert.NotNull(completed);
         }
@@ -257,19 +257,19 @@ namespace PoliticalCetrec.Tests
             var unit = Spawn(host, Vector2.Zero, events => vehicle = new VehicleBinding<Hull>(hull, events, 300.0));
             var other = Spawn(host, Vector2.Zero, events => member = new FormationAgent<Hull>(hull, events, 300.0));
 
-            Assert.Equal(0.99f, unit.AsAttachable.agent.LinearDamping);
+            Assert.Equal(0.99f, unit.Collider.agent.LinearDamping);
             Assert.NotNull(unit.Find(ThrustController.ForwardPressed));
             Assert.NotNull(other.Find(AimController.AimTransition));
-            Assert.Equal(0.99f, other.AsAttachable.agent.AngularDamping);
+            Assert.Equal(0.99f, other.Collider.agent.AngularDamping);
             Assert.NotNull(member.mover);
 
             var order = new SeekingItem(new IVector2Source(20f, 0f));
-            vehicle.marker.Enqueue(order);
-            vehicle.steering.SetPathFinder(GoalAt(new Vector2(20f, 0f), 5f));
+            vehicle.pendingOrders.Enqueue(order);
+            vehicle.steering.SetGoal(GoalAt(new Vector2(20f, 0f), 5f));
             Frames(host, 2);
-            Assert.Same(order, unit.Filter.First());
+            Assert.Same(order, unit.Orders.First());
             Frames(host, 20);
-            Assert.True(unit.AsAttachable.Origin.X > 0.5f);
+            Assert.True(unit.Collider.Origin.X > 0.5f);
         }
 
         [Fact]

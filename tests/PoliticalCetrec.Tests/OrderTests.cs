@@ -22,13 +22,13 @@ namespace PoliticalCetrec.Tests
         {
             var sprite = new Sprite(1f, 1f);
             var template = new SpatialScene { Name = "unit", Motion = new Agent(ref sprite, new DefaultFilter(), default(FilterSet<Binding>)) };
-            template.SetFilter(new MoverFactory());
+            template.SetMover(new MoverFactory());
             if (sink != null)
-                template.NarrowPhase = new Caster(sink);
+                template.Vehicle = new Caster(sink);
             Binding unit = template.Acquire(host, null);
-            unit.Registry.RaiseRemoved(unit); // what the model pair does on Created: hands the unit to its collider
-            unit.AsAttachable.SetBody(new Body(at, Vector2.Zero)); // placed, without waking its body
-            unit.Sequence = role;
+            unit.Events.RaiseModelPlaced(unit); // what the model pair does on Created: hands the unit to its collider
+            unit.Collider.SetBody(new Body(at, Vector2.Zero)); // placed, without waking its body
+            unit.Role = role;
             return unit;
         }
 
@@ -45,9 +45,9 @@ namespace PoliticalCetrec.Tests
             public ICaster Anchor() { return null; }
             public void ApplyThrust(Binding unit, IVector2Source target, ThrustLevel level, Switch toggle) { }
             public void AdjustThrust(Binding unit, ObservedTargetList targets, ThrustLevel level) { }
-            public void Finished2(UnitTargetHandler handler) { }
-            public void Finished(UnitTargetHandler handler) { }
-            public void Link(Binding source, Binding target) { Calls.Add("toward " + target.AsAttachable.Origin.X); }
+            public void RemoveFinished(UnitTargetHandler handler) { }
+            public void AddFinished(UnitTargetHandler handler) { }
+            public void Link(Binding source, Binding target) { Calls.Add("toward " + target.Collider.Origin.X); }
             public void Unlink(Binding source, Binding target) { Calls.Add("halt"); }
         }
 
@@ -62,7 +62,7 @@ namespace PoliticalCetrec.Tests
         public void OrdersQueueAdvanceRepeatAndAreRemoved()
         {
             Binding unit = Unit(Vector2.Zero);
-            ItemSequence queue = unit.Filter;
+            ItemSequence queue = unit.Orders;
             var log = new List<string>();
             var names = new Dictionary<TargetSource, string>();
             var watcher = new MoverController(o => log.Add("front " + names[o]), o => log.Add("left " + names[o]), o => log.Add("done " + names[o]));
@@ -88,7 +88,7 @@ namespace PoliticalCetrec.Tests
         [Fact]
         public void PendingOrdersGoInFrontOnceAndAClearedOrderCanBeGivenAgain()
         {
-            ItemSequence queue = Unit(Vector2.Zero).Filter;
+            ItemSequence queue = Unit(Vector2.Zero).Orders;
             var pending = new CommandQueue();
             TargetSource a = Order(), b = Order(), c = Order();
             queue.Append(a);
@@ -138,13 +138,13 @@ namespace PoliticalCetrec.Tests
             targets.Add(near);
             var proxy = new ProxyItemTwo(new ObservedTargetList(unit, targets));
             var seek = new SeekBehavior(unit, far, targets);
-            unit.Filter.Append(seek);
-            unit.Filter.Append(proxy);
+            unit.Orders.Append(seek);
+            unit.Orders.Append(proxy);
             Assert.Same(far, seek.FirstTarget());
             Assert.Same(near, seek.NearestTarget());
             Assert.Same(near, proxy.NearestTarget());
             var collected = new List<Binding>();
-            unit.Filter.Accept(collected);
+            unit.Orders.CollectTargets(collected);
             Assert.Equal(new[] { far, near, far, near }, collected);
             seek.Activate();
             targets.Clear();
@@ -158,12 +158,12 @@ namespace PoliticalCetrec.Tests
             Binding unit = Unit(new Vector2(100, 0));
             var there = new SeekingItem(new IVector2Source(100, 0));
             var farther = new SeekingItem(new IVector2Source(300, 0));
-            unit.Filter.Append(there);
-            unit.Filter.Append(farther);
-            unit.Filter.ActivateFirst();
+            unit.Orders.Append(there);
+            unit.Orders.Append(farther);
+            unit.Orders.ActivateFirst();
             Assert.True(there.IsArrived());
-            Assert.Same(farther, unit.Filter.First());
-            unit.Filter.ActivateFirst();
+            Assert.Same(farther, unit.Orders.First());
+            unit.Orders.ActivateFirst();
             Assert.False(farther.IsArrived());
             Body goal;
             farther.Steering().Evaluate(TickInterval.Zero, out goal);
@@ -186,13 +186,13 @@ namespace PoliticalCetrec.Tests
             var vehicle = (VehicleBinding<VehicleSettings>)new VehicleSettings("car", new Dimensions { Weight = 0.01f, Depth = 0.001f }, 300.0).Cast(events);
             var car = new Binding(host, null, null, events, new Pair(), vehicle, null, new MoverFactory().CreateMover(events), body, null);
             events.RaiseCreated(car);
-            events.RaiseRemoved(car);
-            car.Pause();
+            events.RaiseModelPlaced(car);
+            car.Activate();
             for (int i = 0; i < 10; i++)
                 host.GetWorld().ProcessFrame(); // the body comes to rest
             float arrivedAt = 0f;
-            vehicle.steering.AddMoved((unit, phase) => arrivedAt = car.AsAttachable.Origin.X);
-            car.Filter.Append(new SeekingItem(new IVector2Source(30f, 0f)));
+            vehicle.steering.AddMoved((unit, phase) => arrivedAt = car.Collider.Origin.X);
+            car.Orders.Append(new SeekingItem(new IVector2Source(30f, 0f)));
             for (int i = 0; i < 300; i++)
                 host.GetWorld().ProcessFrame();
             Assert.InRange(arrivedAt, 25f, 35f);
@@ -205,9 +205,9 @@ namespace PoliticalCetrec.Tests
             Binding unit = Unit(Vector2.Zero), a = Unit(Vector2.One), b = Unit(Vector2.One);
             var targets = new ObservedTargetList(unit, a);
             targets.Add(b);
-            a.Registry.RaiseUpdated(a); // a is released
+            a.Events.RaiseReleased(a); // a is released
             Assert.Equal(new[] { b }, targets);
-            unit.Registry.RaiseUpdated(unit);
+            unit.Events.RaiseReleased(unit);
             Assert.Equal(0, targets.Count());
         }
 
@@ -220,8 +220,8 @@ namespace PoliticalCetrec.Tests
                 host.GetView().Link(each.Entity);
             var any = new TargetTracker(unit);
             var friendly = new FriendlyTargetTracker(unit);
-            any.Intensity(100f);
-            friendly.Intensity(100f);
+            any.Range(100f);
+            friendly.Range(100f);
             Assert.Same(unit.Entity, friendly.GetParent());
             host.GetWorld().ProcessFrame(); // the layer's node joins the physics phase
             host.GetWorld().ProcessFrame(); // its broadphase pairs each sensor with the units in its range
@@ -231,7 +231,7 @@ namespace PoliticalCetrec.Tests
             Entity loose = new Agent(ref sprite, new DefaultFilter(), default(FilterSet<Binding>)).CreateInteraction(new EntityEvents()); // not yet handed its unit
             Assert.Null(any.TryAttach(loose, null));
             Assert.Equal(2, any.targets.Count());
-            friendly.Intensity(0f);
+            friendly.Range(0f);
             Assert.Null(friendly.GetParent());
         }
 
@@ -283,7 +283,7 @@ namespace PoliticalCetrec.Tests
             formation.SetArrangementIndex(2);
             formation.FaceTowards(new Vector2(100, 200)); // turned a quarter: rows now go along X
             Assert.Equal(new[] { 80f, 80f, 100f, 100f, 100f }, agents.Select(a => (float)Math.Round(formation.GetOffset(a).M32)).OrderBy(y => y));
-            GlobalEvents.RaiseResized(agents[0]); // agents[0] is released
+            GlobalEvents.RaiseReleasing(agents[0]); // agents[0] is released
             Assert.Equal(4, formation.GetAgentCount());
             Assert.Equal(6, rearranged);
             formation.Disband();

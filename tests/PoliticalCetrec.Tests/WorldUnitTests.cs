@@ -41,7 +41,7 @@ namespace PoliticalCetrec.Tests
         private static Binding Spawn(SimulationHost host, string name)
         {
             Binding unit = UnitFactory.BuildUnitDefinition(name).Acquire(host, null);
-            unit.Pause();
+            unit.Activate();
             return unit;
         }
 
@@ -51,7 +51,7 @@ namespace PoliticalCetrec.Tests
             var host = new SimulationHost();
             SceneManager context = host.GetWorld();
             Assert.True(context.IsRunning);
-            Assert.NotNull(host.GetScheduler());
+            Assert.NotNull(host.GetLinks());
             Assert.NotNull(host.GetView());
 
             host.Dispose();
@@ -67,17 +67,17 @@ namespace PoliticalCetrec.Tests
             {
                 var seen = new List<string>();
                 SpatialScene scout = UnitFactory.BuildUnitDefinition("Scout");
-                Func<string, UnitCallback> note = what => b => { if (b.Listener == scout) seen.Add(what); };
+                Func<string, UnitCallback> note = what => b => { if (b.Template == scout) seen.Add(what); };
                 UnitCallback loaded = note("loaded"), activated = note("activated"),
                     released = note("released"), disposed = note("disposed");
-                GlobalEvents.AddLoaded(loaded); GlobalEvents.AddUpdated(activated);
-                GlobalEvents.AddResized(released); GlobalEvents.AddDisposed(disposed);
+                GlobalEvents.AddLoaded(loaded); GlobalEvents.AddActivating(activated);
+                GlobalEvents.AddReleasing(released); GlobalEvents.AddDisposed(disposed);
                 try
                 {
                     Binding unit = scout.Acquire(host, null);
-                    Assert.Same(scout, unit.Listener);
-                    unit.Registry.AddDestroyedListener(b => seen.Add("unit activated"));
-                    unit.Pause();
+                    Assert.Same(scout, unit.Template);
+                    unit.Events.AddActivatedListener(b => seen.Add("unit activated"));
+                    unit.Activate();
                     Assert.True(unit.IsActive());
 
                     unit.Release();
@@ -88,8 +88,8 @@ namespace PoliticalCetrec.Tests
                 }
                 finally
                 {
-                    GlobalEvents.RemoveLoaded(loaded); GlobalEvents.RemoveUpdated(activated);
-                    GlobalEvents.RemoveResized(released); GlobalEvents.RemoveDisposed(disposed);
+                    GlobalEvents.RemoveLoaded(loaded); GlobalEvents.RemoveActivating(activated);
+                    GlobalEvents.RemoveReleasing(released); GlobalEvents.RemoveDisposed(disposed);
                 }
                 Assert.Throws<KeyNotFoundException>(() => UnitFactory.BuildUnitDefinition("NoSuchUnit"));
             }
@@ -104,8 +104,8 @@ namespace PoliticalCetrec.Tests
                 foreach (Binding unit in game.Units)
                 {
                     Assert.True(unit.IsActive());
-                    Assert.Same(unit, unit.Filter.Owner());
-                    Actor actor = unit.Tracker.Second;
+                    Assert.Same(unit, unit.Orders.Owner());
+                    Actor actor = unit.Model.Second;
                     Assert.Same(actor, unit.GetProperties()[Actor.SharedIds]);
                     Assert.NotEqual((ushort)65535, actor.SpatialId);
                     Assert.NotNull(actor.GetMesh());
@@ -144,18 +144,18 @@ namespace PoliticalCetrec.Tests
             using (var host = new SimulationHost())
             {
                 Binding unit = Spawn(host, "Scout");
-                IUnitHandle health = unit.Clock;
+                IUnitHandle health = unit.Health;
                 var changes = new List<float>();
                 int destroyed = 0;
                 health.Damaged += (t, now, before) => changes.Add(before - now);
                 health.Destroyed += t => destroyed++;
 
-                health.Restore(20f);
-                Assert.Equal(health.Health - 20f, health.Mana);
+                health.TakeDamage(20f);
+                Assert.Equal(health.MaxHealth - 20f, health.CurrentHealth);
                 Assert.Equal(0, destroyed);
 
-                health.Restore(1000f);
-                Assert.Equal(new[] { 20f, health.Health - 20f }, changes);
+                health.TakeDamage(1000f);
+                Assert.Equal(new[] { 20f, health.MaxHealth - 20f }, changes);
                 Assert.False(health.IsAlive);
                 Assert.Equal(1, destroyed);
                 host.GetWorld().ProcessFrame();
@@ -180,9 +180,9 @@ namespace PoliticalCetrec.Tests
                     Locator locator = default(Locator);
                     projectile.Apply(source, target, ref locator);
                     Assert.Same(target, hitTarget);
-                    float lost = target.Clock.Health - target.Clock.Mana;
+                    float lost = target.Health.MaxHealth - target.Health.CurrentHealth;
                     Assert.InRange(lost, 5f, 10f);
-                    Assert.Equal(source.Clock.Health, source.Clock.Mana);
+                    Assert.Equal(source.Health.MaxHealth, source.Health.CurrentHealth);
                 }
                 finally
                 {
@@ -199,12 +199,12 @@ namespace PoliticalCetrec.Tests
                 Binding u0 = game.Spawn("Scout", new Vector3(1000f, 0f, 1000f)), u1 = game.Spawn("Scout", new Vector3(1001f, 0f, 1000f));
                 Binding tank = game.Spawn("Tank", new Vector3(1000f, 0f, 1020f));
                 var any = new TargetTracker(u0);
-                any.Intensity(100f);
+                any.Range(100f);
                 Frames(game, 2);
-                Assert.Equal(new Vector2(999.5f, 1000f), u0.AsAttachable.Origin);
-                Assert.Equal(new Vector2(1001.5f, 1000f), u1.AsAttachable.Origin);
+                Assert.Equal(new Vector2(999.5f, 1000f), u0.Collider.Origin);
+                Assert.Equal(new Vector2(1001.5f, 1000f), u1.Collider.Origin);
                 Assert.True(any.targets.Count() == 2 && any.targets.Contains(u1) && any.targets.Contains(tank));
-                Assert.Equal(new[] { u1 }, ((VehicleBinding<VehicleSettings>)u0.Sink).driver.targets);
+                Assert.Equal(new[] { u1 }, ((VehicleBinding<VehicleSettings>)u0.ThrustHost).sensor.targets);
 
                 u1.Release();
                 Frames(game, 1);
@@ -224,20 +224,20 @@ namespace PoliticalCetrec.Tests
                 targets.Add(far);
                 targets.Add(near);
                 float reachedAt = -1f;
-                ((VehicleBinding<VehicleSettings>)seeker.Sink).steering.AddMoved((unit, phase) => reachedAt = Vector2.Distance(seeker.AsAttachable.Origin, near.AsAttachable.Origin));
-                seeker.Filter.Append(new SeekBehavior(seeker, near, targets));
+                ((VehicleBinding<VehicleSettings>)seeker.ThrustHost).steering.AddMoved((unit, phase) => reachedAt = Vector2.Distance(seeker.Collider.Origin, near.Collider.Origin));
+                seeker.Orders.Append(new SeekBehavior(seeker, near, targets));
                 for (int i = 0; i < 2000 && reachedAt < 0f; i++)
                     Frames(game, 1);
                 Assert.InRange(reachedAt, 0f, 5f);
                 Frames(game, 300); // it stops there, without pushing its target
-                Assert.True(Vector2.Distance(near.AsAttachable.Origin, new Vector2(1020f, 1000f)) < 1f);
+                Assert.True(Vector2.Distance(near.Collider.Origin, new Vector2(1020f, 1000f)) < 1f);
 
-                seeker.Filter.Append(new SeekBehavior(seeker, far, new ObservedTargetList(seeker, far)));
+                seeker.Orders.Append(new SeekBehavior(seeker, far, new ObservedTargetList(seeker, far)));
                 Frames(game, 20);
-                seeker.Filter.Append(new SeekBehavior(seeker, far, new ObservedTargetList(seeker)));
+                seeker.Orders.Append(new SeekBehavior(seeker, far, new ObservedTargetList(seeker)));
                 Frames(game, 200);
-                Assert.Equal(Vector2.Zero, seeker.AsAttachable.GetBodyState().Velocity);
-                Assert.True(Vector2.Distance(seeker.AsAttachable.Origin, far.AsAttachable.Origin) > 100f);
+                Assert.Equal(Vector2.Zero, seeker.Collider.GetBodyState().Velocity);
+                Assert.True(Vector2.Distance(seeker.Collider.Origin, far.Collider.Origin) > 100f);
             }
         }
 
@@ -247,28 +247,28 @@ namespace PoliticalCetrec.Tests
             using (PoliticalCetrecGame game = RunGameHoldingItsScene())
             {
                 Binding unit = game.Spawn("Scout", new Vector3(1000f, 0f, 1000f)), other = game.Spawn("Tank", new Vector3(1000f, 0f, 1004f));
-                MoveController steering = ((VehicleBinding<VehicleSettings>)unit.Sink).steering;
+                MoveController steering = ((VehicleBinding<VehicleSettings>)unit.ThrustHost).steering;
                 int moved = 0;
                 float arrivedAt = -1f;
                 var point = new Vector2(1030f, 1010f);
-                AgentStateHandler count = (u, phase) => { moved++; arrivedAt = Vector2.Distance(unit.AsAttachable.Origin, point); };
+                AgentStateHandler count = (u, phase) => { moved++; arrivedAt = Vector2.Distance(unit.Collider.Origin, point); };
                 steering.AddMoved(count);
                 foreach (Binding each in new[] { unit, other })
                 {
-                    each.Filter.Clear(); // as G orders them
-                    each.Filter.Append(new SeekingItem(new IVector2Source(point.X, point.Y)));
+                    each.Orders.Clear(); // as G orders them
+                    each.Orders.Append(new SeekingItem(new IVector2Source(point.X, point.Y)));
                 }
                 Frames(game, 500);
                 Assert.Equal(1, moved);
                 Assert.InRange(arrivedAt, 0f, 5f);
-                Assert.InRange(Vector2.Distance(unit.AsAttachable.Origin, point), 0f, 5f);
-                Assert.InRange(Vector2.Distance(other.AsAttachable.Origin, point), 0f, 5f);
-                Assert.True(Vector2.Distance(unit.AsAttachable.Origin, other.AsAttachable.Origin) > 1.9f);
+                Assert.InRange(Vector2.Distance(unit.Collider.Origin, point), 0f, 5f);
+                Assert.InRange(Vector2.Distance(other.Collider.Origin, point), 0f, 5f);
+                Assert.True(Vector2.Distance(unit.Collider.Origin, other.Collider.Origin) > 1.9f);
                 foreach (Binding each in new[] { unit, other }) // at rest: no speed and no turn
-                    Assert.True(each.AsAttachable.GetBodyState().Velocity == Vector2.Zero && each.AsAttachable.GetBodyState().AngularVelocity == 0f);
+                    Assert.True(each.Collider.GetBodyState().Velocity == Vector2.Zero && each.Collider.GetBodyState().AngularVelocity == 0f);
 
                 steering.RemoveMoved(count);
-                unit.Filter.Append(new SeekingItem(new IVector2Source(1000f, 1000f)));
+                unit.Orders.Append(new SeekingItem(new IVector2Source(1000f, 1000f)));
                 Frames(game, 2000);
                 Assert.Equal(1, moved);
             }
@@ -281,12 +281,12 @@ namespace PoliticalCetrec.Tests
             {
                 Binding turret = game.Spawn("Turret", new Vector3(1000f, 0f, 1000f));
                 Frames(game, 5);
-                turret.Filter.Clear();
-                turret.Filter.Append(new SeekingItem(new IVector2Source(1000f, 1030f)));
+                turret.Orders.Clear();
+                turret.Orders.Append(new SeekingItem(new IVector2Source(1000f, 1030f)));
                 Frames(game, 60);
-                Matrix facing = turret.Tracker.Second.WorldTransform;
+                Matrix facing = turret.Model.Second.WorldTransform;
                 Assert.True(new Vector2(facing.M11, facing.M13).Y > 0.99f, "facing " + facing);
-                Assert.Equal(new Vector2(1000f, 1000f), turret.AsAttachable.Origin);
+                Assert.Equal(new Vector2(1000f, 1000f), turret.Collider.Origin);
             }
         }
 

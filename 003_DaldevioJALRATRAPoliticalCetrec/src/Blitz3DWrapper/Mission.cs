@@ -166,14 +166,14 @@ namespace Game
             }
             if
             (
-                collider.GetContacts() ==
+                collider.GetUnit() ==
                     null
             )
             {
                 return false;
             }
             Binding binding =
-                collider.GetContacts();
+                collider.GetUnit();
             if
             (
                 !binding.IsActive()
@@ -196,7 +196,7 @@ namespace Game
             )
             {
                 Role role =
-                    binding.Sequence;
+                    binding.Role;
                 IOrderable privileges =
                     role == null ? null : role.GetPrivileges();
                 if
@@ -225,7 +225,7 @@ namespace Game
             )
             {
                 Binding binding =
-                    collider.GetContacts();
+                    collider.GetUnit();
                 if
                 (
                     binding != null &&
@@ -257,7 +257,7 @@ namespace Game
         public Attachment(
             Binding target, Binding owner)
         {
-            owner.Registry.AddUpdatedListener(
+            owner.Events.AddReleasedListener(
                 new UnitCallback(
                     OnOwnerReleased));
             Target = target;
@@ -272,7 +272,7 @@ namespace Game
                     null
             )
             {
-                target.Registry.RemoveUpdatedListener(
+                target.Events.RemoveReleasedListener(
                     new UnitCallback(
                         OnTargetReleased));
             }
@@ -306,7 +306,7 @@ namespace Game
                         null
                 )
                 {
-                    target.Registry.RemoveUpdatedListener(
+                    target.Events.RemoveReleasedListener(
                         new UnitCallback(
                             OnTargetReleased));
                 }
@@ -317,7 +317,7 @@ namespace Game
                         null
                 )
                 {
-                    target.Registry.AddUpdatedListener(
+                    target.Events.AddReleasedListener(
                         new UnitCallback(
                             OnTargetReleased));
                 }
@@ -332,7 +332,7 @@ namespace Game
                     null
             )
             {
-                target.Registry.RemoveUpdatedListener(
+                target.Events.RemoveReleasedListener(
                     new UnitCallback(
                         OnTargetReleased));
             }
@@ -415,7 +415,7 @@ namespace Game
             return state == Binding.BindingState.Created;
         }
 
-        public void Pause()
+        public void Activate()
         {
             Guard.Require(
                 state ==
@@ -423,8 +423,8 @@ namespace Game
                     state ==
                         Binding.BindingState.Created);
             state = Binding.BindingState.Attached;
-            GlobalEvents.RaiseUpdated(this);
-            Registry.RaiseDestroyed(this);
+            GlobalEvents.RaiseActivating(this);
+            Events.RaiseActivated(this);
             GlobalEvents.RaiseActivated(this);
         }
 
@@ -438,11 +438,11 @@ namespace Game
                 this);
             if
             (
-                Registry !=
+                Events !=
                     null
             )
             {
-                Registry.RaiseDamaged(
+                Events.RaiseDisposed(
                     this);
             }
             parent = null;
@@ -495,9 +495,9 @@ namespace Game
                 state ==
                     Binding.BindingState.Attached)
             {
-                GlobalEvents.RaiseResized(
+                GlobalEvents.RaiseReleasing(
                     this);
-                Registry.RaiseUpdated(
+                Events.RaiseReleased(
                     this);
                 GlobalEvents.RaiseReleased(
                     this);
@@ -536,7 +536,7 @@ namespace Game
             }
         }
 
-        public ICombatant Listener
+        public ICombatant Template
         {
             get
             {
@@ -544,7 +544,7 @@ namespace Game
             }
         }
 
-        public EntityEvents Registry
+        public EntityEvents Events
         {
             get
             {
@@ -552,7 +552,7 @@ namespace Game
             }
         }
 
-        public IUnitPair Tracker
+        public IUnitPair Model
         {
             get
             {
@@ -560,7 +560,7 @@ namespace Game
             }
         }
 
-        public IThrustHost Sink
+        public IThrustHost ThrustHost
         {
             get
             {
@@ -568,7 +568,7 @@ namespace Game
             }
         }
 
-        public IUnitHandle Clock
+        public IUnitHandle Health
         {
             get
             {
@@ -576,7 +576,7 @@ namespace Game
             }
         }
 
-        public ItemSequence Filter
+        public ItemSequence Orders
         {
             get
             {
@@ -584,7 +584,7 @@ namespace Game
             }
         }
 
-        public AgentCollider AsAttachable
+        public AgentCollider Collider
         {
             get
             {
@@ -630,7 +630,7 @@ namespace Game
             }
         }
 
-        public Role Sequence
+        public Role Role
         {
             get
             {
@@ -646,13 +646,13 @@ namespace Game
         {
             if
             (
-                Listener ==
+                Template ==
                     null
             )
             {
                 return "Disposed_" + SelfHandle.ToString();
             }
-            return Listener.Name + "_" + SelfHandle.ToString();
+            return Template.Name + "_" + SelfHandle.ToString();
         }
     }
 }

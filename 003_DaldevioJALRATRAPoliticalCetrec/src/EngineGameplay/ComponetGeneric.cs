@@ -36,7 +36,7 @@ namespace Game
         {
             RaiseHit(source, target, this);
             GlobalEvents.ResourceHooks.RaiseRestoring(source, target, this, ref locator);
-            target.Clock.Restore(this.damageRange.Lerp((float)SimulationHost.GetRandom().NextDouble()));
+            target.Health.TakeDamage(this.damageRange.Lerp((float)SimulationHost.GetRandom().NextDouble()));
         }
     }
 }

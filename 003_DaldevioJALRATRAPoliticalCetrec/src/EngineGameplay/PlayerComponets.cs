@@ -99,16 +99,16 @@ namespace Game
             Guard.ThrowIfNotNull(this.sequence);
             this.sequence = sequence;
             this.sequence.AddFrontChanged(this.frontChanged);
-            this.sequence.AddItemAdded(this.itemAdded);
-            this.sequence.AddItemRemoved(this.itemRemoved);
+            this.sequence.AddItemDeactivated(this.itemAdded);
+            this.sequence.AddItemTriggered(this.itemRemoved);
         }
 
         public void Detach()
         {
             Guard.ThrowIfNull(this.sequence);
             this.sequence.RemoveFrontChanged(this.frontChanged);
-            this.sequence.RemoveItemAdded(this.itemAdded);
-            this.sequence.RemoveItemRemoved(this.itemRemoved);
+            this.sequence.RemoveItemDeactivated(this.itemAdded);
+            this.sequence.RemoveItemTriggered(this.itemRemoved);
             this.sequence = null;
         }
 

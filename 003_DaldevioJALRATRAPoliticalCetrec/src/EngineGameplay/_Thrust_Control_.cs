@@ -121,10 +121,10 @@ namespace Game
         void AdjustThrust(Binding unit, ObservedTargetList targets, ThrustLevel level);
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         [System.Runtime.CompilerServices.SpecialName()]
-        void Finished2(UnitTargetHandler handler);
+        void RemoveFinished(UnitTargetHandler handler);
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         [System.Runtime.CompilerServices.SpecialName()]
-        void Finished(UnitTargetHandler handler);
+        void AddFinished(UnitTargetHandler handler);
         void Link(Binding source, Binding target);
         void Unlink(Binding source, Binding target);
     }
@@ -137,7 +137,7 @@ namespace Game
             public bool Reverse;
             public bool Left;
             public bool Right;
-            public bool Active;
+            public bool Brake;
             public bool Seeking;
         }
 
@@ -152,7 +152,7 @@ namespace Game
             this.Engine = engine;
             this.body = body;
             this.Input = input;
-            entity.AddAction(new ScheduledAction(BrakeInput, ActivateEvent, new DataCallback<SceneNode>(this.OnBrakePressed)));
+            entity.AddAction(new ScheduledAction(BrakeInput, BrakePressed, new DataCallback<SceneNode>(this.OnBrakePressed)));
             entity.AddAction(new ScheduledAction(BrakeInput, BrakeReleased, new DataCallback<SceneNode>(this.OnBrakeReleased)));
             entity.AddAction(new ScheduledAction(ForwardInput, ForwardPressed, new DataCallback<SceneNode>(this.OnForwardPressed)));
             entity.AddAction(new ScheduledAction(ForwardInput, ForwardReleased, new DataCallback<SceneNode>(this.OnForwardReleased)));
@@ -168,7 +168,7 @@ namespace Game
         public static readonly Id<ActionGroupTag> ForwardInput = Id<ActionGroupTag>.Create();
         public static readonly Id<ActionGroupTag> SeekInput = Id<ActionGroupTag>.Create();
         public static readonly Id<ActionGroupTag> BrakeInput = Id<ActionGroupTag>.Create();
-        public static readonly Id<ScheduledAction> ActivateEvent = Id<ScheduledAction>.Create();
+        public static readonly Id<ScheduledAction> BrakePressed = Id<ScheduledAction>.Create();
         public static readonly Id<ScheduledAction> BrakeReleased = Id<ScheduledAction>.Create();
         public static readonly Id<ScheduledAction> ForwardPressed = Id<ScheduledAction>.Create();
         public static readonly Id<ScheduledAction> ReversePressed = Id<ScheduledAction>.Create();
@@ -181,17 +181,17 @@ namespace Game
         public static readonly Id<ActionMarker> Unset = Id<ActionMarker>.Create();
         public void ClearFlags()
         {
-            this.Flags.Forward = this.Flags.Reverse = this.Flags.Left = this.Flags.Right = this.Flags.Active = false;
+            this.Flags.Forward = this.Flags.Reverse = this.Flags.Left = this.Flags.Right = this.Flags.Brake = false;
         }
 
         private void OnBrakePressed(SceneNode entity, object data)
         {
-            this.Flags.Active = true;
+            this.Flags.Brake = true;
         }
 
         private void OnBrakeReleased(SceneNode entity, object data)
         {
-            this.Flags.Active = false;
+            this.Flags.Brake = false;
         }
 
         private void OnForwardPressed(SceneNode entity, object data)
@@ -251,9 +251,9 @@ namespace Game
             float turnScale = 50f;
             float thrustPower = power;
             bool seeking = false;
-            if (this.Flags.Active)
+            if (this.Flags.Brake)
             {
-                this.body.SpeedDamping = 0.95f;
+                this.body.AngularDamping = 0.95f;
                 this.body.VelocityDamping = 0.95f;
                 Microsoft.Xna.Framework.Vector2 current = this.body.GetBody().Velocity;
                 float brake = power * 0.0001f;
@@ -272,11 +272,11 @@ namespace Game
                     this.body.VelocityDamping = 0.95f;
                     if (this.Flags.Forward || this.Flags.Reverse)
                     {
-                        this.body.SpeedDamping = 1f;
+                        this.body.AngularDamping = 1f;
                     }
                     else
                     {
-                        this.body.SpeedDamping = 0.95f;
+                        this.body.AngularDamping = 0.95f;
                     }
 
                     Microsoft.Xna.Framework.Vector2 direction = offset / distance;
@@ -291,12 +291,12 @@ namespace Game
                 if (!this.Flags.Forward && !this.Flags.Reverse)
                 {
                     this.body.VelocityDamping = 1f;
-                    this.body.SpeedDamping = 0f;
+                    this.body.AngularDamping = 0f;
                 }
                 else
                 {
                     this.body.VelocityDamping = 1f;
-                    this.body.SpeedDamping = 1f;
+                    this.body.AngularDamping = 1f;
                 }
             }
 
@@ -337,7 +337,7 @@ namespace Game
 
         public void Update(SceneNode entity)
         {
-            this.ComputeThrust(ref this.Input.Position, ref this.Input.Velocity, ref this.Input.Speed);
+            this.ComputeThrust(ref this.Input.Force, ref this.Input.Impulse, ref this.Input.Torque);
         }
     }
 }

@@ -9,16 +9,16 @@ namespace Game {
     private OrderHandler triggeredHandler;
     private OrderHandler frontChanged;
     private static System.Action<Binding, TargetSource> globalFrontChanged;
-    private OrderHandler itemAdded;
-    private static System.Action<Binding, TargetSource> globalItemAdded;
-    private OrderHandler itemRemoved;
-    private static System.Action<Binding, TargetSource> globalItemRemoved;
+    private OrderHandler itemDeactivated;
+    private static System.Action<Binding, TargetSource> globalItemDeactivated;
+    private OrderHandler itemTriggered;
+    private static System.Action<Binding, TargetSource> globalItemTriggered;
     private readonly LinkedList<TargetSource> items = new LinkedList<TargetSource>();
 
     public ItemSequence(EntityEvents events) {
       triggeredHandler = new OrderHandler(OnItemTriggered);
-      events.AddUpdatedListener(new UnitCallback(OnUpdated));
-      events.AddDamagedListener(new UnitCallback(OnDamaged));
+      events.AddReleasedListener(new UnitCallback(OnReleased));
+      events.AddDisposedListener(new UnitCallback(OnDisposed));
       events.AddCreatedListener(new UnitCallback(OnCreated));
     }
 
@@ -87,42 +87,42 @@ namespace Game {
     }
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    public void AddItemAdded(OrderHandler handler) {
-      itemAdded += handler;
+    public void AddItemDeactivated(OrderHandler handler) {
+      itemDeactivated += handler;
     }
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    public void RemoveItemAdded(OrderHandler handler) {
-      itemAdded -= handler;
+    public void RemoveItemDeactivated(OrderHandler handler) {
+      itemDeactivated -= handler;
     }
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    public static void AddGlobalItemAdded(System.Action<Binding, TargetSource> handler) {
-      globalItemAdded += handler;
+    public static void AddGlobalItemDeactivated(System.Action<Binding, TargetSource> handler) {
+      globalItemDeactivated += handler;
     }
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    public static void RemoveGlobalItemAdded(System.Action<Binding, TargetSource> handler) {
-      globalItemAdded -= handler;
+    public static void RemoveGlobalItemDeactivated(System.Action<Binding, TargetSource> handler) {
+      globalItemDeactivated -= handler;
     }
 
-    private void RaiseItemAdded(TargetSource item) {
+    private void RaiseItemDeactivated(TargetSource item) {
       item.RaiseDeactivated();
-      if (itemAdded != null)
-        itemAdded(item);
-      if (globalItemAdded != null)
-        globalItemAdded(owner, item);
+      if (itemDeactivated != null)
+        itemDeactivated(item);
+      if (globalItemDeactivated != null)
+        globalItemDeactivated(owner, item);
     }
 
     private void OnCreated(Binding binding) {
       owner = binding;
     }
 
-    private void OnDamaged(Binding binding) {
+    private void OnDisposed(Binding binding) {
       owner = null;
     }
 
-    private void OnUpdated(Binding binding) {
+    private void OnReleased(Binding binding) {
       Clear();
     }
 
@@ -151,7 +151,7 @@ namespace Game {
           lock (SyncRoot()) {
             if (First() != null) {
               First().RemoveTriggered(triggeredHandler);
-              RaiseItemAdded(First());
+              RaiseItemDeactivated(First());
             }
             for (int i = pending.Count - 1; i >= 0; i--) {
               items.AddFirst(pending[i]);
@@ -170,23 +170,23 @@ namespace Game {
     }
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    public void AddItemRemoved(OrderHandler handler) {
-      itemRemoved += handler;
+    public void AddItemTriggered(OrderHandler handler) {
+      itemTriggered += handler;
     }
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    public void RemoveItemRemoved(OrderHandler handler) {
-      itemRemoved -= handler;
+    public void RemoveItemTriggered(OrderHandler handler) {
+      itemTriggered -= handler;
     }
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    public static void AddGlobalItemRemoved(System.Action<Binding, TargetSource> handler) {
-      globalItemRemoved += handler;
+    public static void AddGlobalItemTriggered(System.Action<Binding, TargetSource> handler) {
+      globalItemTriggered += handler;
     }
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    public static void RemoveGlobalItemRemoved(System.Action<Binding, TargetSource> handler) {
-      globalItemRemoved -= handler;
+    public static void RemoveGlobalItemTriggered(System.Action<Binding, TargetSource> handler) {
+      globalItemTriggered -= handler;
     }
 
     private void OnItemTriggered(TargetSource item) {
@@ -201,10 +201,10 @@ namespace Game {
         }
       }
       item.RemoveTriggered(triggeredHandler);
-      if (itemRemoved != null)
-        itemRemoved(item);
-      if (globalItemRemoved != null)
-        globalItemRemoved(owner, item);
+      if (itemTriggered != null)
+        itemTriggered(item);
+      if (globalItemTriggered != null)
+        globalItemTriggered(owner, item);
       if (next != null) {
         next.AddTriggered(triggeredHandler);
         RaiseFrontChanged(next);
@@ -220,7 +220,7 @@ namespace Game {
       }
       if (wasFront) {
         item.RemoveTriggered(triggeredHandler);
-        RaiseItemAdded(item);
+        RaiseItemDeactivated(item);
         item.OnRefreshed();
         if (items.First != null) {
           items.First.Value.AddTriggered(triggeredHandler);
@@ -240,7 +240,7 @@ namespace Game {
       }
       if (removed.Count > 0) {
         removed[0].RemoveTriggered(triggeredHandler);
-        RaiseItemAdded(removed[0]);
+        RaiseItemDeactivated(removed[0]);
       }
       for (i = 0; i < removed.Count; i++) {
         removed[i].OnRefreshed();
@@ -248,7 +248,7 @@ namespace Game {
       }
     }
 
-    public void Accept(ICollection<Binding> targets) {
+    public void CollectTargets(ICollection<Binding> targets) {
       lock (SyncRoot()) {
         foreach (TargetSource item in items) {
           item.CollectTargets(targets);

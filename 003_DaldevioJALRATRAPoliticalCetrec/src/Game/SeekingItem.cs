@@ -48,7 +48,7 @@ namespace Game {
     protected override void OnActivate() {
       CreateSteering();
       var collider = Owner().Owner()
-          .AsAttachable;
+          .Collider;
       var state = collider.GetBodyState();
       arrived =
           steering.TryEvaluate(ref state);
@@ -66,7 +66,7 @@ namespace Game {
         var body = new Body(position, Size());
         var goal = new PhysicsGoal(ref body);
         goal.Target = nearRange;
-        goal.Layer =
+        goal.Alignment =
             new ModedRange(
             0.97f, 1f,
               ModedRange.RangeMode.Inclusive

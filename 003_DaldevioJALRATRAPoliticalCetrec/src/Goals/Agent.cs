@@ -9,7 +9,7 @@ namespace Game
 
 	public class Agent : Interaction, IDescribable
 	{
-		public string Label2;
+		public string Name;
 
 		[RenderProperty]
 		[Microsoft.Xna.Framework.Content.ContentSerializerIgnoreAttribute]
@@ -44,7 +44,7 @@ namespace Game
 
 		public string Label()
 		{
-			return Label2;
+			return Name;
 		}
 
 		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
@@ -119,7 +119,7 @@ namespace Game
 
 		public readonly Agent agent;
 
-		public readonly SteeringParams sharedPosition = new SteeringParams();
+		public readonly SteeringParams steering = new SteeringParams();
 
 		/// <summary>Raised each frame while the body collides, once the steering input is reset and before it is applied: what writes the input (a played plan's thrust controller).</summary>
 		public event SceneNode.NodeHandler Steering;
@@ -144,23 +144,23 @@ namespace Game
 		public AgentCollider(Agent owner, EntityEvents events) : base(owner.Sprite)
 		{
 			agent = owner;
-			events.AddRemovedListener(new UnitCallback(OnRemoved));
+			events.AddModelPlacedListener(new UnitCallback(OnModelPlaced));
 
 			contactHandler = new ActorVisibilityHandler(OnContact);
 			triggerHandler = new PhysicalCallback(OnTrigger);
 
 			AddTriggerHandler(triggerHandler);
 
-			events.AddDestroyedListener(new UnitCallback(OnDestroyed));
-			events.AddUpdatedListener(new UnitCallback(OnUpdated));
+			events.AddActivatedListener(new UnitCallback(OnActivated));
+			events.AddReleasedListener(new UnitCallback(OnReleased));
 		}
 
-		public Binding GetContacts()
+		public Binding GetUnit()
 		{
 			return binding;
 		}
 
-		private void OnUpdated(Binding source)
+		private void OnReleased(Binding source)
 		{
 			if (handlersAttached)
 			{
@@ -175,7 +175,7 @@ namespace Game
 			colliding = false;
 		}
 
-		private void OnDestroyed(Binding source)
+		private void OnActivated(Binding source)
 		{
 			SyncTransform();
 			base.SetPhysicsBody(agent.GetPhysicsBody());
@@ -183,7 +183,7 @@ namespace Game
 			SetColliding(true);
 		}
 
-		private void OnRemoved(Binding source)
+		private void OnModelPlaced(Binding source)
 		{
 			binding = source;
 		}
@@ -216,7 +216,7 @@ namespace Game
 		{
 			fixed (Microsoft.Xna.Framework.Matrix* frame = &bodyState.Frame)
 			{
-				fixed (Microsoft.Xna.Framework.Matrix* world = &binding.Tracker.Second.WorldTransform)
+				fixed (Microsoft.Xna.Framework.Matrix* world = &binding.Model.Second.WorldTransform)
 				{
 					frame->M11 = world->M11;
 					frame->M13 = world->M13;
@@ -260,7 +260,7 @@ namespace Game
 			}
 			else
 			{
-				binding.Tracker.Second.SetLocalTransform(ref bodyState.Frame);
+				binding.Model.Second.SetLocalTransform(ref bodyState.Frame);
 
 				if (!resetScheduled)
 				{
@@ -272,9 +272,9 @@ namespace Game
 
 		private void ResetSteering(SceneNode source)
 		{
-			sharedPosition.Position.X = 0f;
-			sharedPosition.Position.Y = 0f;
-			sharedPosition.Speed = 0f;
+			steering.Force.X = 0f;
+			steering.Force.Y = 0f;
+			steering.Torque = 0f;
 
 			if (Steering != null)
 			{
@@ -285,15 +285,15 @@ namespace Game
 		private void ApplySteering(SceneNode source)
 		{
 			Binding current = (Binding)source;
-			AgentCollider target = current.AsAttachable;
+			AgentCollider target = current.Collider;
 
-			target.ApplyForce(sharedPosition.Position, default(Microsoft.Xna.Framework.Vector2));
-			target.ApplyTorque(sharedPosition.Speed);
+			target.ApplyForce(steering.Force, default(Microsoft.Xna.Framework.Vector2));
+			target.ApplyTorque(steering.Torque);
 		}
 
 		private void OnStep(SceneNode source)
 		{
-			var scene = binding.Tracker.Second;
+			var scene = binding.Model.Second;
 
 			if (agent.IsEnabled && scene.GetActiveCount() == 0)
 			{
@@ -364,7 +364,7 @@ namespace Game
 
 		private void Log(string message)
 		{
-			Logger.Write("Collsiion[" + GetContacts() + "] " + message);
+			Logger.Write("Collsiion[" + GetUnit() + "] " + message);
 		}
 
 		override public System.Action<Entity> GetCollisionHandler(Entity other, System.Action<Entity> fallback)
@@ -388,7 +388,7 @@ namespace Game
 			var radius = GetPhysicsBody().Radius;
 
 			var collider = (AgentCollider)other;
-			var contacts = collider.GetContacts();
+			var contacts = collider.GetUnit();
 
 			if (contacts.IsActive())
 			{

@@ -6,7 +6,7 @@ namespace Game
 	{
 		public ZeroBasedRange Target;
 		public BoundedRange MaxSpeed;
-		public ModedRange Layer;
+		public ModedRange Alignment;
 		public UnboundedRange MaxAngularSpeed;
 		public FloatPair MaxFacing;
 		public Body body;
@@ -20,7 +20,7 @@ namespace Game
 		{
 			target = Target;
 			maxSpeed = MaxSpeed;
-			layer = Layer;
+			layer = Alignment;
 			maxAngularSpeed = MaxAngularSpeed;
 			maxFacing = MaxFacing;
 		}
@@ -66,11 +66,11 @@ namespace Game
 				}
 			}
 
-			if (Layer != null)
+			if (Alignment != null)
 			{
 				Microsoft.Xna.Framework.Vector2 direction;
 
-				if (Layer.Mode == ModedRange.RangeMode.Exclusive)
+				if (Alignment.Mode == ModedRange.RangeMode.Exclusive)
 				{
 					direction = body.GetPosition() - other.GetPosition();
 					direction.Normalize();
@@ -82,7 +82,7 @@ namespace Game
 
 				var alignment = Vector2Helpers.Dot(other.GetFacing(), direction);
 
-				if (!Layer.Contains(alignment))
+				if (!Alignment.Contains(alignment))
 				{
 					return false;
 				}

@@ -115,7 +115,7 @@ namespace Game
 		private PhysicalCallback triggers;
 
 		/// <summary>Factor kept of the angular velocity each step.</summary>
-		public float SpeedDamping = 1f;
+		public float AngularDamping = 1f;
 		/// <summary>Factor kept of the velocity each step.</summary>
 		public float VelocityDamping = 1f;
 
@@ -215,7 +215,7 @@ namespace Game
 			Vector2 worldForce = facing * force.X + side * force.Y;
 
 			bodyState.Velocity *= VelocityDamping;
-			bodyState.AngularVelocity *= SpeedDamping;
+			bodyState.AngularVelocity *= AngularDamping;
 			bodyState.Velocity += (worldForce + impulse) / mass;
 			bodyState.AngularVelocity += torque / mass;
 			if (bodyState.Velocity.LengthSquared() < RestSpeed * RestSpeed)

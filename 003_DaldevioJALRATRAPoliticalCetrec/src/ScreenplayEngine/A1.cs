@@ -24,12 +24,12 @@ namespace Game
             return owner;
         }
 
-        public float Intensity()
+        public float Range()
         {
             return GetState().Speed;
         }
 
-        public void Intensity(float value)
+        public void Range(float value)
         {
             if (GetState().Speed == value)
             {
@@ -56,11 +56,11 @@ namespace Game
             {
                 return null;
             }
-            if (collider.GetContacts() == null)
+            if (collider.GetUnit() == null)
             {
                 return null;
             }
-            Binding contact = collider.GetContacts();
+            Binding contact = collider.GetUnit();
             if (contact.Equals(Owner()))
             {
                 return null;
@@ -93,10 +93,10 @@ namespace Game
             {
                 return null;
             }
-            Role role = candidate.Sequence;
+            Role role = candidate.Role;
             if (role != null)
             {
-                if (!Owner().Sequence.GetPrivileges().IsBefore(role.GetPrivileges()))
+                if (!Owner().Role.GetPrivileges().IsBefore(role.GetPrivileges()))
                 {
                     return null;
                 }
@@ -119,7 +119,7 @@ namespace Game
             AgentCollider collider = entity as AgentCollider;
             if (collider != null)
             {
-                Binding contact = collider.GetContacts();
+                Binding contact = collider.GetUnit();
                 if (contact != null && contact.IsActive())
                 {
                     if (!targets.Contains(contact))

@@ -19,7 +19,7 @@ namespace Game
             owner = binding;
             if (owner != null)
             {
-                owner.Registry.AddUpdatedListener(new UnitCallback(OnOwnerRemoved));
+                owner.Events.AddReleasedListener(new UnitCallback(OnOwnerRemoved));
             }
         }
 
@@ -28,7 +28,7 @@ namespace Game
             owner = binding;
             if (owner != null)
             {
-                owner.Registry.AddUpdatedListener(new UnitCallback(OnOwnerRemoved));
+                owner.Events.AddReleasedListener(new UnitCallback(OnOwnerRemoved));
             }
             Add(other);
         }
@@ -38,7 +38,7 @@ namespace Game
             owner = binding;
             if (owner != null)
             {
-                owner.Registry.AddUpdatedListener(new UnitCallback(OnOwnerRemoved));
+                owner.Events.AddReleasedListener(new UnitCallback(OnOwnerRemoved));
             }
             Add(item);
         }
@@ -61,7 +61,7 @@ namespace Game
                 items = new List<Binding>(1);
                 removedCallback = new UnitCallback(OnItemRemoved);
             }
-            item.Registry.AddUpdatedListener(removedCallback);
+            item.Events.AddReleasedListener(removedCallback);
             items.Add(item);
         }
 
@@ -74,7 +74,7 @@ namespace Game
             }
             foreach (Binding item in other)
             {
-                item.Registry.AddUpdatedListener(removedCallback);
+                item.Events.AddReleasedListener(removedCallback);
                 items.Add(item);
             }
         }
@@ -82,7 +82,7 @@ namespace Game
         public void Remove(Binding item)
         {
             items.Remove(item);
-            item.Registry.RemoveUpdatedListener(removedCallback);
+            item.Events.RemoveReleasedListener(removedCallback);
             if (items.Count == 0)
             {
                 removedCallback = null;
@@ -98,7 +98,7 @@ namespace Game
             }
             for (int index = 0; index < items.Count; index++)
             {
-                items[index].Registry.RemoveUpdatedListener(removedCallback);
+                items[index].Events.RemoveReleasedListener(removedCallback);
             }
             removedCallback = null;
             items = null;

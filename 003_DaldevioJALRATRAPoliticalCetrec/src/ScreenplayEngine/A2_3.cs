@@ -49,21 +49,21 @@ namespace Game
                 nearest = targetList.First();
                 nearestDistance = double.PositiveInfinity;
                 Binding self = Owner().Owner();
-                Entity selfEntity = self.AsAttachable;
+                Entity selfEntity = self.Collider;
                 Vector2 selfPosition = selfEntity.Origin;
                 foreach (Binding candidate in targetList)
                 {
-                    Entity candidateEntity = candidate.AsAttachable;
+                    Entity candidateEntity = candidate.Collider;
                     Vector2 candidatePosition = candidateEntity.Origin;
                     float distance = (candidatePosition - selfPosition).LengthSquared();
-                    if (nearest.Sequence != null)
+                    if (nearest.Role != null)
                     {
-                        if (candidate.Sequence == null || distance > nearestDistance)
+                        if (candidate.Role == null || distance > nearestDistance)
                         {
                             continue;
                         }
                     }
-                    else if (candidate.Sequence == null && distance > nearestDistance)
+                    else if (candidate.Role == null && distance > nearestDistance)
                     {
                         continue;
                     }

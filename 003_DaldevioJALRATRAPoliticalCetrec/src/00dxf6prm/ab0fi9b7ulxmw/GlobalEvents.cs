@@ -12,9 +12,9 @@ public static class GlobalEvents
 {
 	private static UnitCallback loaded;
 	private static UnitCallback unloaded;
-	private static UnitCallback updated;
+	private static UnitCallback activating;
 	private static UnitCallback activated;
-	private static UnitCallback resized;
+	private static UnitCallback releasing;
 	private static UnitCallback released;
 	private static UnitCallback disposed;
 
@@ -41,15 +41,15 @@ public static class GlobalEvents
 		if(unloaded != null) { unloaded(binding); }
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	public static void AddUpdated(UnitCallback handler) {
-		updated += handler;
+	public static void AddActivating(UnitCallback handler) {
+		activating += handler;
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	public static void RemoveUpdated(UnitCallback handler) {
-		updated -= handler;
+	public static void RemoveActivating(UnitCallback handler) {
+		activating -= handler;
 	}
-	public static void RaiseUpdated(Binding binding) {
-		if(updated != null) { updated(binding); }
+	public static void RaiseActivating(Binding binding) {
+		if(activating != null) { activating(binding); }
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	public static void AddActivated(UnitCallback handler) {
@@ -63,15 +63,15 @@ public static class GlobalEvents
 		if(activated != null) { activated(binding); }
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	public static void AddResized(UnitCallback handler) {
-		resized += handler;
+	public static void AddReleasing(UnitCallback handler) {
+		releasing += handler;
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	public static void RemoveResized(UnitCallback handler) {
-		resized -= handler;
+	public static void RemoveReleasing(UnitCallback handler) {
+		releasing -= handler;
 	}
-	public static void RaiseResized(Binding binding) {
-		if(resized != null) { resized(binding); }
+	public static void RaiseReleasing(Binding binding) {
+		if(releasing != null) { releasing(binding); }
 	}
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	public static void AddReleased(UnitCallback handler) {
@@ -177,7 +177,7 @@ public sealed class TransformBinding : IUnitPair
 		transform = new Actor(worldTransform);
 		this.instance = instance;
 		events.AddCreatedListener(new UnitCallback(OnCreated));
-		events.AddUpdatedListener(new UnitCallback(OnUpdated));
+		events.AddReleasedListener(new UnitCallback(OnReleased));
 	}
 	public ITarget First {
 		get { return instance; }
@@ -186,14 +186,14 @@ public sealed class TransformBinding : IUnitPair
 	public Actor Second {
 		get { return transform; }
 	}
-	private void OnUpdated(Binding binding) {
+	private void OnReleased(Binding binding) {
 		binding.Context.DestroyActor(transform);
-		binding.Registry.RemoveUpdatedListener(new UnitCallback(OnUpdated));
+		binding.Events.RemoveReleasedListener(new UnitCallback(OnReleased));
 	}
 	private void OnCreated(Binding binding) {
 		binding.GetProperties()[Actor.SharedIds] = transform;
-		binding.Registry.RemoveCreatedListener(new UnitCallback(OnCreated));
-		binding.Registry.RaiseRemoved(binding);
+		binding.Events.RemoveCreatedListener(new UnitCallback(OnCreated));
+		binding.Events.RaiseModelPlaced(binding);
 	}
 }
 
@@ -253,7 +253,7 @@ public sealed class ModelInstanceTransform : IUnitPair
 		transform = new Actor(new BoundsFactory(CreateWorldTransform));
 		if(events != null) {
 			events.AddCreatedListener(new UnitCallback(OnCreated));
-			events.AddUpdatedListener(new UnitCallback(OnUpdated));
+			events.AddReleasedListener(new UnitCallback(OnReleased));
 		}
 	}
 	[RenderProperty]
@@ -269,13 +269,13 @@ public sealed class ModelInstanceTransform : IUnitPair
 		var identity = Matrix.Identity;
 		return instance.CreateBounds(ref identity);
 	}
-	private void OnUpdated(Binding binding) {
+	private void OnReleased(Binding binding) {
 		binding.GetProperties().Remove(Actor.SharedIds);
 		binding.Context.DestroyActor(transform);
 	}
 	private void OnCreated(Binding binding) {
 		binding.GetProperties()[Actor.SharedIds] = transform;
-		binding.Registry.RaiseRemoved(binding);
+		binding.Events.RaiseModelPlaced(binding);
 	}
 }
 

@@ -81,8 +81,8 @@ namespace Game
             ItemDefinition item = itemDefinitions[name];
             scene.Model = item.SpriteKey != null ? GetModel(item.SpriteKey) : null;
             scene.Damage = item.AnimationKey != null ? GetHealth(item.AnimationKey) : null;
-            scene.SetFilter(item.ParticleKey != null ? GetMover(item.ParticleKey) : null);
-            scene.NarrowPhase = item.SoundKey != null ? GetVehicle(item.SoundKey) : null;
+            scene.SetMover(item.ParticleKey != null ? GetMover(item.ParticleKey) : null);
+            scene.Vehicle = item.SoundKey != null ? GetVehicle(item.SoundKey) : null;
             scene.Motion = item.ShaderKey != null ? GetBody(item.ShaderKey) : null;
             scene.Attacks = item.ScriptKey != null ? GetAttacks(item.ScriptKey) : null;
             return scene;

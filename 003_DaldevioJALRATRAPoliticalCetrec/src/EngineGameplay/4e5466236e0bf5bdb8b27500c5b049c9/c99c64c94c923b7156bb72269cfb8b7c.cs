@@ -8,7 +8,7 @@ namespace Game
 
         public ushort SlotIndex;
 
-        public ushort EmptySlot = ushort.MaxValue;
+        public ushort RegistrySlot = ushort.MaxValue;
 
         public EntityLink(Binding source, Binding target)
         {

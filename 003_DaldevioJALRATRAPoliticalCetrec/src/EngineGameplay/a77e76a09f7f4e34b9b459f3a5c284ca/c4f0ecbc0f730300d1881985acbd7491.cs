@@ -24,17 +24,17 @@ namespace Game
             Binding nearest = NearestTarget();
             if (nearest != null)
             {
-                Vector2 location = nearest.AsAttachable.Origin;
+                Vector2 location = nearest.Collider.Origin;
                 MoveAction(Unit(), nearest);
             }
             else
             {
-                Unit().Sink.Unlink(Unit(), attachment.Target);
+                Unit().ThrustHost.Unlink(Unit(), attachment.Target);
             }
         }
         private static void LinkToTarget(Binding unit, Binding target)
         {
-            unit.Sink.Link(unit, target);
+            unit.ThrustHost.Link(unit, target);
         }
     }
 }

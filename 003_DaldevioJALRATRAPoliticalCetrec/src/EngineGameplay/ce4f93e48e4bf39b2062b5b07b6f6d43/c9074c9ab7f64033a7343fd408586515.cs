@@ -5,10 +5,10 @@ namespace Game
     public sealed class EntityEvents
     {
         private List<UnitCallback> createdHandlers = null;
-        private List<UnitCallback> destroyedHandlers = null;
-        private List<UnitCallback> updatedHandlers = null;
-        private List<UnitCallback> damagedHandlers = null;
-        private List<UnitCallback> removedHandlers = null;
+        private List<UnitCallback> activatedHandlers = null;
+        private List<UnitCallback> releasedHandlers = null;
+        private List<UnitCallback> disposedHandlers = null;
+        private List<UnitCallback> modelPlacedHandlers = null;
 
         public void AddCreatedListener(UnitCallback handler)
         {
@@ -22,53 +22,53 @@ namespace Game
         {
             HandlerLists.InvokeAndClear(ref createdHandlers, binding);
         }
-        public void AddDestroyedListener(UnitCallback handler)
+        public void AddActivatedListener(UnitCallback handler)
         {
-            HandlerLists.AddHandler(ref destroyedHandlers, handler);
+            HandlerLists.AddHandler(ref activatedHandlers, handler);
         }
-        public void RemoveDestroyedListener(UnitCallback handler)
+        public void RemoveActivatedListener(UnitCallback handler)
         {
-            HandlerLists.RemoveHandler(ref destroyedHandlers, handler);
+            HandlerLists.RemoveHandler(ref activatedHandlers, handler);
         }
-        public void RaiseDestroyed(Binding binding)
+        public void RaiseActivated(Binding binding)
         {
-            HandlerLists.InvokeAndClear(ref destroyedHandlers, binding);
+            HandlerLists.InvokeAndClear(ref activatedHandlers, binding);
         }
-        public void AddUpdatedListener(UnitCallback handler)
+        public void AddReleasedListener(UnitCallback handler)
         {
-            HandlerLists.AddHandler(ref updatedHandlers, handler);
+            HandlerLists.AddHandler(ref releasedHandlers, handler);
         }
-        public void RemoveUpdatedListener(UnitCallback handler)
+        public void RemoveReleasedListener(UnitCallback handler)
         {
-            HandlerLists.RemoveHandler(ref updatedHandlers, handler);
+            HandlerLists.RemoveHandler(ref releasedHandlers, handler);
         }
-        public void RaiseUpdated(Binding binding)
+        public void RaiseReleased(Binding binding)
         {
-            HandlerLists.InvokeAndClear(ref updatedHandlers, binding);
+            HandlerLists.InvokeAndClear(ref releasedHandlers, binding);
         }
-        public void AddDamagedListener(UnitCallback handler)
+        public void AddDisposedListener(UnitCallback handler)
         {
-            HandlerLists.AddHandler(ref damagedHandlers, handler);
+            HandlerLists.AddHandler(ref disposedHandlers, handler);
         }
-        public void RemoveDamagedListener(UnitCallback handler)
+        public void RemoveDisposedListener(UnitCallback handler)
         {
-            HandlerLists.RemoveHandler(ref damagedHandlers, handler);
+            HandlerLists.RemoveHandler(ref disposedHandlers, handler);
         }
-        public void RaiseDamaged(Binding binding)
+        public void RaiseDisposed(Binding binding)
         {
-            HandlerLists.InvokeAndClear(ref damagedHandlers, binding);
+            HandlerLists.InvokeAndClear(ref disposedHandlers, binding);
         }
-        public void AddRemovedListener(UnitCallback handler)
+        public void AddModelPlacedListener(UnitCallback handler)
         {
-            HandlerLists.AddHandler(ref removedHandlers, handler);
+            HandlerLists.AddHandler(ref modelPlacedHandlers, handler);
         }
-        public void RemoveRemovedListener(UnitCallback handler)
+        public void RemoveModelPlacedListener(UnitCallback handler)
         {
-            HandlerLists.RemoveHandler(ref removedHandlers, handler);
+            HandlerLists.RemoveHandler(ref modelPlacedHandlers, handler);
         }
-        public void RaiseRemoved(Binding binding)
+        public void RaiseModelPlaced(Binding binding)
         {
-            HandlerLists.InvokeAndClear(ref removedHandlers, binding);
+            HandlerLists.InvokeAndClear(ref modelPlacedHandlers, binding);
         }
     }
 }

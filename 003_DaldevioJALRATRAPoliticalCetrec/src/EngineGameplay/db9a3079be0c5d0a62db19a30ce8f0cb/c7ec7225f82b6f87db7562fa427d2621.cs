@@ -28,7 +28,7 @@ namespace Game
                 if (!link.IsLinked())
                 {
                     this.links.Release(slot);
-                    link.EmptySlot = ushort.MaxValue;
+                    link.RegistrySlot = ushort.MaxValue;
                     i--;
                 }
             }
@@ -36,13 +36,13 @@ namespace Game
 
         public void Link(EntityLink link)
         {
-            link.EmptySlot = this.links.Add(link);
+            link.RegistrySlot = this.links.Add(link);
         }
 
         public void Unlink(EntityLink link)
         {
-            this.links.Release(link.EmptySlot);
-            link.EmptySlot = ushort.MaxValue;
+            this.links.Release(link.RegistrySlot);
+            link.RegistrySlot = ushort.MaxValue;
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Game
             }
         }
         [RenderProperty]
-        public ICaster NarrowPhase
+        public ICaster Vehicle
         {
             get
             {
@@ -87,7 +87,7 @@ namespace Game
             }
         }
         [RenderProperty]
-        public Footprint Squad
+        public Footprint Footprint
         {
             get
             {
@@ -165,7 +165,7 @@ namespace Game
                 return mover;
             }
         }
-        public void SetFilter(MoverFactory value)
+        public void SetMover(MoverFactory value)
         {
             mover = value;
         }
@@ -256,7 +256,7 @@ namespace Game
                 Cargo cargo = ((cargoSpace == null) ? null : cargoSpace.CreateCargo());
                 ItemSequence sequence = ((mover == null) ? null : mover.CreateMover(events));
                 binding = new Binding(host, parent, this, events, pair, thrustHost, handle, sequence, entity, cargo);
-                binding.Registry.RaiseCreated(binding);
+                binding.Events.RaiseCreated(binding);
                 GlobalEvents.RaiseLoaded(binding);
                 if (added != null)
                 {
@@ -271,7 +271,7 @@ namespace Game
             {
                 removed(binding);
             }
-            Guard.Require(binding.Listener == this);
+            Guard.Require(binding.Template == this);
             binding.Dispose();
         }
         public void ClearPool()
@@ -283,8 +283,8 @@ namespace Game
     {
         public static bool TryFindNearest(Binding origin, Binding candidate, FloatRange range, ref Binding nearest, ref float nearestDistance)
         {
-            Vector2 originPosition = origin.AsAttachable.Origin;
-            Vector2 candidatePosition = candidate.AsAttachable.Origin;
+            Vector2 originPosition = origin.Collider.Origin;
+            Vector2 candidatePosition = candidate.Collider.Origin;
             Vector2 offset = candidatePosition - originPosition;
             float distance = offset.Length();
             if (!range.Contains(distance))
@@ -309,7 +309,7 @@ namespace Game
             {
                 return false;
             }
-            if (distance > nearestDistance && nearest.Sequence == null)
+            if (distance > nearestDistance && nearest.Role == null)
             {
                 return false;
             }
@@ -444,13 +444,13 @@ namespace Game
         private void Initialize()
         {
             callback = new UnitCallback(HandleRelease);
-            GlobalEvents.AddResized(callback);
+            GlobalEvents.AddReleasing(callback);
             GlobalEvents.AddDisposed(callback);
         }
         public void Dispose()
         {
             GlobalEvents.RemoveDisposed(callback);
-            GlobalEvents.RemoveResized(callback);
+            GlobalEvents.RemoveReleasing(callback);
         }
         private void HandleRelease(Binding binding)
         {

@@ -155,7 +155,7 @@ namespace Game
 		}
 
 		/** Sets the goal to solve for and starts a new search. */
-		public void SetSpatialIndex( IBattleRecord newGoal )
+		public void SetGoal( IBattleRecord newGoal )
 		{
 			goal = newGoal;
 			goal.Snapshot( out distanceRange, out speedRange, out facingRange, out angleRange, out limits );
@@ -169,20 +169,20 @@ namespace Game
 		/** Sets a goal that keeps the distance to the bound object between min and max. */
 		public void AddContact( Binding binding, float min, float max )
 		{
-			_ = binding.AsAttachable.Origin;
-			IVector2Source source = binding.AsAttachable.GetBodyState().Slot;
+			_ = binding.Collider.Origin;
+			IVector2Source source = binding.Collider.GetBodyState().Slot;
 			Body body = default( Body );
 			body.Slot.Center = source.Center;
 			body.Slot.Extent = source.Extent;
 
 			PhysicsGoal contact = new PhysicsGoal( ref body );
 			contact.Target = new ZeroBasedRange( min, max );
-			contact.Layer = new ModedRange( 0.85f, 1f, ModedRange.RangeMode.Exclusive );
+			contact.Alignment = new ModedRange( 0.85f, 1f, ModedRange.RangeMode.Exclusive );
 			FloatPair facing = new FloatPair();
 			facing.X = max + 15f;
 			facing.Y = 0.1f;
 			contact.MaxFacing = facing;
-			SetSpatialIndex( contact );
+			SetGoal( contact );
 		}
 
 		/** Searches an input sequence for the current goal and queues it for playback. */
@@ -296,7 +296,7 @@ namespace Game
 						{
 							rigidBody.ApplyForce( thrust, default( Vector2 ) );
 							rigidBody.ApplyTorque( torque );
-							rigidBody.ApplyInput( controller.Input.Velocity );
+							rigidBody.ApplyInput( controller.Input.Impulse );
 							rigidBody.Step();
 						}
 					}

@@ -32,10 +32,10 @@ namespace Game {
 		}
 		public void Stop() {
 			if (goal != null) {
-				SetPathFinder(null);
+				SetGoal(null);
 			}
 		}
-		public void SetPathFinder(IBattleRecord newGoal) {
+		public void SetGoal(IBattleRecord newGoal) {
 			goal = newGoal;
 			if (goal != null) {
 				goal.Snapshot(out distanceRange, out speedRange, out facingRange, out angleRange, out arrivalRange);
@@ -78,7 +78,7 @@ namespace Game {
 		}
 		private void OnUpdate(SceneNode entity) {
 			if (goal != null) {
-				thrust.Flags.Active = false;
+				thrust.Flags.Brake = false;
 				Body target;
 				goal.Evaluate(TickInterval.Zero, out target);
 				Body reached = body.GetBody();
@@ -170,7 +170,7 @@ namespace Game {
 				}
 			}
 			else {
-				thrust.Flags.Active = true;
+				thrust.Flags.Brake = true;
 			}
 			ApplyThrust();
 		}

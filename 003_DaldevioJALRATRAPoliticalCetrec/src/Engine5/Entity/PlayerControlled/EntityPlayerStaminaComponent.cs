@@ -2,13 +2,13 @@ namespace Game {
 	public sealed class Throttle : IUnitHandle {
 		private Binding binding;
 		private readonly ThrottleSettings settings;
-		private float mana;
-		private float health;
+		private float currentHealth;
+		private float maxHealth;
 		private bool isDead;
 		public Throttle(ThrottleSettings settings, EntityEvents events) {
 			this.settings = settings;
-			health = settings.Health;
-			events.AddDestroyedListener(new UnitCallback(Bind));
+			maxHealth = settings.Health;
+			events.AddActivatedListener(new UnitCallback(Bind));
 		}
 		public Binding Unit {
 			get {
@@ -17,20 +17,20 @@ namespace Game {
 		}
 		public event DamageHandler Damaged;
 		public event DestroyedHandler Destroyed;
-		private void SetMana(float value) {
+		private void SetCurrentHealth(float value) {
 			if (!binding.IsActive()) {
 				return;
 			}
 			if (isDead) {
-				value = global::System.Math.Max(value, mana);
-				value = global::System.Math.Min(health, value);
+				value = global::System.Math.Max(value, currentHealth);
+				value = global::System.Math.Min(maxHealth, value);
 			}
 			else {
-				value = global::System.Math.Min(health, value);
+				value = global::System.Math.Min(maxHealth, value);
 				value = global::System.Math.Max(value, 0f);
 			}
-			float previous = mana;
-			mana = value;
+			float previous = currentHealth;
+			currentHealth = value;
 			if (Damaged != null) {
 				Damaged(this, value, previous);
 			}
@@ -51,16 +51,16 @@ namespace Game {
 		[EditorOnly]
 		public bool IsAlive {
 			get {
-				return mana > 0f;
+				return currentHealth > 0f;
 			}
 		}
 		public bool CanAct {
 			get {
-				return mana >= health;
+				return currentHealth >= maxHealth;
 			}
 		}
-		public void Restore(float amount) {
-			SetMana(mana - amount);
+		public void TakeDamage(float amount) {
+			SetCurrentHealth(currentHealth - amount);
 		}
 		[EditorOnly]
 		public bool IsDead {
@@ -72,25 +72,25 @@ namespace Game {
 			}
 		}
 		[Inspectable]
-		public float Mana {
+		public float CurrentHealth {
 			get {
-				return mana;
+				return currentHealth;
 			}
 			set {
-				mana = value;
+				currentHealth = value;
 			}
 		}
 		[Inspectable]
-		public float Health {
+		public float MaxHealth {
 			get {
-				return health;
+				return maxHealth;
 			}
 			set {
-				health = value;
+				maxHealth = value;
 			}
 		}
 		private void Bind(Binding newBinding) {
-			mana = health;
+			currentHealth = maxHealth;
 			binding = newBinding;
 		}
 	}

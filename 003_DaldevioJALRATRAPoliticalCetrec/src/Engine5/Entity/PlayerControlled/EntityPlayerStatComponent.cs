@@ -1,6 +1,6 @@
 namespace Game {
 	public sealed class ThrottleSettings : IDescribable, IDamageable {
-		public string Label3;
+		public string Name;
 		[global::Microsoft.Xna.Framework.Content.ContentSerializerAttribute(ElementName = "Health")]
 		private float health;
 		public ThrottleSettings() { }
@@ -11,7 +11,7 @@ namespace Game {
 			return AbilityKind.Wind;
 		}
 		public string Label() {
-			return Label3;
+			return Name;
 		}
 		[Inspectable]
 		[global::Microsoft.Xna.Framework.Content.ContentSerializerIgnoreAttribute]

@@ -1,7 +1,7 @@
 namespace Game {
 	public sealed class SteeringParams {
-		public global::Microsoft.Xna.Framework.Vector2 Position, Velocity;
-		public float Speed;
+		public global::Microsoft.Xna.Framework.Vector2 Force, Impulse;
+		public float Torque;
 		public SteeringParams() { }
 	}
 }

@@ -192,7 +192,7 @@ namespace Game
             if ( _active )
             {
                 GlobalEvents.RemoveDisposed( _onAgentRemoved );
-                GlobalEvents.RemoveResized( _onAgentRemoved );
+                GlobalEvents.RemoveReleasing( _onAgentRemoved );
                 _active = false;
                 if ( _onDeactivated != null )
                     _onDeactivated( this );
@@ -204,7 +204,7 @@ namespace Game
         {
             if ( !_active )
             {
-                GlobalEvents.AddResized( _onAgentRemoved );
+                GlobalEvents.AddReleasing( _onAgentRemoved );
                 GlobalEvents.AddDisposed( _onAgentRemoved );
                 _active = true;
                 if ( _onActivated != null )
@@ -226,7 +226,7 @@ namespace Game
             foreach ( var agent in agents )
             {
                 if ( agent.IsActive() )
-                    _agentOffsets[ agent ] = agent.AsAttachable.Transform;
+                    _agentOffsets[ agent ] = agent.Collider.Transform;
             }
             if ( _agentOffsets.Count > 0 )
                 _Activate();

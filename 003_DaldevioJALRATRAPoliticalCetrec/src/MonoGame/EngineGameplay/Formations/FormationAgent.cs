@@ -12,18 +12,18 @@ namespace Game
         private Phase _phase;
         private AimController _aimController;
         public VehicleController mover;
-        public readonly CommandQueue marker = new CommandQueue();
+        public readonly CommandQueue pendingOrders = new CommandQueue();
 
         public FormationAgent( TAgent owner, EntityEvents events, double interval )
         {
             agent = owner;
             events.AddCreatedListener( new UnitCallback( _OnCreated ) );
-            events.AddDestroyedListener( new UnitCallback( _OnDestroyed ) );
-            events.AddUpdatedListener( new UnitCallback( _OnUpdated ) );
-            events.AddDamagedListener( new UnitCallback( _OnDamaged ) );
+            events.AddActivatedListener( new UnitCallback( _OnActivated ) );
+            events.AddReleasedListener( new UnitCallback( _OnReleased ) );
+            events.AddDisposedListener( new UnitCallback( _OnDisposed ) );
         }
 
-        private void _OnDamaged( Binding binding )
+        private void _OnDisposed( Binding binding )
         {
             Dispose();
         }
@@ -34,14 +34,14 @@ namespace Game
             GC.SuppressFinalize( this );
         }
 
-        private void _OnDestroyed( Binding binding )
+        private void _OnActivated( Binding binding )
         {
-            sensor.Intensity( 300f );
+            sensor.Range( 300f );
         }
 
-        private void _OnUpdated( Binding binding )
+        private void _OnReleased( Binding binding )
         {
-            sensor.Intensity( 0f );
+            sensor.Range( 0f );
         }
 
         private void _OnCreated( Binding binding )
@@ -54,13 +54,13 @@ namespace Game
             connector.Schedule( transition, Tick.Zero, new TickInterval( 10L ) );
             connector.SetEnabled( true );
             binding.Attach( node );
-            AgentCollider collider = binding.AsAttachable;
+            AgentCollider collider = binding.Collider;
             collider.agent.LinearDamping = 0.99f;
             collider.agent.AngularDamping = 0.99f;
             _aimController = new AimController( binding );
-            mover = new VehicleController( binding, binding.Context, binding.Tracker.Second, _aimController );
+            mover = new VehicleController( binding, binding.Context, binding.Model.Second, _aimController );
             mover.AddChangeHandler( new AgentStateHandler( _OnPhaseChanged ) );
-            binding.Filter.AddFrontChanged( new OrderHandler( _OnFrontChanged ) );
+            binding.Orders.AddFrontChanged( new OrderHandler( _OnFrontChanged ) );
         }
 
         // The front order is the one carried out: a go-to order's goal becomes the turret's target, which it turns to face.
@@ -80,10 +80,10 @@ namespace Game
         private void _OnTransition( SceneNode source, object state )
         {
             var binding = (Binding)source;
-            binding.Filter.Clear();
+            binding.Orders.Clear();
             if ( _phase != default( Phase ) )
                 _phase = Phase.Idle;
-            binding.Filter.AppendRange( marker );
+            binding.Orders.AppendRange( pendingOrders );
         }
     }
 }

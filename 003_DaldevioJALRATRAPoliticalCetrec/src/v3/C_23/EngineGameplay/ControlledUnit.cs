@@ -6,47 +6,47 @@ namespace Game
     public sealed class VehicleBinding<TBody> : IDisposable, IThrustHost where TBody: TimedBody
     {
         public readonly TBody body;
-        public FriendlyTargetTracker driver;
+        public FriendlyTargetTracker sensor;
         public IVector2Source motor;
         private Phase phase;
         private ThrustController thrust;
         public MoveController steering;
-        public readonly CommandQueue marker = new CommandQueue();
+        public readonly CommandQueue pendingOrders = new CommandQueue();
         private UnitTargetHandler finished;
 
         public VehicleBinding(TBody body, EntityEvents events, double range)
         {
             this.body = body;
             events.AddCreatedListener(new UnitCallback(this.OnCreated));
-            events.AddDestroyedListener(new UnitCallback(this.OnDestroyed));
-            events.AddUpdatedListener(new UnitCallback(this.OnUpdated));
-            events.AddDamagedListener(new UnitCallback(this.OnDamaged));
+            events.AddActivatedListener(new UnitCallback(this.OnActivated));
+            events.AddReleasedListener(new UnitCallback(this.OnReleased));
+            events.AddDisposedListener(new UnitCallback(this.OnDisposed));
         }
 
-        private void OnDamaged(Binding unit)
+        private void OnDisposed(Binding unit)
         {
             this.Dispose();
         }
 
         public void Dispose()
         {
-            this.driver.Dispose();
+            this.sensor.Dispose();
             GC.SuppressFinalize(this);
         }
 
-        private void OnDestroyed(Binding unit)
+        private void OnActivated(Binding unit)
         {
-            this.driver.Intensity(300f);
+            this.sensor.Range(300f);
         }
 
-        private void OnUpdated(Binding unit)
+        private void OnReleased(Binding unit)
         {
-            this.driver.Intensity(0f);
+            this.sensor.Range(0f);
         }
 
         private void OnCreated(Binding unit)
         {
-            this.driver = new FriendlyTargetTracker(unit);
+            this.sensor = new FriendlyTargetTracker(unit);
             AgentActionSchedule node = new AgentActionSchedule(unit.Context.GetComponentBucket(SceneManager.ActorGroup.Static), unit);
             ScheduledAction transition = new ScheduledAction();
             NamedAction<Id<ScheduledAction>, Id<ActionGroupTag>, SceneNode> builder = transition;
@@ -55,13 +55,13 @@ namespace Game
             connector.Schedule(builder, Tick.Zero, new TickInterval(10L));
             connector.SetEnabled(true);
             unit.Attach(node);
-            AgentCollider collider = unit.AsAttachable;
+            AgentCollider collider = unit.Collider;
             collider.agent.LinearDamping = 0.99f;
             collider.agent.AngularDamping = 0.99f;
-            this.thrust = new ThrustController(unit, ref this.body.state, collider, collider.sharedPosition);
+            this.thrust = new ThrustController(unit, ref this.body.state, collider, collider.steering);
             this.steering = new MoveController(unit, unit.Context, collider, this.thrust);
             this.steering.AddMoved(new AgentStateHandler(this.OnMoved));
-            unit.Filter.AddFrontChanged(new OrderHandler(this.OnFrontChanged));
+            unit.Orders.AddFrontChanged(new OrderHandler(this.OnFrontChanged));
         }
 
         // The front order is the one carried out: a go-to order's goal is handed to the steering (which keeps it until
@@ -72,15 +72,15 @@ namespace Game
             SeekingItem seeking = order as SeekingItem;
             if (seeking != null && !seeking.IsArrived())
             {
-                this.steering.SetPathFinder(seeking.Steering());
-                order.Unit().AsAttachable.SetColliding(true);
+                this.steering.SetGoal(seeking.Steering());
+                order.Unit().Collider.SetColliding(true);
             }
         }
 
         private void OnMoved(SceneNode entity, Phase newPhase)
         {
             this.phase = newPhase;
-            if (this.finished != null) this.finished((Binding) entity, this.driver.targets);
+            if (this.finished != null) this.finished((Binding) entity, this.sensor.targets);
         }
 
         public ICaster Anchor()
@@ -99,12 +99,12 @@ namespace Game
             if (targets.Count() > 0) this.Link(unit, targets.First());
         }
 
-        public void Finished2(UnitTargetHandler handler)
+        public void RemoveFinished(UnitTargetHandler handler)
         {
             this.finished -= handler;
         }
 
-        public void Finished(UnitTargetHandler handler)
+        public void AddFinished(UnitTargetHandler handler)
         {
             this.finished += handler;
         }
@@ -113,9 +113,9 @@ namespace Game
         // SeekingItem), which slows the unit on arrival; the unit's body is woken.
         public void Link(Binding source, Binding target)
         {
-            Body goal = new Body(target.AsAttachable.Origin, Microsoft.Xna.Framework.Vector2.Zero);
-            this.steering.SetPathFinder(new PhysicsGoal(ref goal) { Target = new ZeroBasedRange(0f, 5f), Layer = new ModedRange(0.97f, 1f, ModedRange.RangeMode.Inclusive), MaxSpeed = new BoundedRange(0f, 1f), MaxFacing = new FloatPair { X = 30f, Y = 0.1f } });
-            source.AsAttachable.SetColliding(true);
+            Body goal = new Body(target.Collider.Origin, Microsoft.Xna.Framework.Vector2.Zero);
+            this.steering.SetGoal(new PhysicsGoal(ref goal) { Target = new ZeroBasedRange(0f, 5f), Alignment = new ModedRange(0.97f, 1f, ModedRange.RangeMode.Inclusive), MaxSpeed = new BoundedRange(0f, 1f), MaxFacing = new FloatPair { X = 30f, Y = 0.1f } });
+            source.Collider.SetColliding(true);
         }
 
         public void Unlink(Binding source, Binding target)
@@ -126,12 +126,12 @@ namespace Game
         private void OnTransition(SceneNode entity, object state)
         {
             Binding unit = (Binding) entity;
-            unit.Filter.Clear();
+            unit.Orders.Clear();
             if (this.phase != default(Phase))
             {
                 this.phase = Phase.Idle;
             }
-            unit.Filter.AppendRange(this.marker);
+            unit.Orders.AppendRange(this.pendingOrders);
         }
     }
 }

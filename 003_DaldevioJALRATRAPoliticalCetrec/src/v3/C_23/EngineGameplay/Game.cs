@@ -49,7 +49,7 @@ namespace Game
             return this.context;
         }
 
-        public LinkRegistry GetScheduler()
+        public LinkRegistry GetLinks()
         {
             return this.links;
         }

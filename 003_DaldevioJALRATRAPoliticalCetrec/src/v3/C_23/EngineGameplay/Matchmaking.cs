@@ -18,7 +18,7 @@ namespace Game
 
         private Tile CanLoad(Binding unit)
         {
-            Footprint footprint = unit.Listener.Squad;
+            Footprint footprint = unit.Template.Footprint;
             if (footprint == null)
             {
                 return Tile.NoFootprint;
@@ -50,7 +50,7 @@ namespace Game
                 return result;
             }
             this.units.Add(unit);
-            Footprint footprint = unit.Listener.Squad;
+            Footprint footprint = unit.Template.Footprint;
             this.usedWidth += footprint.width;
             this.usedDepth += footprint.depth;
             return Tile.Loaded;
@@ -63,7 +63,7 @@ namespace Game
                 throw new ArgumentException("Unit not carried by this carrier.");
             }
             this.units.Remove(unit);
-            Footprint footprint = unit.Listener.Squad;
+            Footprint footprint = unit.Template.Footprint;
             if (footprint != null)
             {
                 this.usedWidth -= footprint.width;

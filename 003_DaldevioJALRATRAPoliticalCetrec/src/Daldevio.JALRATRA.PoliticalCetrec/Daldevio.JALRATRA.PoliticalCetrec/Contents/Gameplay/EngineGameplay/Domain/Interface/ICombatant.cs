@@ -5,7 +5,7 @@ namespace Game
 		string Name { get; }
 		string Description { get; }
 		ITarget Model { get; }
-		Footprint Squad { get; }
+		Footprint Footprint { get; }
 		CargoSpace CargoSpace { get; }
 		IDamageable Damage { get; }
 		FrameSet PrimaryWeapon { get; }

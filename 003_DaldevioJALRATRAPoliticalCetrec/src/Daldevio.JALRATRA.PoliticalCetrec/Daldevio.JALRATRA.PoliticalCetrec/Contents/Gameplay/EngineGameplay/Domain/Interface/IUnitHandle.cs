@@ -8,9 +8,9 @@ namespace Game
 		event DestroyedHandler Destroyed;
 		bool IsAlive { get; }
 		bool CanAct { get; }
-		void Restore(float amount);
+		void TakeDamage(float amount);
 		bool IsDead { get; }
-		float Mana { get; set; }
-		float Health { get; set; }
+		float CurrentHealth { get; set; }
+		float MaxHealth { get; set; }
 	}
 }
