@@ -86,7 +86,7 @@ namespace PoliticalCetrec.Tests
             var log = new List<string>();
             ConditionalTrigger zoom = factory.Create("zoom", KeyCombo.FromXnaKeys(Keys.Z), e => log.Add("start"), e => log.Add("stop"));
             Hold(input, Keys.Z);
-            factory.Processor.UnloadAll();
+            factory.Processor.ReleaseAllKeys();
             Assert.Equal(new[] { "start", "stop" }, log);
             factory.Processor.UnbindCommand(KeyCombo.FromXnaKeys(Keys.Z), zoom.Id());
             Hold(input);

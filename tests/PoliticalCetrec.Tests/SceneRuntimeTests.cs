@@ -173,7 +173,7 @@ namespace PoliticalCetrec.Tests
                     view.Services.Invalidate();
                     BoundingFrustum frustum;
                     camera.View.GetFrustum(out frustum);
-                    run.Scene.QueueCull(view.GraphProperty, ref frustum);
+                    run.Scene.QueueCull(view.SceneGraph, ref frustum);
                     drawn.Add(view.Services.Count);
                 }
                 Assert.Equal(new[] { true, false, true }, visibility);

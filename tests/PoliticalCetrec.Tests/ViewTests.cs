@@ -176,7 +176,7 @@ namespace PoliticalCetrec.Tests
             first.Transform = Matrix.CreateTranslation(1f, 0f, 0f);
             worker.Add(second);
             worker.Add(first);
-            var processed = new List<KeyCombo2>();
+            var processed = new List<RenderItem>();
             host.AddItemProcessed(processed.Add);
             host.Start();
             var visitor = new RecordingVisitor();
@@ -185,7 +185,7 @@ namespace PoliticalCetrec.Tests
             Assert.Equal(new[] { "first", "second" }, visitor.Seen.GetRange(visitor.Seen.Count - 2, 2));
             Assert.Equal(2, processed.Count);
             Assert.Equal(first.Transform, first.Leaf.World);
-            Assert.True(host.GraphProperty.Contains(first));
+            Assert.True(host.SceneGraph.Contains(first));
 
             // a node that moves: its leaf is drawn where it went
             first.Transform = Matrix.CreateTranslation(0f, 0f, 1f);
@@ -197,17 +197,17 @@ namespace PoliticalCetrec.Tests
             second.Transform = Matrix.CreateTranslation(0f, 0f, 4000f);
             camera.FocusPoint = new Vector3(0f, 0f, -2000f);
             for (int i = 0; i < 3; i++) { pages.Update(); host.Load(visitor); }
-            Assert.False(host.GraphProperty.Contains(second));
+            Assert.False(host.SceneGraph.Contains(second));
             visitor.Seen.Clear();
             host.Load(visitor);
             Assert.DoesNotContain("second", visitor.Seen);
 
             host.Shutdown();
-            Tick stamp = worker.GetCurrentEffect();
+            Tick stamp = worker.GetStamp();
             camera.TargetYaw += 1f;
             pages.Update();
             host.Load(visitor);
-            Assert.Equal(stamp, worker.GetCurrentEffect());
+            Assert.Equal(stamp, worker.GetStamp());
             Assert.False(host.IsRunning());
         }
 
@@ -222,13 +222,13 @@ namespace PoliticalCetrec.Tests
             var visitor = new RecordingVisitor();
             pages.Update();
             host.Load(visitor);
-            Assert.True(host.GraphProperty.IsVisible);
+            Assert.True(host.SceneGraph.IsVisible);
             host.Load(visitor);
-            Assert.False(host.GraphProperty.IsVisible);
+            Assert.False(host.SceneGraph.IsVisible);
             camera.FocusPoint = new Vector3(10f, 0f, 0f);
             pages.Update();
             host.Load(visitor);
-            Assert.True(host.GraphProperty.IsVisible);
+            Assert.True(host.SceneGraph.IsVisible);
         }
 
         [Fact]

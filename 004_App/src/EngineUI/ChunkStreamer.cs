@@ -211,7 +211,7 @@ namespace App.Beams {
             UpdateCurrentCombo();
         }
 
-        public void UnloadAll () {
+        public void ReleaseAllKeys () {
             Microsoft.Xna.Framework.Vector2 position = _Input.CursorPosition();
 
             foreach (var key in _PressedKeys.ToArray()) {

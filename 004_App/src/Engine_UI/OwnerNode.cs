@@ -9,7 +9,7 @@ namespace App.Beams
     /// An item the scene view draws: its index in the graph's key set, the subscribers told when its
     /// render data changed, and the three steps the view runs on it.
     /// </summary>
-    public abstract class KeyCombo2 : IRenderItem
+    public abstract class RenderItem : IRenderItem
     {
         private static int lastIndex;
         private readonly ushort index = (ushort)Interlocked.Increment(ref lastIndex);
@@ -50,7 +50,7 @@ namespace App.Beams
     /// A drawn node: a leaf of the draw list at a world transform, with bounds for culling. A change of
     /// its transform (or a new changed handler) is told to its handlers at the end of the frame.
     /// </summary>
-    public class OwnerNode : KeyCombo2
+    public class OwnerNode : RenderItem
     {
         private static readonly List<OwnerNode> changedNodes = new List<OwnerNode>();
         private readonly Leaf leaf;

@@ -25,10 +25,10 @@ namespace App.Beams
         public AutoResetEvent FrameReady = new AutoResetEvent(false);
         AutoResetEvent unloadingSignal = new AutoResetEvent(false);
 
-        readonly ItemSet<KeyCombo2> backgroundDrawables = new ItemSet<KeyCombo2>();
-        readonly ItemSet<KeyCombo2> shadowDrawables = new ItemSet<KeyCombo2>();
-        readonly ItemSet<KeyCombo2> visibleDrawables = new ItemSet<KeyCombo2>();
-        readonly ItemSet<KeyCombo2> overlayDrawables = new ItemSet<KeyCombo2>();
+        readonly ItemSet<RenderItem> backgroundDrawables = new ItemSet<RenderItem>();
+        readonly ItemSet<RenderItem> shadowDrawables = new ItemSet<RenderItem>();
+        readonly ItemSet<RenderItem> visibleDrawables = new ItemSet<RenderItem>();
+        readonly ItemSet<RenderItem> overlayDrawables = new ItemSet<RenderItem>();
     #endregion Class Variables
 
     #region Entry Point
@@ -62,7 +62,7 @@ namespace App.Beams
     public Tick GetFrameStamp() { return Graph.FrameStamp; }
     public void SetFrameStamp(Tick stamp) { Graph.FrameStamp = stamp; }
     public CommandMap Services { get { return services; } }
-    public ISceneGraph GraphProperty { get { return Graph; } }
+    public ISceneGraph SceneGraph { get { return Graph; } }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     public void AddItemRendered(ItemCallback handler) { itemRendered = (ItemCallback)Delegate.Combine(itemRendered, handler); }
@@ -76,9 +76,9 @@ namespace App.Beams
 
 #region Backgroun Worker Thread
 
-    private void onItemProcessed(KeyCombo2 c) { if (itemProcessed != null) { itemProcessed(c); } }
+    private void onItemProcessed(RenderItem c) { if (itemProcessed != null) { itemProcessed(c); } }
 
-    private void onItemRendered(KeyCombo2 c) { if (itemRendered != null) { itemRendered(c); } }
+    private void onItemRendered(RenderItem c) { if (itemRendered != null) { itemRendered(c); } }
 
     public void Start()
     {
@@ -156,14 +156,14 @@ namespace App.Beams
 
     private void nodeRemoved(OwnerNode node)
     {
-        if (Graph.Contains((KeyCombo2)node))
+        if (Graph.Contains((RenderItem)node))
         {
-            lock (shadowDrawables) { shadowDrawables.Add((KeyCombo2)node); }
+            lock (shadowDrawables) { shadowDrawables.Add((RenderItem)node); }
         }
         node.RemoveChangedHandler(new ItemCallback(nodeChanged));
     }
 
-    private void nodeChanged(KeyCombo2 item)
+    private void nodeChanged(RenderItem item)
     {
         lock (shadowDrawables) { shadowDrawables.Add(item); }
     }
@@ -178,7 +178,7 @@ namespace App.Beams
         {
             if (backgroundDrawables.Count > 0)
             {
-                foreach (KeyCombo2 d in backgroundDrawables) { d.QueueRenderData(Graph); }
+                foreach (RenderItem d in backgroundDrawables) { d.QueueRenderData(Graph); }
                 backgroundDrawables.Clear();
             }
         }
@@ -194,7 +194,7 @@ namespace App.Beams
         }
         if (overlayDrawables.Count > 0)
         {
-            foreach (KeyCombo2 d in overlayDrawables) { d.QueueRenderData(Graph); }
+            foreach (RenderItem d in overlayDrawables) { d.QueueRenderData(Graph); }
             overlayDrawables.Clear();
         }
 
@@ -208,7 +208,7 @@ namespace App.Beams
         }
         if (overlayDrawables.Count > 0)
         {
-            foreach (KeyCombo2 d in overlayDrawables) { d.Refresh(); }
+            foreach (RenderItem d in overlayDrawables) { d.Refresh(); }
             overlayDrawables.Clear();
         }
     }
@@ -233,7 +233,7 @@ namespace App.Beams
     public void RenderFrame()
     {
         if (renderWorker == null) { return; }
-        renderer.UpdatePoints(renderWorker.GetCurrentEffect(), Scheduler.GetLatestStamp());
+        renderer.UpdatePoints(renderWorker.GetStamp(), Scheduler.GetLatestStamp());
         Graph.WorkerStamp = Scheduler.GetLatestStamp();
     }
 

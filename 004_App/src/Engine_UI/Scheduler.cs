@@ -23,7 +23,7 @@ namespace App.Beams
         /// <summary>The stamp of the latest update of any worker.</summary>
         public static Tick GetLatestStamp() { return latestStamp; }
 
-        public Tick GetCurrentEffect() { return stamp; }
+        public Tick GetStamp() { return stamp; }
 
         public bool GetActive() { return active; }
 

@@ -1,6 +1,6 @@
 namespace App.Beams
 {
-    public delegate void ItemCallback(KeyCombo2 item);
+    public delegate void ItemCallback(RenderItem item);
 
     public delegate void OwnerChangedHandler(OwnerNode node);
 }

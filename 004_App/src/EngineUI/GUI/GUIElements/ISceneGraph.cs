@@ -27,7 +27,7 @@ namespace App.Beams
             AddEntry(meshes[mesh], distanceSquared);
         }
 
-        public abstract bool Contains(KeyCombo2 item);
+        public abstract bool Contains(RenderItem item);
 
         public abstract void RemoveEntry(Leaf entry);
 
@@ -37,9 +37,9 @@ namespace App.Beams
             meshes.Remove(mesh);
         }
 
-        public abstract void AddKey(KeyCombo2 item);
+        public abstract void AddKey(RenderItem item);
 
-        public abstract void RemoveKey(KeyCombo2 item);
+        public abstract void RemoveKey(RenderItem item);
 
         public void AddItemRenderedHandler(ItemCallback handler)
         {
@@ -52,13 +52,13 @@ namespace App.Beams
         }
 
         /// <summary>An item came into the graph: the worker has processed it.</summary>
-        protected virtual void OnKeyAdded(KeyCombo2 item)
+        protected virtual void OnKeyAdded(RenderItem item)
         {
             if (itemProcessed != null) { itemProcessed(item); }
         }
 
         /// <summary>An item left the graph: its rendering is over.</summary>
-        protected virtual void OnKeyRemoved(KeyCombo2 item)
+        protected virtual void OnKeyRemoved(RenderItem item)
         {
             if (itemRendered != null) { itemRendered(item); }
         }

@@ -10,7 +10,7 @@ namespace App.Beams
         private readonly ItemCallback itemCallback;
         private Matrix lastTransformMatrix = Matrix.Identity;
         private bool needReDraw = true;
-        private readonly List<KeyCombo2> changedItems = new List<KeyCombo2>();
+        private readonly List<RenderItem> changedItems = new List<RenderItem>();
         public SceneProxy(CommandMap drawList)
         {
             this.drawList = drawList;
@@ -46,7 +46,7 @@ namespace App.Beams
             drawList.AddEntry(entry, weight);
         }
 
-        public override bool Contains(KeyCombo2 item)
+        public override bool Contains(RenderItem item)
         {
             return drawList.Contains(item);
         }
@@ -56,14 +56,14 @@ namespace App.Beams
             drawList.RemoveEntry(entry);
         }
 
-        public override void AddKey(KeyCombo2 item)
+        public override void AddKey(RenderItem item)
         {
             drawList.AddKey(item);
             item.Subscribe(itemCallback);
             base.OnKeyAdded(item);
         }
 
-        public override void RemoveKey(KeyCombo2 item)
+        public override void RemoveKey(RenderItem item)
         {
             drawList.RemoveKey(item);
             item.Unsubscribe(itemCallback);
@@ -98,7 +98,7 @@ namespace App.Beams
             public ushort GetIndex() { return body.GetSpatialId(); }
         }
 
-        void onItemChanged(KeyCombo2 item)
+        void onItemChanged(RenderItem item)
         {
             lock (changedItems)
             {
@@ -108,7 +108,7 @@ namespace App.Beams
 
         public void Flush()
         {
-            KeyCombo2[] items;
+            RenderItem[] items;
             lock (changedItems)
             {
                 if (changedItems.Count == 0)
