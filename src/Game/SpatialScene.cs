@@ -17,7 +17,7 @@ namespace Game
         private string description;
         private ITarget model;
         private ICaster vehicle;
-        private Footprint squad;
+        private Footprint footprint;
         private CargoSpace cargoSpace;
         private IDamageable damage;
         private FrameSet primaryWeapon;
@@ -91,11 +91,11 @@ namespace Game
         {
             get
             {
-                return squad;
+                return footprint;
             }
             set
             {
-                squad = value;
+                footprint = value;
             }
         }
         [RenderProperty]
